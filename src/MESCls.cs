@@ -47,7 +47,7 @@ namespace GalraRio
         /// </summary>
         public readonly static string SettingDirectory = Application.StartupPath + @"\Setting";
         public readonly static string Setting_System_File = SettingDirectory + @"\SettingSystem.set";
-        public readonly static string SqlitePWD = "SQLITE_PASSWORD_PLACEHOLDER";
+        public readonly static string SqlitePWD = "<SQLITE_PASSWORD>";
 
         private static SqlitePara mSqlitePara;
         private static SQLiteEngine mSQLiteEngine;

@@ -1,0 +1,38 @@
+using System;
+using System.Reflection;
+
+namespace GalraRio
+{
+    /// <summary>
+    /// 程序入口：加载设置，建立各通讯连接，并输出各连接的实时信息
+    /// </summary>
+    public static class Program
+    {
+        /// <summary>
+        /// 参数形如 WCSPara.HttpURL=http://127.0.0.1:18080/fts_app/restful/api/v3/ ，先写入设置再启动
+        /// </summary>
+        public static void Main(string[] args)
+        {
+            WCSPara wcsPara = new WCSPara();
+            wcsPara.InitPara();
+            MESPara mesPara = new MESPara();
+            mesPara.InitPara();
+            foreach (string arg in args)
+            {
+                int eq = arg.IndexOf('=');
+                int dot = arg.IndexOf('.');
+                if (eq < 0 || dot < 0 || dot > eq) continue;
+                object target = arg.Substring(0, dot) == "WCSPara" ? wcsPara : arg.Substring(0, dot) == "MESPara" ? (object)mesPara : null;
+                FieldInfo field = target?.GetType().GetField(arg.Substring(dot + 1, eq - dot - 1));
+                if (field == null)
+                {
+                    Console.WriteLine("未知设置:" + arg);
+                    continue;
+                }
+                field.SetValue(target, Convert.ChangeType(arg.Substring(eq + 1), field.FieldType));
+            }
+            if (args.Length > 0 && !(wcsPara.SavePara() && mesPara.SavePara())) Console.WriteLine("设置保存失败");
+            Console.WriteLine("WCS:" + wcsPara.HttpURL + " 控制:" + wcsPara.IsControl + "; MES:" + mesPara.HttpURL);
+        }
+    }
+}
