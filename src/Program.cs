@@ -1,5 +1,9 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
+using System.Threading;
+using LA_05_00_PublicPara;
 
 namespace GalraRio
 {
@@ -13,6 +17,7 @@ namespace GalraRio
         /// </summary>
         public static void Main(string[] args)
         {
+            SystemCls.Init();
             WCSPara wcsPara = new WCSPara();
             wcsPara.InitPara();
             MESPara mesPara = new MESPara();
@@ -33,6 +38,24 @@ namespace GalraRio
             }
             if (args.Length > 0 && !(wcsPara.SavePara() && mesPara.SavePara())) Console.WriteLine("设置保存失败");
             Console.WriteLine("WCS:" + wcsPara.HttpURL + " 控制:" + wcsPara.IsControl + "; MES:" + mesPara.HttpURL);
+
+            WithDevice.EventForDeviceStateChange += d => Console.WriteLine("库位(" + d.ListNumber + ")状态:" + d.DeviceStates.DeviceState);
+            List<WithDevice> links = SystemCls.AllDevice.Where(d => d.Visible).Select(d => new WithDevice(d)).ToList();
+            MESCommunication.mCommWithMes = new CommWithMES();
+            WCSCommunication.mCommWithWCS = new Remote();
+            CommWithDataBase.Init();
+            Console.WriteLine("库位连接:" + links.Count + "; MES、WCS、数据库连接已启动");
+
+            List<string>[] lists = { SystemCls.RealtimeInfoList, MESCommunication.mCommWithMes.RealtimeInfoList, WCSCommunication.mCommWithWCS.RealtimeInfoList, CommWithDataBase.RealtimeInfoList };
+            int[] printed = new int[lists.Length];
+            while (true)
+            {
+                for (int i = 0; i < lists.Length; i++)
+                {
+                    for (; printed[i] < lists[i].Count; printed[i]++) Console.WriteLine(lists[i][printed[i]]);
+                }
+                Thread.Sleep(200);
+            }
         }
     }
 }

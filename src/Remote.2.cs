@@ -9,27 +9,17 @@ using System.Net.NetworkInformation;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
-using CATL.MES.CellTest.Service;
 using LA_02_00_DataAccessLib;
-using LA_02_08_MyDataStruct;
 using LA_02_10_EnumCls;
 using LA_05_00_PublicPara;
 using LA_05_00_PublicPara.Model;
-using GalraRio;
 using LA_08_00_AdjustComm;
 using LogFactory.Controller;
-using LogFactory.Domain;
+using static LogFactory.Domain;
 using LogFactory.Model;
 using Newtonsoft.Json;
-using MESCommunication;
-using WCSCommunication.Model;
-using WCSCommunication.DAO;
-using WCSCommunication.Api;
-using WCSCommunication.Api.Response;
-using WCSCommunication.Api.Request;
 using LA_04_00_FlowPara;
 
-using static WCSCommunication.Controller.LineLogController;
 
 namespace GalraRio
 {
@@ -885,7 +875,7 @@ namespace GalraRio
                                             mStrTemp = mDevice.WorkInfo.TrayCode[0];
                                             if (FlowParaCls.FlowType == FlowTypeEnum.HR)
                                             {
-                                                ResultMsg<string> resultMsg2 = mCommWithMes.MES_GetProcessFilePathByTrayId_HC(mSite, mDevice.WorkInfo.ProcessName, mOperationRevision, mResourceId, mStrTemp);
+                                                ResultMsg<string> resultMsg2 = MESCommunication.mCommWithMes.MES_GetProcessFilePathByTrayId_HC(mSite, mDevice.WorkInfo.ProcessName, mOperationRevision, mResourceId, mStrTemp);
                                                 if (!resultMsg2.IsSuccess)
                                                 {
                                                     mResult = "[BCS-->MES]:库位[" + mDevice.RemoteNumberString + "]获取MES工艺流程失败,MES返回信息:[ = " + resultMsg2.Message + "]";
@@ -950,7 +940,7 @@ namespace GalraRio
                                             }
                                             else
                                             {
-                                                ResultMsg<string[]> resultMsg2 = mCommWithMes.MES_GetProcessFilePathByTrayId_FR(mSite, mDevice.WorkInfo.ProcessName, mOperationRevision, mResourceId, mStrTemp);
+                                                ResultMsg<string[]> resultMsg2 = MESCommunication.mCommWithMes.MES_GetProcessFilePathByTrayId_FR(mSite, mDevice.WorkInfo.ProcessName, mOperationRevision, mResourceId, mStrTemp);
 
                                                 if (!resultMsg2.IsSuccess)
                                                 {

@@ -1,11 +1,9 @@
 using LA_05_00_PublicPara;
 using LogFactory;
 using LogFactory.Controller;
-using LogFactory.Domain;
+using static LogFactory.Domain;
 using LogFactory.Model;
-using MESCommunication;
 using Newtonsoft.Json;
-using Plc_Communication;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -13,7 +11,6 @@ using System.Linq;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
-using WCSCommunication;
 
 namespace GalraRio
 {
@@ -462,7 +459,7 @@ namespace GalraRio
                 ResultDataCls resultData;
                 bool isOk;
                 string resMsg;
-                resStrs = GetALDETOR_MESDataFlie(mDevice.WorkInfo.ChartDataPath, out resultData, out isOk, out resMsg);
+                resStrs = GetCATL_MESDataFlie(mDevice.WorkInfo.ChartDataPath, out resultData, out isOk, out resMsg);
                 if (!isOk)
                 {
                     msg = $"[BCS-->MES]:库位[{mDevice.RemoteNumberString}]解析CSV文件失败:" + resMsg;
@@ -487,7 +484,7 @@ namespace GalraRio
                     if (string.IsNullOrWhiteSpace(resStrs[i])) continue;
                     allNum++;
                     ResultMsg<string> res = MESCommunication.mCommWithMes.MES_mipostICResult(
-                        mDevice.WorkInfo.ProcessName, mCommWithMes.MESParas,
+                        mDevice.WorkInfo.ProcessName, MESCommunication.mCommWithMes.MESParas,
                         mDevice.WorkInfo.BatCode[i], i, resStrs[i], resultData);
                     if (res == null || !res.IsSuccess)
                     {
@@ -589,7 +586,7 @@ namespace GalraRio
             SystemCls.LogRecords.Write_Operate("", mDevice.ListNumber, "", "切换手动模式", mDevice.ResourceId, mDevice.ResourceTier, "", "");
             if (WcsState)
             {
-                mCommWithWCS.RENRIRA_UpdateManualAuto(mDevice.ListNumber, 3, "切换手动模式");
+                WCSCommunication.mCommWithWCS.RENRIRA_UpdateManualAuto(mDevice.ListNumber, 3, "切换手动模式");
                 // ListNumber is expected in the form floor-column-row. A part that does not parse
                 // becomes 0, and fewer than three parts throws.
                 string[] strCarryArr = mDevice.ListNumber.Split('-');

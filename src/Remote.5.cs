@@ -12,7 +12,6 @@ using System.Windows.Forms;
 using LA_02_00_DataAccessLib;
 using LA_02_10_EnumCls;
 using LA_05_00_PublicPara;
-using LA_02_08_MyDataStruct;
 using LA_08_00_AdjustComm;
 
 namespace GalraRio

@@ -9,7 +9,6 @@ using LA_05_00_PublicPara;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using LA_02_10_EnumCls;
-using LA_02_08_MyDataStruct;
 
 namespace GalraRio
 {
@@ -569,7 +568,7 @@ namespace GalraRio
                 {
                     resultmsg.IsSuccess = true;
                     resultmsg.Data[0] = true;
-                    List<object> approveList = json_res["statusCode"].ToList<object>();
+                    List<object> approveList = json_res["approvedList"].ToList<object>();
                     if (approveList != null)
                     {
                         for (int i = 0; i < applyList.Count; i++)

@@ -7,7 +7,6 @@ using LA_02_00_DataAccessLib;
 using LA_05_00_PublicPara;
 
 
-using LA_02_08_MyDataStruct;
 using LA_08_00_AdjustComm;
 
 namespace GalraRio

@@ -873,7 +873,7 @@ namespace GalraRio
                                         {
                                             channelSql[k] = new List<string>();
                                         }
-                                        int onePointSize = 36;
+                                        int onePointSize = 48;
                                         short[] dataLen = new short[mDevice.DeviceType.TotalBatCount];
                                         int[] dataStart = new int[mDevice.DeviceType.TotalBatCount];
                                         pointCount = 0;

@@ -15,9 +15,18 @@ namespace LA_02_00_DataAccessLib
         /// </summary>
         public static bool DirectoryExist(string path, bool create = true)
         {
+            path = LocalPath(path);
             if (Directory.Exists(path)) return true;
             if (create) Directory.CreateDirectory(path);
             return false;
+        }
+
+        /// <summary>
+        /// 程序中的路径以"\\"分隔；非Windows系统上换成本机的分隔符
+        /// </summary>
+        public static string LocalPath(string path)
+        {
+            return Path.DirectorySeparatorChar == '/' ? path.Replace('\\', '/') : path;
         }
 
         public static bool FileExist(string path)
@@ -99,8 +108,7 @@ namespace LA_02_00_DataAccessLib
                 if (keyAt >= 0) lines[keyAt] = key + "=" + value;
                 else lines.Insert(end, key + "=" + value);
             }
-            string dir = Path.GetDirectoryName(Path.GetFullPath(file));
-            Directory.CreateDirectory(dir);
+            DirectoryExist(Path.GetDirectoryName(Path.GetFullPath(LocalPath(file))));
             File.WriteAllLines(file, lines, Encoding.UTF8);
         }
 

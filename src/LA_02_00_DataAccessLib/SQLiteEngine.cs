@@ -24,6 +24,7 @@ namespace LA_02_00_DataAccessLib
 
         public SQLiteEngine(string file, string password)
         {
+            file = FileHelp.LocalPath(file);
             string dir = Path.GetDirectoryName(Path.GetFullPath(file));
             if (!string.IsNullOrEmpty(dir)) Directory.CreateDirectory(dir);
             mConnectionString = new SqliteConnectionStringBuilder { DataSource = file, Password = password }.ConnectionString;

@@ -1,0 +1,208 @@
+// Stand-in for the cabinets' middle computers (中位机): one TCP port per slot of the default slot list on 127.0.0.1, LA frames as WithDevice.cs builds and parses them.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+
+namespace GalraRio.Stubs
+{
+    /// <summary>
+    /// 中位机替身:每个库位一个端口(19001起),应答由库位自身状态(CabinetSlot)算出
+    /// </summary>
+    public static class CabinetStandIn
+    {
+        #region 库位与端口
+        /// <summary>默认库位列表:库位i → 19000+i,类型HC24</summary>
+        public static readonly int[] Ports = { 19001, 19002, 19003, 19004 };
+        private static readonly Dictionary<int, CabinetSlot> Slots = new Dictionary<int, CabinetSlot>();
+        private static readonly Dictionary<int, TcpListener> Listeners = new Dictionary<int, TcpListener>();
+
+        /// <summary>
+        /// 建立各库位并开始监听,仿真时钟每秒推进一次;立即返回
+        /// </summary>
+        public static void Start()
+        {
+            lock (Slots)
+            {
+                foreach (int port in Ports)
+                {
+                    if (!Slots.ContainsKey(port)) Slots[port] = new CabinetSlot(port, port - 19000);
+                }
+            }
+            foreach (int port in Ports) StartSlot(port);
+            new Thread(() =>
+            {
+                while (true)
+                {
+                    Thread.Sleep(1000);
+                    foreach (CabinetSlot slot in AllSlots()) slot.Tick();
+                }
+            }) { IsBackground = true, Name = "CabinetClock" }.Start();
+        }
+
+        /// <summary>
+        /// 库位(中位机)上线:重新监听其端口,状态保留
+        /// </summary>
+        public static void StartSlot(int port)
+        {
+            CabinetSlot slot = Get(port);
+            TcpListener listener;
+            lock (Listeners)
+            {
+                if (Listeners.ContainsKey(port)) return;
+                listener = new TcpListener(IPAddress.Loopback, port);
+                listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+                listener.Start();
+                Listeners[port] = listener;
+            }
+            slot.Log("中位机上线,监听端口" + port);
+            new Thread(() =>
+            {
+                while (true)
+                {
+                    Socket client;
+                    try { client = listener.AcceptSocket(); }
+                    catch (Exception) { return; }
+                    slot.Attach(client);
+                    new Thread(() => Serve(slot, client)) { IsBackground = true }.Start();
+                }
+            }) { IsBackground = true, Name = "Cabinet" + port }.Start();
+        }
+
+        /// <summary>
+        /// 库位(中位机)离线:停止监听并断开上位机
+        /// </summary>
+        public static void StopSlot(int port)
+        {
+            CabinetSlot slot = Get(port);
+            lock (Listeners)
+            {
+                if (Listeners.TryGetValue(port, out TcpListener listener))
+                {
+                    listener.Stop();
+                    Listeners.Remove(port);
+                }
+            }
+            slot.Detach(null);
+            slot.Log("中位机离线");
+        }
+
+        /// <summary>
+        /// 测试者放入(true)或取走(false)托盘:托盘到位/有托盘IO随之变化
+        /// </summary>
+        public static void PutTray(int port, bool present)
+        {
+            Get(port).PutTray(present);
+        }
+
+        /// <summary>
+        /// 触发(code非0)或解除库位的安全报警(0x11/0xA2故障码,见DeviceExceptionEnum的取值)
+        /// </summary>
+        public static void SetAlarm(int port, byte code)
+        {
+            Get(port).SetAlarm(code);
+        }
+
+        private static CabinetSlot Get(int port)
+        {
+            lock (Slots)
+            {
+                if (!Slots.TryGetValue(port, out CabinetSlot slot)) throw new ArgumentException("无此库位端口:" + port);
+                return slot;
+            }
+        }
+
+        private static CabinetSlot[] AllSlots()
+        {
+            lock (Slots) return Slots.Values.ToArray();
+        }
+        #endregion
+
+        #region 帧
+        private static readonly byte[] RequestHead = { 0x4C, 0x41, 0x55, 0x55 };
+        private static readonly byte[] ReplyHead = { 0x4C, 0x41, 0xAA, 0xAA };
+
+        /// <summary>
+        /// 接收上位机帧:头"LA"0x55 0x55、6字节BCD时间、功能码(2)、长度(4)、内容、BCC(前面各字节异或取反);BCC错的帧丢弃
+        /// </summary>
+        private static void Serve(CabinetSlot slot, Socket client)
+        {
+            List<byte> buffer = new List<byte>();
+            byte[] bt = new byte[65536];
+            try
+            {
+                while (true)
+                {
+                    int length = client.Receive(bt);
+                    if (length <= 0) break;
+                    buffer.AddRange(bt.Take(length));
+                    while (true)
+                    {
+                        int head = IndexOfHead(buffer);
+                        if (head < 0) { buffer.RemoveRange(0, Math.Max(0, buffer.Count - 3)); break; }
+                        if (head > 0) buffer.RemoveRange(0, head);
+                        if (buffer.Count < 16) break;
+                        int len = BitConverter.ToInt32(buffer.GetRange(12, 4).ToArray(), 0);
+                        if (len < 0 || len > 64 * 1024 * 1024) { buffer.RemoveAt(0); continue; }
+                        if (buffer.Count < len + 17) break;
+                        byte[] frame = buffer.GetRange(0, len + 17).ToArray();
+                        buffer.RemoveRange(0, len + 17);
+                        int code = BitConverter.ToInt16(frame, 10) & 0xFFFF;
+                        if (Bcc(frame, frame.Length - 1) != frame[frame.Length - 1])
+                        {
+                            slot.Log("[BCC错误]功能码0x" + code.ToString("X2") + ",丢弃");
+                            continue;
+                        }
+                        byte[] reply = slot.Handle(code, frame.Skip(16).Take(len).ToArray());
+                        if (reply != null) Send(slot, client, code, reply);
+                    }
+                }
+            }
+            catch (Exception) { }
+            slot.Detach(client);
+        }
+
+        private static int IndexOfHead(List<byte> buffer)
+        {
+            for (int i = 0; i + 4 <= buffer.Count; i++)
+            {
+                if (buffer[i] == RequestHead[0] && buffer[i + 1] == RequestHead[1] && buffer[i + 2] == RequestHead[2] && buffer[i + 3] == RequestHead[3]) return i;
+            }
+            return -1;
+        }
+
+        private static byte Bcc(byte[] bytes, int count)
+        {
+            byte t = 0;
+            for (int i = 0; i < count; i++) t ^= bytes[i];
+            return (byte)~t;
+        }
+
+        /// <summary>
+        /// 发送应答/主动上报帧:头"LA"0xAA 0xAA、6字节中位机运行毫秒(大端)、功能码、长度、内容、BCC
+        /// </summary>
+        internal static bool Send(CabinetSlot slot, Socket client, int code, byte[] payload)
+        {
+            byte[] frame = new byte[17 + payload.Length];
+            Array.Copy(ReplyHead, frame, 4);
+            long ms = slot.UptimeMs;
+            for (int i = 0; i < 6; i++) frame[4 + i] = (byte)(ms >> (8 * (5 - i)));
+            Array.Copy(BitConverter.GetBytes((short)code), 0, frame, 10, 2);
+            Array.Copy(BitConverter.GetBytes(payload.Length), 0, frame, 12, 4);
+            Array.Copy(payload, 0, frame, 16, payload.Length);
+            frame[frame.Length - 1] = Bcc(frame, frame.Length - 1);
+            try
+            {
+                lock (client) client.Send(frame);
+                return true;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+        #endregion
+    }
+}
