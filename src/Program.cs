@@ -12,10 +12,26 @@ namespace GalraRio
     /// </summary>
     public static class Program
     {
+        public static void Main(string[] args)
+        {
+            Start(args);
+            List<string>[] lists = { SystemCls.RealtimeInfoList, MESCommunication.mCommWithMes.RealtimeInfoList, WCSCommunication.mCommWithWCS.RealtimeInfoList, CommWithDataBase.RealtimeInfoList };
+            int[] printed = new int[lists.Length];
+            while (true)
+            {
+                for (int i = 0; i < lists.Length; i++)
+                {
+                    for (; printed[i] < lists[i].Count; printed[i]++) Console.WriteLine(lists[i][printed[i]]);
+                }
+                Thread.Sleep(200);
+            }
+        }
+
         /// <summary>
+        /// 加载设置和库位列表，每个可见库位建立一个设备连接，再建立MES、WCS和数据库连接。
         /// 参数形如 WCSPara.HttpURL=http://127.0.0.1:18080/fts_app/restful/api/v3/ ，先写入设置再启动
         /// </summary>
-        public static void Main(string[] args)
+        public static List<WithDevice> Start(string[] args)
         {
             SystemCls.Init();
             WCSPara wcsPara = new WCSPara();
@@ -45,17 +61,7 @@ namespace GalraRio
             WCSCommunication.mCommWithWCS = new Remote();
             CommWithDataBase.Init();
             Console.WriteLine("库位连接:" + links.Count + "; MES、WCS、数据库连接已启动");
-
-            List<string>[] lists = { SystemCls.RealtimeInfoList, MESCommunication.mCommWithMes.RealtimeInfoList, WCSCommunication.mCommWithWCS.RealtimeInfoList, CommWithDataBase.RealtimeInfoList };
-            int[] printed = new int[lists.Length];
-            while (true)
-            {
-                for (int i = 0; i < lists.Length; i++)
-                {
-                    for (; printed[i] < lists[i].Count; printed[i]++) Console.WriteLine(lists[i][printed[i]]);
-                }
-                Thread.Sleep(200);
-            }
+            return links;
         }
     }
 }

@@ -98,7 +98,7 @@ public class EnumFlowTests
     [Fact]
     public void SegmentedDownloadHandsOutTheRequestedPackageOfTheSlotData()
     {
-        SystemCls.Init();
+        if (SystemCls.AllDevice.Length == 0) SystemCls.Init();
         Device device = SystemCls.AllDevice[1];
         device.UpdateLowComputerByteData = Enumerable.Range(0, 2500).Select(i => (byte)i).ToArray();
         object[] order = SubpackageService.GetOrder(device.IndexNumber, 0x42, 3);

@@ -16,6 +16,8 @@ public class SlotModelTests : IDisposable
 {
     private readonly string mRoot = Path.Combine(Path.GetTempPath(), "slotmodel_" + Guid.NewGuid().ToString("N"));
     private readonly string[] mSaved = { SystemCls.SettingDirectory, SystemCls.Setting_Device_File, Device.WorkInfoDirectory, Device.HistoryDirectory };
+    private readonly Device[] mSavedDevices = SystemCls.AllDevice;
+    private readonly System.Collections.Generic.List<TraySpec> mSavedSpecs = SystemCls.AllDeviceSpecList;
 
     public SlotModelTests()
     {
@@ -29,6 +31,7 @@ public class SlotModelTests : IDisposable
     {
         SystemCls.SettingDirectory = mSaved[0]; SystemCls.Setting_Device_File = mSaved[1];
         Device.WorkInfoDirectory = mSaved[2]; Device.HistoryDirectory = mSaved[3];
+        SystemCls.AllDevice = mSavedDevices; SystemCls.AllDeviceSpecList = mSavedSpecs;
         try { Directory.Delete(mRoot, true); } catch (IOException) { }
     }
 

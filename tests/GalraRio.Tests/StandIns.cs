@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using GalraRio;
 using GalraRio.Stubs;
 using Xunit;
 
@@ -24,4 +26,24 @@ public static class StandIns
             mStarted = true;
         }
     }
+
+    /// <summary>
+    /// The links as the start creates them (Program.Start), pointed at the stand-ins, WCS control off; once per run.
+    /// A test that calls SystemCls.Init itself restores SystemCls.AllDevice afterwards, so these stay the program's slots.
+    /// </summary>
+    public static List<WithDevice> Links;
+
+    public static List<WithDevice> StartProgram()
+    {
+        Start();
+        lock (typeof(StandIns))
+        {
+            if (Links == null)
+                Links = GalraRio.Program.Start(new[] { "WCSPara.HttpURL=" + WcsUrl, "WCSPara.IsControl=False", "MESPara.HttpURL=" + MesUrl });
+            return Links;
+        }
+    }
+
+    public const string WcsUrl = "http://127.0.0.1:18080/fts_app/restful/api/v3/";
+    public const string MesUrl = "http://127.0.0.1:18081/";
 }
