@@ -336,7 +336,7 @@ namespace GalraRio
             DateTime StartTime = DateTime.Now;
             writeMessages.Add("[开始时间：]" + StartTime.ToString("yyyy-MM-dd HH:mm:ss.fff"));
             writeDBMessages.Add("Insert into " + mTb_MesLogInfo.TableName +
-                "(time,logtype,site,location,trayid,message) values('" + StartTime.ToString("yyyy-MM-dd HH:mm:ss.fff") + "','" + funcName + "_Send" + "','" + site + "','" + resource + "','" + traycode + "','" + cellList.CellListRequest.ToString() + "')");
+                "(time,logtype,site,location,trayid,message) values('" + StartTime.ToString("yyyy-MM-dd HH:mm:ss.fff") + "','" + funcName + "_Send" + "','" + site + "','" + resource + "','" + traycode + "','" + SendString + "')");
             #region 发送
             CellTestIntegrationService.getCellListByTrayIdResponse recvResponse = null;
 
@@ -398,6 +398,7 @@ namespace GalraRio
                     returnmsg.Data = sfcList;
                 }
             }
+            mDBLogMessageQueue.Enqueue(writeDBMessages.ToArray());
             MesLogType mstype = new MesLogType() { functionname = funcName, message = writeMessages.ToArray(), flag = true };
             mFileLogMessageQueue.Enqueue(mstype);
             return returnmsg;
@@ -581,6 +582,7 @@ namespace GalraRio
                 returnmsg.Message = code + "_" + message;
                 returnmsg.Data = new string[] { processFile, stepNumber };
             }
+            mDBLogMessageQueue.Enqueue(writeDBMessages.ToArray());
             MesLogType mstype = new MesLogType() { functionname = funcName, message = writeMessages.ToArray(), flag = true };
             mFileLogMessageQueue.Enqueue(mstype);
             return returnmsg;
@@ -647,6 +649,7 @@ namespace GalraRio
                 returnmsg.Message = code + "_" + recvResponse.@return.message;
                 returnmsg.Data = processLot;
             }
+            mDBLogMessageQueue.Enqueue(writeDBMessages.ToArray());
             MesLogType mstype = new MesLogType() { functionname = funcName, message = writeMessages.ToArray(), flag = true };
             mFileLogMessageQueue.Enqueue(mstype);
             return returnmsg;
@@ -713,6 +716,7 @@ namespace GalraRio
                         "(time,logtype,site,cellid,message) values('" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "','" + funcName + "_ReceiveError" + "','" + site + "','" + sfc + "','" + message + "')");
                 }
             }
+            mDBLogMessageQueue.Enqueue(writeDBMessages.ToArray());
             MesLogType mstype = new MesLogType() { functionname = funcName, message = writeMessages.ToArray(), flag = true };
             mFileLogMessageQueue.Enqueue(mstype);
             return returnmsg;
@@ -802,7 +806,9 @@ namespace GalraRio
                     writeDBMessages.Add("Insert into " + mTb_MesLogInfo.TableName +
                         "(time,logtype,site,location,message) values('" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "','" + funcName + "_ReceiveError" + "','" + site + "','" + resource + "','" + message + "')");
                 }
+                returnmsg.Message = returncode + "_" + message;
             }
+            mDBLogMessageQueue.Enqueue(writeDBMessages.ToArray());
             MesLogType mstype = new MesLogType() { functionname = funcName, message = writeMessages.ToArray(), flag = true };
             mFileLogMessageQueue.Enqueue(mstype);
             return returnmsg;
@@ -901,6 +907,7 @@ namespace GalraRio
                 writeMessages.Add("[返回参数：]" + "StartSfcResponse" + " = " + ReceiveString);
                 returnMessage.IsSuccess = true;
             }
+            mDBLogMessageQueue.Enqueue(writeDBMessages.ToArray());
             MesLogType mstype = new MesLogType(){ functionname = funcName, message = writeMessages.ToArray(), flag = true };
             mFileLogMessageQueue.Enqueue(mstype);
             return returnMessage;
@@ -1226,6 +1233,7 @@ namespace GalraRio
                 }
                 returnmsg.Message = code + "_" + message;
             }
+            mDBLogMessageQueue.Enqueue(writeDBMessages.ToArray());
             MesLogType mstype = new MesLogType() { functionname = funcName, message = writeMessages.ToArray(), flag = true };
             mFileLogMessageQueue.Enqueue(mstype);
             return returnmsg;

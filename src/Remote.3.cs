@@ -513,8 +513,9 @@ namespace GalraRio
                 }
                 // Moving on to tray removal needs fewer than half the channels to have failed.
                 // Example: with 24 uploads, 11 failures pass and 12 stop the flow for manual
-                // confirmation.
-                if (NgNum < allNum / 2)
+                // confirmation. Compared without integer division, so with 1 upload and no failure
+                // (or 1 failure of 3) the flow also moves on.
+                if (NgNum * 2 < allNum)
                 {
                     msg = $"[BCS-->MES]:库位[{mDevice.RemoteNumberString}]向MES上传数据完成";
                     mDevice.AutoFlowInfo = msg;

@@ -234,7 +234,8 @@ namespace GalraRio
                         {
                             string lastLineString = lltemp[lltemp.Count - 1];
                             string[] lastLineStrings = lastLineString.Split(',');
-                            if (lastLineString.Length>=9 && lastLineStrings[9]=="0")
+                            // The field count of the last line (not its text length) guards index 9.
+                            if (lastLineStrings.Length > 9 && lastLineStrings[9]=="0")
                             {
                                 lltemp.RemoveAt(lltemp.Count - 1);//remove last one
                             }

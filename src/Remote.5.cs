@@ -368,6 +368,7 @@ namespace GalraRio
             // Log entries are only queued here; whatever drains mFileLogMessageQueue writes them
             // out later.
             mFileLogMessageQueue.Enqueue(WCSLog);
+            mDBLogMessageQueue.Enqueue(mSql.ToArray());
             return mLog;
         }
 
@@ -430,6 +431,7 @@ namespace GalraRio
                 flag = true
             };
             mFileLogMessageQueue.Enqueue(WCSLog);
+            mDBLogMessageQueue.Enqueue(mSql.ToArray());
             return mLog;
         }
 
@@ -490,6 +492,7 @@ namespace GalraRio
                 flag = true
             };
             mFileLogMessageQueue.Enqueue(WCSLog);
+            mDBLogMessageQueue.Enqueue(mSql.ToArray());
             return mLog;
         }
 
@@ -658,6 +661,7 @@ namespace GalraRio
                 flag = true
             };
             mFileLogMessageQueue.Enqueue(WCSLog);
+            mDBLogMessageQueue.Enqueue(mSql.ToArray());
             return mLog;
         }
 
@@ -718,6 +722,7 @@ namespace GalraRio
                 flag = true
             };
             mFileLogMessageQueue.Enqueue(WCSLog);
+            mDBLogMessageQueue.Enqueue(mSql.ToArray());
             return mLog;
         }
 
@@ -787,6 +792,7 @@ namespace GalraRio
                 flag = true
             };
             mFileLogMessageQueue.Enqueue(WCSLog);
+            mDBLogMessageQueue.Enqueue(mSql.ToArray());
             return result;
         }
 

@@ -85,6 +85,7 @@ namespace GalraRio
             // thread. The queue's type is not visible here, so whether that is safe is not
             // established by this code.
             mFileLogMessageQueue.Enqueue(fileWCSLog);
+            mDBLogMessageQueue.Enqueue(logDatas.ToArray());
             return recordLogs;
         }
         #endregion
@@ -148,6 +149,7 @@ namespace GalraRio
             fileWCSLog.flag = true;
 
             mFileLogMessageQueue.Enqueue(fileWCSLog);
+            mDBLogMessageQueue.Enqueue(logDatas.ToArray());
             return recordLogs;
         }
         #endregion
@@ -215,6 +217,7 @@ namespace GalraRio
             fileWCSLog.flag = true;
 
             mFileLogMessageQueue.Enqueue(fileWCSLog);
+            mDBLogMessageQueue.Enqueue(logDatas.ToArray());
             return recordLogs;
         }
         #endregion
@@ -299,6 +302,7 @@ namespace GalraRio
             fileWCSLog.flag = true;
 
             mFileLogMessageQueue.Enqueue(fileWCSLog);
+            mDBLogMessageQueue.Enqueue(logDatas.ToArray());
             return recordLogs;
         }
         #endregion
@@ -369,6 +373,7 @@ namespace GalraRio
             fileWCSLog.flag = true;
 
             mFileLogMessageQueue.Enqueue(fileWCSLog);
+            mDBLogMessageQueue.Enqueue(logDatas.ToArray());
             return recordLogs;
         }
         #endregion
@@ -462,6 +467,7 @@ namespace GalraRio
             fileWCSLog.message = recordLogs.ToArray();
             fileWCSLog.flag = true;
             mFileLogMessageQueue.Enqueue(fileWCSLog);
+            mDBLogMessageQueue.Enqueue(logDatas.ToArray());
             // The caller gets the parsed outcome, not the raw response. The raw text only appears
             // in the file log.
             return resultmsg;
@@ -634,6 +640,7 @@ namespace GalraRio
             fileWCSLog.flag = true;
 
             mFileLogMessageQueue.Enqueue(fileWCSLog);
+            mDBLogMessageQueue.Enqueue(logDatas.ToArray());
             return resultmsg;
         }
         #endregion

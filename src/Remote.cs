@@ -180,6 +180,7 @@ namespace GalraRio
                 new Thread(new ThreadStart(thread_BeatHeart)) { IsBackground = true }.Start();
 
             }
+            new Thread(InitProcessStep) { IsBackground = true }.Start();
             if (LogFactory.Domain.mesProcessDAO==null) LogFactory.Domain.mesProcessDAO = new LogFactory.DAO.MesProcessDAO();
             // MES processes are loaded only when the static list is empty, so later Remote
             // instances reuse the first load.

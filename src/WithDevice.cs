@@ -1270,6 +1270,7 @@ namespace GalraRio
                                         if (deviceState != this.mDevice.DeviceStates.DeviceState)
                                         {
                                             DeviceStateChangeDoEvent(mDevice);
+                                            if (mDevice.DeviceStates.DeviceState == DeviceStateEnum.等待自动校准) LA_08_00_AdjustComm.ParaCls.ReQuestAdjust(mDevice);
                                             if (mDevice.DeviceStates.DeviceState == DeviceStateEnum.ErrorPauseWork ||
                                                 mDevice.DeviceStates.DeviceState == DeviceStateEnum.NormalPauseWork)
                                             {

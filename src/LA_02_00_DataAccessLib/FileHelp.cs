@@ -69,13 +69,20 @@ namespace LA_02_00_DataAccessLib
         #region ini文件
 
         /// <summary>
+        /// 各线程读写ini文件时依次进行
+        /// </summary>
+        private static readonly object mIniLock = new object();
+
+        /// <summary>
         /// 读ini文件中[section]下key的值，没有时返回""
         /// </summary>
         public static string ReadIniFile(string section, string key, string file)
         {
             if (!File.Exists(file)) return "";
             string current = null;
-            foreach (string raw in File.ReadAllLines(file, Encoding.UTF8))
+            string[] all;
+            lock (mIniLock) all = File.ReadAllLines(file, Encoding.UTF8);
+            foreach (string raw in all)
             {
                 string line = raw.Trim();
                 if (line.StartsWith("[") && line.EndsWith("]")) current = line.Substring(1, line.Length - 2).Trim();
@@ -92,6 +99,11 @@ namespace LA_02_00_DataAccessLib
         /// 写ini文件中[section]下key的值，没有节或键时添加
         /// </summary>
         public static void WriteIniFile(string section, string key, string value, string file)
+        {
+            lock (mIniLock) WriteIniLine(section, key, value, file);
+        }
+
+        private static void WriteIniLine(string section, string key, string value, string file)
         {
             List<string> lines = File.Exists(file) ? File.ReadAllLines(file, Encoding.UTF8).ToList() : new List<string>();
             int sectionAt = lines.FindIndex(l => l.Trim() == "[" + section + "]");

@@ -68,7 +68,18 @@ namespace LA_05_00_PublicPara
         public Master_VersionCls Master_Version;
         public bool IsHandleReceiveData, IsOnlyResetDevice, IsSocketConnected, IsManualStartWork, IsContiune, AutoFlowThreadExecute, PlcIOError;
         public LocationStateEnum LocationState, SubLocationState;
-        public AutoFlowStepEnum AutoFlowStep;
+        /// <summary>自动流程步骤;每次设置(进入或重入步骤,如下发失败退回重发)时执行次数清零、步骤开始时间重计(超时判断以此为起点)</summary>
+        public AutoFlowStepEnum AutoFlowStep
+        {
+            get => mAutoFlowStep;
+            set
+            {
+                mAutoFlowStep = value;
+                AutoFlowExecutedTimes = 0;
+                AutoFlowStartTime = DateTime.Now;
+            }
+        }
+        private AutoFlowStepEnum mAutoFlowStep;
         public string AutoFlowInfo = "", UploadWCSException = "", AutoAdjustState = "", DeviceRemoteState = "", DeviceWCSRemoteState = "", LastTrayCode = "";
         public int AutoFlowExecutedTimes;
         public DateTime AutoFlowStartTime = DateTime.Now;
@@ -79,7 +90,9 @@ namespace LA_05_00_PublicPara
         public byte[] UpdateLowComputerByteData;
         /// <summary>安全触发方案</summary>
         public object mSafeTriggerScheme;
-        public string[] LastChartPoint, LastBoardTempChartPoint, LastEnvTempChartPoint;
+        public string[] LastBoardTempChartPoint, LastEnvTempChartPoint;
+        /// <summary>各通道(首个电池)最后写入的曲线点,复位时据此补写结束点</summary>
+        public string[] LastChartPoint => Enumerable.Range(0, DeviceType.ChannelCount).Select(i => i < Channels.Length ? Channels[i].LastChartPoint[0] : null).ToArray();
         public string LastAirPressureChartPoint = "";
         /// <summary>收到的Debug数据(0x07)和通道Debug数据(0x08)</summary>
         public event Action<Device, DebugDataModel> EventForReceive0x07;
@@ -153,7 +166,7 @@ namespace LA_05_00_PublicPara
         /// <summary>
         /// 建立工作的曲线文件：workinfo、chartdataN、featuredataN、板温、环温和气压表
         /// </summary>
-        private void CreateChartData(string path)
+        internal void CreateChartData(string path)
         {
             SQLiteEngine db = new SQLiteEngine(path, SqlitePWD);
             db.CreateTable(Tb_WorkInfo_Chart);
@@ -214,11 +227,10 @@ namespace LA_05_00_PublicPara
         /// </summary>
         public void InitLastCharts()
         {
-            LastChartPoint = new string[DeviceType.ChannelCount];
             LastBoardTempChartPoint = new string[32];
             LastEnvTempChartPoint = new string[32];
             LastAirPressureChartPoint = "";
-            foreach (Channel ch in Channels) ch.LastChartPoint = Enumerable.Repeat("", ch.BatCount).ToArray();
+            foreach (Channel ch in Channels) ch.LastChartPoint = new string[ch.BatCount];
         }
 
         /// <summary>

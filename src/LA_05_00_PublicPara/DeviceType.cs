@@ -12,7 +12,7 @@ namespace LA_05_00_PublicPara
         public int ChannelCount, BatPerCH = 1, TotalBatCount, TrayCount = 1, BoardTemperatureCount, EnvironmentTemperatureCount, BoardCount, ControlType;
         public bool HaveChannelData;
         /// <summary>IO定义，"IO点数|…}…"，首段为IO显示点数</summary>
-        public string IO = "16";
+        public string IO = "32";
     }
 
     /// <summary>

@@ -20,9 +20,9 @@ namespace LA_05_00_PublicPara
     }
 
     /// <summary>
-    /// 一个电池一个工步的结果
+    /// 一个电池一个工步的结果(值类型:结果数组按元素直接赋值)
     /// </summary>
-    public class StepResultStruct
+    public struct StepResultStruct
     {
         public string EndCode, ConsCCap, ConsCTime, ConsVTime, ConsVCap, EndC, EndI, EndTime, EndV, Energy, Temperature, StartV, StartI, StartTemp,
             StartTime, ConsCEng, AverageV, EndTemp, MidV;

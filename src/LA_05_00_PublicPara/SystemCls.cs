@@ -138,6 +138,8 @@ namespace LA_05_00_PublicPara
                 devices.Add(d);
             }
             AllDevice = devices.ToArray();
+            // 开路检查模板(空曲线文件,库位类型同首个库位)缺少时建立
+            if (devices.Count > 0 && !FileHelp.FileExist(OpenCheckTemplateFile)) devices[0].CreateChartData(OpenCheckTemplateFile);
             new SQLiteEngine(Device.HistoryDirectory + "\\historyflow.wi", Device.SqlitePWD).CreateTable(Device.Tb_RecoverHistoryFlow);
         }
 
@@ -147,14 +149,14 @@ namespace LA_05_00_PublicPara
         private static void SeedTables(SQLiteEngine db)
         {
             db.CreateTable(Tb_SystemPara);
-            string values = string.Join(",", Enumerable.Range(0, DefaultParas.GetLength(0)).Select(i => "(@k" + i + ",@v" + i + ")"));
+            string values = string.Join(" union all ", Enumerable.Range(0, DefaultParas.GetLength(0)).Select(i => "select @k" + i + " as k,@v" + i + " as v"));
             SqliteParameter[] ps = Enumerable.Range(0, DefaultParas.GetLength(0))
                 .SelectMany(i => new[] { new SqliteParameter("@k" + i, DefaultParas[i, 0]), new SqliteParameter("@v" + i, DefaultParas[i, 1]) }).ToArray();
-            Check(db.ExecuteNoQuery("insert or ignore into " + Tb_SystemPara.TableName + " values" + values, ps));
+            Check(db.ExecuteNoQuery("insert into " + Tb_SystemPara.TableName + " select k,v from (" + values + ") where k not in (select paraname from " + Tb_SystemPara.TableName + ")", ps));
             if (!db.TableExist(Tb_DeviceType.TableName))
             {
                 db.CreateTable(Tb_DeviceType);
-                Check(db.ExecuteNoQuery("insert into " + Tb_DeviceType.TableName + " values('HC24',24,1,24,1,4,2,4,0,1,'16',24,'','')"));
+                Check(db.ExecuteNoQuery("insert into " + Tb_DeviceType.TableName + " values('HC24',24,1,24,1,4,2,4,0,1,'32',24,'','')"));
             }
             if (!db.TableExist(Device.Tb_DeviceInfo.TableName))
             {

@@ -87,8 +87,10 @@ namespace LA_05_00_PublicPara
         private readonly object mLock = new object();
         public string ReportFile => SystemCls.SettingDirectory + "\\Report.ini";
 
-        public void UpdataCount(int ok, int ng, string lotNo)
+        /// <summary>累计一盘的计数:count为上传/测试的电池总数,ng为其中NG数</summary>
+        public void UpdataCount(int count, int ng, string lotNo)
         {
+            int ok = count - ng;
             lock (mLock)
             {
                 string day = DateTime.Now.ToString("yyyyMMdd"), key = string.IsNullOrWhiteSpace(lotNo) ? "NoLot" : lotNo;

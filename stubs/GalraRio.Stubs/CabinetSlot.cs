@@ -14,7 +14,7 @@ namespace GalraRio.Stubs
     internal class CabinetSlot
     {
         #region 设备编码(与LA_02_10_EnumCls各枚举取值一致)
-        const byte S_Idle = 1, S_TrayRun = 3, S_LeakTest = 4, S_Pressed = 6, S_Started = 7, S_Charge = 8, S_Discharge = 9, S_Rest = 10, S_NormalPause = 11, S_ErrorPause = 12;
+        const byte S_Idle = 1, S_WaitAdjust = 17, S_TrayRun = 3, S_LeakTest = 4, S_Pressed = 6, S_Started = 7, S_Charge = 8, S_Discharge = 9, S_Rest = 10, S_NormalPause = 11, S_ErrorPause = 12;
         const byte C_None = 0, C_Run = 1, C_Finish = 2, C_NoUse = 3;
         const byte T_Pause = 1, T_CCCharge = 2, T_CCCV = 3, T_CVCharge = 4, T_CPCharge = 5, T_CCDis = 6, T_CPDis = 7, T_CRDis = 8, T_CCCVDis = 9, T_Loop = 10, T_End = 11, W_AntiNone = 0xFF;
         const int ChannelCount = 24, BatPerCh = 1, BoardTempCount = 4, EnvTempCount = 2, BoardCount = 4, SampleSec = 5, MaxPointsPerReply = 60;
@@ -103,6 +103,17 @@ namespace GalraRio.Stubs
                 mException = code;
                 if (code != 0 && IsRunning()) { mBeforePause = mState; mState = S_ErrorPause; }
                 Log("安全触发码=" + code);
+            }
+        }
+
+        /// <summary>空闲库位进入(true)或退出(false)等待自动校准(状态17)</summary>
+        public void WaitAdjust(bool on)
+        {
+            lock (mLock)
+            {
+                if (on ? mState != S_Idle : mState != S_WaitAdjust) return;
+                mState = on ? S_WaitAdjust : S_Idle;
+                Log(on ? "等待自动校准" : "退出等待自动校准");
             }
         }
 
@@ -689,10 +700,10 @@ namespace GalraRio.Stubs
             return Ok;
         }
 
-        /// <summary>0x19漏率:漏率(kPa/min×10,Int32)、结果Int16(0合格 1超限 2抽真空失败 -1无效)</summary>
+        /// <summary>0x19漏率:漏率(kPa/min×10,Int32)、结果Int16(0合格 1超限 2抽真空失败 -1无效);排液阀开着时漏率大</summary>
         private byte[] LeakRate()
         {
-            double leak = 0.2 + 0.1 * (mIndex % 3);
+            double leak = 0.2 + 0.1 * (mIndex % 3) + (mDrainClosed ? 0 : 1.5);
             short flag = (short)(!mTray ? -1 : !mPressed || mPressure > -50 ? 2 : leak > 1.0 ? 1 : 0);
             List<byte> b = new List<byte>(BitConverter.GetBytes(flag == 0 || flag == 1 ? (int)Math.Round(leak * 10) : 0));
             b.AddRange(BitConverter.GetBytes(flag));
@@ -765,11 +776,11 @@ namespace GalraRio.Stubs
             return true;
         }
 
-        /// <summary>固件版本:文件首行为"V…"时取之,否则取"V"+CRC32</summary>
+        /// <summary>固件版本:文件首行为字母开头的版本号(如"V2.0.1")时取之,否则取"V"+CRC32</summary>
         private static string FirmwareVersion(byte[] file)
         {
             string line = Encoding.ASCII.GetString(file.Take(64).ToArray()).Split('\r', '\n', '\0')[0].Trim();
-            return line.Length > 1 && line.Length <= 32 && line[0] == 'V' && line.All(ch => ch >= 0x20 && ch < 0x7F) ? line : "V" + Crc32(file).ToString("X8");
+            return line.Length > 1 && line.Length <= 32 && char.IsLetter(line[0]) && line.All(ch => ch >= 0x20 && ch < 0x7F) ? line : "V" + Crc32(file).ToString("X8");
         }
 
         private static uint Crc32(byte[] bytes)

@@ -43,10 +43,14 @@ namespace GalraRio.Stubs
         }
 
         /// <summary>
-        /// 库位(中位机)上线:重新监听其端口,状态保留
+        /// 库位(中位机)上线:重新监听其端口,状态保留;默认列表外的端口新建一个库位
         /// </summary>
         public static void StartSlot(int port)
         {
+            lock (Slots)
+            {
+                if (!Slots.ContainsKey(port)) Slots[port] = new CabinetSlot(port, port - 19000);
+            }
             CabinetSlot slot = Get(port);
             TcpListener listener;
             lock (Listeners)
@@ -103,6 +107,14 @@ namespace GalraRio.Stubs
         public static void SetAlarm(int port, byte code)
         {
             Get(port).SetAlarm(code);
+        }
+
+        /// <summary>
+        /// 空闲库位进入(true)或退出(false)等待自动校准
+        /// </summary>
+        public static void WaitAdjust(int port, bool on)
+        {
+            Get(port).WaitAdjust(on);
         }
 
         private static CabinetSlot Get(int port)

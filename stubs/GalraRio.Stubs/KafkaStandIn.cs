@@ -19,6 +19,8 @@ namespace GalraRio.Stubs
         private const int NodeId = 0;
         private static readonly Dictionary<string, long> mNextOffsets = new Dictionary<string, long>();
         private static readonly object mLock = new object();
+        /// <summary>Every message received, as { topic, value }, in arrival order (lock the list to read it).</summary>
+        public static readonly List<string[]> Received = new List<string[]>();
 
         // api key, min version, max version. Fetch (1) v4 is only listed because librdkafka writes record batches v2
         // only when the broker lists Produce v3 and Fetch v4; a producer never sends it.
@@ -147,7 +149,11 @@ namespace GalraRio.Stubs
                         {
                             mNextOffsets.TryGetValue(topic, out baseOffset);
                             mNextOffsets[topic] = baseOffset + values.Count;
-                            foreach (string v in values) Console.WriteLine("[kafka] " + topic + " " + v);
+                            foreach (string v in values)
+                            {
+                                Console.WriteLine("[kafka] " + topic + " " + v);
+                                lock (Received) Received.Add(new[] { topic, v });
+                            }
                         }
                     }
                     w.I32(partition); w.I16(error); w.I64(baseOffset); w.I64(-1);

@@ -97,6 +97,8 @@ namespace GalraRio.Stubs
                     int fs = pi("status");
                     if (fs < 1 || fs > 9) return Msg(false, "库位状态[" + fs + "]无效");
                     s.FloorStatus = fs;
+                    // 库位测试完成且有托盘: WCS发出取盘请求
+                    if (fs == 1 && s.TrayCode != "" && s.GetPutReq == 0) { s.GetPutReq = 1; s.ReqTime = DateTime.Now; }
                     return Msg(true, "");
                 case "UpdateMacAlarm":
                     s.MacAlarm = p("alarm") ?? "";

@@ -2,13 +2,23 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using CATL.MES.CellTest;
+using GalraRio.PostICResultExService;
+using GalraRio.Stubs;
+using LA_02_00_DataAccessLib;
+using LA_04_00_FlowPara;
+using LA_05_00_PublicPara;
+using Mono.Data.Sqlite;
 using Xunit;
 
 namespace GalraRio.Tests
 {
     /// <summary>
-    /// MES: the cell result CSV (as Remote.GetCATL_MESDataFlie writes it) parsed into the MES parameters CommWithMES posts.
+    /// MES: the calls of CommWithMES against the MES stand-in, their logs, and the cell result CSV (as Remote.GetCATL_MESDataFlie
+    /// writes it) parsed into the MES parameters CommWithMES posts.
     /// </summary>
     public class MesTests
     {
@@ -78,5 +88,190 @@ namespace GalraRio.Tests
             Assert.Null(new CellTestData().ParseAGLogFile(csv, csv + ".bak", 5, ref info, ref type));
             Assert.Contains("5", info);
         }
+
+        #region MES calls (J15, J16)
+        private const string Proc = "化成复测", Op = "FORMATION_RETEST";
+
+        private static CommWithMES Mes()
+        {
+            StandIns.StartProgram();
+            return MESCommunication.mCommWithMes;
+        }
+
+        private static void Fails<T>(ResultMsg<T> r, string message)
+        {
+            Assert.False(r.IsSuccess);
+            Assert.Equal(message, r.Message);
+        }
+
+        private static string LogFile(string func)
+        {
+            return FileHelp.LocalPath(CommWithMES.Log_MESLog_Directory + "\\" + func + "\\[" + DateTime.Now.ToString("yyyy-MM-dd") + "].log");
+        }
+
+        /// <summary>Reads a log file leaving it open for writing: Log_Record_File drops a message whose file it cannot open.</summary>
+        private static string[] ReadLog(string func)
+        {
+            if (!File.Exists(LogFile(func))) return new string[0];
+            using (StreamReader sr = new StreamReader(new FileStream(LogFile(func), FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                return sr.ReadToEnd().Split(new[] { Environment.NewLine }, StringSplitOptions.None);
+        }
+
+        private static int LineCount(string func)
+        {
+            return ReadLog(func).Length;
+        }
+
+        /// <summary>The lines of a function's log file of today after the first skip, once one of them holds text.</summary>
+        private static string[] LogLines(string func, int skip, string text)
+        {
+            string[] lines = new string[0];
+            SpinWait.SpinUntil(() =>
+            {
+                Thread.Sleep(100);
+                lines = ReadLog(func).Skip(skip).ToArray();
+                return lines.Any(l => l.Contains(text));
+            }, 5000);
+            return lines;
+        }
+
+        private static ResultDataCls Result(string tray, string remote)
+        {
+            return new ResultDataCls { DeviceListNumber = "MesTests", RemoteNumber = remote, TrayCodes = new[] { tray }, FlowRemotePath = "flow.json" };
+        }
+
+        [Fact]
+        public void J15_EveryMesCall_AnswersWithTheStandInsData()
+        {
+            CommWithMES mes = Mes();
+            string site = mes.MESParas.Site, tray = "T0085", bad = "X0085", unknown = "1_托盘[X0085]在MES中不存在";
+            Directory.CreateDirectory(MesStandIn.ProcessDirectory);
+            string file = Path.Combine(MesStandIn.ProcessDirectory, Op + ".json");
+            if (!File.Exists(file)) File.WriteAllText(file, "{}");
+
+            ResultMsg<string[]> cells = mes.MES_GetCellListByTrayId(site, tray, "85");
+            Assert.True(cells.IsSuccess);
+            Assert.Equal(Enumerable.Range(1, 24).Select(i => tray + "-" + i.ToString("00")), cells.Data);
+            Fails(mes.MES_GetCellListByTrayId(site, bad, "85"), unknown);
+            ResultMsg<string> hc = mes.MES_GetProcessFilePathByTrayId_HC(site, Proc, "#", "85", tray);
+            Assert.True(hc.IsSuccess);
+            Assert.Equal(file, hc.Data.Split('$')[0]);
+            Fails(mes.MES_GetProcessFilePathByTrayId_HC(site, Proc, "#", "85", bad), unknown);
+            ResultMsg<string[]> fr = mes.MES_GetProcessFilePathByTrayId_FR(site, Proc, "#", "85", tray);
+            Assert.True(fr.IsSuccess);
+            Assert.Equal(new[] { file, "1" }, new[] { fr.Data[0].Split('$')[0], fr.Data[1] });
+            Fails(mes.MES_GetProcessFilePathByTrayId_FR(site, Proc, "#", "85", bad), unknown);
+
+            Assert.All(cells.Data, c => Assert.True(mes.MES_Start(site, new[] { c }, Proc, "#", "85").IsSuccess));
+            ResultMsg<string> start = mes.MES_Start(site, new[] { bad + "-01" }, Proc, "#", "85");
+            Assert.False(start.IsSuccess);
+            Assert.Contains("SFC[X0085-01]在站点[" + site + "]不存在", start.Message);
+            LogFactory.DAO.CacheDic.AddOrUpdate("MesTests_ProcessStep", fr.Data[1]);
+            string csv = WriteCsv(Path.Combine(Path.GetTempPath(), "MesTests_" + Guid.NewGuid().ToString("N")));
+            for (int i = 0; i < cells.Data.Length; i++)
+            {
+                ResultMsg<string> post = mes.MES_mipostICResult(Proc, mes.MESParas, cells.Data[i], i, csv, Result(tray, "85-1"));
+                Assert.True(post.IsSuccess, post.Message);
+            }
+            Fails(mes.MES_mipostICResult(Proc, mes.MESParas, bad + "-01", 0, csv, Result(bad, "85-1")), "1_SFC[X0085-01]不存在");
+            ResultMsg<int[]> channels = mes.MES_GetChannelStatus(site, "85", "1");
+            Assert.True(channels.IsSuccess);
+            Assert.Equal(new[] { 1 }, channels.Data);
+            Fails(mes.MES_GetChannelStatus(site, "", "1"), "1_资源号为空");
+            ResultMsg<string> done = mes.MES_ctiCompleteProcessLotForEach(site, tray, Op, "#", "85");
+            Assert.True(done.IsSuccess);
+            Assert.Equal("0_托盘[T0085]完成24个电芯", done.Message);
+            Fails(mes.MES_ctiCompleteProcessLotForEach(site, bad, Op, "#", "85"), unknown);
+            Assert.Equal("2", mes.MES_GetProcessFilePathByTrayId_FR(site, Proc, "#", "85", tray).Data[1]);
+
+            // OCV and DG charge are answered from CommWithMES's own simulated answers: none for OCV, the DG charge one
+            Fails(mes.MES_GetOCVData(site, cells.Data, "OCV1", "#", "85", tray, "85"), null);
+            Assert.Same(mes.SimulateDGChargeResponse, mes.MES_GetDGCharge(site, "3.3", cells.Data[0], 1f));
+        }
+
+        [Fact]
+        public void J16_MesCalls_LandInTheirLogFilesAndLogTable()
+        {
+            CommWithMES mes = Mes();
+            string site = mes.MESParas.Site;
+            int listed = LineCount("getCellListByTrayId"), started = LineCount("start");
+            mes.MES_GetCellListByTrayId(site, "T0086", "86");
+            mes.MES_GetCellListByTrayId(site, "X0086", "86");
+            mes.MES_Start(site, new[] { "T0086-02" }, Proc, "#", "86");
+
+            string[] lines = LogLines("getCellListByTrayId", listed, "[message：]托盘[X0086]在MES中不存在");
+            Assert.Contains("    [sfcList24：]T0086-24", lines);
+            Assert.Contains("    [message：]托盘[X0086]在MES中不存在", lines);
+            Assert.Contains(LogLines("start", started, "T0086-02"), l => l.StartsWith("[返回参数：]StartSfcResponse") && l.Contains("SFCBO:" + site + ",T0086-02"));
+            string[] expected = { "getCellListByTrayId_Send T0086", "getCellListByTrayId_Receive T0086", "getCellListByTrayId_Send X0086",
+                "getCellListByTrayId_Receive X0086", "getCellListByTrayId_ReceiveError X0086", "start_Send T0086-02", "start_Receive T0086-02" };
+            string sql = "select logtype || ' ' || ifnull(nullif(trayid, ''), cellid) as k, message from " + CommWithMES.Tb_MesLogInfo.TableName
+                + " where trayid in ('T0086', 'X0086') or cellid = 'T0086-02'";
+            System.Data.DataRow[] rows = null;
+            SpinWait.SpinUntil(() => expected.All(e => (rows = CommWithMES.SQLiteEngine.ExecuteDataTable(sql).Rows.Cast<System.Data.DataRow>().ToArray()).Any(r => (string)r["k"] == e)), 30000);
+            Assert.Subset(new HashSet<string>(rows.Select(r => (string)r["k"])), new HashSet<string>(expected));
+            Assert.Contains(rows, r => (string)r["k"] == "getCellListByTrayId_ReceiveError X0086" && (string)r["message"] == "托盘[X0086]在MES中不存在");
+            Assert.Contains(rows, r => (string)r["k"] == "getCellListByTrayId_Receive T0086" && r["message"].ToString().Contains("T0086-24"));
+        }
+
+        [Fact]
+        public void MesCall_HostNotAnswering_TriedThreeTimes()
+        {
+            CommWithMES mes = Mes();
+            TcpListener host = new TcpListener(IPAddress.Loopback, 0);
+            host.Start();
+            int tries = 0;
+            new Thread(() => { try { while (true) using (host.AcceptTcpClient()) Interlocked.Increment(ref tries); } catch (Exception) { } }) { IsBackground = true }.Start();
+            string url = mes.MESParas.HttpURL;
+            mes.MESParas.HttpURL = "http://127.0.0.1:" + ((IPEndPoint)host.LocalEndpoint).Port + "/";
+            try
+            {
+                ResultMsg<string[]> r = mes.MES_GetCellListByTrayId(mes.MESParas.Site, "T0088", "88");
+                Assert.False(r.IsSuccess);
+                Assert.False(string.IsNullOrEmpty(r.Message));
+            }
+            finally
+            {
+                mes.MESParas.HttpURL = url;
+                host.Stop();
+            }
+            Assert.Equal(3, tries);
+        }
+
+        [Fact]
+        public void ProcessFile_UnknownProcessName_FailsBeforeAsking()
+        {
+            CommWithMES mes = Mes();
+            ResultMsg<string> r = mes.MES_GetProcessFilePathByTrayId_HC(mes.MESParas.Site, "未知工序", "#", "88", "T0088");
+            Fails(r, "无法找到[未知工序]对应的MES工序参数,请查看配置文件是否正常！");
+            Assert.Null(r.Data);
+        }
+
+        [Fact]
+        public void PostResult_ParameterTypedByItsValueType()
+        {
+            CommWithMES mes = Mes();
+            LA_02_10_EnumCls.FlowTypeEnum flowType = FlowParaCls.FlowType;
+            FlowParaCls.FlowType = LA_02_10_EnumCls.FlowTypeEnum.Ic;
+            int posted = LineCount("mipostICResult");
+            try
+            {
+                mes.MES_Start(mes.MESParas.Site, new[] { "T0087-01" }, Proc, "#", "87");
+                string csv = WriteCsv(Path.Combine(Path.GetTempPath(), "MesTests_" + Guid.NewGuid().ToString("N")));
+                Assert.True(mes.MES_mipostICResult(Proc, mes.MESParas, "T0087-01", 0, csv, Result("T0087", "87-1")).IsSuccess);
+            }
+            finally
+            {
+                FlowParaCls.FlowType = flowType;
+            }
+            string sent = LogLines("mipostICResult", posted, "T0087-01").Last(l => l.StartsWith("[传入参数：]") && l.Contains("T0087-01"));
+            Dictionary<string, ParameterDataType> types = Newtonsoft.Json.JsonConvert.DeserializeObject<mipostICResultEx>(sent.Substring("[传入参数：]".Length))
+                .MiPostICResultExRequest.parametricDataArray.ToDictionary(p => p.name, p => p.dataType);
+            Assert.Equal(ParameterDataType.TEXT, types["CELLNO"]);
+            Assert.Equal(ParameterDataType.NUMBER, types["ICCAPACITY"]);
+            Assert.Equal(ParameterDataType.NUMBER, types["ICSTEPCOUNT"]);
+            Assert.Equal(ParameterDataType.TEXT, types["PROCESSLOT"]);
+        }
+        #endregion
     }
 }
