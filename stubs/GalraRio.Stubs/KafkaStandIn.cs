@@ -28,16 +28,7 @@ namespace GalraRio.Stubs
 
         public static void Start()
         {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, Port);
-            listener.Start();
-            new Thread(() =>
-            {
-                while (true)
-                {
-                    TcpClient client = listener.AcceptTcpClient();
-                    new Thread(() => Serve(client)) { IsBackground = true }.Start();
-                }
-            }) { IsBackground = true }.Start();
+            Program.Listen(Port, Serve);
         }
 
         private static void Serve(TcpClient client)

@@ -1,4 +1,6 @@
 using System;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 
 namespace GalraRio.Stubs
@@ -20,6 +22,23 @@ namespace GalraRio.Stubs
             if (all || Array.IndexOf(args, "sqlserver") >= 0) SqlServerStandIn.Start();
             Console.WriteLine("stand-ins running");
             Thread.Sleep(Timeout.Infinite);
+        }
+
+        /// <summary>
+        /// Accepts TCP clients on 127.0.0.1:port, each served on its own background thread.
+        /// </summary>
+        internal static void Listen(int port, Action<TcpClient> serve)
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, port);
+            listener.Start();
+            new Thread(() =>
+            {
+                while (true)
+                {
+                    TcpClient client = listener.AcceptTcpClient();
+                    new Thread(() => serve(client)) { IsBackground = true }.Start();
+                }
+            }) { IsBackground = true }.Start();
         }
     }
 }
