@@ -207,8 +207,13 @@ namespace GalraRio.Tests
                 "getCellListByTrayId_Receive X0086", "getCellListByTrayId_ReceiveError X0086", "start_Send T0086-02", "start_Receive T0086-02" };
             string sql = "select logtype || ' ' || ifnull(nullif(trayid, ''), cellid) as k, message from " + CommWithMES.Tb_MesLogInfo.TableName
                 + " where trayid in ('T0086', 'X0086') or cellid = 'T0086-02'";
-            System.Data.DataRow[] rows = null;
-            SpinWait.SpinUntil(() => expected.All(e => (rows = CommWithMES.SQLiteEngine.ExecuteDataTable(sql).Rows.Cast<System.Data.DataRow>().ToArray()).Any(r => (string)r["k"] == e)), 30000);
+            System.Data.DataRow[] rows = new System.Data.DataRow[0];
+            // 日志线程每50ms写一批：隔一段时间读一次，不与写入争用文件
+            for (int i = 0; i < 60 && !expected.All(e => rows.Any(r => (string)r["k"] == e)); i++)
+            {
+                Thread.Sleep(500);
+                rows = CommWithMES.SQLiteEngine.ExecuteDataTable(sql).Rows.Cast<System.Data.DataRow>().ToArray();
+            }
             Assert.Subset(new HashSet<string>(rows.Select(r => (string)r["k"])), new HashSet<string>(expected));
             Assert.Contains(rows, r => (string)r["k"] == "getCellListByTrayId_ReceiveError X0086" && (string)r["message"] == "托盘[X0086]在MES中不存在");
             Assert.Contains(rows, r => (string)r["k"] == "getCellListByTrayId_Receive T0086" && r["message"].ToString().Contains("T0086-24"));
