@@ -37,8 +37,8 @@ namespace LA_09_00_FireControlSystem
         /// </summary>
         public void WriteLocationAlarmStatus(int index)
         {
-            LocationAlarmStatus[index] = DateTime.Now;
             LogFactory.LogHelper.LogInfoFolder("消防库位[" + index + "]写入报警状态", "FireControl");
+            LocationAlarmStatus[index] = DateTime.Now;
         }
 
         /// <summary>
@@ -46,8 +46,8 @@ namespace LA_09_00_FireControlSystem
         /// </summary>
         public void WriteLocationStart(int index)
         {
-            LocationStart[index] = DateTime.Now;
             LogFactory.LogHelper.LogInfoFolder("消防库位[" + index + "]写入启动", "FireControl");
+            LocationStart[index] = DateTime.Now;
         }
     }
 }
