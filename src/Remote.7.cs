@@ -27,6 +27,10 @@ namespace GalraRio
         /// </summary>
         public static int[] OpenCheckState = new int[SystemCls.AllDevice.Length];
         /// <summary>
+        /// 静态字段在首次使用Remote时初始化(库位列表已加载之后),而不是在编译引用它的方法时
+        /// </summary>
+        static Remote() { }
+        /// <summary>
         /// Set true when the WCS is queued; default false.
         /// </summary>
         public static bool WcsState = false;//wcs是否队列
