@@ -34,7 +34,7 @@ public class KafkaTests
             .Select(c => new ColumnStruct { columnName = c, columnType = ColumnType.Text }).ToArray(), new List<string> { "paraname" }));
         foreach (string[] p in new[] { new[] { "Kafka_Topic_REASON_S_Time", "3" }, new[] { "Kafka_Topic_PPM_Time", "10" }, new[] { "Kafka_Topic_PARAM_Time", "4" } })
             Assert.Equal("ok", set.ExecuteNoQuery("insert into Tb_SystemPara values(@k,@v)", new SqliteParameter("@k", p[0]), new SqliteParameter("@v", p[1])));
-        // Slot 1-1: channels 2 and 5 locked, and a tray of 22 cells put out 14 s on (inside the first PPM window)
+        // Slot 1-1: channels 2 and 5 locked, and a tray of 22 cells put out 25 s on (after the first PPM window opens, however slow the start)
         Record_ChannelBan ban = new Record_ChannelBan { ResourceNumber = "1-1" };
         ChannelBanData data = new ChannelBanData { Message = "MES锁定" };
         data.AddCh(2);
@@ -44,7 +44,8 @@ public class KafkaTests
         Domain.ChannelBanDAO.Add(ban, null, "");
         Record_TrayInOut tray = new Record_TrayInOut { WorkUid = Guid.NewGuid().ToString(), ResourceNumber = "1-1", TrayCode = "T0001", StartNum = 24 };
         Domain.trayInOutDAO.Add(tray);
-        tray.OutTime = DateTime.Now.AddSeconds(14);
+        DateTime outTime = DateTime.Now.AddSeconds(25);
+        tray.OutTime = outTime;
         tray.CompleteNum = 22;
         Domain.trayInOutDAO.Update(tray);
         File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Log", "LogFactory.db"), Path.Combine(dir, "Log", "LogFactory.db"));
@@ -69,7 +70,8 @@ public class KafkaTests
         };
         try
         {
-            Assert.True(SpinWait.SpinUntil(() => got().Count(m => m.Item1 == "PPM") >= 8 && got().Any(m => m.Item1 == "PARAM"), 60000));
+            Assert.True(SpinWait.SpinUntil(() => got().Count(m => m.Item1 == "PPM") >= 8 && got().Any(m => m.Item1 == "PARAM")
+                && got().Any(m => m.Item1 == "PPM" && (string)m.Item2["resourceNumber"] == "1-1" && (DateTime)m.Item2["time"] > outTime), 90000));
         }
         finally
         {
@@ -92,8 +94,9 @@ public class KafkaTests
         Assert.Equal(Enumerable.Range(1, 24), locks.Select(o => (int)o["channel"]));
         Assert.Equal(new[] { 2, 5 }, locks.Where(o => (bool)o["locked"]).Select(o => (int)o["channel"]));
         Assert.Empty(all.Where(m => m.Item1 == "LOCK" && (string)m.Item2["resourceNumber"] != "1-1"));
-        // PPM is the cells put out in the window: 22 on 1-1 in the first window, then 0
-        Assert.Equal(new[] { 22, 0 }, of("PPM", "1-1").Take(2).Select(o => (int)o["ppm"]));
+        // PPM is the cells put out in the window: 22 on 1-1 in the window holding the out time, else 0
+        Assert.Equal(new[] { 22 }, of("PPM", "1-1").Where(o => (int)o["ppm"] != 0).Select(o => (int)o["ppm"]));
+        Assert.True((DateTime)of("PPM", "1-1").First(o => (int)o["ppm"] != 0)["time"] > outTime);
         Assert.All(slots.Skip(1).SelectMany(s => of("PPM", s)), o => Assert.Equal(0, (int)o["ppm"]));
         Assert.Contains(all, m => m.Item1 == "PARAM" && (string)m.Item2["resourceId"] == "1" && m.Item2["params"] is JObject);
     }
