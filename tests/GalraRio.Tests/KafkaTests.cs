@@ -34,6 +34,14 @@ public class KafkaTests
             .Select(c => new ColumnStruct { columnName = c, columnType = ColumnType.Text }).ToArray(), new List<string> { "paraname" }));
         foreach (string[] p in new[] { new[] { "Kafka_Topic_REASON_S_Time", "3" }, new[] { "Kafka_Topic_PPM_Time", "10" }, new[] { "Kafka_Topic_PARAM_Time", "4" } })
             Assert.Equal("ok", set.ExecuteNoQuery("insert into Tb_SystemPara values(@k,@v)", new SqliteParameter("@k", p[0]), new SqliteParameter("@v", p[1])));
+        // The child's own four slots (stand-in ports 19011-19014), so it takes no cabinet link from this process
+        set.CreateTable(Device.Tb_DeviceInfo);
+        for (int i = 1; i <= 4; i++)
+        {
+            CabinetStandIn.StartSlot(19010 + i);
+            Assert.Equal("ok", set.ExecuteNoQuery("insert into " + Device.Tb_DeviceInfo.TableName + " values(@i,@l,@r,'1','127.0.0.1',@p,'TCP',1,'HC24','')",
+                new SqliteParameter("@i", i), new SqliteParameter("@l", "001-00" + i + "-001"), new SqliteParameter("@r", i.ToString()), new SqliteParameter("@p", 19010 + i)));
+        }
         // Slot 1-1: channels 2 and 5 locked, and a tray of 22 cells put out 25 s on (after the first PPM window opens, however slow the start)
         Record_ChannelBan ban = new Record_ChannelBan { ResourceNumber = "1-1" };
         ChannelBanData data = new ChannelBanData { Message = "MES锁定" };
