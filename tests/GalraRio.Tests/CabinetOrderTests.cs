@@ -16,6 +16,7 @@ using LA_09_00_FireControlSystem;
 using LogFactory.Controller;
 using LogFactory.Model;
 using Xunit;
+using static StandIns;
 
 /// <summary>
 /// 库位的其他命令(库位3,端口19003):IO、测漏、开路检查、网络、温度校准、工装、中位机日志、分包、安全触发(J5);
@@ -58,7 +59,6 @@ public class CabinetOrderTests : IDisposable
     }
 
     #region 辅助
-    private static bool Until(Func<bool> done, int seconds) => SpinWait.SpinUntil(done, seconds * 1000);
     private void Send(int code, byte[] content) => mDev.OrderList.Add(new object[] { code, content });
     private static byte[] Ints(params int[] values) => values.SelectMany(BitConverter.GetBytes).ToArray();
     private static int Said(string text) { lock (SystemCls.RealtimeInfoList) return SystemCls.RealtimeInfoList.ToArray().Count(o => o != null && o.Contains(text)); }

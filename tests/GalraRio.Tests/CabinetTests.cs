@@ -15,6 +15,7 @@ using LA_04_00_FlowPara;
 using LA_05_00_PublicPara;
 using Mono.Data.Sqlite;
 using Xunit;
+using static StandIns;
 
 /// <summary>
 /// 设备连接(J2)、曲线记录(J3)、库位测试运行(J4):第4库位(端口19004),用后复位、取走托盘
@@ -198,7 +199,6 @@ public class CabinetTests
     #endregion
 
     #region 辅助
-    private static bool Until(Func<bool> done, int seconds) => SpinWait.SpinUntil(done, seconds * 1000);
     private static Device Slot() => SystemCls.AllDevice.First(o => o.Port == Port);
     private static int Count(SQLiteEngine db, string table) => Convert.ToInt32(db.ExecuteScalar("select count(*) from " + table) ?? 0);
 

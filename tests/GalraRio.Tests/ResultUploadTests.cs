@@ -13,6 +13,7 @@ using LA_05_00_PublicPara;
 using LogFactory.Model;
 using Mono.Data.Sqlite;
 using Xunit;
+using static StandIns;
 
 /// <summary>
 /// 向MES上传结果(J14):Remote.MES_UploadData由曲线文件生成每个电池的CSV(GetCATL_MESDataFlie),解析后逐个上传,
@@ -24,7 +25,6 @@ public class ResultUploadTests
     private static readonly string Day = DateTime.Now.ToString("yyyyMMdd");
 
     #region 辅助
-    private static bool Until(Func<bool> done, int seconds) => SpinWait.SpinUntil(done, seconds * 1000);
     private static Remote Wcs => WCSCommunication.mCommWithWCS;
 
     private static FlowParaCls.FlowInfoCls Flow(string name, params byte[] types) => new FlowParaCls.FlowInfoCls

@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Threading;
 using GalraRio;
 using GalraRio.Stubs;
 using Xunit;
@@ -12,6 +14,9 @@ using Xunit;
 public static class StandIns
 {
     private static bool mStarted;
+
+    /// <summary>Waits up to the given seconds until done holds.</summary>
+    public static bool Until(Func<bool> done, int seconds) => SpinWait.SpinUntil(done, seconds * 1000);
 
     public static void Start()
     {
