@@ -27,24 +27,24 @@ namespace LA_02_00_DataAccessLib
     }
 
     /// <summary>
-    /// 表结构：表名、列及主键列
+    /// 表结构：表名、列及索引列
     /// </summary>
     public class TableStruct
     {
         public static string Pre_TableName = "Tb_";
         public string TableName;
         public ColumnStruct[] Columns;
-        public List<string> Keys;
+        public List<string> Index;
 
         public TableStruct(string tableName, ColumnStruct[] columns) : this(tableName, columns, null)
         {
         }
 
-        public TableStruct(string tableName, ColumnStruct[] columns, List<string> keys)
+        public TableStruct(string tableName, ColumnStruct[] columns, List<string> index)
         {
             TableName = tableName;
             Columns = columns;
-            Keys = keys ?? new List<string>();
+            Index = index ?? new List<string>();
         }
     }
 }

@@ -197,16 +197,16 @@ namespace GalraRio.Tests
             int listed = LineCount("getCellListByTrayId"), started = LineCount("start");
             mes.MES_GetCellListByTrayId(site, "T0086", "86");
             mes.MES_GetCellListByTrayId(site, "X0086", "86");
-            mes.MES_Start(site, new[] { "T0086-02" }, Proc, "#", "86");
+            mes.MES_Start(site, new[] { "T0086-02", "T0086-03" }, Proc, "#", "86");
 
             string[] lines = LogLines("getCellListByTrayId", listed, "[message：]托盘[X0086]在MES中不存在");
             Assert.Contains("    [sfcList24：]T0086-24", lines);
             Assert.Contains("    [message：]托盘[X0086]在MES中不存在", lines);
             Assert.Contains(LogLines("start", started, "T0086-02"), l => l.StartsWith("[返回参数：]StartSfcResponse") && l.Contains("SFCBO:" + site + ",T0086-02"));
             string[] expected = { "getCellListByTrayId_Send T0086", "getCellListByTrayId_Receive T0086", "getCellListByTrayId_Send X0086",
-                "getCellListByTrayId_Receive X0086", "getCellListByTrayId_ReceiveError X0086", "start_Send T0086-02", "start_Receive T0086-02" };
+                "getCellListByTrayId_Receive X0086", "getCellListByTrayId_ReceiveError X0086", "start_Send T0086-02", "start_Receive T0086-02", "start_Send T0086-03", "start_Receive T0086-03" };
             string sql = "select logtype || ' ' || ifnull(nullif(trayid, ''), cellid) as k, message from " + CommWithMES.Tb_MesLogInfo.TableName
-                + " where trayid in ('T0086', 'X0086') or cellid = 'T0086-02'";
+                + " where trayid in ('T0086', 'X0086') or cellid in ('T0086-02', 'T0086-03')";
             System.Data.DataRow[] rows = new System.Data.DataRow[0];
             // 日志线程每50ms写一批：隔一段时间读一次，不与写入争用文件
             for (int i = 0; i < 60 && !expected.All(e => rows.Any(r => (string)r["k"] == e)); i++)
