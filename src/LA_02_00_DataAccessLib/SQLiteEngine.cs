@@ -196,11 +196,12 @@ namespace LA_02_00_DataAccessLib
         }
 
         /// <summary>
-        /// 按表结构建表（已存在则不变），索引列上建索引（可重复：日志同一时刻同一类型可有多行）
+        /// 按表结构建表（已存在则不变），主键列组成主键，索引列上建索引（可重复：日志同一时刻同一类型可有多行）
         /// </summary>
         public void CreateTable(TableStruct table)
         {
             List<string> parts = table.Columns.Select(c => c.columnName + " " + SqlType(c.columnType)).ToList();
+            if (table.Keys.Count > 0) parts.Add("primary key(" + string.Join(",", table.Keys) + ")");
             string res = ExecuteNoQuery("create table if not exists " + table.TableName + " (" + string.Join(",", parts) + ")");
             if (res == "ok" && table.Index.Count > 0)
                 res = ExecuteNoQuery("create index if not exists idx_" + table.TableName + " on " + table.TableName + " (" + string.Join(",", table.Index) + ")");

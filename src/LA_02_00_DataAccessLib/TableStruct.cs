@@ -27,13 +27,14 @@ namespace LA_02_00_DataAccessLib
     }
 
     /// <summary>
-    /// 表结构：表名、列及索引列
+    /// 表结构：表名、列、主键列及索引列
     /// </summary>
     public class TableStruct
     {
         public static string Pre_TableName = "Tb_";
         public string TableName;
         public ColumnStruct[] Columns;
+        public List<string> Keys = new List<string>();
         public List<string> Index;
 
         public TableStruct(string tableName, ColumnStruct[] columns) : this(tableName, columns, null)

@@ -28,7 +28,7 @@ namespace LA_05_00_PublicPara
 
         /// <summary>库位列表(设置文件)，batpara为本地屏蔽通道("|"分隔，非0屏蔽)</summary>
         public static TableStruct Tb_DeviceInfo = new TableStruct(TableStruct.Pre_TableName + "DeviceInfo", SystemCls.Cols("indexnumber:i", "listnumber",
-            "remotenumber", "resourcetier", "ip", "port:i", "connecttype", "visible:i", "devicetype", "batpara"), new List<string> { "indexnumber" });
+            "remotenumber", "resourcetier", "ip", "port:i", "connecttype", "visible:i", "devicetype", "batpara")) { Keys = new List<string> { "indexnumber" } };
         /// <summary>.wi文件的工作信息表</summary>
         public static TableStruct Tb_WorkInfo_Device = new TableStruct("workinfo", SystemCls.Cols("devicelistnumber", "remotenumber", "mindex:i", "controltype:i",
             "man_auto:i", "processname", "flowname", "lotno", "traycode", "batcode", "batpara", "batpolarity", "haveexception", "starttime", "endtime",
@@ -41,7 +41,7 @@ namespace LA_05_00_PublicPara
         public static TableStruct Tb_RecoverHistoryFlow = new TableStruct("historyflow", SystemCls.Cols("number:i", "devicelistnumber", "mindex:i",
             "controltype:i", "man_auto:i", "endtime", "processname", "flowname", "lotno", "traycode", "starttime", "flowinfo", "chartdatapath", "batcode",
             "haveexception", "batpara", "batpolarity", "totalcapacity", "savetime", "lowercomputerinfo", "recovertime", "recoverdevicelistnumber",
-            "recoverchannelnumber"), new List<string> { "number" });
+            "recoverchannelnumber")) { Keys = new List<string> { "number" } };
         #endregion
 
         #region 设置

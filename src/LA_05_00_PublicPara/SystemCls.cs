@@ -55,10 +55,10 @@ namespace LA_05_00_PublicPara
         public static string[] PlcAlarmArr = Enumerable.Range(1, 64).Select(i => "PLC报警" + i).ToArray();
 
         private static readonly TableStruct Tb_SystemPara = new TableStruct(TableStruct.Pre_TableName + "SystemPara",
-            Cols("paraname", "paravalue"), new List<string> { "paraname" });
+            Cols("paraname", "paravalue")) { Keys = new List<string> { "paraname" } };
         private static readonly TableStruct Tb_DeviceType = new TableStruct(TableStruct.Pre_TableName + "DeviceType",
             Cols("name", "channelcount:i", "batperch:i", "totalbatcount:i", "traycount:i", "boardtemperaturecount:i", "environmenttemperaturecount:i",
-                 "boardcount:i", "controltype:i", "havechanneldata:i", "io", "powerchannelcount:i", "cellmapping", "cellenable"), new List<string> { "name" });
+                 "boardcount:i", "controltype:i", "havechanneldata:i", "io", "powerchannelcount:i", "cellmapping", "cellenable")) { Keys = new List<string> { "name" } };
 
         /// <summary>系统参数的默认值(设置表缺少时写入)</summary>
         private static readonly string[,] DefaultParas = {
