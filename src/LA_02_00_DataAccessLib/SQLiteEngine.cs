@@ -34,8 +34,6 @@ namespace LA_02_00_DataAccessLib
         {
             SqliteConnection conn = new SqliteConnection(mConnectionString);
             conn.Open();
-            // 其他线程正在写同一文件时等待，而不是立即失败
-            using (SqliteCommand cmd = new SqliteCommand("PRAGMA busy_timeout=30000", conn)) cmd.ExecuteNonQuery();
             return conn;
         }
 
