@@ -54,7 +54,7 @@ namespace LA_05_00_PublicPara
             BeforeRunLineVol_UP, BeforeRunDiffVol_Low, BeforeRunDiffVol_UP, BeforeRunDiffSum_Low, BeforeRunDiffSum_UP;
         public static string[] PlcAlarmArr = Enumerable.Range(1, 64).Select(i => "PLC报警" + i).ToArray();
 
-        private static readonly TableStruct Tb_SystemPara = new TableStruct(TableStruct.Pre_TableName + "SystemPara",
+        public static readonly TableStruct Tb_SystemPara = new TableStruct(TableStruct.Pre_TableName + "SystemPara",
             Cols("paraname", "paravalue")) { Keys = new List<string> { "paraname" } };
         private static readonly TableStruct Tb_DeviceType = new TableStruct(TableStruct.Pre_TableName + "DeviceType",
             Cols("name", "channelcount:i", "batperch:i", "totalbatcount:i", "traycount:i", "boardtemperaturecount:i", "environmenttemperaturecount:i",

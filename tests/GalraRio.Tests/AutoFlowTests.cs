@@ -160,7 +160,7 @@ public class AutoFlowTests
         // 库位列表:只有一个库位,连到替身的19005端口,本地屏蔽通道3;电池温度达标后的复判等待1秒
         SQLiteEngine set = new SQLiteEngine(FileHelp.LocalPath(Path.Combine(dir, "Setting", "SettingDevice.set")));
         set.CreateTable(Device.Tb_DeviceInfo);
-        set.CreateTable(new TableStruct(TableStruct.Pre_TableName + "SystemPara", new[] { "paraname", "paravalue" }.Select(c => new ColumnStruct { columnName = c, columnType = ColumnType.Text }).ToArray()) { Keys = new List<string> { "paraname" } });
+        set.CreateTable(SystemCls.Tb_SystemPara);
         Assert.Equal("ok", set.ExecuteNoQuery("insert into " + Device.Tb_DeviceInfo.TableName + " values(1,'001-002-002','4','1','127.0.0.1',@p,'TCP',1,'HC24','0|0|1')", new SqliteParameter("@p", port)));
         Assert.Equal("ok", set.ExecuteNoQuery("insert into Tb_SystemPara values('AllBatTempOKWaitTime','1')"));
         // MES的工艺文件(一个恒流充电工步,到上限电压即止)和版本管控文件

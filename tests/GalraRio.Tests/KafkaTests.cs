@@ -30,8 +30,7 @@ public class KafkaTests
         // Short intervals in the child's system settings (SystemCls.Init keeps rows already there)
         Directory.CreateDirectory(Path.Combine(dir, "Setting"));
         SQLiteEngine set = new SQLiteEngine(Path.Combine(dir, "Setting", "SettingDevice.set"), SystemCls.SqlitePWD);
-        set.CreateTable(new TableStruct(TableStruct.Pre_TableName + "SystemPara", new[] { "paraname", "paravalue" }
-            .Select(c => new ColumnStruct { columnName = c, columnType = ColumnType.Text }).ToArray()) { Keys = new List<string> { "paraname" } });
+        set.CreateTable(SystemCls.Tb_SystemPara);
         foreach (string[] p in new[] { new[] { "Kafka_Topic_REASON_S_Time", "3" }, new[] { "Kafka_Topic_PPM_Time", "10" }, new[] { "Kafka_Topic_PARAM_Time", "4" } })
             Assert.Equal("ok", set.ExecuteNoQuery("insert into Tb_SystemPara values(@k,@v)", new SqliteParameter("@k", p[0]), new SqliteParameter("@v", p[1])));
         // The child's own four slots (stand-in ports 19011-19014), so it takes no cabinet link from this process

@@ -208,7 +208,7 @@ namespace GalraRio.Tests
             string sql = "select logtype || ' ' || ifnull(nullif(trayid, ''), cellid) as k, message from " + CommWithMES.Tb_MesLogInfo.TableName
                 + " where trayid in ('T0086', 'X0086') or cellid in ('T0086-02', 'T0086-03')";
             System.Data.DataRow[] rows = new System.Data.DataRow[0];
-            // 日志线程每50ms写一批：隔一段时间读一次，不与写入争用文件
+            // 日志线程每50ms写一批：隔一段时间再读，直到各批都已写入
             for (int i = 0; i < 60 && !expected.All(e => rows.Any(r => (string)r["k"] == e)); i++)
             {
                 Thread.Sleep(500);
