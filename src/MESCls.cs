@@ -227,13 +227,12 @@ namespace GalraRio
             string mStr = "Select * from " + mTb_MesInfo.TableName;
             DataTable mDataTable = mSQLiteEngine.ExecuteDataTable(mStr);
             int par = IsControl ? 1 : 0;
-            // The data collection group is stored as JSON text in one column; DeviceType is not
-            // saved by either statement.
+            // The data collection group is stored as JSON text in one column.
             String s1 = JsonConvert.SerializeObject(mDCDataArray);
             if (mDataTable == null || mDataTable.Rows.Count == 0)
             {
-                mStr = "Insert into " + mTb_MesInfo.TableName + " (IsControl,HttpURL,TimeOut,UserName,UserPWD,Site,ActivityID,User,ControlSystemID,Operation,OperationRevision,TrayMode,ProcessMode,ProcessSFCMode,DCGroup,DCGroupRevision,PCTag,DCDataArray,UploadEndDataFilePath,UploadStepResultDataFilePath,UploadSmokeAlarmPath)"
-                 + "values(" + par + ",'" + SqlText(HttpURL) + "'," + TimeOut + ",'" + SqlText(UserName) + "','" + SqlText(UserPWD) + "','" + SqlText(Site) + "','" + SqlText(ActivityID) + "','" + SqlText(User) + "','" + SqlText(ControlSystemID) + "','" + SqlText(Operation) + "','" + SqlText(OperationRevision) + "','" + SqlText(TrayMode) + "','" + SqlText(ProcessMode) + "','" + SqlText(ProcessSFCMode) + "','" + SqlText(DCGroup) + "','" + SqlText(DCGroupRevision) + "','" + SqlText(PCTag) + "','" + SqlText(s1) + "','" + SqlText(UploadEndDataFilePath) + "','" + SqlText(UploadStepResultDataFilePath) + "','" + SqlText(UploadSmokeAlarmPath) + "')";
+                mStr = "Insert into " + mTb_MesInfo.TableName + " (IsControl,HttpURL,TimeOut,UserName,UserPWD,Site,ActivityID,User,ControlSystemID,Operation,OperationRevision,TrayMode,ProcessMode,ProcessSFCMode,DCGroup,DCGroupRevision,PCTag,DCDataArray,DeviceType,UploadEndDataFilePath,UploadStepResultDataFilePath,UploadSmokeAlarmPath)"
+                 + "values(" + par + ",'" + SqlText(HttpURL) + "'," + TimeOut + ",'" + SqlText(UserName) + "','" + SqlText(UserPWD) + "','" + SqlText(Site) + "','" + SqlText(ActivityID) + "','" + SqlText(User) + "','" + SqlText(ControlSystemID) + "','" + SqlText(Operation) + "','" + SqlText(OperationRevision) + "','" + SqlText(TrayMode) + "','" + SqlText(ProcessMode) + "','" + SqlText(ProcessSFCMode) + "','" + SqlText(DCGroup) + "','" + SqlText(DCGroupRevision) + "','" + SqlText(PCTag) + "','" + SqlText(s1) + "','" + SqlText(DeviceType) + "','" + SqlText(UploadEndDataFilePath) + "','" + SqlText(UploadStepResultDataFilePath) + "','" + SqlText(UploadSmokeAlarmPath) + "')";
             }
             else
             {
@@ -245,7 +244,7 @@ namespace GalraRio
                     + "',ActivityID = '" + SqlText(ActivityID) + "',User = '" + SqlText(User) + "',ControlSystemID = '" + SqlText(ControlSystemID)
                     + "',Operation = '" + SqlText(Operation) + "',OperationRevision = '" + SqlText(OperationRevision) + "',TrayMode = '" + SqlText(TrayMode)
                     + "',ProcessMode = '" + SqlText(ProcessMode) + "',ProcessSFCMode = '" + SqlText(ProcessSFCMode) + "',DCGroup = '" + SqlText(DCGroup) + "',DCGroupRevision = '" + SqlText(DCGroupRevision)
-                    + "',PCTag = '" + SqlText(PCTag) + "',DCDataArray = '" + SqlText(s1) + "',UploadEndDataFilePath = '" + SqlText(UploadEndDataFilePath) + "',UploadStepResultDataFilePath = '" + SqlText(UploadStepResultDataFilePath) + "',UploadSmokeAlarmPath = '" + SqlText(UploadSmokeAlarmPath) + "'";
+                    + "',PCTag = '" + SqlText(PCTag) + "',DCDataArray = '" + SqlText(s1) + "',DeviceType = '" + SqlText(DeviceType) + "',UploadEndDataFilePath = '" + SqlText(UploadEndDataFilePath) + "',UploadStepResultDataFilePath = '" + SqlText(UploadStepResultDataFilePath) + "',UploadSmokeAlarmPath = '" + SqlText(UploadSmokeAlarmPath) + "'";
             }
             String szresult = mSQLiteEngine.ExecuteNoQuery(mStr);
             // Success depends on the engine returning exactly "ok"; any other text counts as

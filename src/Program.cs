@@ -50,7 +50,14 @@ namespace GalraRio
                     Console.WriteLine("未知设置:" + arg);
                     continue;
                 }
-                field.SetValue(target, Convert.ChangeType(arg.Substring(eq + 1), field.FieldType));
+                try
+                {
+                    field.SetValue(target, Convert.ChangeType(arg.Substring(eq + 1), field.FieldType));
+                }
+                catch (Exception)
+                {
+                    Console.WriteLine("设置值无效:" + arg);
+                }
             }
             if (args.Length > 0 && !(wcsPara.SavePara() && mesPara.SavePara())) Console.WriteLine("设置保存失败");
             Console.WriteLine("WCS:" + wcsPara.HttpURL + " 控制:" + wcsPara.IsControl + "; MES:" + mesPara.HttpURL);

@@ -780,7 +780,7 @@ namespace GalraRio
             }
             DateTime etImLoadTime = System.DateTime.Now;
             mLog.Add("[结束时间：]" + etImLoadTime.ToString("yyyy-MM-dd HH:mm:ss.fff"));
-            mSql.Add("Insert into " + mTb_WCSLogInfo.TableName + "(time,logtype,site,location,trayid,message) values('" + etImLoadTime.ToString("yyyy-MM-dd HH:mm:ss.fff") + "','" + funcName + "_Receive','" + mWCSParas.mSystemCode + "&" + mWCSParas.mHouseCode + "','" + BTLocation + "','" + traycode + "','" + strJobj + "')");
+            mSql.Add("Insert into " + mTb_WCSLogInfo.TableName + "(time,logtype,site,location,trayid,message) values('" + etImLoadTime.ToString("yyyy-MM-dd HH:mm:ss.fff") + "','" + funcName + "_Receive','" + mWCSParas.mSystemCode + "&" + mWCSParas.mHouseCode + "','" + BTLocation + "','" + traycode + "','" + mResultStr + "')");
             mLog.Add("[耗时(ms)：]" + etImLoadTime.Subtract(btImLoadTime).TotalMilliseconds.ToString());
             mLog.Add("[函数名称：]" + funcName);
             mLog.Add("[传入参数：]" + strJobj);

@@ -573,7 +573,6 @@ namespace GalraRio
                 if (json_res["statusCode"].ToString() == "0")
                 {
                     resultmsg.IsSuccess = true;
-                    resultmsg.Data[0] = true;
                     List<object> approveList = json_res["approvedList"].ToList<object>();
                     if (approveList != null)
                     {

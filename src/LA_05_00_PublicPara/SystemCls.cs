@@ -129,7 +129,8 @@ namespace LA_05_00_PublicPara
                 {
                     IndexNumber = I(r["indexnumber"]), ListNumber = r["listnumber"].ToString(), ResourceId = r["remotenumber"].ToString(),
                     ResourceTier = r["resourcetier"].ToString(), IP = IPAddress.Parse(r["ip"].ToString()), Port = I(r["port"]),
-                    ConnectType = r["connecttype"].ToString().ToUpper(), Visible = I(r["visible"]) == 1
+                    ConnectType = r["connecttype"].ToString().ToUpper(), Visible = I(r["visible"]) == 1,
+                    mSafeTriggerScheme = LA_04_00_FlowPara.SafeProtect.ReadScheme("SafeTriggerScheme")
                 };
                 d.RemoteNumberString = d.ResourceId + "-" + d.ResourceTier;
                 string[] ban = r["batpara"].ToString().Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries);

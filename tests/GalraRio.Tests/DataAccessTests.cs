@@ -30,6 +30,7 @@ public class DataAccessTests
         Assert.False(wcs.IsControl);
         Assert.True(copy.SavePara());
         mes.Site = "3001";
+        mes.DeviceType = "化成";
         Assert.True(mes.SavePara());
 
         WCSPara wcs2 = new WCSPara();
@@ -39,6 +40,7 @@ public class DataAccessTests
         Assert.True(wcs2.IsControl);
         Assert.Equal(copy.HttpURL, wcs2.HttpURL);
         Assert.Equal("3001", mes2.Site);
+        Assert.Equal("化成", mes2.DeviceType);
     }
 
     [Fact]

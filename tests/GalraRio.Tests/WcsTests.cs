@@ -106,9 +106,13 @@ public class WcsTests
             Assert.False(refused.IsSuccess);
             Assert.Equal("库位[1-1-1]第1层无托盘[TP99999]", refused.Message);
 
-            ResultMsg<bool[]> press = wcs.CatlDisconnectPress(new List<WCSLocationInfo> { new WCSLocationInfo { Row = 1, Column = 1, Layer = 2, Tier = "1", ContainerCode = "TP10102" } }, out str);
+            ResultMsg<bool[]> press = wcs.CatlDisconnectPress(new List<WCSLocationInfo>
+            {
+                new WCSLocationInfo { Row = 1, Column = 1, Layer = 1, Tier = "1", ContainerCode = "TP99999" },
+                new WCSLocationInfo { Row = 1, Column = 1, Layer = 2, Tier = "1", ContainerCode = "TP10102" }
+            }, out str);
             Assert.True(press.IsSuccess);
-            Assert.Equal(new[] { true }, press.Data);
+            Assert.Equal(new[] { false, true }, press.Data);
 
             List<string> locations = null;
             wcs.AnalysisAllTrayInfo(JObject.Parse(wcs.HttpGet("inventory", "getTrayInfoByLocation", "row=1&column=1&layer=2")), ref locations);
@@ -146,15 +150,17 @@ public class WcsTests
         try
         {
             Wcs.LockDevice(d.ResourceId, 3, "J16");
+            Wcs.AldetorNoticeTakeOut(1, 1, 1, 1, "TP10101");
             string file = FileHelp.LocalPath(Remote.Log_WCSLog_Directory + "\\setLocationLock\\[" + DateTime.Now.ToString("yyyy-MM-dd") + "].log");
             Assert.True(SpinWait.SpinUntil(() => File.Exists(file) && File.ReadAllText(file).Contains("库位[1-1-1]锁定状态=3"), 5000));
             string remote = FileHelp.LocalPath(Application.StartupPath + "\\log\\remote\\" + DateTime.Now.ToString("yyyyMMdd") + ".log");
             Assert.Contains("[WCS]:出入库锁定[001-001-001]完成=>出入库锁定", File.ReadAllText(remote));
             string[] rows = null;
-            Assert.True(SpinWait.SpinUntil(() => (rows = Remote.SQLiteEngine.ExecuteDataTable("select cast(logtype as text),cast(location as text),message from " + Remote.Tb_WCSLogInfo.TableName + " where time >= @t and logtype like 'setLocationLock%'", new SqliteParameter("@t", start))
-                ?.Rows.Cast<System.Data.DataRow>().Select(r => r[0] + "|" + r[1] + "|" + r[2]).ToArray())?.Length >= 2, 5000));
+            Assert.True(SpinWait.SpinUntil(() => (rows = Remote.SQLiteEngine.ExecuteDataTable("select cast(logtype as text),cast(location as text),message from " + Remote.Tb_WCSLogInfo.TableName + " where time >= @t and (logtype like 'setLocationLock%' or logtype = 'noticeTakeOut_Receive')", new SqliteParameter("@t", start))
+                ?.Rows.Cast<System.Data.DataRow>().Select(r => r[0] + "|" + r[1] + "|" + r[2]).ToArray())?.Length >= 3, 5000));
             Assert.Contains(rows, r => r.StartsWith("setLocationLock_Send|001-001-001|") && r.Contains("\"reason\": \"J16\""));
             Assert.Contains(rows, r => r.StartsWith("setLocationLock_Receive|001-001-001|") && r.Contains("锁定状态=3"));
+            Assert.Contains(rows, r => r.StartsWith("noticeTakeOut_Receive|001-001-001|") && r.Contains("statusMessage"));
         }
         finally { Wcs.LockDevice(d.ResourceId, 0, ""); }
     }
