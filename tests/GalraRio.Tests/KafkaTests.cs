@@ -6,6 +6,7 @@ using System.Linq;
 using System.Threading;
 using GalraRio.Stubs;
 using LA_02_00_DataAccessLib;
+using LA_02_10_EnumCls;
 using LA_04_00_FlowPara;
 using LA_05_00_PublicPara;
 using LogFactory;
@@ -106,6 +107,16 @@ public class KafkaTests
         Assert.True((DateTime)of("PPM", "1-1").First(o => (int)o["ppm"] != 0)["time"] > outTime);
         Assert.All(slots.Skip(1).SelectMany(s => of("PPM", s)), o => Assert.Equal(0, (int)o["ppm"]));
         Assert.Contains(all, m => m.Item1 == "PARAM" && (string)m.Item2["resourceId"] == "1" && m.Item2["params"] is JObject);
+        // A charging slot is testing, though its location state stays idle during a run
+        Device charging = new Device { ResourceId = "J17", LocationState = LocationStateEnum.Idle };
+        charging.DeviceStates.DeviceState = DeviceStateEnum.Device_Charge;
+        LogFactory.Controller.KafkaController.SendLocationStateChange(charging, false);
+        Func<JObject> sent = () =>
+        {
+            lock (KafkaStandIn.Received) return KafkaStandIn.Received.Select(m => JObject.Parse(m[1])).FirstOrDefault(o => (string)o["resourceId"] == "J17");
+        };
+        Assert.True(SpinWait.SpinUntil(() => sent() != null, 10000));
+        Assert.Equal(38, (int)sent()["stateCode"]);
     }
 
     [Fact]

@@ -69,10 +69,10 @@ public class ResultUploadTests
         return v == "" ? new[] { 0, 0 } : v.Split('|').Select(int.Parse).ToArray();
     }
 
-    private static void MesStart(IEnumerable<string> cells, string resource)
+    private static void MesStart(IEnumerable<string> cells, string resource, string process = "分容")
     {
         MESPara p = MESCommunication.mCommWithMes.MESParas;
-        foreach (string c in cells) Assert.True(MESCommunication.mCommWithMes.MES_Start(p.Site, new[] { c }, "分容", p.OperationRevision, resource).IsSuccess);
+        foreach (string c in cells) Assert.True(MESCommunication.mCommWithMes.MES_Start(p.Site, new[] { c }, process, p.OperationRevision, resource).IsSuccess);
     }
     #endregion
 
@@ -88,17 +88,14 @@ public class ResultUploadTests
         CabinetStandIn.PutTray(Port, true);
         try
         {
-            // 流程:恒流充电到上限电压、恒流放电到下限电压、工步结束;手动启动(A0后自动0x12)
-            FlowParaCls.FlowInfoCls flow = Flow("J14", 2, 6, 11);
-            flow.Section2_Steppara.StepInfo[0].Current = flow.Section2_Steppara.StepInfo[1].Current = 20000;
-            flow.Section2_Steppara.StepInfo[0].VoltageUpperLimit = 3760;
-            flow.Section2_Steppara.StepInfo[1].VoltageLowerLimit = 3500;
+            // 流程:MES替身为化成答的工艺文件(14个工步,末工步为工步结束);手动启动(A0后自动0x12)
+            FlowParaCls.FlowInfoCls flow = FlowParaCls.CheckFlowInfo(Newtonsoft.Json.JsonConvert.DeserializeObject<FlowParaCls.FlowInfoCls>(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs/GalraRio.Stubs/MesProcess/FORMATION.json"))));
             WorkInfoCls w = dev.WorkInfo;
             w.Manual_Auto = 0;
             w.TrayCode = new[] { tray };
             w.BatCode = cells;
             w.BatPara = new byte[24];
-            w.ProcessName = "分容";
+            w.ProcessName = "化成";
             w.LotNo = lot;
             w.FlowInfo = flow;
             w.FlowName = flow.FlowName;
@@ -108,11 +105,10 @@ public class ResultUploadTests
             FileHelp.DirectoryExist(Device.ChartDataDirectory, true);
             Assert.True(Remote.StartWork(dev));
             SQLiteEngine chart = new SQLiteEngine(w.ChartDataPath, SystemCls.SqlitePWD);
-            Assert.True(Until(() => Enumerable.Range(1, 24).All(i => Convert.ToInt32(chart.ExecuteScalar("select count(*) from chartdata" + i + " where datainfo like '2|1|0|11|%'")) > 0), 100));
+            Assert.True(Until(() => Enumerable.Range(1, 24).All(i => Convert.ToInt32(chart.ExecuteScalar("select count(*) from chartdata" + i + " where datainfo like '13|1|0|11|%'")) > 0), 150));
 
-            // MES:20个电芯已启动,21-24未启动(MES答失败);工序步1;托盘进出记录(启动时写入)
-            MesStart(cells.Take(20), dev.ResourceId);
-            LogFactory.DAO.CacheDic.AddOrUpdate(dev.ListNumber + "_ProcessStep", "1");
+            // MES:20个电芯已启动,21-24未启动(MES答失败);工序步为默认的13(Remote.InitProcessStep);托盘进出记录(启动时写入)
+            MesStart(cells.Take(20), dev.ResourceId, "化成");
             LogFactory.Domain.trayInOutDAO.Add(new Record_TrayInOut { WorkUid = w.WorkUid, TrayCode = tray, ResourceNumber = dev.RemoteNumberString, StartNum = 24 });
 
             Wcs.MES_UploadData(dev);
@@ -124,20 +120,21 @@ public class ResultUploadTests
             string[] lines = File.ReadAllLines(first);
             Assert.Equal("CELLNO,STATUS,CYCLICTIME,STEP,CURRENT,VOLTAGE,CAPACITY,ENERGY,STIME,DTIME,TEMP,VACUUM", lines[0]);
             string[][] rows = lines.Skip(1).Select(l => l.Split(',')).ToArray();
-            Assert.Equal(new[] { "1", "2" }, rows.Select(r => r[3]).Distinct());
+            Assert.Equal(Enumerable.Range(1, 13).Select(i => i.ToString()), rows.Select(r => r[3]).Distinct());
             Assert.All(rows, r => Assert.Equal(cells[0], r[0]));
             Assert.Equal("CC", rows[0][1]);
-            Assert.Equal("DC", rows.Last()[1]);
+            Assert.Equal("DC", rows.First(r => r[3] == "2")[1]);
             string[] baks = Directory.GetFiles(SystemCls.MESCSVFilePath + "\\" + Day + "\\2_1", tray + "-*.csv");
             Assert.Equal(24, baks.Select(f => Path.GetFileName(f).Substring(0, 8)).Distinct().Count());
             Assert.Equal(File.ReadAllText(first), File.ReadAllText(baks.Where(f => Path.GetFileName(f).StartsWith(cells[0] + "_2_1_01_")).Max()));
 
-            // 每个电芯的上传带着解析结果的参数(分容:工步1的最大容量)
-            string dgCap = rows.Where(r => r[3] == "1").Max(r => double.Parse(r[6])).ToString();
+            // 每个电芯的上传带着解析结果的参数(化成按老化解析:工步13的起止电压)
+            string agEnd = double.Parse(rows.Last(r => r[3] == "13")[5]).ToString();
             string log = FileHelp.LocalPath(CommWithMES.Log_MESLog_Directory + "\\mipostICResult\\[" + DateTime.Now.ToString("yyyy-MM-dd") + "].log");
             Assert.True(Until(() => File.Exists(log) && File.ReadAllText(log).Contains("\"sfc\":\"" + cells[23] + "\""), 10));
             string post = File.ReadAllLines(log).Last(l => l.Contains("\"sfc\":\"" + cells[0] + "\""));
-            Assert.Contains("{\"name\":\"DGCAPACITY\",\"value\":\"" + dgCap + "\"", post);
+            Assert.Contains("{\"name\":\"AGSTEP\",\"value\":\"13\"", post);
+            Assert.Contains("{\"name\":\"AGENDVOLTAGE\",\"value\":\"" + agEnd + "\"", post);
             Assert.Contains("{\"name\":\"CELLNO\",\"value\":\"" + cells[0] + "\"", post);
             Assert.Contains("{\"name\":\"TIERID\",\"value\":\"1\"", post);
 

@@ -136,7 +136,8 @@ namespace LogFactory.Controller
             if (ls == LocationStateEnum.Pause || ls == LocationStateEnum.暂停) return 43;
             if (ls == LocationStateEnum.Warn) return 8;
             if (ls == LocationStateEnum.Device_Run || ls == LocationStateEnum.System_Run || ls == LocationStateEnum.Device_Channel ||
-                ds == DeviceStateEnum.Device_Run || ds == DeviceStateEnum.ChannelCh_Run || ds == DeviceStateEnum.程序正在运行中) return 38;
+                ds == DeviceStateEnum.Device_Run || ds == DeviceStateEnum.ChannelCh_Run || ds == DeviceStateEnum.程序正在运行中 ||
+                ds == DeviceStateEnum.Device_Charge || ds == DeviceStateEnum.Device_Discharge || ds == DeviceStateEnum.Device_Rest) return 38;
             if (ls == LocationStateEnum.Idle || ds == DeviceStateEnum.空闲 || ds == DeviceStateEnum.Device_Idle) return 5;
             return 36;
         }
