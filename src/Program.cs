@@ -12,16 +12,29 @@ namespace GalraRio
     /// </summary>
     public static class Program
     {
+        /// <summary>
+        /// 程序入口：启动各连接，然后每200ms输出系统、MES、WCS和数据库实时信息中新加的条目
+        /// </summary>
         public static void Main(string[] args)
         {
             Start(args);
-            List<string>[] lists = { SystemCls.RealtimeInfoList, MESCommunication.mCommWithMes.RealtimeInfoList, WCSCommunication.mCommWithWCS.RealtimeInfoList, CommWithDataBase.RealtimeInfoList };
-            int[] printed = new int[lists.Length];
+            List<string>[] infoLists =
+            {
+                SystemCls.RealtimeInfoList,
+                MESCommunication.mCommWithMes.RealtimeInfoList,
+                WCSCommunication.mCommWithWCS.RealtimeInfoList,
+                CommWithDataBase.RealtimeInfoList
+            };
+            int[] printedCounts = new int[infoLists.Length];
             while (true)
             {
-                for (int i = 0; i < lists.Length; i++)
+                for (int i = 0; i < infoLists.Length; i++)
                 {
-                    for (; printed[i] < lists[i].Count; printed[i]++) Console.WriteLine(lists[i][printed[i]]);
+                    while (printedCounts[i] < infoLists[i].Count)
+                    {
+                        Console.WriteLine(infoLists[i][printedCounts[i]]);
+                        printedCounts[i]++;
+                    }
                 }
                 Thread.Sleep(200);
             }

@@ -8,9 +8,13 @@ namespace LA_05_00_PublicPara
     /// </summary>
     public class DebugDataCls
     {
-        public static TableStruct Tb_WorkInfo_DebugChart = new TableStruct("workinfo", SystemCls.Cols("DeviceListNumber", "channelindex:i", "processname",
-            "flowname", "starttime", "endtime", "flowinfo", "EndPoint:i", "time:i", "TotalPoints:i", "TotalTypes:i"));
-        public static TableStruct Tb_DebugChartData = new TableStruct("chartdata", SystemCls.Cols("datainfo"));
+        public static TableStruct Tb_WorkInfo_DebugChart = new TableStruct("workinfo", new[]
+        {
+            SystemCls.TextColumn("DeviceListNumber"), SystemCls.IntColumn("channelindex"), SystemCls.TextColumn("processname"),
+            SystemCls.TextColumn("flowname"), SystemCls.TextColumn("starttime"), SystemCls.TextColumn("endtime"), SystemCls.TextColumn("flowinfo"),
+            SystemCls.IntColumn("EndPoint"), SystemCls.IntColumn("time"), SystemCls.IntColumn("TotalPoints"), SystemCls.IntColumn("TotalTypes")
+        });
+        public static TableStruct Tb_DebugChartData = new TableStruct("chartdata", new[] { SystemCls.TextColumn("datainfo") });
     }
 
     /// <summary>

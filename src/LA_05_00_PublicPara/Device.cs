@@ -27,21 +27,42 @@ namespace LA_05_00_PublicPara
         public static string SqlitePWD = SqlitePara.DefaultPassword;
 
         /// <summary>库位列表(设置文件)，batpara为本地屏蔽通道("|"分隔，非0屏蔽)</summary>
-        public static TableStruct Tb_DeviceInfo = new TableStruct(TableStruct.Pre_TableName + "DeviceInfo", SystemCls.Cols("indexnumber:i", "listnumber",
-            "remotenumber", "resourcetier", "ip", "port:i", "connecttype", "visible:i", "devicetype", "batpara")) { Keys = new List<string> { "indexnumber" } };
+        public static TableStruct Tb_DeviceInfo = new TableStruct(TableStruct.Pre_TableName + "DeviceInfo", new[]
+        {
+            SystemCls.IntColumn("indexnumber"), SystemCls.TextColumn("listnumber"), SystemCls.TextColumn("remotenumber"),
+            SystemCls.TextColumn("resourcetier"), SystemCls.TextColumn("ip"), SystemCls.IntColumn("port"), SystemCls.TextColumn("connecttype"),
+            SystemCls.IntColumn("visible"), SystemCls.TextColumn("devicetype"), SystemCls.TextColumn("batpara")
+        }) { Keys = new List<string> { "indexnumber" } };
         /// <summary>.wi文件的工作信息表</summary>
-        public static TableStruct Tb_WorkInfo_Device = new TableStruct("workinfo", SystemCls.Cols("devicelistnumber", "remotenumber", "mindex:i", "controltype:i",
-            "man_auto:i", "processname", "flowname", "lotno", "traycode", "batcode", "batpara", "batpolarity", "haveexception", "starttime", "endtime",
-            "flowinfo", "flowinfopath", "chartdatapath", "workuid", "processcode:i", "totalcapacity"));
+        public static TableStruct Tb_WorkInfo_Device = new TableStruct("workinfo", new[]
+        {
+            SystemCls.TextColumn("devicelistnumber"), SystemCls.TextColumn("remotenumber"), SystemCls.IntColumn("mindex"),
+            SystemCls.IntColumn("controltype"), SystemCls.IntColumn("man_auto"), SystemCls.TextColumn("processname"), SystemCls.TextColumn("flowname"),
+            SystemCls.TextColumn("lotno"), SystemCls.TextColumn("traycode"), SystemCls.TextColumn("batcode"), SystemCls.TextColumn("batpara"),
+            SystemCls.TextColumn("batpolarity"), SystemCls.TextColumn("haveexception"), SystemCls.TextColumn("starttime"), SystemCls.TextColumn("endtime"),
+            SystemCls.TextColumn("flowinfo"), SystemCls.TextColumn("flowinfopath"), SystemCls.TextColumn("chartdatapath"), SystemCls.TextColumn("workuid"),
+            SystemCls.IntColumn("processcode"), SystemCls.TextColumn("totalcapacity")
+        });
         /// <summary>曲线文件的工作信息表</summary>
-        public static TableStruct Tb_WorkInfo_Chart = new TableStruct("workinfo", SystemCls.Cols("DeviceListNumber", "remotenumber", "traycode", "batcode",
-            "batpara", "starttime", "endtime", "processname", "flowname", "flowinfo", "lotno", "flowinforemotepath", "havebattemperature:i",
-            "havechanneldata:i", "channelindexindevice:i", "workuid"));
+        public static TableStruct Tb_WorkInfo_Chart = new TableStruct("workinfo", new[]
+        {
+            SystemCls.TextColumn("DeviceListNumber"), SystemCls.TextColumn("remotenumber"), SystemCls.TextColumn("traycode"),
+            SystemCls.TextColumn("batcode"), SystemCls.TextColumn("batpara"), SystemCls.TextColumn("starttime"), SystemCls.TextColumn("endtime"),
+            SystemCls.TextColumn("processname"), SystemCls.TextColumn("flowname"), SystemCls.TextColumn("flowinfo"), SystemCls.TextColumn("lotno"),
+            SystemCls.TextColumn("flowinforemotepath"), SystemCls.IntColumn("havebattemperature"), SystemCls.IntColumn("havechanneldata"),
+            SystemCls.IntColumn("channelindexindevice"), SystemCls.TextColumn("workuid")
+        });
         /// <summary>历史流程表(History\historyflow.wi)</summary>
-        public static TableStruct Tb_RecoverHistoryFlow = new TableStruct("historyflow", SystemCls.Cols("number:i", "devicelistnumber", "mindex:i",
-            "controltype:i", "man_auto:i", "endtime", "processname", "flowname", "lotno", "traycode", "starttime", "flowinfo", "chartdatapath", "batcode",
-            "haveexception", "batpara", "batpolarity", "totalcapacity", "savetime", "lowercomputerinfo", "recovertime", "recoverdevicelistnumber",
-            "recoverchannelnumber")) { Keys = new List<string> { "number" } };
+        public static TableStruct Tb_RecoverHistoryFlow = new TableStruct("historyflow", new[]
+        {
+            SystemCls.IntColumn("number"), SystemCls.TextColumn("devicelistnumber"), SystemCls.IntColumn("mindex"), SystemCls.IntColumn("controltype"),
+            SystemCls.IntColumn("man_auto"), SystemCls.TextColumn("endtime"), SystemCls.TextColumn("processname"), SystemCls.TextColumn("flowname"),
+            SystemCls.TextColumn("lotno"), SystemCls.TextColumn("traycode"), SystemCls.TextColumn("starttime"), SystemCls.TextColumn("flowinfo"),
+            SystemCls.TextColumn("chartdatapath"), SystemCls.TextColumn("batcode"), SystemCls.TextColumn("haveexception"), SystemCls.TextColumn("batpara"),
+            SystemCls.TextColumn("batpolarity"), SystemCls.TextColumn("totalcapacity"), SystemCls.TextColumn("savetime"),
+            SystemCls.TextColumn("lowercomputerinfo"), SystemCls.TextColumn("recovertime"), SystemCls.TextColumn("recoverdevicelistnumber"),
+            SystemCls.TextColumn("recoverchannelnumber")
+        }) { Keys = new List<string> { "number" } };
         #endregion
 
         #region 设置
@@ -66,8 +87,24 @@ namespace LA_05_00_PublicPara
         public DebugReadCls DebugData = new DebugReadCls();
         public FrockCls ReceiveFrockData = new FrockCls();
         public Master_VersionCls Master_Version;
-        public bool IsHandleReceiveData, IsOnlyResetDevice, IsSocketConnected, IsManualStartWork, IsContiune, AutoFlowThreadExecute, PlcIOError;
-        public LocationStateEnum LocationState, SubLocationState;
+        /// <summary>正在处理曲线数据(A6)，处理期间不发A6</summary>
+        public bool IsHandleReceiveData;
+        /// <summary>只复位设备：收到自动复位(A8)应答时只清除此标记</summary>
+        public bool IsOnlyResetDevice;
+        /// <summary>与中位机的socket是否连接</summary>
+        public bool IsSocketConnected;
+        /// <summary>本次工作是手动启动的(WorkInfo.Manual_Auto为0)</summary>
+        public bool IsManualStartWork;
+        /// <summary>不等IO条件，继续自动流程(用后清除)</summary>
+        public bool IsContiune;
+        /// <summary>上传MES数据的线程正在执行(每个库位只运行一个)</summary>
+        public bool AutoFlowThreadExecute;
+        /// <summary>PLC的IO信号异常，进入异常处理流程</summary>
+        public bool PlcIOError;
+        /// <summary>库位状态</summary>
+        public LocationStateEnum LocationState;
+        /// <summary>库位子状态(设备运行、设备可工作)</summary>
+        public LocationStateEnum SubLocationState;
         /// <summary>自动流程步骤;每次设置(进入或重入步骤,如下发失败退回重发)时执行次数清零、步骤开始时间重计(超时判断以此为起点)</summary>
         public AutoFlowStepEnum AutoFlowStep
         {
@@ -80,17 +117,32 @@ namespace LA_05_00_PublicPara
             }
         }
         private AutoFlowStepEnum mAutoFlowStep;
-        public string AutoFlowInfo = "", UploadWCSException = "", AutoAdjustState = "", DeviceRemoteState = "", DeviceWCSRemoteState = "", LastTrayCode = "";
+        /// <summary>上报调度的异常信息</summary>
+        public string UploadWCSException = "";
+        /// <summary>自动校准状态(校准工装申请成功时为"1")</summary>
+        public string AutoAdjustState = "";
+        /// <summary>库位在调度的状态(从ini恢复或由调度设置)</summary>
+        public string DeviceRemoteState = "";
+        /// <summary>最后上报调度的报警内容(相同时不再上报)</summary>
+        public string DeviceWCSRemoteState = "";
+        /// <summary>最后的托盘码</summary>
+        public string LastTrayCode = "";
         public int AutoFlowExecutedTimes;
         public DateTime AutoFlowStartTime = DateTime.Now;
+        /// <summary>自动流程的提示信息</summary>
+        public string AutoFlowInfo = "";
         public float LeakrateVacuumValue;
         public int LeakrateNGFlag;
-        /// <summary>下位机升级的允许次数和升级数据</summary>
+        /// <summary>下位机升级的允许次数</summary>
         public int UpdateLowComputerCount = 3;
+        /// <summary>下位机升级数据</summary>
         public byte[] UpdateLowComputerByteData;
         /// <summary>安全触发方案</summary>
         public object mSafeTriggerScheme;
-        public string[] LastBoardTempChartPoint, LastEnvTempChartPoint;
+        /// <summary>各板温最后写入的曲线点</summary>
+        public string[] LastBoardTempChartPoint;
+        /// <summary>各环温最后写入的曲线点</summary>
+        public string[] LastEnvTempChartPoint;
         /// <summary>各通道(首个电池)最后写入的曲线点,复位时据此补写结束点</summary>
         public string[] LastChartPoint => Enumerable.Range(0, DeviceType.ChannelCount).Select(i => i < Channels.Length ? Channels[i].LastChartPoint[0] : null).ToArray();
         public string LastAirPressureChartPoint = "";
@@ -173,8 +225,8 @@ namespace LA_05_00_PublicPara
             Check(db.ExecuteNoQuery(DataTableSqls(DeviceSpec.mTotalCount, DeviceSpec.mTotalCount + (DeviceType.HaveChannelData ? 1 : 0))));
             Check(db.ExecuteNoQuery("delete from " + Tb_WorkInfo_Chart.TableName));
             Check(db.ExecuteNoQuery("insert into " + Tb_WorkInfo_Chart.TableName + " values(@l,@r,@t,@b,@p,@s,null,@pn,@fn,@f,@lot,@fp,@bt,@cd,0,@u)",
-                new SqliteParameter("@l", ListNumber), new SqliteParameter("@r", RemoteNumberString), new SqliteParameter("@t", WorkInfoDAO.Codes(WorkInfo.TrayCode)),
-                new SqliteParameter("@b", WorkInfoDAO.Codes(WorkInfo.BatCode)), new SqliteParameter("@p", WorkInfoDAO.Join(WorkInfo.BatPara)),
+                new SqliteParameter("@l", ListNumber), new SqliteParameter("@r", RemoteNumberString), new SqliteParameter("@t", WorkInfoDAO.CodesToText(WorkInfo.TrayCode)),
+                new SqliteParameter("@b", WorkInfoDAO.CodesToText(WorkInfo.BatCode)), new SqliteParameter("@p", WorkInfoDAO.BytesToText(WorkInfo.BatPara)),
                 new SqliteParameter("@s", WorkInfo.StartTime), new SqliteParameter("@pn", WorkInfo.ProcessName), new SqliteParameter("@fn", WorkInfo.FlowName),
                 new SqliteParameter("@f", FlowParaCls.FlowinfoToString(WorkInfo.FlowInfo)), new SqliteParameter("@lot", WorkInfo.LotNo),
                 new SqliteParameter("@fp", WorkInfo.FlowInfoPath), new SqliteParameter("@bt", (DevParaCls.NowdataMask & 0x200) != 0 ? 1 : 0),
@@ -191,12 +243,31 @@ namespace LA_05_00_PublicPara
             mIdleDataFile = path;
         }
 
+        /// <summary>
+        /// 建立曲线文件数据表的语句：chartdata、featuredata、板温、环温各表(编号从1开始)和气压表，每个表一列datainfo
+        /// </summary>
         private string[] DataTableSqls(int chartCount, int featureCount)
         {
-            Func<string, int, IEnumerable<string>> tables = (name, n) => Enumerable.Range(1, n).Select(i => name + i);
-            return tables("chartdata", chartCount).Concat(tables("featuredata", featureCount)).Concat(tables("boardtemperaturedata", DeviceType.BoardTemperatureCount))
-                .Concat(tables("environmenttemperaturedata", DeviceType.EnvironmentTemperatureCount)).Concat(new[] { "airpressuredata" })
-                .Select(t => "create table if not exists " + t + " (datainfo TEXT)").ToArray();
+            List<string> tableNames = new List<string>();
+            tableNames.AddRange(NumberedTableNames("chartdata", chartCount));
+            tableNames.AddRange(NumberedTableNames("featuredata", featureCount));
+            tableNames.AddRange(NumberedTableNames("boardtemperaturedata", DeviceType.BoardTemperatureCount));
+            tableNames.AddRange(NumberedTableNames("environmenttemperaturedata", DeviceType.EnvironmentTemperatureCount));
+            tableNames.Add("airpressuredata");
+            List<string> sqls = new List<string>();
+            foreach (string tableName in tableNames)
+            {
+                sqls.Add("create table if not exists " + tableName + " (datainfo TEXT)");
+            }
+            return sqls.ToArray();
+        }
+
+        /// <summary>
+        /// 编号的表名：名称后接1到count
+        /// </summary>
+        private static IEnumerable<string> NumberedTableNames(string baseName, int count)
+        {
+            return Enumerable.Range(1, count).Select(number => baseName + number);
         }
 
         /// <summary>

@@ -54,11 +54,16 @@ namespace LA_05_00_PublicPara
             BeforeRunLineVol_UP, BeforeRunDiffVol_Low, BeforeRunDiffVol_UP, BeforeRunDiffSum_Low, BeforeRunDiffSum_UP;
         public static string[] PlcAlarmArr = Enumerable.Range(1, 64).Select(i => "PLC报警" + i).ToArray();
 
+        /// <summary>系统参数表：参数名和参数值</summary>
         public static readonly TableStruct Tb_SystemPara = new TableStruct(TableStruct.Pre_TableName + "SystemPara",
-            Cols("paraname", "paravalue")) { Keys = new List<string> { "paraname" } };
-        private static readonly TableStruct Tb_DeviceType = new TableStruct(TableStruct.Pre_TableName + "DeviceType",
-            Cols("name", "channelcount:i", "batperch:i", "totalbatcount:i", "traycount:i", "boardtemperaturecount:i", "environmenttemperaturecount:i",
-                 "boardcount:i", "controltype:i", "havechanneldata:i", "io", "powerchannelcount:i", "cellmapping", "cellenable")) { Keys = new List<string> { "name" } };
+            new[] { TextColumn("paraname"), TextColumn("paravalue") }) { Keys = new List<string> { "paraname" } };
+        /// <summary>库位类型表</summary>
+        private static readonly TableStruct Tb_DeviceType = new TableStruct(TableStruct.Pre_TableName + "DeviceType", new[]
+        {
+            TextColumn("name"), IntColumn("channelcount"), IntColumn("batperch"), IntColumn("totalbatcount"), IntColumn("traycount"),
+            IntColumn("boardtemperaturecount"), IntColumn("environmenttemperaturecount"), IntColumn("boardcount"), IntColumn("controltype"),
+            IntColumn("havechanneldata"), TextColumn("io"), IntColumn("powerchannelcount"), TextColumn("cellmapping"), TextColumn("cellenable")
+        }) { Keys = new List<string> { "name" } };
 
         /// <summary>系统参数的默认值(设置表缺少时写入)</summary>
         private static readonly string[,] DefaultParas = {
@@ -112,13 +117,14 @@ namespace LA_05_00_PublicPara
             {
                 DeviceType t = new DeviceType
                 {
-                    Name = r["name"].ToString(), ChannelCount = I(r["channelcount"]), BatPerCH = Math.Max(1, I(r["batperch"])),
-                    TotalBatCount = I(r["totalbatcount"]), TrayCount = Math.Max(1, I(r["traycount"])),
-                    BoardTemperatureCount = I(r["boardtemperaturecount"]), EnvironmentTemperatureCount = I(r["environmenttemperaturecount"]),
-                    BoardCount = I(r["boardcount"]), ControlType = I(r["controltype"]), HaveChannelData = I(r["havechanneldata"]) == 1, IO = r["io"].ToString()
+                    Name = r["name"].ToString(), ChannelCount = ToInt(r["channelcount"]), BatPerCH = Math.Max(1, ToInt(r["batperch"])),
+                    TotalBatCount = ToInt(r["totalbatcount"]), TrayCount = Math.Max(1, ToInt(r["traycount"])),
+                    BoardTemperatureCount = ToInt(r["boardtemperaturecount"]), EnvironmentTemperatureCount = ToInt(r["environmenttemperaturecount"]),
+                    BoardCount = ToInt(r["boardcount"]), ControlType = ToInt(r["controltype"]), HaveChannelData = ToInt(r["havechanneldata"]) == 1,
+                    IO = r["io"].ToString()
                 };
                 types.Add(t);
-                AllDeviceSpecList.Add(new TraySpec(t.Name, t.TotalBatCount, I(r["powerchannelcount"]), r["cellmapping"].ToString(), r["cellenable"].ToString()));
+                AllDeviceSpecList.Add(new TraySpec(t.Name, t.TotalBatCount, ToInt(r["powerchannelcount"]), r["cellmapping"].ToString(), r["cellenable"].ToString()));
             }
             List<Device> devices = new List<Device>();
             foreach (DataRow r in db.ExecuteDataTable("select * from " + Device.Tb_DeviceInfo.TableName + " order by indexnumber").Rows)
@@ -127,9 +133,9 @@ namespace LA_05_00_PublicPara
                 if (t == null) throw new Exception("库位" + r["listnumber"] + "的类型[" + r["devicetype"] + "]不存在");
                 Device d = new Device(t, AllDeviceSpecList.First(o => o.mName == t.Name))
                 {
-                    IndexNumber = I(r["indexnumber"]), ListNumber = r["listnumber"].ToString(), ResourceId = r["remotenumber"].ToString(),
-                    ResourceTier = r["resourcetier"].ToString(), IP = IPAddress.Parse(r["ip"].ToString()), Port = I(r["port"]),
-                    ConnectType = r["connecttype"].ToString().ToUpper(), Visible = I(r["visible"]) == 1,
+                    IndexNumber = ToInt(r["indexnumber"]), ListNumber = r["listnumber"].ToString(), ResourceId = r["remotenumber"].ToString(),
+                    ResourceTier = r["resourcetier"].ToString(), IP = IPAddress.Parse(r["ip"].ToString()), Port = ToInt(r["port"]),
+                    ConnectType = r["connecttype"].ToString().ToUpper(), Visible = ToInt(r["visible"]) == 1,
                     mSafeTriggerScheme = LA_04_00_FlowPara.SafeProtect.ReadScheme("SafeTriggerScheme")
                 };
                 d.RemoteNumberString = d.ResourceId + "-" + d.ResourceTier;
@@ -171,35 +177,106 @@ namespace LA_05_00_PublicPara
             }
         }
 
-        private static void ApplyParas(Dictionary<string, string> p)
+        /// <summary>
+        /// 把设置表读出的参数(参数名→参数值)写入系统参数、Kafka设置、调试开关和自动复位的异常码；缺少的参数按空值处理
+        /// </summary>
+        private static void ApplyParas(Dictionary<string, string> paras)
         {
-            Func<string, string> s = k => p.TryGetValue(k, out string v) ? v : "";
-            Func<string, bool> b = k => s(k) == "1" || s(k).ToLower() == "true";
-            Func<string, float> f = k => float.TryParse(s(k), out float v) ? v : 0;
-            Func<string, int> n = k => (int)f(k);
-            UI_Language = s("UI_Language"); PCID = s("PCID"); UpVersion = s("UpVersion"); Line = s("Line"); Area = s("Area");
-            SendTimeStampEnabled = b("SendTimeStampEnabled"); OutOfTempAuto = b("OutOfTempAuto"); MesPreLock = b("MesPreLock");
-            SendOrderWithCrc_0x01 = b("SendOrderWithCrc_0x01"); PcMidDiff = n("PcMidDiff"); VoltageRate = n("VoltageRate");
-            MaxLockedChannelCount = n("MaxLockedChannelCount"); BeforeRunBatTemp_Low = n("BeforeRunBatTemp_Low"); BeforeRunBatTemp_UP = n("BeforeRunBatTemp_UP");
-            OutOfTempChCount = n("OutOfTempChCount"); MesPreLock_chCount = n("MesPreLock_chCount"); SelectedDeviceIndexNumber = Math.Max(1, n("SelectedDeviceIndexNumber"));
-            MaxMesStartError = n("MaxMesStartError"); AllBatTempOKWaitTime = f("AllBatTempOKWaitTime");
-            BeforeRunBatVol_Low = f("BeforeRunBatVol_Low"); BeforeRunBatVol_UP = f("BeforeRunBatVol_UP"); BeforeRunPortVol_Low = f("BeforeRunPortVol_Low");
-            BeforeRunPortVol_UP = f("BeforeRunPortVol_UP"); BeforeRunLineVol_Low = f("BeforeRunLineVol_Low"); BeforeRunLineVol_UP = f("BeforeRunLineVol_UP");
-            BeforeRunDiffVol_Low = f("BeforeRunDiffVol_Low"); BeforeRunDiffVol_UP = f("BeforeRunDiffVol_UP");
-            BeforeRunDiffSum_Low = f("BeforeRunDiffSum_Low"); BeforeRunDiffSum_UP = f("BeforeRunDiffSum_UP");
+            UI_Language = ReadText(paras, "UI_Language");
+            PCID = ReadText(paras, "PCID");
+            UpVersion = ReadText(paras, "UpVersion");
+            Line = ReadText(paras, "Line");
+            Area = ReadText(paras, "Area");
+            SendTimeStampEnabled = ReadBool(paras, "SendTimeStampEnabled");
+            OutOfTempAuto = ReadBool(paras, "OutOfTempAuto");
+            MesPreLock = ReadBool(paras, "MesPreLock");
+            SendOrderWithCrc_0x01 = ReadBool(paras, "SendOrderWithCrc_0x01");
+            PcMidDiff = ReadInt(paras, "PcMidDiff");
+            VoltageRate = ReadInt(paras, "VoltageRate");
+            MaxLockedChannelCount = ReadInt(paras, "MaxLockedChannelCount");
+            BeforeRunBatTemp_Low = ReadInt(paras, "BeforeRunBatTemp_Low");
+            BeforeRunBatTemp_UP = ReadInt(paras, "BeforeRunBatTemp_UP");
+            OutOfTempChCount = ReadInt(paras, "OutOfTempChCount");
+            MesPreLock_chCount = ReadInt(paras, "MesPreLock_chCount");
+            SelectedDeviceIndexNumber = Math.Max(1, ReadInt(paras, "SelectedDeviceIndexNumber"));
+            MaxMesStartError = ReadInt(paras, "MaxMesStartError");
+            AllBatTempOKWaitTime = ReadFloat(paras, "AllBatTempOKWaitTime");
+            BeforeRunBatVol_Low = ReadFloat(paras, "BeforeRunBatVol_Low");
+            BeforeRunBatVol_UP = ReadFloat(paras, "BeforeRunBatVol_UP");
+            BeforeRunPortVol_Low = ReadFloat(paras, "BeforeRunPortVol_Low");
+            BeforeRunPortVol_UP = ReadFloat(paras, "BeforeRunPortVol_UP");
+            BeforeRunLineVol_Low = ReadFloat(paras, "BeforeRunLineVol_Low");
+            BeforeRunLineVol_UP = ReadFloat(paras, "BeforeRunLineVol_UP");
+            BeforeRunDiffVol_Low = ReadFloat(paras, "BeforeRunDiffVol_Low");
+            BeforeRunDiffVol_UP = ReadFloat(paras, "BeforeRunDiffVol_UP");
+            BeforeRunDiffSum_Low = ReadFloat(paras, "BeforeRunDiffSum_Low");
+            BeforeRunDiffSum_UP = ReadFloat(paras, "BeforeRunDiffSum_UP");
             CommonProducer = new CommonProducerCls
             {
-                BootstrapServers = s("Kafka_BootstrapServers"), Topic_REASON_S = s("Kafka_Topic_REASON_S"), Topic_LOCK = s("Kafka_Topic_LOCK"),
-                Topic_OUTPUT = s("Kafka_Topic_OUTPUT"), Topic_PPM = s("Kafka_Topic_PPM"), Topic_PARAM = s("Kafka_Topic_PARAM"),
-                Topic_VISION = s("Kafka_Topic_VISION"), Topic_MAINTAIN = s("Kafka_Topic_MAINTAIN"),
-                Topic_REASON_S_Time = n("Kafka_Topic_REASON_S_Time"), Topic_PPM_Time = n("Kafka_Topic_PPM_Time"), Topic_PARAM_Time = n("Kafka_Topic_PARAM_Time")
+                BootstrapServers = ReadText(paras, "Kafka_BootstrapServers"),
+                Topic_REASON_S = ReadText(paras, "Kafka_Topic_REASON_S"),
+                Topic_LOCK = ReadText(paras, "Kafka_Topic_LOCK"),
+                Topic_OUTPUT = ReadText(paras, "Kafka_Topic_OUTPUT"),
+                Topic_PPM = ReadText(paras, "Kafka_Topic_PPM"),
+                Topic_PARAM = ReadText(paras, "Kafka_Topic_PARAM"),
+                Topic_VISION = ReadText(paras, "Kafka_Topic_VISION"),
+                Topic_MAINTAIN = ReadText(paras, "Kafka_Topic_MAINTAIN"),
+                Topic_REASON_S_Time = ReadInt(paras, "Kafka_Topic_REASON_S_Time"),
+                Topic_PPM_Time = ReadInt(paras, "Kafka_Topic_PPM_Time"),
+                Topic_PARAM_Time = ReadInt(paras, "Kafka_Topic_PARAM_Time")
             };
             Debug = new DebugCls
             {
-                LogSendA6 = b("Debug_LogSendA6"), UpMidCompare = b("Debug_UpMidCompare"), UpMidHandle = b("Debug_UpMidHandle"),
-                LogMidTime = b("Debug_LogMidTime"), StopOpenCheck = b("Debug_StopOpenCheck")
+                LogSendA6 = ReadBool(paras, "Debug_LogSendA6"),
+                UpMidCompare = ReadBool(paras, "Debug_UpMidCompare"),
+                UpMidHandle = ReadBool(paras, "Debug_UpMidHandle"),
+                LogMidTime = ReadBool(paras, "Debug_LogMidTime"),
+                StopOpenCheck = ReadBool(paras, "Debug_StopOpenCheck")
             };
-            exAutoHandleCls.channelEx.SetCodes(s("AutoReset_DeviceEx"), s("AutoReset_BatEx"));
+            exAutoHandleCls.channelEx.SetCodes(ReadText(paras, "AutoReset_DeviceEx"), ReadText(paras, "AutoReset_BatEx"));
+        }
+
+        /// <summary>
+        /// 参数的文本值，没有该参数时为空串
+        /// </summary>
+        private static string ReadText(Dictionary<string, string> paras, string paraName)
+        {
+            string paraValue;
+            if (paras.TryGetValue(paraName, out paraValue))
+            {
+                return paraValue;
+            }
+            return "";
+        }
+
+        /// <summary>
+        /// 参数的开关值："1"或"true"(不分大小写)为true，其余为false
+        /// </summary>
+        private static bool ReadBool(Dictionary<string, string> paras, string paraName)
+        {
+            string paraValue = ReadText(paras, paraName);
+            return paraValue == "1" || paraValue.ToLower() == "true";
+        }
+
+        /// <summary>
+        /// 参数的数值，不能转换时为0
+        /// </summary>
+        private static float ReadFloat(Dictionary<string, string> paras, string paraName)
+        {
+            float paraValue;
+            if (float.TryParse(ReadText(paras, paraName), out paraValue))
+            {
+                return paraValue;
+            }
+            return 0;
+        }
+
+        /// <summary>
+        /// 参数的整数值：数值去掉小数部分，不能转换时为0
+        /// </summary>
+        private static int ReadInt(Dictionary<string, string> paras, string paraName)
+        {
+            return (int)ReadFloat(paras, paraName);
         }
         #endregion
 
@@ -221,10 +298,35 @@ namespace LA_05_00_PublicPara
         }
 
         #region 辅助
-        /// <summary>列定义："名称"为文本列，"名称:i"为整数列</summary>
-        internal static ColumnStruct[] Cols(params string[] names) => names.Select(o => new ColumnStruct
-        { columnName = o.Split(':')[0], columnType = o.EndsWith(":i") ? ColumnType.Int : ColumnType.Text }).ToArray();
-        private static int I(object o) => int.TryParse(o?.ToString(), out int v) ? v : 0;
+        /// <summary>
+        /// 文本列的定义
+        /// </summary>
+        internal static ColumnStruct TextColumn(string columnName)
+        {
+            return new ColumnStruct { columnName = columnName, columnType = ColumnType.Text };
+        }
+
+        /// <summary>
+        /// 整数列的定义
+        /// </summary>
+        internal static ColumnStruct IntColumn(string columnName)
+        {
+            return new ColumnStruct { columnName = columnName, columnType = ColumnType.Int };
+        }
+
+        /// <summary>
+        /// 表格单元的整数值，不能转换时为0
+        /// </summary>
+        private static int ToInt(object cellValue)
+        {
+            int value;
+            if (int.TryParse(cellValue?.ToString(), out value))
+            {
+                return value;
+            }
+            return 0;
+        }
+
         private static void Check(string res) { if (res != "ok") throw new Exception(res); }
         #endregion
     }

@@ -13,8 +13,11 @@ namespace LA_05_00_PublicPara
     /// </summary>
     public static class WorkInfoDAO
     {
-        private static readonly TableStruct Tb_WorkInfo_Remote = new TableStruct("workinfo_remote",
-            SystemCls.Cols("processname", "flowname", "lotno", "traycode", "batcode", "batpara", "batpolarity", "logintime"));
+        private static readonly TableStruct Tb_WorkInfo_Remote = new TableStruct("workinfo_remote", new[]
+        {
+            SystemCls.TextColumn("processname"), SystemCls.TextColumn("flowname"), SystemCls.TextColumn("lotno"), SystemCls.TextColumn("traycode"),
+            SystemCls.TextColumn("batcode"), SystemCls.TextColumn("batpara"), SystemCls.TextColumn("batpolarity"), SystemCls.TextColumn("logintime")
+        });
 
         public static string WiFile(Device device) => Device.WorkInfoDirectory + "\\" + device.RemoteNumberString + ".wi";
 
@@ -65,49 +68,148 @@ namespace LA_05_00_PublicPara
         public static void Read(Device device)
         {
             DataTable dt = new SQLiteEngine(WiFile(device), Device.SqlitePWD).ExecuteDataTable("select * from " + Device.Tb_WorkInfo_Device.TableName);
-            if (dt == null) return;
-            foreach (DataRow r in dt.Rows)
+            if (dt == null)
             {
-                int mindex = Convert.ToInt32(r["mindex"]);
-                WorkInfoCls w = Convert.ToInt32(r["controltype"]) == 0 ? device.WorkInfo : (mindex >= 1 && mindex <= device.Channels.Length ? device.Channels[mindex - 1].WorkInfo : null);
-                if (w == null) continue;
-                w.Manual_Auto = Convert.ToInt32(r["man_auto"]);
-                w.ProcessName = r["processname"].ToString(); w.FlowName = r["flowname"].ToString(); w.LotNo = r["lotno"].ToString();
-                w.StartTime = r["starttime"].ToString(); w.EndTime = r["endtime"] == DBNull.Value ? null : r["endtime"].ToString();
-                w.FlowInfoPath = r["flowinfopath"].ToString(); w.WorkUid = r["workuid"].ToString(); w.ProcessCode = Convert.ToInt32(r["processcode"]);
-                w.ChartDataPath = r["chartdatapath"] == DBNull.Value ? null : r["chartdatapath"].ToString();
-                w.Working = !string.IsNullOrEmpty(w.ChartDataPath) && string.IsNullOrEmpty(w.EndTime);
-                string[] tray = Codes(r["traycode"].ToString()), bat = Codes(r["batcode"].ToString());
-                if (tray.Length > 0) w.TrayCode = tray;
-                if (bat.Length == w.BatCode.Length) w.BatCode = bat;
-                w.BatPara = Bytes(r["batpara"].ToString(), w.BatPara);
-                w.BatPolarity = Bytes(r["batpolarity"].ToString(), w.BatPolarity);
-                w.HaveException = Bytes(r["haveexception"].ToString(), w.HaveException);
-                if (!string.IsNullOrEmpty(r["flowinfo"].ToString())) w.FlowInfo = FlowParaCls.StringToFlowinfo(r["flowinfo"].ToString());
+                return;
+            }
+            foreach (DataRow row in dt.Rows)
+            {
+                int mindex = Convert.ToInt32(row["mindex"]);
+                WorkInfoCls workInfo = null;
+                if (Convert.ToInt32(row["controltype"]) == 0)
+                {
+                    workInfo = device.WorkInfo;
+                }
+                else if (mindex >= 1 && mindex <= device.Channels.Length)
+                {
+                    workInfo = device.Channels[mindex - 1].WorkInfo;
+                }
+                if (workInfo == null)
+                {
+                    continue;
+                }
+                workInfo.Manual_Auto = Convert.ToInt32(row["man_auto"]);
+                workInfo.ProcessName = row["processname"].ToString();
+                workInfo.FlowName = row["flowname"].ToString();
+                workInfo.LotNo = row["lotno"].ToString();
+                workInfo.StartTime = row["starttime"].ToString();
+                workInfo.EndTime = row["endtime"] == DBNull.Value ? null : row["endtime"].ToString();
+                workInfo.FlowInfoPath = row["flowinfopath"].ToString();
+                workInfo.WorkUid = row["workuid"].ToString();
+                workInfo.ProcessCode = Convert.ToInt32(row["processcode"]);
+                workInfo.ChartDataPath = row["chartdatapath"] == DBNull.Value ? null : row["chartdatapath"].ToString();
+                workInfo.Working = !string.IsNullOrEmpty(workInfo.ChartDataPath) && string.IsNullOrEmpty(workInfo.EndTime);
+                string[] trayCodes = TextToCodes(row["traycode"].ToString());
+                string[] batCodes = TextToCodes(row["batcode"].ToString());
+                if (trayCodes.Length > 0)
+                {
+                    workInfo.TrayCode = trayCodes;
+                }
+                if (batCodes.Length == workInfo.BatCode.Length)
+                {
+                    workInfo.BatCode = batCodes;
+                }
+                workInfo.BatPara = TextToBytes(row["batpara"].ToString(), workInfo.BatPara);
+                workInfo.BatPolarity = TextToBytes(row["batpolarity"].ToString(), workInfo.BatPolarity);
+                workInfo.HaveException = TextToBytes(row["haveexception"].ToString(), workInfo.HaveException);
+                if (!string.IsNullOrEmpty(row["flowinfo"].ToString()))
+                {
+                    workInfo.FlowInfo = FlowParaCls.StringToFlowinfo(row["flowinfo"].ToString());
+                }
             }
         }
 
         #region 辅助
-        private static string Insert(Device d, WorkInfoCls w, int controlType, int mindex)
+        /// <summary>
+        /// 工作信息的一行(controlType为0库位行，1通道行)的insert语句
+        /// </summary>
+        private static string Insert(Device device, WorkInfoCls workInfo, int controlType, int mindex)
         {
-            string flow = w.FlowInfo == null ? "" : FlowParaCls.FlowinfoToString(w.FlowInfo);
-            return "insert into " + Device.Tb_WorkInfo_Device.TableName + " values(" + string.Join(",", Q(d.ListNumber), Q(d.RemoteNumberString), mindex, controlType,
-                w.Manual_Auto, Q(w.ProcessName), Q(w.FlowName), Q(w.LotNo), Q(Codes(w.TrayCode)), Q(Codes(w.BatCode)), Q(Join(w.BatPara)), Q(Join(w.BatPolarity)),
-                Q(Join(w.HaveException)), Q(w.StartTime), Q(string.IsNullOrWhiteSpace(w.EndTime) ? null : w.EndTime), Q(flow), Q(w.FlowInfoPath),
-                Q(w.ChartDataPath), Q(w.WorkUid), w.ProcessCode, "'0'") + ")";
+            string flow = workInfo.FlowInfo == null ? "" : FlowParaCls.FlowinfoToString(workInfo.FlowInfo);
+            string endTime = string.IsNullOrWhiteSpace(workInfo.EndTime) ? null : workInfo.EndTime;
+            return "insert into " + Device.Tb_WorkInfo_Device.TableName + " values(" + string.Join(",",
+                ToSqlText(device.ListNumber), ToSqlText(device.RemoteNumberString), mindex, controlType, workInfo.Manual_Auto,
+                ToSqlText(workInfo.ProcessName), ToSqlText(workInfo.FlowName), ToSqlText(workInfo.LotNo),
+                ToSqlText(CodesToText(workInfo.TrayCode)), ToSqlText(CodesToText(workInfo.BatCode)),
+                ToSqlText(BytesToText(workInfo.BatPara)), ToSqlText(BytesToText(workInfo.BatPolarity)), ToSqlText(BytesToText(workInfo.HaveException)),
+                ToSqlText(workInfo.StartTime), ToSqlText(endTime), ToSqlText(flow), ToSqlText(workInfo.FlowInfoPath),
+                ToSqlText(workInfo.ChartDataPath), ToSqlText(workInfo.WorkUid), workInfo.ProcessCode, "'0'") + ")";
         }
 
-        /// <summary>文本值：单引号加倍，null写为null</summary>
-        private static string Q(string s) => s == null ? "null" : "'" + s.Replace("'", "''") + "'";
-        /// <summary>码的存储格式"个数|码:码"</summary>
-        internal static string Codes(string[] codes) => (codes?.Length ?? 0) + "|" + string.Join(":", codes ?? new string[0]);
-        private static string[] Codes(string s) => s.Contains("|") && int.TryParse(s.Split('|')[0], out int n) && n > 0 ? s.Substring(s.IndexOf('|') + 1).Split(':') : new string[0];
-        internal static string Join(byte[] b) => b == null ? "" : string.Join<byte>("|", b);
-        private static byte[] Bytes(string s, byte[] def)
+        /// <summary>
+        /// SQL的文本值：单引号加倍，null写为null
+        /// </summary>
+        private static string ToSqlText(string text)
         {
-            string[] p = s.Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
-            return p.Length == 0 || p.Any(o => !byte.TryParse(o, out _)) ? def : p.Select(byte.Parse).ToArray();
+            if (text == null)
+            {
+                return "null";
+            }
+            return "'" + text.Replace("'", "''") + "'";
         }
+
+        /// <summary>
+        /// 码的存储格式"个数|码:码"(null按0个码)
+        /// </summary>
+        internal static string CodesToText(string[] codes)
+        {
+            if (codes == null)
+            {
+                codes = new string[0];
+            }
+            return codes.Length + "|" + string.Join(":", codes);
+        }
+
+        /// <summary>
+        /// 从存储格式"个数|码:码"读回码；没有"|"或个数不是正整数时为空数组
+        /// </summary>
+        private static string[] TextToCodes(string text)
+        {
+            if (!text.Contains("|"))
+            {
+                return new string[0];
+            }
+            int count;
+            if (!int.TryParse(text.Split('|')[0], out count) || count <= 0)
+            {
+                return new string[0];
+            }
+            return text.Substring(text.IndexOf('|') + 1).Split(':');
+        }
+
+        /// <summary>
+        /// 字节数组的存储格式：各字节以"|"分隔，null为空串
+        /// </summary>
+        internal static string BytesToText(byte[] bytes)
+        {
+            if (bytes == null)
+            {
+                return "";
+            }
+            return string.Join<byte>("|", bytes);
+        }
+
+        /// <summary>
+        /// 从"|"分隔的文本读回字节数组；为空或有一项不是字节时返回defaultBytes
+        /// </summary>
+        private static byte[] TextToBytes(string text, byte[] defaultBytes)
+        {
+            string[] parts = text.Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
+            if (parts.Length == 0)
+            {
+                return defaultBytes;
+            }
+            byte[] bytes = new byte[parts.Length];
+            for (int i = 0; i < parts.Length; i++)
+            {
+                if (!byte.TryParse(parts[i], out bytes[i]))
+                {
+                    return defaultBytes;
+                }
+            }
+            return bytes;
+        }
+
         private static void Check(Device d, string res)
         {
             if (res != "ok") SystemCls.RealtimeInfoList.Add("设备(" + d.ListNumber + ")写结束时间失败:" + res);
