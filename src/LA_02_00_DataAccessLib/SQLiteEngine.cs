@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Mono.Data.Sqlite;
 
 namespace LA_02_00_DataAccessLib
@@ -12,6 +13,7 @@ namespace LA_02_00_DataAccessLib
     /// </summary>
     public class SQLiteEngine
     {
+        private readonly string mFile;
         private readonly string mConnectionString;
 
         public SQLiteEngine(SqlitePara para) : this(para.DataSource, para.Password)
@@ -27,15 +29,127 @@ namespace LA_02_00_DataAccessLib
             file = FileHelp.LocalPath(file);
             string dir = Path.GetDirectoryName(Path.GetFullPath(file));
             if (!string.IsNullOrEmpty(dir)) Directory.CreateDirectory(dir);
+            mFile = file;
             mConnectionString = new SqliteConnectionStringBuilder { DataSource = file, Password = password }.ConnectionString;
         }
 
-        private SqliteConnection Open()
+        #region 连接缓存
+
+        /// <summary>
+        /// 打开过的连接，按连接字符串（文件+密码）缓存，各实例、各线程共用：
+        /// 每打开一个连接SQLCipher都要由密码重新导出密钥（约30ms），用缓存的连接一个事务只需执行语句
+        /// </summary>
+        private static readonly Dictionary<string, CachedConnection> mConnections = new Dictionary<string, CachedConnection>();
+
+        /// <summary>
+        /// 闲置超过此时间的连接被关闭并移出缓存（用完的曲线文件等不一直打开着）
+        /// </summary>
+        private static readonly TimeSpan mIdleTime = TimeSpan.FromMinutes(1);
+
+        /// <summary>
+        /// Mono下取文件inode用的类型（Mono.Posix），取不到时为null
+        /// </summary>
+        private static readonly Type mUnixFileInfo = Type.GetType("Mono.Unix.UnixFileInfo, Mono.Posix, Version=4.0.0.0, Culture=neutral, PublicKeyToken=0738eb9f132ed756");
+
+        /// <summary>
+        /// 一个缓存的连接；连接不能多线程同时用，用时锁住本对象
+        /// </summary>
+        private class CachedConnection
         {
-            SqliteConnection conn = new SqliteConnection(mConnectionString);
-            conn.Open();
-            return conn;
+            public SqliteConnection Conn;
+            /// <summary>
+            /// 上次用完时文件的标识
+            /// </summary>
+            public string Stamp;
+            public DateTime LastUse;
+            /// <summary>
+            /// 已因闲置移出缓存，不再使用
+            /// </summary>
+            public bool Removed;
+
+            public void Close()
+            {
+                if (Conn != null) Conn.Dispose();
+                Conn = null;
+            }
         }
+
+        /// <summary>
+        /// 取本文件的缓存项（没有则加入），顺便关闭闲置的连接
+        /// </summary>
+        private CachedConnection Entry()
+        {
+            lock (mConnections)
+            {
+                DateTime now = DateTime.UtcNow;
+                foreach (KeyValuePair<string, CachedConnection> idle in mConnections.Where(kv => now - kv.Value.LastUse > mIdleTime).ToList())
+                {
+                    if (!Monitor.TryEnter(idle.Value)) continue;
+                    idle.Value.Close();
+                    idle.Value.Removed = true;
+                    mConnections.Remove(idle.Key);
+                    Monitor.Exit(idle.Value);
+                }
+                CachedConnection c;
+                if (!mConnections.TryGetValue(mConnectionString, out c)) mConnections.Add(mConnectionString, c = new CachedConnection());
+                c.LastUse = now;
+                return c;
+            }
+        }
+
+        /// <summary>
+        /// 文件的标识：inode（删除后重建、换成别的文件时改变；只在Mono下有）、长度和修改时间（被覆盖、被别的进程写过时改变）；
+        /// 只取文件状态不打开文件（关闭文件会放掉本进程在其上的锁）；文件不存在时为null
+        /// </summary>
+        private string Stamp()
+        {
+            FileInfo info = new FileInfo(mFile);
+            if (!info.Exists) return null;
+            object inode = null;
+            try
+            {
+                if (mUnixFileInfo != null) inode = mUnixFileInfo.GetProperty("Inode").GetValue(Activator.CreateInstance(mUnixFileInfo, mFile));
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+            return inode + "|" + info.Length + "|" + info.LastWriteTimeUtc.Ticks;
+        }
+
+        /// <summary>
+        /// 锁住本文件的缓存连接执行work；文件自上次用完后被删除、替换或改写过时先重新打开；出错时关闭连接并抛出
+        /// </summary>
+        private T Use<T>(Func<SqliteConnection, T> work)
+        {
+            while (true)
+            {
+                CachedConnection c = Entry();
+                lock (c)
+                {
+                    if (c.Removed) continue;
+                    if (c.Stamp != Stamp()) c.Close();
+                    try
+                    {
+                        if (c.Conn == null)
+                        {
+                            c.Conn = new SqliteConnection(mConnectionString);
+                            c.Conn.Open();
+                        }
+                        T result = work(c.Conn);
+                        c.Stamp = Stamp();
+                        return result;
+                    }
+                    catch
+                    {
+                        c.Close();
+                        throw;
+                    }
+                }
+            }
+        }
+
+        #endregion
 
         #region 执行语句
 
@@ -62,29 +176,31 @@ namespace LA_02_00_DataAccessLib
         {
             try
             {
-                using (SqliteConnection conn = Open())
-                using (SqliteTransaction tran = conn.BeginTransaction())
+                return Use(conn =>
                 {
-                    try
+                    using (SqliteTransaction tran = conn.BeginTransaction())
                     {
-                        foreach (string sql in sqls)
+                        try
                         {
-                            if (string.IsNullOrEmpty(sql)) continue;
-                            using (SqliteCommand cmd = new SqliteCommand(sql, conn, tran))
+                            foreach (string sql in sqls)
                             {
-                                if (para is SqliteParameter[] ps) cmd.Parameters.AddRange(ps.Select(p => (SqliteParameter)((ICloneable)p).Clone()).ToArray());
-                                cmd.ExecuteNonQuery();
+                                if (string.IsNullOrEmpty(sql)) continue;
+                                using (SqliteCommand cmd = new SqliteCommand(sql, conn, tran))
+                                {
+                                    if (para is SqliteParameter[] ps) cmd.Parameters.AddRange(ps.Select(p => (SqliteParameter)((ICloneable)p).Clone()).ToArray());
+                                    cmd.ExecuteNonQuery();
+                                }
                             }
+                            tran.Commit();
                         }
-                        tran.Commit();
+                        catch
+                        {
+                            tran.Rollback();
+                            throw;
+                        }
                     }
-                    catch
-                    {
-                        tran.Rollback();
-                        throw;
-                    }
-                }
-                return "ok";
+                    return "ok";
+                });
             }
             catch (Exception ex)
             {
@@ -99,10 +215,7 @@ namespace LA_02_00_DataAccessLib
         {
             try
             {
-                using (SqliteConnection conn = Open())
-                {
-                    return Query(conn, sql, ps);
-                }
+                return Use(conn => Query(conn, sql, ps));
             }
             catch (Exception)
             {
@@ -117,7 +230,7 @@ namespace LA_02_00_DataAccessLib
         {
             try
             {
-                using (SqliteConnection conn = Open())
+                return Use(conn =>
                 {
                     DataTable[] tables = new DataTable[sqls.Length];
                     for (int i = 0; i < sqls.Length; i++)
@@ -132,7 +245,7 @@ namespace LA_02_00_DataAccessLib
                         }
                     }
                     return tables;
-                }
+                });
             }
             catch (Exception)
             {
@@ -166,12 +279,14 @@ namespace LA_02_00_DataAccessLib
         {
             try
             {
-                using (SqliteConnection conn = Open())
-                using (SqliteCommand cmd = new SqliteCommand(sql, conn))
+                return Use(conn =>
                 {
-                    cmd.CommandType = type;
-                    return cmd.ExecuteScalar();
-                }
+                    using (SqliteCommand cmd = new SqliteCommand(sql, conn))
+                    {
+                        cmd.CommandType = type;
+                        return cmd.ExecuteScalar();
+                    }
+                });
             }
             catch (Exception)
             {
@@ -185,12 +300,14 @@ namespace LA_02_00_DataAccessLib
 
         public bool TableExist(string tableName)
         {
-            using (SqliteConnection conn = Open())
-            using (SqliteCommand cmd = new SqliteCommand("select count(*) from sqlite_master where type='table' and name=@name", conn))
+            return Use(conn =>
             {
-                cmd.Parameters.AddWithValue("@name", tableName);
-                return Convert.ToInt32(cmd.ExecuteScalar()) > 0;
-            }
+                using (SqliteCommand cmd = new SqliteCommand("select count(*) from sqlite_master where type='table' and name=@name", conn))
+                {
+                    cmd.Parameters.AddWithValue("@name", tableName);
+                    return Convert.ToInt32(cmd.ExecuteScalar()) > 0;
+                }
+            });
         }
 
         /// <summary>

@@ -55,6 +55,8 @@ public class DataAccessTests
         Assert.Null(db.ExecuteDataTable(new[] { "select * from t", "select * from nosuchtable" }));
         Assert.Null(new SQLiteEngine(file, "wrong").ExecuteDataTable("select * from t"));
         Assert.Throws<Mono.Data.Sqlite.SqliteException>(() => new SQLiteEngine(file).TableExist("t"));
+        File.Delete(file);
+        Assert.Equal("ok", db.ExecuteNoQuery("create table t (a INTEGER)"));
     }
 
     private static void DataTableAssert(System.Data.DataTable[] tables)
