@@ -59,14 +59,15 @@ public class LogFactoryTests
     }
 
     [Fact]
-    public void ShellHelper_ReturnsOutputAndErrorText()
+    public void ShellHelper_ReturnsErrorText_OutputInRef()
     {
-        string err = null;
-        Assert.Equal("", ShellHelper.RunCMD(new List<string> { "true" }, ref err));
-        Assert.Equal("", err);
-        string output = ShellHelper.RunCMD(new List<string> { "echo \"a  b\"", "echo failed 1>&2", "exit 3" }, ref err);
-        Assert.Equal("a  b" + Environment.NewLine + "failed", output.Replace("\n", Environment.NewLine));
-        Assert.Equal("failed", err);
+        string output = null;
+        Assert.Equal("", ShellHelper.RunCMD(new List<string> { "echo ok" }, ref output));
+        Assert.Equal("ok", output);
+        Assert.Equal("failed", ShellHelper.RunCMD(new List<string> { "echo \"a  b\"", "echo failed 1>&2", "exit 3" }, ref output));
+        Assert.Equal("a  b", output);
+        Assert.Equal("exit code 3", ShellHelper.RunCMD(new List<string> { "exit 3" }, ref output));
+        Assert.Equal("", output);
     }
 
     [Fact]

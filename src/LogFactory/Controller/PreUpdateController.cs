@@ -43,9 +43,9 @@ namespace LogFactory.Controller
     public static class ShellHelper
     {
         /// <summary>
-        /// 依次执行命令，返回其输出(标准输出在前，错误输出在后)；err为错误输出，无错误输出但退出码非0时为退出码
+        /// 依次执行命令，返回出错信息：错误输出，无错误输出但退出码非0时为"exit code N"，成功时为空；output为其标准输出
         /// </summary>
-        public static string RunCMD(List<string> cmds, ref string err)
+        public static string RunCMD(List<string> cmds, ref string output)
         {
             bool win = Environment.OSVersion.Platform == PlatformID.Win32NT;
             ProcessStartInfo info = win ? new ProcessStartInfo("cmd.exe", "/c " + string.Join(" & ", cmds)) : new ProcessStartInfo("/bin/sh", "-s");
@@ -62,11 +62,11 @@ namespace LogFactory.Controller
                     p.StandardInput.Close();
                 }
                 var errTask = p.StandardError.ReadToEndAsync();
-                string output = p.StandardOutput.ReadToEnd();
+                output = p.StandardOutput.ReadToEnd().Trim();
                 p.WaitForExit();
-                err = errTask.Result.Trim();
+                string err = errTask.Result.Trim();
                 if (err == "" && p.ExitCode != 0) err = "exit code " + p.ExitCode;
-                return (output + errTask.Result).Trim();
+                return err;
             }
         }
     }
