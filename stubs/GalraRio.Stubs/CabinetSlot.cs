@@ -452,8 +452,23 @@ namespace GalraRio.Stubs
                         break;
                 }
             }
-            if (reboot) new System.Threading.Thread(() => { System.Threading.Thread.Sleep(300); Detach(null); Log("中位机重启"); }) { IsBackground = true }.Start();
+            if (reboot) Reboot();
             return reply;
+        }
+
+        /// <summary>中位机重启:应答发出后断开上位机(上位机重连后重新查询版本)</summary>
+        private void Reboot() => Later(() => { Detach(null); Log("中位机重启"); });
+
+        /// <summary>应答发出后(300ms)在后台执行</summary>
+        private static void Later(Action action) => new System.Threading.Thread(() => { System.Threading.Thread.Sleep(300); action(); }) { IsBackground = true }.Start();
+
+        /// <summary>主动上报一帧给当前上位机(未连接时不发);内容在锁内生成</summary>
+        private void Push(int code, Func<byte[]> payload)
+        {
+            Socket client;
+            byte[] p;
+            lock (mLock) { client = mClient; p = payload(); }
+            if (client != null) CabinetStandIn.Send(this, client, code, p);
         }
 
         /// <summary>
@@ -755,7 +770,7 @@ namespace GalraRio.Stubs
 
         /// <summary>
         /// 0x01固件:目标Int32(0中位机,否则下位机板掩码)、文件长度Int32、[CRC32]、文件;长度/CRC不符为失败。
-        /// 中位机固件在下次整库位复位时生效(重启),下位机板立即生效
+        /// 中位机固件在下次整库位复位时生效(重启),下位机板立即生效并随后主动上报0xB2版本
         /// </summary>
         private bool Firmware(byte[] p)
         {
@@ -773,6 +788,8 @@ namespace GalraRio.Stubs
                 mSlaveTime[i] = time;
             }
             Log("下位机固件已更新,掩码0x" + target.ToString("X2"));
+            // 刷写完成后主动上报版本(同0xB2应答),上位机由此看到新版本
+            Later(() => { Push(0xB2, () => Encoding.ASCII.GetBytes(VersionJson())); Log("下位机刷写完成,上报版本"); });
             return true;
         }
 
