@@ -691,14 +691,32 @@ namespace GalraRio.Stubs
             mState = mTray ? S_TrayRun : S_Idle;
             mOpenCheck = 0;
             Log("复位");
-            if (mMidFirmware != null)
-            {
-                mVersion = FirmwareVersion(mMidFirmware);
-                mVersionTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
-                mMidFirmware = null;
-                reboot = true;
-            }
+            reboot = ApplyMidFirmware();
             return Ok;
+        }
+
+        /// <summary>待生效的中位机固件生效(版本取自文件,时间为当前);有则返回true,随后须重启</summary>
+        private bool ApplyMidFirmware()
+        {
+            if (mMidFirmware == null) return false;
+            mVersion = FirmwareVersion(mMidFirmware);
+            mVersionTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+            mMidFirmware = null;
+            return true;
+        }
+
+        /// <summary>
+        /// TFTP收到的中位机固件:同IAP(0x01目标0)先待生效;TFTP之后上位机不发复位,收完即生效并重启
+        /// </summary>
+        public void TftpFirmware(string name, byte[] file)
+        {
+            lock (mLock)
+            {
+                mMidFirmware = file;
+                ApplyMidFirmware();
+                Log("TFTP收到中位机固件" + name + ",长度" + file.Length + ",版本" + mVersion + ",重启生效");
+            }
+            Reboot();
         }
 
         /// <summary>

@@ -1,9 +1,11 @@
-// Stand-in for the cabinets' middle computers (中位机): one TCP port per slot of the default slot list on 127.0.0.1, LA frames as WithDevice.cs builds and parses them.
+// Stand-in for the cabinets' middle computers (中位机): one TCP port per slot of the default slot list on 127.0.0.1, LA frames as WithDevice.cs builds and parses them;
+// a TFTP server (UDP 69) takes middle-computer firmware for the slots on that address.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 
 namespace GalraRio.Stubs
@@ -20,7 +22,7 @@ namespace GalraRio.Stubs
         private static readonly Dictionary<int, TcpListener> Listeners = new Dictionary<int, TcpListener>();
 
         /// <summary>
-        /// 建立各库位并开始监听,仿真时钟每秒推进一次;立即返回
+        /// 建立各库位并开始监听,开TFTP服务,仿真时钟每秒推进一次;立即返回
         /// </summary>
         public static void Start()
         {
@@ -32,6 +34,7 @@ namespace GalraRio.Stubs
                 }
             }
             foreach (int port in Ports) StartSlot(port);
+            StartTftp();
             new Thread(() =>
             {
                 while (true)
@@ -214,6 +217,81 @@ namespace GalraRio.Stubs
             {
                 return false;
             }
+        }
+        #endregion
+
+        #region TFTP
+        /// <summary>
+        /// TFTP服务(127.0.0.1 UDP 69,RFC 1350):每个写请求(WRQ)另开一个端口接收;端口69不可用时只打印原因
+        /// </summary>
+        private static void StartTftp()
+        {
+            Socket server = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+            try { server.Bind(new IPEndPoint(IPAddress.Loopback, 69)); }
+            catch (Exception ex)
+            {
+                Console.WriteLine("[Cabinet TFTP] 端口69不可用:" + ex.Message);
+                return;
+            }
+            new Thread(() =>
+            {
+                byte[] bt = new byte[2048];
+                while (true)
+                {
+                    EndPoint from = new IPEndPoint(IPAddress.Any, 0);
+                    int length = server.ReceiveFrom(bt, ref from);
+                    byte[] request = bt.Take(length).ToArray();
+                    new Thread(() => TftpWrite(request, (IPEndPoint)from)) { IsBackground = true }.Start();
+                }
+            }) { IsBackground = true, Name = "CabinetTftp" }.Start();
+        }
+
+        /// <summary>
+        /// 接收一个TFTP写请求:只收octet方式(选项不理会,按512字节块),逐块DATA回ACK,不足512字节的块为末块;
+        /// 收完的文件作为中位机固件交给本地址(127.0.0.1)上的各库位
+        /// </summary>
+        private static void TftpWrite(byte[] request, IPEndPoint peer)
+        {
+            using (Socket s = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp))
+            {
+                s.Bind(new IPEndPoint(IPAddress.Loopback, 0));
+                s.Connect(peer);
+                s.ReceiveTimeout = 5000;
+                string[] fields = Encoding.ASCII.GetString(request, 2, Math.Max(0, request.Length - 2)).Split('\0');
+                if (request.Length < 4 || request[1] != 2 || request[0] != 0 || fields.Length < 2 || !fields[1].Equals("octet", StringComparison.OrdinalIgnoreCase))
+                {
+                    s.Send(TftpPacket(5, 4, Encoding.ASCII.GetBytes("only octet write requests\0")));
+                    Console.WriteLine("[Cabinet TFTP] 拒绝请求:操作码" + (request.Length > 1 ? request[1] : 0) + ",方式" + (fields.Length > 1 ? fields[1] : ""));
+                    return;
+                }
+                List<byte> file = new List<byte>();
+                byte[] bt = new byte[4 + 512];
+                ushort block = 0;
+                int length = 516, retries = 0;
+                while (length == 516)
+                {
+                    s.Send(TftpPacket(4, block));
+                    try { length = s.Receive(bt); }
+                    catch (SocketException)
+                    {
+                        if (++retries > 5) { Console.WriteLine("[Cabinet TFTP] " + fields[0] + "接收超时,块" + block); return; }
+                        continue;
+                    }
+                    if (length < 4 || bt[1] == 5) { Console.WriteLine("[Cabinet TFTP] " + fields[0] + "对方中止"); return; }
+                    if (bt[1] != 3 || (ushort)(bt[2] << 8 | bt[3]) != (ushort)(block + 1)) { length = 516; continue; }
+                    file.AddRange(bt.Skip(4).Take(length - 4));
+                    block++;
+                    retries = 0;
+                }
+                s.Send(TftpPacket(4, block));
+                foreach (CabinetSlot slot in AllSlots()) slot.TftpFirmware(fields[0], file.ToArray());
+            }
+        }
+
+        /// <summary>TFTP包:操作码、块号(或错误码)、内容,均为大端</summary>
+        private static byte[] TftpPacket(int op, ushort number, byte[] content = null)
+        {
+            return new byte[] { 0, (byte)op, (byte)(number >> 8), (byte)number }.Concat(content ?? new byte[0]).ToArray();
         }
         #endregion
     }

@@ -107,26 +107,41 @@ public class AutoFlowTests
         }
     }
 
-    /// <summary>预更新(库位2):TFTP方式经命令行执行,IAP方式0x01发送中位机程序并复位,版本时间变化即完成;再按版本管控文件检查</summary>
+    /// <summary>
+    /// 预更新(库位2):TFTP方式经命令行tftp(stubs/tftp)送到替身的TFTP端口,中位机收完重启,重连后版本时间变化;
+    /// IAP方式0x01发送中位机程序并复位,版本时间变化即完成;下位机(板1、3)0x01发送后替身刷写并上报新版本,等到即结束(远在超时之前);再按版本管控文件检查
+    /// </summary>
     [Fact]
     public void J6_PreUpdateAndVersionCheck_OnASlot()
     {
         StandIns.StartProgram();
         Device d = SystemCls.AllDevice[1];
         Assert.True(SpinWait.SpinUntil(() => !string.IsNullOrEmpty(d.Master_Version?.time), 20000));
-        string oldTime = d.Master_Version.time, file = Path.Combine(Path.GetTempPath(), "J6_" + Guid.NewGuid().ToString("N") + ".bin");
+        string oldTime = d.Master_Version.time, file = Path.Combine(Path.GetTempPath(), "J6_" + Guid.NewGuid().ToString("N") + ".bin"), low = file + ".low";
         File.WriteAllText(file, d.Master_Version.version + "\n" + Guid.NewGuid());
-        List<PreUpdate> list = new List<PreUpdate>
-        {
-            new PreUpdate { Resource = d.RemoteNumberString, IsMid = true, Path = file, UpdateMode = PreUpdateModeEnum.TFTP, PreState = PreUpdateEnum.Saved },
-            new PreUpdate { Resource = d.RemoteNumberString, IsMid = true, Path = "\"" + file + "\"", UpdateMode = PreUpdateModeEnum.IAP, PreState = PreUpdateEnum.Saved },
-        };
-        Remote.PreUpdateFlag[1] = PreUpdateEnum.已经更新;
-        typeof(Remote).GetMethod("PreUpdateStart", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Wcs, new object[] { 1, list });
-        Assert.NotEqual(oldTime, d.Master_Version.time);
-        Assert.Equal(PreUpdateEnum.无更新, Remote.PreUpdateFlag[1]);
-        Assert.All(list, p => Assert.Equal(PreUpdateEnum.None, p.PreState));
+        File.WriteAllText(low, "L2.0.0\n" + Guid.NewGuid());
+        PreUpdate(d, new PreUpdate { Resource = d.RemoteNumberString, IsMid = true, Path = file, UpdateMode = PreUpdateModeEnum.TFTP, PreState = PreUpdateEnum.Saved });
+        Assert.True(StandIns.Until(() => !string.IsNullOrEmpty(d.Master_Version?.time) && d.Master_Version.time != oldTime, 20));
+        string tftpTime = d.Master_Version.time;
+        PreUpdate(d, new PreUpdate { Resource = d.RemoteNumberString, IsMid = true, Path = "\"" + file + "\"", UpdateMode = PreUpdateModeEnum.IAP, PreState = PreUpdateEnum.Saved });
+        Assert.NotEqual(tftpTime, d.Master_Version.time);
+        List<Slave_VersionCls> slaves = d.Master_Version.Slave_Version;
+        Stopwatch watch = Stopwatch.StartNew();
+        PreUpdate(d, new[] { 1, 3 }.Select(i => new PreUpdate { Resource = d.RemoteNumberString, Index = i, Path = low, UpdateMode = PreUpdateModeEnum.IAP, PreState = PreUpdateEnum.Saved }).ToArray());
+        // 固定等待30秒后第一次查版本即结束
+        Assert.InRange(watch.Elapsed.TotalSeconds, 30, 45);
+        Assert.Equal(new[] { "L2.0.0", slaves[1].version, "L2.0.0", slaves[3].version }, d.Master_Version.Slave_Version.Select(s => s.version));
+        Assert.NotEqual(slaves[2].time, d.Master_Version.Slave_Version[2].time);
         Assert.True(Remote.CheckVersion(VersionFile(d.Master_Version.version, d.Master_Version.PLC.version, d.Master_Version.Slave_Version.Select(s => s.version).Distinct().ToArray()), d));
+    }
+
+    /// <summary>库位的一次预更新(Remote.PreUpdateStart,同自动流程起的线程):结束时标志清除,各项回到None</summary>
+    private static void PreUpdate(Device d, params PreUpdate[] list)
+    {
+        Remote.PreUpdateFlag[d.IndexNumber - 1] = PreUpdateEnum.已经更新;
+        typeof(Remote).GetMethod("PreUpdateStart", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Wcs, new object[] { d.IndexNumber - 1, list.ToList() });
+        Assert.Equal(PreUpdateEnum.无更新, Remote.PreUpdateFlag[d.IndexNumber - 1]);
+        Assert.All(list, p => Assert.Equal(PreUpdateEnum.None, p.PreState));
     }
 
     /// <summary>版本管控文件:本区域、拉线、工序(HR)的有效版本</summary>

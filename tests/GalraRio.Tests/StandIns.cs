@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Threading;
 using GalraRio;
 using GalraRio.Stubs;
@@ -23,6 +24,8 @@ public static class StandIns
         lock (typeof(StandIns))
         {
             if (mStarted) return;
+            // 预更新的TFTP方式经命令行执行tftp:用stubs/tftp里的替身(测试在tests/GalraRio.Tests/bin/Debug/net48运行)
+            Environment.SetEnvironmentVariable("PATH", Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs/tftp")) + ":" + Environment.GetEnvironmentVariable("PATH"));
             CabinetStandIn.Start();
             WcsStandIn.Start();
             MesStandIn.Start();
