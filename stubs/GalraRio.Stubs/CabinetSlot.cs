@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using Newtonsoft.Json.Linq;
@@ -38,6 +39,7 @@ namespace GalraRio.Stubs
         private readonly System.Diagnostics.Stopwatch mClock = System.Diagnostics.Stopwatch.StartNew();
         private readonly int mPort, mIndex;
         private Socket mClient;
+        private EndPoint mPeer;
         private readonly Cell[] mCells = new Cell[ChannelCount];
         private List<Step> mFlow;
         private byte mState = S_Idle, mException, mBeforePause;
@@ -61,26 +63,39 @@ namespace GalraRio.Stubs
         }
 
         public long UptimeMs => mClock.ElapsedMilliseconds;
+
+        /// <summary>UDP连接时应答与主动上报的去处:最后一个发来帧的上位机</summary>
+        public EndPoint Peer => mPeer;
         #endregion
 
         #region 连接与测试者操作
-        public void Attach(Socket client)
+        /// <summary>上位机连上:TCP为其连接,UDP为本库位的UDP端口与发送方(peer);已是当前连接时不变</summary>
+        public void Attach(Socket client, EndPoint peer = null)
         {
             Socket old;
-            lock (mLock) { old = mClient; mClient = client; }
-            old?.Close();
-            Log("上位机连接");
+            lock (mLock)
+            {
+                if (client == mClient && Equals(peer, mPeer)) return;
+                old = mClient; mClient = client; mPeer = peer;
+            }
+            if (old != client) Close(old);
+            Log("上位机连接" + (peer == null ? "" : "(UDP " + peer + ")"));
         }
 
-        /// <summary>断开上位机(client为null时断开当前的)</summary>
+        /// <summary>断开上位机(client为null时断开当前的);UDP端口不关闭,只忘记发送方</summary>
         public void Detach(Socket client)
         {
             Socket old = null;
             lock (mLock)
             {
-                if (client == null || client == mClient) { old = mClient; mClient = null; }
+                if (client == null || client == mClient) { old = mClient; mClient = null; mPeer = null; }
             }
-            (old ?? client)?.Close();
+            Close(old ?? client);
+        }
+
+        private static void Close(Socket client)
+        {
+            if (client?.ProtocolType == ProtocolType.Tcp) client.Close();
         }
 
         public void PutTray(bool present)

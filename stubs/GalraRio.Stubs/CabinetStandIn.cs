@@ -1,4 +1,4 @@
-// Stand-in for the cabinets' middle computers (中位机): one TCP port per slot of the default slot list on 127.0.0.1, LA frames as WithDevice.cs builds and parses them;
+// Stand-in for the cabinets' middle computers (中位机): one TCP and UDP port per slot of the default slot list on 127.0.0.1, LA frames as WithDevice.cs builds and parses them;
 // a TFTP server (UDP 69) takes middle-computer firmware for the slots on that address.
 using System;
 using System.Collections.Generic;
@@ -11,7 +11,7 @@ using System.Threading;
 namespace GalraRio.Stubs
 {
     /// <summary>
-    /// 中位机替身:每个库位一个端口(19001起),应答由库位自身状态(CabinetSlot)算出
+    /// 中位机替身:每个库位一个端口(19001起,TCP与UDP),应答由库位自身状态(CabinetSlot)算出
     /// </summary>
     public static class CabinetStandIn
     {
@@ -20,6 +20,7 @@ namespace GalraRio.Stubs
         public static readonly int[] Ports = { 19001, 19002, 19003, 19004 };
         private static readonly Dictionary<int, CabinetSlot> Slots = new Dictionary<int, CabinetSlot>();
         private static readonly Dictionary<int, TcpListener> Listeners = new Dictionary<int, TcpListener>();
+        private static readonly Dictionary<int, Socket> UdpSockets = new Dictionary<int, Socket>();
 
         /// <summary>
         /// 建立各库位并开始监听,开TFTP服务,仿真时钟每秒推进一次;立即返回
@@ -46,7 +47,7 @@ namespace GalraRio.Stubs
         }
 
         /// <summary>
-        /// 库位(中位机)上线:重新监听其端口,状态保留;默认列表外的端口新建一个库位
+        /// 库位(中位机)上线:重新监听其端口(TCP,同号UDP),状态保留;默认列表外的端口新建一个库位
         /// </summary>
         public static void StartSlot(int port)
         {
@@ -56,6 +57,7 @@ namespace GalraRio.Stubs
             }
             CabinetSlot slot = Get(port);
             TcpListener listener;
+            Socket udp;
             lock (Listeners)
             {
                 if (Listeners.ContainsKey(port)) return;
@@ -63,6 +65,9 @@ namespace GalraRio.Stubs
                 listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
                 listener.Start();
                 Listeners[port] = listener;
+                udp = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+                udp.Bind(new IPEndPoint(IPAddress.Loopback, port));
+                UdpSockets[port] = udp;
             }
             slot.Log("中位机上线,监听端口" + port);
             new Thread(() =>
@@ -76,6 +81,7 @@ namespace GalraRio.Stubs
                     new Thread(() => Serve(slot, client)) { IsBackground = true }.Start();
                 }
             }) { IsBackground = true, Name = "Cabinet" + port }.Start();
+            new Thread(() => ServeUdp(slot, udp)) { IsBackground = true, Name = "CabinetUdp" + port }.Start();
         }
 
         /// <summary>
@@ -90,6 +96,8 @@ namespace GalraRio.Stubs
                 {
                     listener.Stop();
                     Listeners.Remove(port);
+                    UdpSockets[port].Close();
+                    UdpSockets.Remove(port);
                 }
             }
             slot.Detach(null);
@@ -138,6 +146,7 @@ namespace GalraRio.Stubs
         #region 帧
         private static readonly byte[] RequestHead = { 0x4C, 0x41, 0x55, 0x55 };
         private static readonly byte[] ReplyHead = { 0x4C, 0x41, 0xAA, 0xAA };
+        private const int UdpChunk = 60000;
 
         /// <summary>
         /// 接收上位机帧:头"LA"0x55 0x55、6字节BCD时间、功能码(2)、长度(4)、内容、BCC(前面各字节异或取反);BCC错的帧丢弃
@@ -153,30 +162,58 @@ namespace GalraRio.Stubs
                     int length = client.Receive(bt);
                     if (length <= 0) break;
                     buffer.AddRange(bt.Take(length));
-                    while (true)
-                    {
-                        int head = IndexOfHead(buffer);
-                        if (head < 0) { buffer.RemoveRange(0, Math.Max(0, buffer.Count - 3)); break; }
-                        if (head > 0) buffer.RemoveRange(0, head);
-                        if (buffer.Count < 16) break;
-                        int len = BitConverter.ToInt32(buffer.GetRange(12, 4).ToArray(), 0);
-                        if (len < 0 || len > 64 * 1024 * 1024) { buffer.RemoveAt(0); continue; }
-                        if (buffer.Count < len + 17) break;
-                        byte[] frame = buffer.GetRange(0, len + 17).ToArray();
-                        buffer.RemoveRange(0, len + 17);
-                        int code = BitConverter.ToInt16(frame, 10) & 0xFFFF;
-                        if (Bcc(frame, frame.Length - 1) != frame[frame.Length - 1])
-                        {
-                            slot.Log("[BCC错误]功能码0x" + code.ToString("X2") + ",丢弃");
-                            continue;
-                        }
-                        byte[] reply = slot.Handle(code, frame.Skip(16).Take(len).ToArray());
-                        if (reply != null) Send(slot, client, code, reply);
-                    }
+                    Frames(slot, client, buffer);
                 }
             }
             catch (Exception) { }
             slot.Detach(client);
+        }
+
+        /// <summary>
+        /// UDP接收:各数据报按到达顺序拼接成帧(大帧可跨多个数据报);发送方即当前上位机,应答与主动上报都发给它
+        /// </summary>
+        private static void ServeUdp(CabinetSlot slot, Socket udp)
+        {
+            List<byte> buffer = new List<byte>();
+            byte[] bt = new byte[65536];
+            EndPoint last = null;
+            while (true)
+            {
+                EndPoint from = new IPEndPoint(IPAddress.Any, 0);
+                int length;
+                try { length = udp.ReceiveFrom(bt, ref from); }
+                catch (SocketException ex) when (ex.SocketErrorCode == SocketError.ConnectionReset) { continue; }
+                catch (Exception) { return; }
+                if (!from.Equals(last)) { buffer.Clear(); last = from; }
+                slot.Attach(udp, from);
+                buffer.AddRange(bt.Take(length));
+                Frames(slot, udp, buffer);
+            }
+        }
+
+        /// <summary>从接收缓冲取出完整的帧逐个处理并应答</summary>
+        private static void Frames(CabinetSlot slot, Socket client, List<byte> buffer)
+        {
+            while (true)
+            {
+                int head = IndexOfHead(buffer);
+                if (head < 0) { buffer.RemoveRange(0, Math.Max(0, buffer.Count - 3)); break; }
+                if (head > 0) buffer.RemoveRange(0, head);
+                if (buffer.Count < 16) break;
+                int len = BitConverter.ToInt32(buffer.GetRange(12, 4).ToArray(), 0);
+                if (len < 0 || len > 64 * 1024 * 1024) { buffer.RemoveAt(0); continue; }
+                if (buffer.Count < len + 17) break;
+                byte[] frame = buffer.GetRange(0, len + 17).ToArray();
+                buffer.RemoveRange(0, len + 17);
+                int code = BitConverter.ToInt16(frame, 10) & 0xFFFF;
+                if (Bcc(frame, frame.Length - 1) != frame[frame.Length - 1])
+                {
+                    slot.Log("[BCC错误]功能码0x" + code.ToString("X2") + ",丢弃");
+                    continue;
+                }
+                byte[] reply = slot.Handle(code, frame.Skip(16).Take(len).ToArray());
+                if (reply != null) Send(slot, client, code, reply);
+            }
         }
 
         private static int IndexOfHead(List<byte> buffer)
@@ -196,7 +233,8 @@ namespace GalraRio.Stubs
         }
 
         /// <summary>
-        /// 发送应答/主动上报帧:头"LA"0xAA 0xAA、6字节中位机运行毫秒(大端)、功能码、长度、内容、BCC
+        /// 发送应答/主动上报帧:头"LA"0xAA 0xAA、6字节中位机运行毫秒(大端)、功能码、长度、内容、BCC;
+        /// UDP时发给库位当前的上位机(Peer),大帧分成多个数据报
         /// </summary>
         internal static bool Send(CabinetSlot slot, Socket client, int code, byte[] payload)
         {
@@ -210,7 +248,11 @@ namespace GalraRio.Stubs
             frame[frame.Length - 1] = Bcc(frame, frame.Length - 1);
             try
             {
-                lock (client) client.Send(frame);
+                lock (client)
+                {
+                    if (client.ProtocolType == ProtocolType.Tcp) client.Send(frame);
+                    else for (int at = 0; at < frame.Length; at += UdpChunk) client.SendTo(frame, at, Math.Min(UdpChunk, frame.Length - at), SocketFlags.None, slot.Peer);
+                }
                 return true;
             }
             catch (Exception)
