@@ -141,7 +141,7 @@ namespace GalraRio.Stubs
 
         #region 仿真时钟
         /// <summary>
-        /// 每秒推进:压床动作、真空、开路检查、电池按流程工步运行、曲线采样、搁置曲线主动上报(0x16)
+        /// 每秒推进:压床动作、真空、开路检查、电池按流程工步运行、曲线采样、搁置曲线主动上报(0x16,只在库位空闲时)
         /// </summary>
         public void Tick()
         {
@@ -180,7 +180,8 @@ namespace GalraRio.Stubs
                         if (mBoardCurve[k].Count > r[k].Count * MaxPointsPerReply * 4) mBoardCurve[k].RemoveRange(0, r[k].Count);
                     }
                 }
-                if (mCells.All(o => o.State != C_Run && o.State != C_Finish) && (mIdleSec += dt) >= 10)
+                bool idleSlot = mCells.All(o => o.State != C_Run && o.State != C_Finish);
+                if (idleSlot && (mIdleSec += dt) >= 10)
                 {
                     mIdleSec = 0;
                     foreach (Cell c in mCells) c.Idle.Add(IdlePoint(c));
@@ -191,7 +192,7 @@ namespace GalraRio.Stubs
                     if (c.Debug.Count > 60) c.Debug.Dequeue();
                 }
                 client = mClient;
-                if (client != null && (mIdlePushSec += 1) >= 30 && mCells.Any(o => o.Idle.Count > 0))
+                if (client != null && idleSlot && (mIdlePushSec += 1) >= 30 && mCells.Any(o => o.Idle.Count > 0))
                 {
                     mIdlePushSec = 0;
                     idle = IdleCurve();
@@ -380,6 +381,13 @@ namespace GalraRio.Stubs
             AddTempSection(b, r[1], EnvTempCount, 1);
             b.AddRange(BitConverter.GetBytes((short)0));
             return b.ToArray();
+        }
+
+        /// <summary>工作开始:丢弃还没上报的搁置点(搁置记录只属于空闲时间)</summary>
+        private void DropIdle()
+        {
+            foreach (Cell c in mCells) c.Idle.Clear();
+            Array.Clear(mIdleSent, 0, ChannelCount);
         }
         #endregion
 
@@ -652,6 +660,7 @@ namespace GalraRio.Stubs
             if (n == 0) return Fail;
             mWorkSec = mStartedSec = 0;
             mBoardCurve[0].Clear(); mBoardCurve[1].Clear();
+            DropIdle();
             mState = S_Started;
             Log("启动测试,通道数" + n);
             return Ok;
@@ -900,6 +909,7 @@ namespace GalraRio.Stubs
             c.StepSec = c.LastSample = BitConverter.ToUInt16(p, 8);
             c.Work = mFlow[c.StepNo].Type;
             c.State = C_Run;
+            DropIdle();
             if (mState == S_TrayRun || mState == S_Pressed) { mState = S_Started; mStartedSec = mWorkSec; }
             Log("通道" + (ch + 1) + "恢复历史流程");
             return Ok;
