@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace GalraRio.Stubs
@@ -415,7 +416,7 @@ namespace GalraRio.Stubs
                         reply = mTimeSet ? Ok : Fail;
                         break;
                     case 0xB2: reply = Encoding.ASCII.GetBytes(VersionJson()); break;
-                    case 0x10: mSafeParams = p; reply = p.Length > 0 ? Ok : Fail; break;
+                    case 0x10: reply = SafeParams(p); break;
                     case 0xA0: reply = Download(p); break;
                     case 0x12: reply = StartWork(p); break;
                     case 0xA9:
@@ -587,6 +588,22 @@ namespace GalraRio.Stubs
             b.AddRange(BitConverter.GetBytes((short)Math.Round(Enumerable.Range(0, BoardTempCount).Max(BoardTemp) * 10)));
             b.AddRange(BitConverter.GetBytes((short)Math.Round(Enumerable.Range(0, EnvTempCount).Max(EnvTemp) * 10)));
             return b.ToArray();
+        }
+
+        /// <summary>0x10安全保护参数:UTF-8 JSON {"WorkParamSetScheme":…,"SafeTriggerScheme":…};记下并打印收到的方案</summary>
+        private byte[] SafeParams(byte[] p)
+        {
+            mSafeParams = p;
+            try
+            {
+                JObject o = JObject.Parse(Encoding.UTF8.GetString(p));
+                Log("安全保护参数:工作参数方案=" + o["WorkParamSetScheme"]?.ToString(Formatting.None) + ",安全触发方案=" + o["SafeTriggerScheme"]?.ToString(Formatting.None));
+            }
+            catch (Exception ex)
+            {
+                Log("安全保护参数解析失败:" + ex.Message);
+            }
+            return p.Length > 0 ? Ok : Fail;
         }
 
         private string VersionJson()
