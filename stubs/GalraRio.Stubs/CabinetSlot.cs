@@ -2,8 +2,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace GalraRio.Stubs
@@ -38,6 +40,7 @@ namespace GalraRio.Stubs
         private readonly System.Diagnostics.Stopwatch mClock = System.Diagnostics.Stopwatch.StartNew();
         private readonly int mPort, mIndex;
         private Socket mClient;
+        private EndPoint mPeer;
         private readonly Cell[] mCells = new Cell[ChannelCount];
         private List<Step> mFlow;
         private byte mState = S_Idle, mException, mBeforePause;
@@ -61,26 +64,39 @@ namespace GalraRio.Stubs
         }
 
         public long UptimeMs => mClock.ElapsedMilliseconds;
+
+        /// <summary>UDP连接时应答与主动上报的去处:最后一个发来帧的上位机</summary>
+        public EndPoint Peer => mPeer;
         #endregion
 
         #region 连接与测试者操作
-        public void Attach(Socket client)
+        /// <summary>上位机连上:TCP为其连接,UDP为本库位的UDP端口与发送方(peer);已是当前连接时不变</summary>
+        public void Attach(Socket client, EndPoint peer = null)
         {
             Socket old;
-            lock (mLock) { old = mClient; mClient = client; }
-            old?.Close();
-            Log("上位机连接");
+            lock (mLock)
+            {
+                if (client == mClient && Equals(peer, mPeer)) return;
+                old = mClient; mClient = client; mPeer = peer;
+            }
+            if (old != client) Close(old);
+            Log("上位机连接" + (peer == null ? "" : "(UDP " + peer + ")"));
         }
 
-        /// <summary>断开上位机(client为null时断开当前的)</summary>
+        /// <summary>断开上位机(client为null时断开当前的);UDP端口不关闭,只忘记发送方</summary>
         public void Detach(Socket client)
         {
             Socket old = null;
             lock (mLock)
             {
-                if (client == null || client == mClient) { old = mClient; mClient = null; }
+                if (client == null || client == mClient) { old = mClient; mClient = null; mPeer = null; }
             }
-            (old ?? client)?.Close();
+            Close(old ?? client);
+        }
+
+        private static void Close(Socket client)
+        {
+            if (client?.ProtocolType == ProtocolType.Tcp) client.Close();
         }
 
         public void PutTray(bool present)
@@ -126,7 +142,7 @@ namespace GalraRio.Stubs
 
         #region 仿真时钟
         /// <summary>
-        /// 每秒推进:压床动作、真空、开路检查、电池按流程工步运行、曲线采样、搁置曲线主动上报(0x16)
+        /// 每秒推进:压床动作、真空、开路检查、电池按流程工步运行、曲线采样、搁置曲线主动上报(0x16,只在库位空闲时)
         /// </summary>
         public void Tick()
         {
@@ -165,7 +181,8 @@ namespace GalraRio.Stubs
                         if (mBoardCurve[k].Count > r[k].Count * MaxPointsPerReply * 4) mBoardCurve[k].RemoveRange(0, r[k].Count);
                     }
                 }
-                if (mCells.All(o => o.State != C_Run && o.State != C_Finish) && (mIdleSec += dt) >= 10)
+                bool idleSlot = mCells.All(o => o.State != C_Run && o.State != C_Finish);
+                if (idleSlot && (mIdleSec += dt) >= 10)
                 {
                     mIdleSec = 0;
                     foreach (Cell c in mCells) c.Idle.Add(IdlePoint(c));
@@ -176,7 +193,7 @@ namespace GalraRio.Stubs
                     if (c.Debug.Count > 60) c.Debug.Dequeue();
                 }
                 client = mClient;
-                if (client != null && (mIdlePushSec += 1) >= 30 && mCells.Any(o => o.Idle.Count > 0))
+                if (client != null && idleSlot && (mIdlePushSec += 1) >= 30 && mCells.Any(o => o.Idle.Count > 0))
                 {
                     mIdlePushSec = 0;
                     idle = IdleCurve();
@@ -366,6 +383,13 @@ namespace GalraRio.Stubs
             b.AddRange(BitConverter.GetBytes((short)0));
             return b.ToArray();
         }
+
+        /// <summary>工作开始:丢弃还没上报的搁置点(搁置记录只属于空闲时间)</summary>
+        private void DropIdle()
+        {
+            foreach (Cell c in mCells) c.Idle.Clear();
+            Array.Clear(mIdleSent, 0, ChannelCount);
+        }
         #endregion
 
         #region 命令处理
@@ -392,7 +416,7 @@ namespace GalraRio.Stubs
                         reply = mTimeSet ? Ok : Fail;
                         break;
                     case 0xB2: reply = Encoding.ASCII.GetBytes(VersionJson()); break;
-                    case 0x10: mSafeParams = p; reply = p.Length > 0 ? Ok : Fail; break;
+                    case 0x10: reply = SafeParams(p); break;
                     case 0xA0: reply = Download(p); break;
                     case 0x12: reply = StartWork(p); break;
                     case 0xA9:
@@ -452,8 +476,23 @@ namespace GalraRio.Stubs
                         break;
                 }
             }
-            if (reboot) new System.Threading.Thread(() => { System.Threading.Thread.Sleep(300); Detach(null); Log("中位机重启"); }) { IsBackground = true }.Start();
+            if (reboot) Reboot();
             return reply;
+        }
+
+        /// <summary>中位机重启:应答发出后断开上位机(上位机重连后重新查询版本)</summary>
+        private void Reboot() => Later(() => { Detach(null); Log("中位机重启"); });
+
+        /// <summary>应答发出后(300ms)在后台执行</summary>
+        private static void Later(Action action) => new System.Threading.Thread(() => { System.Threading.Thread.Sleep(300); action(); }) { IsBackground = true }.Start();
+
+        /// <summary>主动上报一帧给当前上位机(未连接时不发);内容在锁内生成</summary>
+        private void Push(int code, Func<byte[]> payload)
+        {
+            Socket client;
+            byte[] p;
+            lock (mLock) { client = mClient; p = payload(); }
+            if (client != null) CabinetStandIn.Send(this, client, code, p);
         }
 
         /// <summary>
@@ -551,6 +590,22 @@ namespace GalraRio.Stubs
             return b.ToArray();
         }
 
+        /// <summary>0x10安全保护参数:UTF-8 JSON {"WorkParamSetScheme":…,"SafeTriggerScheme":…};记下并打印收到的方案</summary>
+        private byte[] SafeParams(byte[] p)
+        {
+            mSafeParams = p;
+            try
+            {
+                JObject o = JObject.Parse(Encoding.UTF8.GetString(p));
+                Log("安全保护参数:工作参数方案=" + o["WorkParamSetScheme"]?.ToString(Formatting.None) + ",安全触发方案=" + o["SafeTriggerScheme"]?.ToString(Formatting.None));
+            }
+            catch (Exception ex)
+            {
+                Log("安全保护参数解析失败:" + ex.Message);
+            }
+            return p.Length > 0 ? Ok : Fail;
+        }
+
         private string VersionJson()
         {
             return new JObject
@@ -622,6 +677,7 @@ namespace GalraRio.Stubs
             if (n == 0) return Fail;
             mWorkSec = mStartedSec = 0;
             mBoardCurve[0].Clear(); mBoardCurve[1].Clear();
+            DropIdle();
             mState = S_Started;
             Log("启动测试,通道数" + n);
             return Ok;
@@ -676,14 +732,32 @@ namespace GalraRio.Stubs
             mState = mTray ? S_TrayRun : S_Idle;
             mOpenCheck = 0;
             Log("复位");
-            if (mMidFirmware != null)
-            {
-                mVersion = FirmwareVersion(mMidFirmware);
-                mVersionTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
-                mMidFirmware = null;
-                reboot = true;
-            }
+            reboot = ApplyMidFirmware();
             return Ok;
+        }
+
+        /// <summary>待生效的中位机固件生效(版本取自文件,时间为当前);有则返回true,随后须重启</summary>
+        private bool ApplyMidFirmware()
+        {
+            if (mMidFirmware == null) return false;
+            mVersion = FirmwareVersion(mMidFirmware);
+            mVersionTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+            mMidFirmware = null;
+            return true;
+        }
+
+        /// <summary>
+        /// TFTP收到的中位机固件:同IAP(0x01目标0)先待生效;TFTP之后上位机不发复位,收完即生效并重启
+        /// </summary>
+        public void TftpFirmware(string name, byte[] file)
+        {
+            lock (mLock)
+            {
+                mMidFirmware = file;
+                ApplyMidFirmware();
+                Log("TFTP收到中位机固件" + name + ",长度" + file.Length + ",版本" + mVersion + ",重启生效");
+            }
+            Reboot();
         }
 
         /// <summary>
@@ -755,7 +829,7 @@ namespace GalraRio.Stubs
 
         /// <summary>
         /// 0x01固件:目标Int32(0中位机,否则下位机板掩码)、文件长度Int32、[CRC32]、文件;长度/CRC不符为失败。
-        /// 中位机固件在下次整库位复位时生效(重启),下位机板立即生效
+        /// 中位机固件在下次整库位复位时生效(重启),下位机板立即生效并随后主动上报0xB2版本
         /// </summary>
         private bool Firmware(byte[] p)
         {
@@ -773,6 +847,8 @@ namespace GalraRio.Stubs
                 mSlaveTime[i] = time;
             }
             Log("下位机固件已更新,掩码0x" + target.ToString("X2"));
+            // 刷写完成后主动上报版本(同0xB2应答),上位机由此看到新版本
+            Later(() => { Push(0xB2, () => Encoding.ASCII.GetBytes(VersionJson())); Log("下位机刷写完成,上报版本"); });
             return true;
         }
 
@@ -850,6 +926,7 @@ namespace GalraRio.Stubs
             c.StepSec = c.LastSample = BitConverter.ToUInt16(p, 8);
             c.Work = mFlow[c.StepNo].Type;
             c.State = C_Run;
+            DropIdle();
             if (mState == S_TrayRun || mState == S_Pressed) { mState = S_Started; mStartedSec = mWorkSec; }
             Log("通道" + (ch + 1) + "恢复历史流程");
             return Ok;
