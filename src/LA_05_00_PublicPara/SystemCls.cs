@@ -126,6 +126,8 @@ namespace LA_05_00_PublicPara
                 types.Add(t);
                 AllDeviceSpecList.Add(new TraySpec(t.Name, t.TotalBatCount, ToInt(r["powerchannelcount"]), r["cellmapping"].ToString(), r["cellenable"].ToString()));
             }
+            // 安全触发方案(set\setting.ini [SafeProtect])各库位相同,读一次
+            string safeTriggerScheme = LA_04_00_FlowPara.SafeProtect.ReadScheme("SafeTriggerScheme");
             List<Device> devices = new List<Device>();
             foreach (DataRow r in db.ExecuteDataTable("select * from " + Device.Tb_DeviceInfo.TableName + " order by indexnumber").Rows)
             {
@@ -136,7 +138,7 @@ namespace LA_05_00_PublicPara
                     IndexNumber = ToInt(r["indexnumber"]), ListNumber = r["listnumber"].ToString(), ResourceId = r["remotenumber"].ToString(),
                     ResourceTier = r["resourcetier"].ToString(), IP = IPAddress.Parse(r["ip"].ToString()), Port = ToInt(r["port"]),
                     ConnectType = r["connecttype"].ToString().ToUpper(), Visible = ToInt(r["visible"]) == 1,
-                    mSafeTriggerScheme = LA_04_00_FlowPara.SafeProtect.ReadScheme("SafeTriggerScheme")
+                    mSafeTriggerScheme = safeTriggerScheme
                 };
                 d.RemoteNumberString = d.ResourceId + "-" + d.ResourceTier;
                 string[] ban = r["batpara"].ToString().Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
