@@ -89,7 +89,7 @@ public class ResultUploadTests
         try
         {
             // 流程:MES替身为化成答的工艺文件(14个工步,末工步为工步结束);手动启动(A0后自动0x12)
-            FlowParaCls.FlowInfoCls flow = FlowParaCls.CheckFlowInfo(Newtonsoft.Json.JsonConvert.DeserializeObject<FlowParaCls.FlowInfoCls>(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs/GalraRio.Stubs/MesProcess/FORMATION.json"))));
+            FlowParaCls.FlowInfoCls flow = FlowParaCls.CheckFlowInfo(Newtonsoft.Json.JsonConvert.DeserializeObject<FlowParaCls.FlowInfoCls>(File.ReadAllText(Path.Combine(RepoDirectory, "stubs", "GalraRio.Stubs", "MesProcess", "FORMATION.json"))));
             WorkInfoCls w = dev.WorkInfo;
             w.Manual_Auto = 0;
             w.TrayCode = new[] { tray };

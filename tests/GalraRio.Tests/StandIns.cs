@@ -25,7 +25,7 @@ public static class StandIns
         {
             if (mStarted) return;
             // 预更新的TFTP方式经命令行执行tftp:用stubs/tftp里的替身(测试在tests/GalraRio.Tests/bin/Debug/net48运行)
-            Environment.SetEnvironmentVariable("PATH", Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs/tftp")) + ":" + Environment.GetEnvironmentVariable("PATH"));
+            Environment.SetEnvironmentVariable("PATH", Path.Combine(RepoDirectory, "stubs", "tftp") + ":" + Environment.GetEnvironmentVariable("PATH"));
             CabinetStandIn.Start();
             WcsStandIn.Start();
             MesStandIn.Start();
@@ -51,6 +51,9 @@ public static class StandIns
             return Links;
         }
     }
+
+    /// <summary>The repository folder (the tests run in tests/GalraRio.Tests/bin/Debug/net48).</summary>
+    public static readonly string RepoDirectory = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../.."));
 
     public const string WcsUrl = "http://127.0.0.1:18080/fts_app/restful/api/v3/";
     public const string MesUrl = "http://127.0.0.1:18081/";
