@@ -45,7 +45,7 @@ namespace GalraRio
 
         /// <summary>
         /// Creates and loads the database settings on first use, then starts the probe thread; each
-        /// call to Init or Start adds one more endless thread.
+        /// call to Init or Start adds one more endless background thread.
         /// </summary>
         public static void Init()
         {
@@ -55,7 +55,7 @@ namespace GalraRio
                 mDataBasePara.InitPara();
             }
             Thread mThread = new Thread(Thread_DataBaseConnect);
-
+            mThread.IsBackground = true;
             mThread.Start();
 
         }
@@ -63,6 +63,7 @@ namespace GalraRio
         public static void Start()
         {
             Thread mThread = new Thread(() => Thread_DataBaseConnect());
+            mThread.IsBackground = true;
             mThread.Start();
 
         }
@@ -86,7 +87,8 @@ namespace GalraRio
                 catch (Exception ex)
                 {
                     mConnected = false;
-                    RealtimeInfoList.Add("数据库连接失败[" + ex.Message + "];" + DateTime.Now.ToString());
+                    lock (RealtimeInfoList)
+                        RealtimeInfoList.Add("数据库连接失败[" + ex.Message + "];" + DateTime.Now.ToString());
                 }
                 finally
                 {
@@ -116,7 +118,8 @@ namespace GalraRio
         {
             // When flag is false the message goes only to the file, not to the screen list.
             if (flag)
-                RealtimeInfoList.Add(Message + ";" + DateTime.Now.ToString());
+                lock (RealtimeInfoList)
+                    RealtimeInfoList.Add(Message + ";" + DateTime.Now.ToString());
             String tPath = System.Windows.Forms.Application.StartupPath + "\\log\\";
             FileHelp.DirectoryExist(tPath, true);
             tPath += "database\\";
