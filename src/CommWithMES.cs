@@ -84,8 +84,8 @@ namespace GalraRio
             mSQLiteEngine = new SQLiteEngine(mSqlitePara);
             InitPara();
             InitSimulateResponse();
-            new Thread(() => Log_Record_DB()).Start();
-            new Thread(() => Log_Record_File()).Start();
+            new Thread(() => Log_Record_DB()) { IsBackground = true }.Start();
+            new Thread(() => Log_Record_File()) { IsBackground = true }.Start();
         }
 
         public void StartThread()
@@ -282,10 +282,10 @@ namespace GalraRio
                         requestStream.Write(sendbyte, 0, sendbyte.Length);
                     }
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
-
-                    return ex.Message;
+                    ConnectState = false;
+                    return receiveString;
                 }
                 HttpWebResponse response = (HttpWebResponse)request.GetResponse();
                 using (StreamReader responseStream = new StreamReader(response.GetResponseStream()))
@@ -380,7 +380,7 @@ namespace GalraRio
                         writeMessages.Add("[返回参数：]getCellListByTrayIdResponse");
                         writeMessages.Add("    [code：]" + code);
                         writeMessages.Add("    [message：]null");
-                        for (int i = 0; i < sfcList.Length; i++)
+                        for (int i = 0; sfcList != null && i < sfcList.Length; i++)
                         {
                             writeMessages.Add("    [sfcList" + (i + 1).ToString() + "：]" + sfcList[i]);
                         }
@@ -676,7 +676,7 @@ namespace GalraRio
             miDGChargeMethod dgchargemethod = new miDGChargeMethod();
             dgchargemethod.MiDGChargeRequest = new miDGChargeRequest();
             dgchargemethod.MiDGChargeRequest.site = site;
-            dgchargemethod.MiDGChargeRequest.ocv = 1.25M;
+            dgchargemethod.MiDGChargeRequest.ocv = decimal.Parse(ocv);
             dgchargemethod.MiDGChargeRequest.sfc = sfc;
             dgchargemethod.MiDGChargeRequest.devicecurrent = (decimal)devicecurrent;
             string SendString = Newtonsoft.Json.JsonConvert.SerializeObject(dgchargemethod);
@@ -1022,7 +1022,7 @@ namespace GalraRio
             mesSendClass.MiPostICResultExRequest.operationRevision = operationrevision;
             mesSendClass.MiPostICResultExRequest.user = user;
             mesSendClass.MiPostICResultExRequest.activityID = activityid;
-            mesSendClass.MiPostICResultExRequest.controlSystemID = "08";
+            mesSendClass.MiPostICResultExRequest.controlSystemID = controlsystemid;
             mesSendClass.MiPostICResultExRequest.channelID = channelIdx;
             mesSendClass.MiPostICResultExRequest.dcGroup = dcgroup;
             mesSendClass.MiPostICResultExRequest.dcGroupRevision = dcgrouprevision;
@@ -1129,8 +1129,9 @@ namespace GalraRio
             {
                 recvResponse = mesCommService.mipostICResultEx(mesSendClass);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                returnMessage.Message = ex.Message;
             }
             string ReceiveString = string.Empty;
             if (recvResponse != null)
@@ -1201,6 +1202,7 @@ namespace GalraRio
             }
             catch (Exception ex)
             {
+                returnmsg.Message = ex.Message;
             }
             #endregion
             string ReceiveString = string.Empty;

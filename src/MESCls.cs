@@ -27,7 +27,7 @@ namespace GalraRio
         public string Site = "2001";
         public string ActivityID = "";
         public string User = "";
-        public string ControlSystemID = "";
+        public string ControlSystemID = "08";
         public string Operation;
         public string OperationRevision = "#";
         public string TrayMode = "ROW-FIRST";

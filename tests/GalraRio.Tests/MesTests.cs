@@ -253,6 +253,15 @@ namespace GalraRio.Tests
         }
 
         [Fact]
+        public void DGCharge_SendsTheMeasuredOcv()
+        {
+            CommWithMES mes = Mes();
+            int sent = LineCount("miDGChargeMethod");
+            mes.MES_GetDGCharge(mes.MESParas.Site, "3.35", "T0089-01", 1f);
+            Assert.Contains(LogLines("miDGChargeMethod", sent, "T0089-01"), l => l.StartsWith("[传入参数：]") && l.Contains("\"ocv\":3.35,"));
+        }
+
+        [Fact]
         public void PostResult_ParameterTypedByItsValueType()
         {
             CommWithMES mes = Mes();
