@@ -88,7 +88,7 @@ namespace GalraRio
         /// <summary>
         /// 文件正在写入的标记
         /// </summary>
-        private bool mLogrecording = false;
+        private int mLogrecording = 0;
         /// <summary>
         /// 打印错误日志消息的标志
         /// </summary>
@@ -242,7 +242,7 @@ namespace GalraRio
                             if ((!mQueryVersion))
                             {
                                 mQueryVersion = true;
-                                mDevice.OrderList.Add(new object[] { 0xB2, null });
+                                lock (mDevice.OrderList) mDevice.OrderList.Add(new object[] { 0xB2, null });
                                 //发送安全保护配置项
                                 mDevice.SendSafeProtectParams(LA_04_00_FlowPara.SafeProtect.mSelectedWorkParamSetScheme, mDevice.mSafeTriggerScheme);
                             }
@@ -264,6 +264,7 @@ namespace GalraRio
                                         long timeSeconds = (long)(DateTime.Now - timeStampBase).TotalSeconds;
                                         sendData.AddRange(BitConverter.GetBytes(timeSeconds));
                                         obj = new object[] { 0x09, sendData.ToArray() };
+                                        lock (this.mDevice.OrderList)
                                         if (!this.mDevice.OrderList.Exists(o => o != null && o.Length != 0 && Equals(o[0], obj[0])))
                                         {
                                             this.mDevice.OrderList.Add(obj);
@@ -276,6 +277,7 @@ namespace GalraRio
                             if (time2 >= 5)
                             {
                                 obj = new object[] { 0x11, null };
+                                lock (this.mDevice.OrderList)
                                 if (!this.mDevice.OrderList.Exists(o => o != null && o.Length != 0 && Equals(o[0], obj[0])))
                                 {
                                     this.mDevice.OrderList.Add(obj);
@@ -291,6 +293,7 @@ namespace GalraRio
                                 obj[1] = BitConverter.GetBytes((Int16)(mDevice.DeviceType.HaveChannelData == true ? 1 : 0));
                                 obj[2] = BitConverter.GetBytes((Int16)1);
                                 obj[3] = BitConverter.GetBytes(LA_05_00_PublicPara.DevParaCls.NowdataMask);
+                                lock (mDevice.OrderList)
                                 if (!mDevice.OrderList.Exists(new Predicate<object[]>(o => o != null && o.Length != 0 && Equals(o[0], obj[0]))))
                                 {
                                     mDevice.OrderList.Add(obj);
@@ -311,6 +314,7 @@ namespace GalraRio
                                             obj[0] = 0xA6;
                                             obj[1] = BitConverter.GetBytes((Int16)(mDevice.DeviceType.HaveChannelData == true ? 1 : 0));
                                             obj[2] = BitConverter.GetBytes((Int16)1);
+                                            lock (mDevice.OrderList)
                                             if (!mDevice.OrderList.Exists(new Predicate<object[]>(o => o != null && o.Length != 0 && Equals(o[0], obj[0]))))
                                             {
                                                 mDevice.OrderList.Add(obj);
@@ -335,20 +339,20 @@ namespace GalraRio
                                     mDevice.DeviceStates.IOControlValue[i] = 0;
                                 }
                                 obj = new object[] { 0xAA, temp };
-                                mDevice.OrderList.Add(obj);
+                                lock (mDevice.OrderList) mDevice.OrderList.Add(obj);
                             }
                             //读写操作
                             if (mDevice.OrderList.Count > 0)
                             {
-                                obj = mDevice.OrderList[0];
+                                lock (mDevice.OrderList) obj = mDevice.OrderList[0];
                                 if (obj == null)
                                 {
-                                    mDevice.OrderList.Remove(null);
+                                    lock (mDevice.OrderList) mDevice.OrderList.Remove(null);
                                     continue;
                                 }
                                 byte[] SendByte = CompleteSendBytes(obj);
                                 mSocket.Send(SendByte);//发送
-                                mDevice.OrderList.RemoveAt(0);
+                                lock (mDevice.OrderList) mDevice.OrderList.Remove(obj);//发送期间队首可能已插入其他命令,移除的是已发送的这一条
                                 if (mDebugPrint)
                                 {
                                     Log_Record("[send]" + ByteToString16(SendByte), mDeviceindex, false);
@@ -472,6 +476,7 @@ namespace GalraRio
                             mDevice.DeviceStates.IOControlValue = new byte[mDevice.DeviceStates.IOControlValue.Length];
                             if (time1 < 5)
                                 DeviceStateChangeDoEvent(mDevice);
+                            mSocket?.Close();
                             if (mDevice.ConnectType == "UDP")
                             {
                                 mSocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
@@ -564,6 +569,12 @@ namespace GalraRio
                         {
                             isHavaaAfterOrder = false;
                             //沾包,拆包处理
+                            if (dataByte2.Length < 16)
+                            {
+                                //帧头不全,继续新一次接收
+                                dataSection = dataByte2.ToList();
+                                continue;
+                            }
                             for (int i = 0; i < ReceiveOrderHeadBytes.Length; i++)
                             {
                                 if (ReceiveOrderHeadBytes[i] != dataByte2[i])
@@ -634,7 +645,7 @@ namespace GalraRio
                                     {
                                         if (UpdateLowComputerCount < mDevice.UpdateLowComputerCount && mDevice.UpdateLowComputerByteData != null)//判断是否已经更新次数，如果没有则发送升级命令
                                         {
-                                            mDevice.OrderList.Add(new object[] { 0x01, mDevice.UpdateLowComputerByteData });
+                                            lock (mDevice.OrderList) mDevice.OrderList.Add(new object[] { 0x01, mDevice.UpdateLowComputerByteData });
                                             UpdateLowComputerCount++;
                                         }
                                         else//如果已经更新次数，则表示下位机程序指令升级失败
@@ -1067,7 +1078,7 @@ namespace GalraRio
                                         if (isChannelWriteSuccess.Count(o => o) > 0 || isBoardWriteSuccess.Count(o => o) > 0 || isEnvWriteSuccess.Count(o => o) > 0 || isAirWriteSuccess)
                                         {
                                             object[] ackOrder = new object[] { 0x17, null };
-                                            this.mDevice.OrderList.Add(ackOrder);
+                                            lock (this.mDevice.OrderList) this.mDevice.OrderList.Add(ackOrder);
                                         }
                                     }
                                     catch (Exception ex)
@@ -1098,7 +1109,7 @@ namespace GalraRio
                                             object[] o = Service.SubpackageService.GetOrder(mDeviceindex, 0x42, index);
                                             if (o != null)
                                             {
-                                                mDevice.OrderList.Add(o);
+                                                lock (mDevice.OrderList) mDevice.OrderList.Add(o);
                                             }
                                         }
                                     }
@@ -1143,7 +1154,7 @@ namespace GalraRio
                                                         object[] objSend = new object[2];
                                                         objSend[0] = 0x12;
                                                         objSend[1] = chMapping;
-                                                        this.mDevice.OrderList.Add(objSend);
+                                                        lock (this.mDevice.OrderList) this.mDevice.OrderList.Add(objSend);
                                                         SystemCls.RealtimeInfoList.Add(" 对设备(" + this.mDevice.RemoteNumberString + ")发送启动信号操作");
                                                         SystemCls.LogRecords.Write_Operate(UserManageCls.GetLoginUserName(), this.mDevice.ListNumber, "", "发送启动信号操作", this.mDevice.RemoteNumberString, mDevice.ResourceTier);
                                                         return;
@@ -1211,7 +1222,7 @@ namespace GalraRio
                                                         if (this.pcMidDiffCount == 3 && SystemCls.Debug.UpMidHandle)
                                                         {
                                                             Thread.Sleep(100);
-                                                            this.mDevice.OrderList.Insert(0, new object[] { 0xA9, BitConverter.GetBytes(0) });
+                                                            lock (this.mDevice.OrderList) this.mDevice.OrderList.Insert(0, new object[] { 0xA9, BitConverter.GetBytes(0) });
                                                             string str = mDevice.RemoteNumberString + " 时间对比差距过大，暂停库位";
                                                             mDevice.AutoFlowInfo = str;
                                                         }
@@ -1502,7 +1513,7 @@ namespace GalraRio
                                             if (isChStateExcepthion)
                                             {
                                                 byte[] highWord = BitConverter.GetBytes((ulong)this.autoResetMask);
-                                                this.mDevice.OrderList.Add(new object[] { 0xa8, BitConverter.GetBytes(1), highWord });
+                                                lock (this.mDevice.OrderList) this.mDevice.OrderList.Add(new object[] { 0xa8, BitConverter.GetBytes(1), highWord });
                                             }
                                         }
                                         i += Channelcount * oneChWorkLen;
@@ -1869,8 +1880,9 @@ namespace GalraRio
                                         if (haveAlarm)
                                             mDevice.DeviceStates.PLCAlarm = pLCAlarm;
                                     }
-                                    catch (Exception)
+                                    catch (Exception ex)
                                     {
+                                        Log_Record("[receive_error_0xa2]" + ex.Message + "|" + ex.StackTrace, mDeviceindex, true);
                                     }
                                     #endregion
                                     break;
@@ -2457,7 +2469,7 @@ namespace GalraRio
                 {
                     byte[] curseqByte = BitConverter.GetBytes(curseq);
                     object[] obj = new object[] { 0xA7, curseqByte };
-                    this.mDevice.OrderList.Add(obj);
+                    lock (this.mDevice.OrderList) this.mDevice.OrderList.Add(obj);
                     writeDiskErrorCount = 0;
                 }
                 //写磁盘失败
@@ -2473,7 +2485,7 @@ namespace GalraRio
                     if (writeDiskErrorCount >= 3)
                     {
                         Thread.Sleep(100);
-                        this.mDevice.OrderList.Insert(0, new object[] { 0xA9, BitConverter.GetBytes(0) });
+                        lock (this.mDevice.OrderList) this.mDevice.OrderList.Insert(0, new object[] { 0xA9, BitConverter.GetBytes(0) });
                         msg = "连续多次写入数据库失败，暂停库位，请检查磁盘是否正确！";
                         mDevice.AutoFlowInfo = msg;
                         msg = string.Format("库位{0}|次数{1}|信息:", mDevice.RemoteNumberString, writeDiskErrorCount) + msg;
@@ -2496,7 +2508,7 @@ namespace GalraRio
                             List<byte> orderByte = new List<byte>();
                             orderByte.AddRange(BitConverter.GetBytes(mDevice.DebugData.Target));
                             orderByte.AddRange(BitConverter.GetBytes(i2));
-                            this.mDevice.OrderList.Add(new object[] { 0x07, orderByte.ToArray() });
+                            lock (this.mDevice.OrderList) this.mDevice.OrderList.Add(new object[] { 0x07, orderByte.ToArray() });
                         }
                     }
                 }
@@ -2506,13 +2518,14 @@ namespace GalraRio
 
                     byte[] highWord = BitConverter.GetBytes(workEndIndexInDevice);
                     object[] o = new object[] { 0xb1, BitConverter.GetBytes(1), highWord };
-                    this.mDevice.OrderList.Add(o);
+                    lock (this.mDevice.OrderList) this.mDevice.OrderList.Add(o);
                 }
 
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Log_Record("[receive_error_0xa6]" + ex.Message + "|" + ex.StackTrace, mDeviceindex, true);
             }
             finally
             {
@@ -2624,7 +2637,7 @@ namespace GalraRio
                         }
                         else
                         {
-                            tepsum = float.Parse(split[split.Length - 4])
+                            tepsum = float.Parse(split[14])
                             + (tepV + float.Parse(split[6])) / 2 / 1000f * (tepT - float.Parse(split[10]));
                         }
                         NewChartPoint = NewChartPoint + tepsum.ToString("0.0") + "|";
@@ -2964,33 +2977,39 @@ namespace GalraRio
         {
             while (true)
             {
-                if (mLogrecording)
+                if (Interlocked.Exchange(ref mLogrecording, 1) == 1)
                 {
                     Thread.Sleep(100);
                 }
                 else
                 {
-                    mLogrecording = true;
-                    string Path = Application.StartupPath + "\\log\\";
-                    LA_02_00_DataAccessLib.FileHelp.DirectoryExist(Path, true);
-                    Path += "lowercomputer\\";
-                    LA_02_00_DataAccessLib.FileHelp.DirectoryExist(Path, true);
-                    Path += Deviceindex + "\\";
-                    LA_02_00_DataAccessLib.FileHelp.DirectoryExist(Path, true);
-                    FileStream fs;
-                    if (ISError)
+                    FileStream fs = null;
+                    try
                     {
-                        fs = new FileStream(Path + "\\" + DateTime.Now.ToString("yyyMMdd") + "_Error.log", FileMode.Append);
+                        string Path = Application.StartupPath + "\\log\\";
+                        LA_02_00_DataAccessLib.FileHelp.DirectoryExist(Path, true);
+                        Path += "lowercomputer\\";
+                        LA_02_00_DataAccessLib.FileHelp.DirectoryExist(Path, true);
+                        Path += Deviceindex + "\\";
+                        LA_02_00_DataAccessLib.FileHelp.DirectoryExist(Path, true);
+                        if (ISError)
+                        {
+                            fs = new FileStream(Path + "\\" + DateTime.Now.ToString("yyyMMdd") + "_Error.log", FileMode.Append);
+                        }
+                        else
+                        {
+                            fs = new FileStream(Path + "\\" + DateTime.Now.ToString("yyyMMdd") + ".log", FileMode.Append);
+                        }
+                        StreamWriter sw = new StreamWriter(fs);
+                        sw.WriteLine(DateTime.Now.ToString("HH:mm:ss") + ":" + DateTime.Now.Millisecond.ToString() + "=>" + Log);
+                        sw.Close();
+                        fs.Close();
                     }
-                    else
+                    finally
                     {
-                        fs = new FileStream(Path + "\\" + DateTime.Now.ToString("yyyMMdd") + ".log", FileMode.Append);
+                        fs?.Close();
+                        mLogrecording = 0;
                     }
-                    StreamWriter sw = new StreamWriter(fs);
-                    sw.WriteLine(DateTime.Now.ToString("HH:mm:ss") + ":" + DateTime.Now.Millisecond.ToString() + "=>" + Log);
-                    sw.Close();
-                    fs.Close();
-                    mLogrecording = false;
                     break;
                 }
             }
@@ -3004,39 +3023,45 @@ namespace GalraRio
         {
             while (true)
             {
-                if (mLogrecording)
+                if (Interlocked.Exchange(ref mLogrecording, 1) == 1)
                 {
                     Thread.Sleep(100);
                 }
                 else
                 {
-                    mLogrecording = true;
-                    string Path = Application.StartupPath + "\\log\\";
-                    LA_02_00_DataAccessLib.FileHelp.DirectoryExist(Path, true);
-                    Path += "debug\\";
-                    LA_02_00_DataAccessLib.FileHelp.DirectoryExist(Path, true);
-                    if (subFolder != null)
+                    FileStream fs = null;
+                    try
                     {
-                        Path += subFolder + "\\";
+                        string Path = Application.StartupPath + "\\log\\";
                         LA_02_00_DataAccessLib.FileHelp.DirectoryExist(Path, true);
-                    }
+                        Path += "debug\\";
+                        LA_02_00_DataAccessLib.FileHelp.DirectoryExist(Path, true);
+                        if (subFolder != null)
+                        {
+                            Path += subFolder + "\\";
+                            LA_02_00_DataAccessLib.FileHelp.DirectoryExist(Path, true);
+                        }
 
-                    Path += Deviceindex + "\\";
-                    LA_02_00_DataAccessLib.FileHelp.DirectoryExist(Path, true);
-                    FileStream fs;
-                    if (ISError)
-                    {
-                        fs = new FileStream(Path + "\\" + DateTime.Now.ToString("yyyMMdd") + "_Error.log", FileMode.Append);
+                        Path += Deviceindex + "\\";
+                        LA_02_00_DataAccessLib.FileHelp.DirectoryExist(Path, true);
+                        if (ISError)
+                        {
+                            fs = new FileStream(Path + "\\" + DateTime.Now.ToString("yyyMMdd") + "_Error.log", FileMode.Append);
+                        }
+                        else
+                        {
+                            fs = new FileStream(Path + "\\" + DateTime.Now.ToString("yyyMMdd") + ".log", FileMode.Append);
+                        }
+                        StreamWriter sw = new StreamWriter(fs);
+                        sw.WriteLine(DateTime.Now.ToString("HH:mm:ss") + ":" + DateTime.Now.Millisecond.ToString() + "=>" + Log);
+                        sw.Close();
+                        fs.Close();
                     }
-                    else
+                    finally
                     {
-                        fs = new FileStream(Path + "\\" + DateTime.Now.ToString("yyyMMdd") + ".log", FileMode.Append);
+                        fs?.Close();
+                        mLogrecording = 0;
                     }
-                    StreamWriter sw = new StreamWriter(fs);
-                    sw.WriteLine(DateTime.Now.ToString("HH:mm:ss") + ":" + DateTime.Now.Millisecond.ToString() + "=>" + Log);
-                    sw.Close();
-                    fs.Close();
-                    mLogrecording = false;
                     break;
                 }
             }
@@ -3315,11 +3340,11 @@ namespace GalraRio
                     {
                         int number2 = ResultData.BatCount / ResultData.TrayCodes.Length;
                         int group = j / number2;
-                        response[j] = ",[" + ResultData.DeviceListNumber + "]," + ResultData.TrayCodes[group] + "\t," + ResultData.StartTime + "\t,";
+                        response[j] += ",[" + ResultData.DeviceListNumber + "]," + ResultData.TrayCodes[group] + "\t," + ResultData.StartTime + "\t,";
                     }
                     else
                     {
-                        response[j] = ",[" + ResultData.DeviceListNumber + "]," + ResultData.TrayCodes[0] + "\t," + ResultData.StartTime + "\t,";
+                        response[j] += ",[" + ResultData.DeviceListNumber + "]," + ResultData.TrayCodes[0] + "\t," + ResultData.StartTime + "\t,";
                     }
                     for (int i = 0; i < stepcount; i++)//ok
                     {
@@ -3484,10 +3509,8 @@ namespace GalraRio
                                             }
                                             else
                                             {
-                                                ResultData.StepResultData[j, allstepcount].ConsVTime = (int.Parse(ResultData.StepResultData[j, allstepcount].EndTime) - int.Parse(ResultData.StepResultData[j, allstepcount].ConsCTime)).ToString();
+                                                ResultData.StepResultData[j, allstepcount].ConsVTime = (float.Parse(ResultData.StepResultData[j, allstepcount].EndTime) - float.Parse(ResultData.StepResultData[j, allstepcount].ConsCTime)).ToString();
                                                 ResultData.StepResultData[j, allstepcount].ConsVCap = (float.Parse(ResultData.StepResultData[j, allstepcount].EndC) - float.Parse(ResultData.StepResultData[j, allstepcount].ConsCCap)).ToString("0.0");
-
-                                                ResultData.StepResultData[j, allstepcount].ConsVCap = (float.Parse(ResultData.StepResultData[j, allstepcount].EndC) - float.Parse(ResultData.StepResultData[j, allstepcount].ConsCEng)).ToString("0.0");
                                             }
                                             if (EnumCls.BatStopCodeEnumDic.ContainsKey((int)tepT1TestConditionEx2))
                                             {
@@ -3873,7 +3896,7 @@ namespace GalraRio
         /// <param name="obj"></param>
         public static void AddUniqueOrder(Device device, object[] obj)
         {
-            if (!device.OrderList.Contains(obj)) device.OrderList.Add(obj);
+            lock (device.OrderList) if (!device.OrderList.Exists(o => System.Collections.StructuralComparisons.StructuralEqualityComparer.Equals(o, obj))) device.OrderList.Add(obj);
         }
         public static int mSimulatePointIndex = 0;
         private void InitSimulatePointIndex()

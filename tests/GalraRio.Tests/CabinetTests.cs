@@ -196,6 +196,84 @@ public class CabinetTests
             Assert.Equal(0, Count(new SQLiteEngine(d.WorkInfo.ChartDataPath), "featuredata1"));
         });
     }
+
+    [Fact]
+    public void A6_SeriesPointsInOneStepAccumulateTheRunningSum()
+    {
+        bool series = FlowParaCls.IsSeries;
+        Func<byte[], byte[]> s = p => p.Take(22).Concat(BitConverter.GetBytes(99)).Concat(p.Skip(22)).ToArray();
+        Rule((d, c, seen) =>
+        {
+            Assert.True(StartFlow(d, "S6", 1, Step(StepTypeEnum.恒流充电, 1000, 0, 4200, 0)));
+            FlowParaCls.IsSeries = true;
+            try
+            {
+                c.Send(0xA6, A6(1, 0, s(Point(1, 0, 0, 2, 1000, 3600, 10000, 100, 0, 1000, 250, 0, 4000, 1))));
+                c.Wait(0xA7);
+                c.Send(0xA6, A6(2, 0, s(Point(1, 0, 0, 2, 2000, 3600, 10000, 200, 0, 2000, 250, 0, 5000, 2))));
+                c.Wait(0xA7);
+            }
+            finally { FlowParaCls.IsSeries = series; }
+            Assert.Equal("720.0", new SQLiteEngine(d.WorkInfo.ChartDataPath).ExecuteScalar("select datainfo from chartdata1 order by rowid desc limit 1").ToString().Split('|')[14]);
+        });
+    }
+
+    [Fact]
+    public void A8_ResetAfterAConstantVoltagePhaseWithMillisecondTimesGivesStepResults()
+    {
+        Rule((d, c, seen) =>
+        {
+            Assert.True(StartFlow(d, "CV", 1, Step(StepTypeEnum.CC, 1000, 4200, 4200, 0)));
+            c.Send(0xA6, A6(1, 0, Point(1, 0, 20, 3, 1500, 4200, 1000, 50, 0, 300, 250, 0, 4000, 1)));
+            c.Wait(0xA7);
+            c.Send(0xA6, A6(2, 0, Point(1, 0, 1, 3, 3250, 4200, 500, 80, 0, 400, 250, 0, 5000, 2)));
+            c.Wait(0xA7);
+            int errors = ResultErrors(d);
+            d.OrderList.Add(new object[] { 0xA8, BitConverter.GetBytes(0) });
+            Assert.True(Until(() => d.WorkInfo.ChartDataPath == null, 15));
+            Assert.Equal(errors, ResultErrors(d));
+        });
+    }
+
+    [Fact]
+    public void Log_ALockedLogFileStopsNeitherLaterLogsNorFrames()
+    {
+        Rule((d, c, seen) =>
+        {
+            string log = Application.StartupPath + "\\log\\lowercomputer\\" + d.IndexNumber;
+            FileHelp.DirectoryExist(log, true);
+            log += "\\" + DateTime.Now.ToString("yyyMMdd") + "_Error.log";
+            using (new System.IO.FileStream(log, System.IO.FileMode.Append, System.IO.FileAccess.Write, System.IO.FileShare.None))
+            {
+                c.Send(0xA2, A2(DeviceStateEnum.等待启动信号, DevParaCls.NowdataMask), true);
+                Thread.Sleep(500);
+            }
+            int before = System.Text.RegularExpressions.Regex.Matches(FileHelp.ReadTxtFile(log), "BCC_error").Count;
+            c.Send(0xA2, A2(DeviceStateEnum.等待启动信号, DevParaCls.NowdataMask), true);
+            c.Send(0xA2, A2(DeviceStateEnum.测堵, DevParaCls.NowdataMask));
+            Assert.True(Until(() => d.DeviceStates.DeviceState == DeviceStateEnum.测堵, 5));
+            Assert.Equal(before + 1, System.Text.RegularExpressions.Regex.Matches(FileHelp.ReadTxtFile(log), "BCC_error").Count);
+        });
+    }
+
+    [Fact]
+    public void Orders_AddedWhileTheSendThreadTakesTheHeadAreKeptOnce()
+    {
+        Rule((d, c, seen) =>
+        {
+            lock (d.OrderList) d.OrderList.AddRange(Enumerable.Range(0, 100000).Select(k => new object[] { 0x17, null }));
+            int n = 0;
+            for (DateTime end = DateTime.Now.AddSeconds(3); DateTime.Now < end; n++, Thread.SpinWait(100))
+                lock (d.OrderList) d.OrderList.Add(new object[] { 0x1C, BitConverter.GetBytes(n) });
+            int[] got;
+            lock (d.OrderList)
+            {
+                got = d.OrderList.Where(o => o != null && Equals(o[0], 0x1C)).Select(o => BitConverter.ToInt32((byte[])o[1], 0)).ToArray();
+                d.OrderList.Clear();
+            }
+            Assert.Equal(Enumerable.Range(0, n), got);
+        });
+    }
     #endregion
 
     #region 辅助
