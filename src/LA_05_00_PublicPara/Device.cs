@@ -80,6 +80,7 @@ namespace LA_05_00_PublicPara
         #endregion
 
         #region 状态
+        /// <summary>待发送命令队列:发送线程取队首,各线程添加命令,都在lock(OrderList)下进行</summary>
         public List<object[]> OrderList = new List<object[]>();
         public DeviceStateCls DeviceStates;
         public WorkInfoCls WorkInfo;
@@ -204,7 +205,7 @@ namespace LA_05_00_PublicPara
                 List<byte> flow = new List<byte>(BitConverter.GetBytes((short)WorkInfo.FlowInfo.ControlType));
                 flow.AddRange(WorkInfo.FlowInfo.Channels ?? Enumerable.Repeat((byte)1, DeviceSpec.mTotalCount).ToArray());
                 flow.AddRange(Encoding.UTF8.GetBytes(FlowParaCls.FlowinfoToString(WorkInfo.FlowInfo)));
-                OrderList.Add(new object[] { 0xA0, flow.ToArray() });
+                lock (OrderList) OrderList.Add(new object[] { 0xA0, flow.ToArray() });
                 SystemCls.RealtimeInfoList.Add("对设备(" + ListNumber + ")下发流程[" + WorkInfo.FlowName + "]");
                 return true;
             }
@@ -327,7 +328,7 @@ namespace LA_05_00_PublicPara
         public void SendSafeProtectParams(object workParamSetScheme, object safeTriggerScheme)
         {
             string json = JsonConvert.SerializeObject(new { WorkParamSetScheme = workParamSetScheme, SafeTriggerScheme = safeTriggerScheme });
-            OrderList.Add(new object[] { 0x10, Encoding.UTF8.GetBytes(json) });
+            lock (OrderList) OrderList.Add(new object[] { 0x10, Encoding.UTF8.GetBytes(json) });
         }
 
         public void Receive0x07DoEvent(DebugDataModel model) => EventForReceive0x07?.Invoke(this, model);
