@@ -698,12 +698,11 @@ namespace GalraRio
         private void Log_Record(string Message, bool flag)
         {
             // Busy-wait flag shared by both log methods, so that only one writes at a time. The
-            // check and the set are not atomic.
-            while (mLogrecording)
+            // check and the set are one atomic step.
+            while (System.Threading.Interlocked.CompareExchange(ref mLogrecording, 1, 0) != 0)
             {
                 System.Threading.Thread.Sleep(100);
             }
-            mLogrecording = true;
             try
             {
                 if (flag)
@@ -724,7 +723,7 @@ namespace GalraRio
             }
             finally
             {
-                mLogrecording = false;
+                mLogrecording = 0;
             }
         }
 
@@ -736,11 +735,10 @@ namespace GalraRio
         /// <param name="subFolder"></param>
         private void Log_RecordByDay(string Log, string columnStr, string subFolder = "")
         {
-            while (mLogrecording)
+            while (System.Threading.Interlocked.CompareExchange(ref mLogrecording, 1, 0) != 0)
             {
                 System.Threading.Thread.Sleep(100);
             }
-            mLogrecording = true;
             try
             {
                 string sEXEPath = Path.Combine(Application.StartupPath, "log", subFolder);
@@ -766,7 +764,7 @@ namespace GalraRio
             }
             finally
             {
-                mLogrecording = false;
+                mLogrecording = 0;
             }
         }
     }

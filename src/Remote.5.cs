@@ -60,14 +60,15 @@ namespace GalraRio
                         int Layers = 0;
                         for (int i = 0; i < arr.Count; i++)
                         {
-                            // tier is 1-based in the response. A tier that fails to parse leaves
-                            // Layers at 0, which becomes -1 and is skipped.
+                            // tier is a positive number in the response. A tier that fails to
+                            // parse leaves Layers at 0, which becomes -1 and is skipped.
                             int.TryParse(arr[i]["tier"].ToString(), out Layers);
                             Layers = Layers - 1;
-                            // Tiers are stored by tier number, not by their order in the response,
-                            // and the arrays are only as long as the number of containers
-                            // returned. With two containers, tiers 1 and 2 fill slots 0 and 1, and
-                            // a tier 3 entry is dropped.
+                            // Tiers are stored in tier order, not by their order in the response,
+                            // and need not start at 1: a tray's slot is the number of trays on a
+                            // lower tier, so the arrays sized by the container count hold them all.
+                            // With two containers, tiers 2 and 3 fill slots 0 and 1.
+                            if (Layers >= 0) Layers = arr.Count(o => int.TryParse(o["tier"].ToString(), out int t) && t > 0 && t <= Layers);
                             if (Layers < 0 || Layers >= mTrayIDArr.Length)
                             {
                                 continue;
@@ -261,9 +262,8 @@ namespace GalraRio
         /// <returns></returns>
         public string HttpPost(string serviceName,  string funcName,  string dataStr)
         {
-            // The URL is joined with no separator, unlike HttpGet. Any slash between the base, the
-            // service and the function has to be part of those strings.
-            string mWCSURL = mWCSParas.HttpURL + serviceName + funcName;
+            // The URL is joined as in HttpGet: base, service, a slash, then the function.
+            string mWCSURL = mWCSParas.HttpURL + serviceName + "/" + funcName;
             string Result = string.Empty;
             try
             {

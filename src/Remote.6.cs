@@ -774,12 +774,13 @@ namespace GalraRio
             }
             catch (Exception ex)
             {
-                // Call errors return before the record check, so they are never queued to the file
-                // log. Only the returned Message carries them.
+                // Call errors return before the end-time lines; when record is set they are queued
+                // to the file log here, and the returned Message carries them too.
                 string strLog = "[调用(" + methodName + ")出错：" + ex.Message;
                 recordLogs.Add(strLog);
 
                 resultmsg.Message = strLog;
+                if (record) mFileLogMessageQueue.Enqueue(new WCSLogType { functionname = methodName, message = recordLogs.ToArray(), flag = true });
                 return resultmsg;
             }
 

@@ -98,6 +98,7 @@ namespace GalraRio
                 string strResult = "[调用(" + InterfaceName + ")出错：" + ex.Message;
                 Logs.Add(strResult);
                 tmpResultMsg.Message = strResult;
+                mFileLogMessageQueue.Enqueue(new WCSLogType { functionname = InterfaceName, message = Logs.ToArray(), flag = true });
                 return tmpResultMsg;
             }
             // A null response leaves IsSuccess false, Message empty and Data null.
@@ -189,6 +190,7 @@ namespace GalraRio
                 string strResult = "[调用(" + InterfaceName + ")出错：" + ex.Message;
                 Logs.Add(strResult);
                 tmpResultMsg.Message = strResult;
+                mFileLogMessageQueue.Enqueue(new WCSLogType { functionname = InterfaceName, message = Logs.ToArray(), flag = true });
                 return tmpResultMsg;
             }
             if (rsp != null)
@@ -202,8 +204,8 @@ namespace GalraRio
                     tmpResultMsg.Message = rsp.msg;
                 }
                 // battcodes is split on commas with empty entries kept, so ",," yields empty codes
-                // at those places.
-                tmpResultMsg.Data = rsp.data.battcodes.Split(',');
+                // at those places. A reply without data or battcodes leaves Data null.
+                tmpResultMsg.Data = rsp.data?.battcodes?.Split(',');
             }
             DateTime commEnd = DateTime.Now;
             Logs.Add("[开始时间：]" + commStart.ToString("yyyy-MM-dd HH:mm:ss.fff"));
@@ -273,6 +275,7 @@ namespace GalraRio
                 string strResult = "[调用(" + InterfaceName + ")出错：" + ex.Message;
                 Logs1.Add(strResult);
                 tmpResultMsg.Message = strResult;
+                mFileLogMessageQueue.Enqueue(new WCSLogType { functionname = InterfaceName, message = Logs1.ToArray(), flag = true });
                 return tmpResultMsg;
             }
             if (rsp != null)
@@ -353,6 +356,7 @@ namespace GalraRio
                 string strResult = "[调用(" + InterfaceName + ")出错：" + ex.Message;
                 Logs.Add(strResult);
                 tmpResultMsg.Message = strResult;
+                mFileLogMessageQueue.Enqueue(new WCSLogType { functionname = InterfaceName, message = Logs.ToArray(), flag = true });
                 return tmpResultMsg;
             }
             if (rsp != null)
@@ -409,6 +413,7 @@ namespace GalraRio
                 string strResult = "[调用(" + InterfaceName + ")出错：" + ex.Message;
                 Logs.Add(strResult);
                 tmpResultMsg.Message = strResult;
+                if (saveLog) mFileLogMessageQueue.Enqueue(new WCSLogType { functionname = InterfaceName, message = Logs.ToArray(), flag = true });
                 return tmpResultMsg;
             }
             if (rsp != null)
@@ -474,6 +479,7 @@ namespace GalraRio
                 string strResult = "[调用(" + InterfaceName + ")出错：" + ex.Message;
                 Logs.Add(strResult);
                 tmpResultMsg.Message = strResult;
+                mFileLogMessageQueue.Enqueue(new WCSLogType { functionname = InterfaceName, message = Logs.ToArray(), flag = true });
                 return tmpResultMsg;
             }
             if (rsp != null)
@@ -529,6 +535,7 @@ namespace GalraRio
                 string strResult = "[调用(" + InterfaceName + ")出错：" + ex.Message;
                 Logs.Add(strResult);
                 tmpResultMsg.Message = strResult;
+                mFileLogMessageQueue.Enqueue(new WCSLogType { functionname = InterfaceName, message = Logs.ToArray(), flag = true });
                 return tmpResultMsg;
             }
             if (rsp != null)
@@ -698,6 +705,7 @@ namespace GalraRio
                 string strResult = "[调用(" + InterfaceName + ")出错：" + ex.Message;
                 Logs.Add(strResult);
                 tmpResultMsg.Message = strResult;
+                mFileLogMessageQueue.Enqueue(new WCSLogType { functionname = InterfaceName, message = Logs.ToArray(), flag = true });
                 return tmpResultMsg;
             }
             if (rsp != null)
@@ -749,6 +757,7 @@ namespace GalraRio
                 string strResult = "[调用(" + InterfaceName + ")出错：" + ex.Message;
                 Logs.Add(strResult);
                 tmpResultMsg.Message = strResult;
+                mFileLogMessageQueue.Enqueue(new WCSLogType { functionname = InterfaceName, message = Logs.ToArray(), flag = true });
                 return tmpResultMsg;
             }
             if (rsp != null)

@@ -71,7 +71,7 @@ namespace GalraRio
         private static SQLiteEngine mSQLiteEngine;       //数据库操作
         private static TableStruct mTb_WCSLogInfo;  //WCS log表
 
-        private bool mLogrecording = false;
+        private int mLogrecording = 0;
 
         public Remote()
         {
@@ -100,8 +100,8 @@ namespace GalraRio
 
 
             //记录log线程
-            new Thread(new ThreadStart(() => Log_Record_DB())).Start();
-            new Thread(new ThreadStart(() => Log_Record_File())).Start();
+            new Thread(new ThreadStart(() => Log_Record_DB())) { IsBackground = true }.Start();
+            new Thread(new ThreadStart(() => Log_Record_File())) { IsBackground = true }.Start();
 
 
             this.Start();

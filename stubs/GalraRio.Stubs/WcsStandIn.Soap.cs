@@ -40,7 +40,7 @@ namespace GalraRio.Stubs
                         Tray t;
                         bool ok = Trays.TryGetValue(code, out t);
                         result = new object[] { new XElement(Tns + "result", ok), new XElement(Tns + "msg", ok ? "" : "托盘[" + code + "]不存在"),
-                            new XElement(Tns + "data", new XElement(Tns + "battcodes", ok ? string.Join(",", t.Cells.Select(c => c ?? "")) : "")) };
+                            ok ? new XElement(Tns + "data", new XElement(Tns + "battcodes", string.Join(",", t.Cells.Select(c => c ?? "")))) : null };
                     }
                     else if (tray && op == "UpdateLoadStatusForTray")
                     {

@@ -154,7 +154,7 @@ namespace GalraRio.Stubs
                         foreach (string k in qs.AllKeys.Where(k => k != null)) q[k] = qs[k];
                     }
                     else q = body.Trim() == "" ? new JObject() : JObject.Parse(body);
-                    string m = Methods.Keys.FirstOrDefault(k => string.Equals(rest, Methods[k] + "/" + k, StringComparison.OrdinalIgnoreCase) || string.Equals(rest, Methods[k] + k, StringComparison.OrdinalIgnoreCase));
+                    string m = Methods.Keys.FirstOrDefault(k => string.Equals(rest, Methods[k] + "/" + k, StringComparison.OrdinalIgnoreCase));
                     JObject a;
                     if (m == null) { status = 404; a = Fail("未知接口:" + rest); }
                     else lock (Gate) a = Json(m, q);
@@ -181,7 +181,7 @@ namespace GalraRio.Stubs
         #endregion
 
         #region JSON接口
-        /// <summary>接口名 → 服务名 (URL = 基址 + 服务 + [/] + 接口)</summary>
+        /// <summary>接口名 → 服务名 (URL = 基址 + 服务 + / + 接口)</summary>
         private static readonly Dictionary<string, string> Methods = new Dictionary<string, string>
         {
             { "getTrayInfoByLocation", "inventory" }, { "getTrayInfoByRow", "inventory" }, { "setLocationLock", "inventory" },

@@ -13,7 +13,7 @@ using Newtonsoft.Json.Linq;
 using Xunit;
 
 /// <summary>
-/// WCS的JSON请求(J9托盘信息、J10通知取盘、J11其他请求、J16 WCS日志),经启动建立的Remote对WCS替身;只用库位1、2(001-001-001、001-001-002)
+/// WCS的JSON请求(J9托盘信息、J10通知取盘、J11其他请求、J16 WCS日志)及楼层表查询托盘(J12),经启动建立的Remote对WCS替身;只用库位1、2(001-001-001、001-001-002)
 /// </summary>
 public class WcsTests
 {
@@ -67,6 +67,32 @@ public class WcsTests
             }
             finally { d2.ListNumber = listNumber; }
         });
+    }
+
+    [Fact]
+    public void J9_AskTrayInfo_ATrayOnTier2Only_IsBoundAsTheSlotsTray()
+    {
+        Device d = Slot(1);
+        KeepWorkInfo(d, () =>
+        {
+            try
+            {
+                WcsStandIn.PutTray(1, 1, 1, 2, "TP10101", "LOT10101", "20", "化成", new[] { "TP10101-01" });
+                Assert.True(SystemCls.AskTrayInfoDoEvent(d.RemoteNumberString));
+                Assert.Equal(new[] { "TP10101" }, d.WorkInfo.TrayCode);
+                Assert.Equal("TP10101-01", d.WorkInfo.BatCode[0]);
+            }
+            finally { Reseat(1); }
+        });
+    }
+
+    [Fact]
+    public void J12_FloorTableTrayInfo_OfAnUnknownTray_IsAFailedResult()
+    {
+        ResultMsg<string[]> r = Wcs.RENRIRA_GetTrayInfo("NOPE");
+        Assert.False(r.IsSuccess);
+        Assert.Equal("托盘[NOPE]不存在", r.Message);
+        Assert.Null(r.Data);
     }
 
     [Fact]
@@ -180,7 +206,7 @@ public class WcsTests
         byte[] para = null;
         Wcs.AnalysisTrayInfo(reply, Slot(1), ref pc, ref pn, ref lot, ref ids, ref bat, ref para, ref login, ref types);
         Assert.Equal(("21", "化成2", "L2"), (pc, pn, lot));
-        Assert.Equal(new[] { "A", "B", null }, ids);
+        Assert.Equal(new[] { "A", "B", "E" }, ids);
         Assert.Equal(24, bat.Length);
         Assert.Equal(new[] { "A-01", "", null }, bat.Take(3));
         Assert.Equal(new[] { "B-13", "B-14" }, bat.Skip(12).Take(2));
