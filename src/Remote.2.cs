@@ -717,7 +717,8 @@ namespace GalraRio
                                                 continue;
                                             }
                                             // One entry per power channel. An empty MES code or a
-                                            // missing list entry marks the channel as 1 (not run).
+                                            // missing list entry marks the channel as 1 (not run),
+                                            // with an empty code.
                                             // MES entries beyond the channel count are ignored.
                                             trayCodes = new string[mDevice.DeviceSpec.mPowerChannelCount];
                                             isEnableArr = new byte[mDevice.DeviceSpec.mPowerChannelCount];
@@ -740,6 +741,7 @@ namespace GalraRio
                                                 else
                                                 {
                                                     isEnableArr[j] = 1;
+                                                    trayCodes[j] = "";
                                                 }
                                             }
                                             // trayCodes and isEnableArr are assigned just above.
@@ -811,7 +813,9 @@ namespace GalraRio
                                                 }
                                             }
                                             //给远程流程名称赋值
-                                            if (mProcess.Mode == MesProcessMode.正常流程)
+                                            // A code missing from the process table (HR names it
+                                            // by its code) counts as a normal flow.
+                                            if (mProcess == null || mProcess.Mode == MesProcessMode.正常流程)
                                             {
                                                 // ProcessMode is stored on the shared MES settings,
                                                 // so it applies to every MES call after this point,
@@ -828,7 +832,7 @@ namespace GalraRio
                                             mDevice.WorkInfo.BatCode = trayCodes;
                                             mDevice.WorkInfo.BatPara = isEnableArr;
                                             mDevice.WorkInfo.ProcessName = mProcessName;
-                                            mDevice.WorkInfo.LoginTime = new string[1] { DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss") };
+                                            mDevice.WorkInfo.LoginTime = new string[1] { DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") };
                                             mResult = "[BCS<--WCS]:库位[" + mDevice.RemoteNumberString + "]获取托盘信息完成,托盘条码[" + mStrTemp + "]";
                                             Log_Record(mResult, true);
                                             mDevice.AutoFlowStep = AutoFlowStepEnum.托盘确认;
@@ -1492,7 +1496,7 @@ namespace GalraRio
 
 
                                             //取出规格中 已屏蔽的索引位置
-                                            TraySpec tray = SystemCls.AllDeviceSpecList.FirstOrDefault(val => val.mName == SystemCls.AllDevice[SystemCls.SelectedDeviceIndexNumber - 1].DeviceType.Name);
+                                            TraySpec tray = SystemCls.AllDeviceSpecList.FirstOrDefault(val => val.mName == mDevice.DeviceType.Name);
 
                                             if (tray != null)
                                             {

@@ -29,7 +29,7 @@ namespace GalraRio
             List<string> strList = WorkInfoDAO.GetUpdateForWi(device);
             SQLiteEngine = new LA_02_00_DataAccessLib.SQLiteEngine(Device.WorkInfoDirectory + "\\" + device.RemoteNumberString + ".wi");
             string res = SQLiteEngine.ExecuteNoQuery(strList.ToArray(), 0);
-            return true;
+            return res == "ok";
         }
 
         /// <summary>
@@ -193,7 +193,7 @@ namespace GalraRio
                             //方式二：IAP方式
                             FileCacheCls fileCache = PreUpdateController.ReadFile(res.Path);
                             // A mid-level file that cannot be read is skipped without a log entry.
-                            // The lower-unit file read below has no such check.
+                            // A lower-unit file that cannot be read is logged and not sent.
                             if (fileCache == null) continue;
                             //中位机升级标识 0
                             List<byte> lbytes = new List<byte>();
@@ -252,16 +252,20 @@ namespace GalraRio
                         device.AutoFlowInfo = "中位机更新完成，延时20s再更新下位机";
                         Thread.Sleep(20000);
                     }
-                    // When all 32 units are selected the mask becomes 0. Mask 0 is also what the
-                    // mid-level update sends as its target word, and with mask 0 the version-check
-                    // loop below skips every unit.
-                    if (count == 32) mask = 0;
+                    // When all 32 units are selected every bit of the mask is set. Mask 0 would
+                    // select the mid-level controller instead.
+                    if (count == 32) mask = -1;
                     // This keeps a reference to the current slave list. If a new version report
                     // replaces Master_Version, the loop compares the old list against the new one.
                     // If the same list is still in use, every time compares equal to itself.
                     List<Slave_VersionCls> slaveList = device.Master_Version.Slave_Version;
                     DateTime dt = DateTime.Now;
                     FileCacheCls fileCache = PreUpdateController.ReadFile(slavePath);
+                    if (fileCache == null)
+                    {
+                        Log_Record($"库位[{device.RemoteNumberString}]下位机文件读取失败,不更新下位机:{slavePath}", true);
+                        return;
+                    }
                     List<byte> lbytes = new List<byte>();
                     lbytes.AddRange(BitConverter.GetBytes(mask));
                     lbytes.AddRange(BitConverter.GetBytes(fileCache.FileBytes.Length));
@@ -314,8 +318,9 @@ namespace GalraRio
                     device.AutoFlowInfo = $"更新下位机结束,发送二次复位";
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Log_Record($"库位[{device.RemoteNumberString}]预更新出错:{ex.Message}", true);
             }
             finally
             {
@@ -532,8 +537,11 @@ namespace GalraRio
                 mDevice.UploadWCSException = msg;
                 Log_Record(msg, true);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                string msg = $"[BCS-->MES]:库位[{mDevice.RemoteNumberString}]向MES上传数据出错:" + ex.Message;
+                mDevice.UploadWCSException = msg;
+                Log_Record(msg, true);
             }
             finally
             {

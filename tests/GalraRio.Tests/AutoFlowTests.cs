@@ -156,6 +156,55 @@ public class AutoFlowTests
     }
 
     /// <summary>
+    /// 真实程序(子进程,WCS控制开)在临时目录里运行:设置表(库位列表、系统参数)按sqls写入,prepare可先在目录里备好别的文件;
+    /// MES的工艺文件(一个恒流充电工步,到上限电压即止)和版本管控文件;run拿到目录和子进程的输出。
+    /// 结束时杀掉子进程,各库位替身无托盘,楼层表行回到托盘TP+楼层号、空闲、自动、无报警
+    /// </summary>
+    private static void RunProgram(int[] ports, int[] floors, Action<string> prepare, Action<string, List<string>> run, params string[] sqls)
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "J13_" + Guid.NewGuid().ToString("N")), mesDir = Path.Combine(dir, "MesProcess");
+        string oldMesDir = MesStandIn.ProcessDirectory;
+        Directory.CreateDirectory(mesDir);
+        Directory.CreateDirectory(Path.Combine(dir, "Setting"));
+        foreach (string f in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory).Where(f => f.EndsWith(".dll") || f.EndsWith(".config") || f.EndsWith("GalraRio.exe")))
+            File.Copy(f, Path.Combine(dir, Path.GetFileName(f)));
+        prepare?.Invoke(dir);
+        SQLiteEngine set = new SQLiteEngine(FileHelp.LocalPath(Path.Combine(dir, "Setting", "SettingDevice.set")));
+        set.CreateTable(Device.Tb_DeviceInfo);
+        set.CreateTable(SystemCls.Tb_SystemPara);
+        foreach (string sql in sqls) Assert.Equal("ok", set.ExecuteNoQuery(sql));
+        File.WriteAllText(Path.Combine(mesDir, "FORMATION.json"), "{\"FlowName\":\"J13\",\"Section2_Steppara\":{\"StepNum\":1,\"StepInfo\":[{\"StepType\":2,\"WorkTime_Minute\":1,\"Current\":5000,\"VoltageUpperLimit\":3400}]}}");
+        File.WriteAllText(Path.Combine(mesDir, "Version.json"), "[" + string.Join(",", new[] { "UP-PROG:1.0.0", "MI-PROG:V1.0.0", "PLC-PROG:P1.0.0", "LOW-PROG:L1.0.0" }
+            .Select(v => "{\"Line\":\"1\",\"Area\":\"1\",\"Process\":\"HR\",\"ProgramType\":\"" + v.Split(':')[0] + "\",\"Version\":\"" + v.Split(':')[1] + "\",\"IsValid\":true}")) + "]");
+        MesStandIn.ProcessDirectory = mesDir;
+        List<string> output = new List<string>();
+        Process child = Process.Start(new ProcessStartInfo("mono", "GalraRio.exe WCSPara.HttpURL=" + StandIns.WcsUrl + " WCSPara.IsControl=True MESPara.HttpURL=" + StandIns.MesUrl)
+        { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true, EnvironmentVariables = { ["MONO_IOMAP"] = "all" } });
+        child.OutputDataReceived += (s, e) => { if (e.Data != null) lock (output) output.Add(e.Data); };
+        child.BeginOutputReadLine();
+        try
+        {
+            run(dir, output);
+        }
+        finally
+        {
+            child.Kill();
+            child.WaitForExit(5000);
+            Directory.Delete(dir, true);
+            MesStandIn.ProcessDirectory = oldMesDir;
+            foreach (int port in ports) CabinetStandIn.PutTray(port, false);
+            foreach (int floor in floors)
+            {
+                WcsStandIn.SetFloor(floor, "TP" + floor, 20, 0);
+                WcsStandIn.Slot row = WcsStandIn.GetFloor(floor);
+                row.FloorStatus = 2;
+                row.ManualAuto = row.GetPutAns = row.StartMac = 0;
+                row.MacAlarm = "";
+            }
+        }
+    }
+
+    /// <summary>
     /// 真实程序(子进程,WCS控制开)带一个库位(1-2-2,楼层10202,中位机替身端口19005):放入托盘后走完自动流程,
     /// 调度取走托盘后复位;复位后的开路检查出错(模板文件没了),库位转手动。心跳使调度看到本机在线
     /// </summary>
@@ -166,33 +215,12 @@ public class AutoFlowTests
         const int port = 19005, floor = 10202;
         const string tray = "T0042";
         CabinetStandIn.StartSlot(port);
-        string dir = Path.Combine(Path.GetTempPath(), "J13_" + Guid.NewGuid().ToString("N")), mesDir = Path.Combine(dir, "MesProcess");
-        string oldMesDir = MesStandIn.ProcessDirectory;
-        Directory.CreateDirectory(mesDir);
-        Directory.CreateDirectory(Path.Combine(dir, "Setting"));
-        foreach (string f in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory).Where(f => f.EndsWith(".dll") || f.EndsWith(".config") || f.EndsWith("GalraRio.exe")))
-            File.Copy(f, Path.Combine(dir, Path.GetFileName(f)));
-        // 库位列表:只有一个库位,连到替身的19005端口,本地屏蔽通道3;电池温度达标后的复判等待1秒
-        SQLiteEngine set = new SQLiteEngine(FileHelp.LocalPath(Path.Combine(dir, "Setting", "SettingDevice.set")));
-        set.CreateTable(Device.Tb_DeviceInfo);
-        set.CreateTable(SystemCls.Tb_SystemPara);
-        Assert.Equal("ok", set.ExecuteNoQuery("insert into " + Device.Tb_DeviceInfo.TableName + " values(1,'001-002-002','4','1','127.0.0.1',@p,'TCP',1,'HC24','0|0|1')", new SqliteParameter("@p", port)));
-        Assert.Equal("ok", set.ExecuteNoQuery("insert into Tb_SystemPara values('AllBatTempOKWaitTime','1')"));
-        // MES的工艺文件(一个恒流充电工步,到上限电压即止)和版本管控文件
-        File.WriteAllText(Path.Combine(mesDir, "FORMATION.json"), "{\"FlowName\":\"J13\",\"Section2_Steppara\":{\"StepNum\":1,\"StepInfo\":[{\"StepType\":2,\"WorkTime_Minute\":1,\"Current\":5000,\"VoltageUpperLimit\":3400}]}}");
-        File.WriteAllText(Path.Combine(mesDir, "Version.json"), "[" + string.Join(",", new[] { "UP-PROG:1.0.0", "MI-PROG:V1.0.0", "PLC-PROG:P1.0.0", "LOW-PROG:L1.0.0" }
-            .Select(v => "{\"Line\":\"1\",\"Area\":\"1\",\"Process\":\"HR\",\"ProgramType\":\"" + v.Split(':')[0] + "\",\"Version\":\"" + v.Split(':')[1] + "\",\"IsValid\":true}")) + "]");
-        MesStandIn.ProcessDirectory = mesDir;
         WcsStandIn.SetFloor(floor, tray, 20, 0);
         CabinetStandIn.PutTray(port, true);
-        List<string> output = new List<string>();
-        List<int> floorStates = new List<int>();
-        Process child = Process.Start(new ProcessStartInfo("mono", "GalraRio.exe WCSPara.HttpURL=" + StandIns.WcsUrl + " WCSPara.IsControl=True MESPara.HttpURL=" + StandIns.MesUrl)
-        { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true, EnvironmentVariables = { ["MONO_IOMAP"] = "all" } });
-        child.OutputDataReceived += (s, e) => { if (e.Data != null) lock (output) output.Add(e.Data); };
-        child.BeginOutputReadLine();
-        try
+        // 库位列表:只有一个库位,连到替身的19005端口,本地屏蔽通道3;电池温度达标后的复判等待1秒
+        RunProgram(new[] { port }, new[] { floor }, null, (dir, output) =>
         {
+            List<int> floorStates = new List<int>();
             bool taken = false;
             Stopwatch watch = Stopwatch.StartNew();
             WcsStandIn.Slot row = WcsStandIn.GetFloor(floor);
@@ -222,20 +250,43 @@ public class AutoFlowTests
             // 允许取盘(1)后小车取走托盘(21);转手动时取放应答回到0
             Assert.Equal(new object[] { "", 21, 0, 2, 3, "未通过开压判断", "PC01" }, new object[] { row.TrayCode, row.GetPutReq, row.GetPutAns, row.StartMac, row.ManualAuto, row.MacAlarm, row.LivePc });
             Assert.True(DateTime.Now - row.LiveTime < TimeSpan.FromSeconds(10));
-        }
-        finally
+        }, "insert into " + Device.Tb_DeviceInfo.TableName + " values(1,'001-002-002','4','1','127.0.0.1',19005,'TCP',1,'HC24','0|0|1')",
+            "insert into Tb_SystemPara values('AllBatTempOKWaitTime','1')");
+    }
+
+    /// <summary>
+    /// 自动流程取托盘信息(真实程序,两个库位,HR):库位3-1(楼层10201,类型HC24X屏蔽通道2,选中的库位)的工序代码21不在工序表里,
+    /// 照样转到托盘确认,报MES工序参数找不到;库位4-1(楼层10202)MES只有23个电芯,缺的通道24不启用,与调度的条码一致即启动,
+    /// 屏蔽按库位自己的类型HC24(通道2照样启动)
+    /// </summary>
+    [Fact]
+    public void J13_TrayInfo_ProcessNotInTable_FewerMesCells_OwnTypeSpec()
+    {
+        StandIns.Start();
+        string[] cells = Enumerable.Range(1, 24).Select(i => i < 24 ? "T0045-" + i.ToString("00") : null).ToArray();
+        MesStandIn.PutTray("T0045", cells);
+        WcsStandIn.PutTray(1, 2, 2, 1, "T0045", "LOT45", "20", "化成", cells);
+        WcsStandIn.SetFloor(10201, "T0046", 21, 0);
+        // 中位机替身端口19006、19007:替身上启动的测试在本例结束后还在运行,不用J13的19005
+        foreach (int port in new[] { 19006, 19007 })
         {
-            child.Kill();
-            child.WaitForExit(5000);
-            Directory.Delete(dir, true);
-            MesStandIn.ProcessDirectory = oldMesDir;
-            CabinetStandIn.PutTray(port, false);
-            WcsStandIn.SetFloor(floor, "TP10202", 20, 0);
-            WcsStandIn.Slot row = WcsStandIn.GetFloor(floor);
-            row.FloorStatus = 2;
-            row.ManualAuto = row.GetPutAns = row.StartMac = 0;
-            row.MacAlarm = "";
+            CabinetStandIn.StartSlot(port);
+            CabinetStandIn.PutTray(port, true);
         }
+        TableStruct types = (TableStruct)typeof(SystemCls).GetField("Tb_DeviceType", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        RunProgram(new[] { 19006, 19007 }, new[] { 10202, 10201 }, dir =>
+        {
+            // 工序表只有化成(20)
+            Assert.Equal("ok", new SQLiteEngine(FileHelp.LocalPath(Path.Combine(dir, "Log", "LogFactory.db"))).ExecuteNoQuery(new[] {
+                "create table MesProcess (Code INTEGER primary key, Name TEXT, Mode INTEGER, Operation TEXT, ParseMode INTEGER)", "insert into MesProcess values(20,'化成',0,'FORMATION',0)" }));
+            new SQLiteEngine(FileHelp.LocalPath(Path.Combine(dir, "Setting", "SettingDevice.set"))).CreateTable(types);
+        }, (dir, output) =>
+        {
+            string start = "[BCS]:库位[4-1]通知设备启动测试,通道:" + string.Concat(Enumerable.Range(1, 23).Select(c => c + ",")), noProcess = "无法找到[化成复测]对应的MES工序参数";
+            Assert.True(StandIns.Until(() => { lock (output) return output.Any(l => l.Contains(start + ";")) && output.Any(l => l.Contains(noProcess)); }, 150));
+        }, "insert into " + types.TableName + " values('HC24',24,1,24,1,4,2,4,0,1,'32',24,'',''),('HC24X',24,1,24,1,4,2,4,0,1,'32',24,'','1|0')",
+            "insert into " + Device.Tb_DeviceInfo.TableName + " values(1,'001-002-001','3','1','127.0.0.1',19007,'TCP',1,'HC24X',''),(2,'001-002-002','4','1','127.0.0.1',19006,'TCP',1,'HC24','')",
+            "insert into Tb_SystemPara values('AllBatTempOKWaitTime','1')");
     }
 
     /// <summary>调度楼层表行按库位号 行*10000+列*100+层 对应到库位;无此行为null,库位号解析不了为""</summary>
