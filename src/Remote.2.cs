@@ -1378,7 +1378,7 @@ namespace GalraRio
                                                 mDevice.IsContiune = false;
                                                 mDevice.AutoFlowExecutedTimes++;
 
-                                                ((List<object[]>)mDevice.OrderList).Add(new object[] { 0x19, null });
+                                                lock (mDevice.OrderList) ((List<object[]>)mDevice.OrderList).Add(new object[] { 0x19, null });
                                             }
                                         }
                                         else
@@ -1639,7 +1639,7 @@ namespace GalraRio
                                                 mStartArr[ch] = mDevice.WorkInfo.BatPara[n];
                                             }
 
-                                            ((List<object[]>)mDevice.OrderList).Add(new object[] { 0x12, mStartArr });
+                                            lock (mDevice.OrderList) ((List<object[]>)mDevice.OrderList).Add(new object[] { 0x12, mStartArr });
                                             string mConnerCodeIndex = string.Empty;
                                             for (int i2 = 0; i2 < mStartArr.Length; i2++)
                                             {
@@ -1673,7 +1673,7 @@ namespace GalraRio
                                             {
                                                 byte[] bytesss = new byte[16];
                                                 bytesss[7] = 1;
-                                                ((List<object[]>)mDevice.OrderList).Add(new object[] { 0xaa, bytesss });
+                                                lock (mDevice.OrderList) ((List<object[]>)mDevice.OrderList).Add(new object[] { 0xaa, bytesss });
                                             }
                                             if (!mDevice.AutoFlowThreadExecute)
                                             {
@@ -1811,11 +1811,11 @@ namespace GalraRio
                                                 byte[] bytes = new byte[16];
                                                 //Bit 5 Dwn HeavyPress_CLel_On 气压抬起
                                                 bytes[5] = 1;
-                                                ((List<object[]>)mDevice.OrderList).Add(new object[] { 0xaa, bytes });
+                                                lock (mDevice.OrderList) ((List<object[]>)mDevice.OrderList).Add(new object[] { 0xaa, bytes });
                                                 // The same pressure-release word is queued twice,
                                                 // 400 ms apart.
                                                 Thread.Sleep(400);
-                                                ((List<object[]>)mDevice.OrderList).Add(new object[] { 0xaa, bytes });
+                                                lock (mDevice.OrderList) ((List<object[]>)mDevice.OrderList).Add(new object[] { 0xaa, bytes });
                                                 Thread.Sleep(1000);
                                             }
                                             else
@@ -1830,7 +1830,7 @@ namespace GalraRio
                                             //抬针床
                                             byte[] bytes = new byte[16];
                                             bytes[1] = 1;
-                                            ((List<object[]>)mDevice.OrderList).Add(new object[] { 0xaa, bytes });
+                                            lock (mDevice.OrderList) ((List<object[]>)mDevice.OrderList).Add(new object[] { 0xaa, bytes });
                                             mDevice.AutoFlowStep = AutoFlowStepEnum.针床已抬起待取出;
                                         }
                                     }
@@ -1870,9 +1870,9 @@ namespace GalraRio
                                             {
                                                 byte[] bytes = new byte[16];
                                                 bytes[5] = 1;
-                                                ((List<object[]>)mDevice.OrderList).Add(new object[] { 0xaa, bytes });
+                                                lock (mDevice.OrderList) ((List<object[]>)mDevice.OrderList).Add(new object[] { 0xaa, bytes });
                                                 Thread.Sleep(400);
-                                                ((List<object[]>)mDevice.OrderList).Add(new object[] { 0xaa, bytes });
+                                                lock (mDevice.OrderList) ((List<object[]>)mDevice.OrderList).Add(new object[] { 0xaa, bytes });
 
                                                 continue;
                                             }
@@ -1885,7 +1885,7 @@ namespace GalraRio
                                                     //压床已完全弹开
                                                     byte[] bytesss = new byte[16];
                                                     bytesss[6] = 1;
-                                                    ((List<object[]>)mDevice.OrderList).Add(new object[] { 0xaa, bytesss });
+                                                    lock (mDevice.OrderList) ((List<object[]>)mDevice.OrderList).Add(new object[] { 0xaa, bytesss });
                                                     string co = "库位[" + mDevice.RemoteNumberString + "] 针床打开 & 泄压阀打开 满足条件=》打开排液阀";
                                                     Log_Record(co, false);
                                                     mDevice.AutoFlowInfo = co;
@@ -1917,14 +1917,14 @@ namespace GalraRio
                                                 if (mDevice.DeviceStates.IODisplayValue[18] == 0)
                                                 { 
                                                     bytes[5] = 1;
-                                                    ((List<object[]>)mDevice.OrderList).Add(new object[] { 0xaa, bytes });
+                                                    lock (mDevice.OrderList) ((List<object[]>)mDevice.OrderList).Add(new object[] { 0xaa, bytes });
                                                     Thread.Sleep(400);
-                                                    ((List<object[]>)mDevice.OrderList).Add(new object[] { 0xaa, bytes });
+                                                    lock (mDevice.OrderList) ((List<object[]>)mDevice.OrderList).Add(new object[] { 0xaa, bytes });
                                                     Thread.Sleep(1000);
                                                 }
                                                 bytes[5] = 0;
                                                 bytes[1] = 1;
-                                                ((List<object[]>)mDevice.OrderList).Add(new object[] { 0xaa, bytes });
+                                                lock (mDevice.OrderList) ((List<object[]>)mDevice.OrderList).Add(new object[] { 0xaa, bytes });
                                                 mDevice.AutoFlowStep = AutoFlowStepEnum.针床已抬起待取出;
                                                 continue;
                                             }
@@ -1954,13 +1954,13 @@ namespace GalraRio
                                                                             0x00,0x00,0x00,0x00,
                                                                             0x00,0x00,0x00,0x00,
                                                                             0x01,0x00,0x00,0x00 };
-                                            ((List<object[]>)mDevice.OrderList).Add(new object[] { 0xaa, mStartArr });
+                                            lock (mDevice.OrderList) ((List<object[]>)mDevice.OrderList).Add(new object[] { 0xaa, mStartArr });
                                             Thread.Sleep(1000);
                                             mDevice.LastTrayCode = mDevice.WorkInfo.TrayCode[0];
 
                                             object[] obj = new object[] { 0xA8, BitConverter.GetBytes(0) };
                                             //复位
-                                            ((List<object[]>)mDevice.OrderList).Add(obj);
+                                            lock (mDevice.OrderList) ((List<object[]>)mDevice.OrderList).Add(obj);
                                             mResult = "库位[" + mDevice.RemoteNumberString + "]下发复位设备指令";
                                             Log_Record(mResult, true);
                                             mDevice.AutoFlowInfo = mResult;
@@ -1988,7 +1988,7 @@ namespace GalraRio
                                             {
                                                 byte[] bytes = new byte[16];
                                                 bytes[7] = 1;
-                                                ((List<object[]>)mDevice.OrderList).Add(new object[] { 0xaa, bytes });
+                                                lock (mDevice.OrderList) ((List<object[]>)mDevice.OrderList).Add(new object[] { 0xaa, bytes });
                                                 string co = "库位[" + mDevice.RemoteNumberString + "]复位前下发关闭排液阀指令";
                                                 Log_Record(co, false);
                                                 mDevice.AutoFlowInfo = co;
@@ -2002,7 +2002,7 @@ namespace GalraRio
                                                                             0x00,0x00,0x00,0x00,
                                                                             0x00,0x00,0x00,0x00,
                                                                             0x01,0x00,0x00,0x00 };
-                                        ((List<object[]>)mDevice.OrderList).Add(new object[] { 0xaa, byteArr });
+                                        lock (mDevice.OrderList) ((List<object[]>)mDevice.OrderList).Add(new object[] { 0xaa, byteArr });
                                         Thread.Sleep(1000);
                                         // Set before the reset so the idle step ignores this tray
                                         // code if the scheduler still lists it.
@@ -2010,7 +2010,7 @@ namespace GalraRio
 
                                         object[] mSendArr = new object[] { 0xA8, BitConverter.GetBytes(0) };
                                         //复位
-                                        ((List<object[]>)mDevice.OrderList).Add(mSendArr);
+                                        lock (mDevice.OrderList) ((List<object[]>)mDevice.OrderList).Add(mSendArr);
                                         mResult = "库位[" + mDevice.RemoteNumberString + "]下发复位设备指令";
                                         Log_Record(mResult, true);
                                         mDevice.AutoFlowInfo = mResult;

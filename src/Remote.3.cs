@@ -206,12 +206,12 @@ namespace GalraRio
                                 lbytes.AddRange(BitConverter.GetBytes(fileCache.CrcValue));
                             lbytes.AddRange(fileCache.FileBytes);
                             device.UpdateLowComputerByteData = lbytes.ToArray();
-                            device.OrderList.Add(new object[] { 0x01, device.UpdateLowComputerByteData });
+                            lock (device.OrderList) device.OrderList.Add(new object[] { 0x01, device.UpdateLowComputerByteData });
                             // The rack controller is given 4 s to take the file before the reset
                             // order 0xA8 is queued; the reset is what starts the flash, and
                             // queuing it too early can restart the controller mid-transfer.
                             Thread.Sleep(4000);
-                            device.OrderList.Add(new object[] { 0xA8, BitConverter.GetBytes(0) });
+                            lock (device.OrderList) device.OrderList.Add(new object[] { 0xA8, BitConverter.GetBytes(0) });
                             device.AutoFlowInfo = $"发送中位机文件完成,发送复位开始更新";
                             //版本没有变。当变化时，说明版本更新完成。时间已经超过设定值，直接结束
                             while (true)
@@ -277,7 +277,7 @@ namespace GalraRio
                     // The repeat counter is set before the order is queued, so the send path finds
                     // it already in place.
                     device.UpdateLowComputerCount = 5;
-                    device.OrderList.Add(new object[] { 0x01, device.UpdateLowComputerByteData });
+                    lock (device.OrderList) device.OrderList.Add(new object[] { 0x01, device.UpdateLowComputerByteData });
                     // The loop that follows takes its timeout from dt, set before this fixed 30 s
                     // wait, so the wait uses up part of PreUpdate.TimeOut.
                     Thread.Sleep(30000);
@@ -314,7 +314,7 @@ namespace GalraRio
                         Thread.Sleep(3000);
                     }
                     //重启
-                    device.OrderList.Add(new object[] { 0xA8, BitConverter.GetBytes(0) });
+                    lock (device.OrderList) device.OrderList.Add(new object[] { 0xA8, BitConverter.GetBytes(0) });
                     device.AutoFlowInfo = $"更新下位机结束,发送二次复位";
                 }
             }
