@@ -248,11 +248,11 @@ public class CabinetTests
                 c.Send(0xA2, A2(DeviceStateEnum.等待启动信号, DevParaCls.NowdataMask), true);
                 Thread.Sleep(500);
             }
-            int before = System.Text.RegularExpressions.Regex.Matches(FileHelp.ReadTxtFile(log), "BCC_error").Count;
+            int before = System.Text.RegularExpressions.Regex.Matches(StandIns.ReadShared(log), "BCC_error").Count;
             c.Send(0xA2, A2(DeviceStateEnum.等待启动信号, DevParaCls.NowdataMask), true);
             c.Send(0xA2, A2(DeviceStateEnum.测堵, DevParaCls.NowdataMask));
             Assert.True(Until(() => d.DeviceStates.DeviceState == DeviceStateEnum.测堵, 5));
-            Assert.Equal(before + 1, System.Text.RegularExpressions.Regex.Matches(FileHelp.ReadTxtFile(log), "BCC_error").Count);
+            Assert.Equal(before + 1, System.Text.RegularExpressions.Regex.Matches(StandIns.ReadShared(log), "BCC_error").Count);
         });
     }
 
@@ -281,7 +281,7 @@ public class CabinetTests
     private static int Count(SQLiteEngine db, string table) => Convert.ToInt32(db.ExecuteScalar("select count(*) from " + table) ?? 0);
 
     /// <summary>该库位错误日志中工步结果生成失败的条数</summary>
-    private static int ResultErrors(Device d) => System.Text.RegularExpressions.Regex.Matches(FileHelp.ReadTxtFile(Application.StartupPath + "\\log\\lowercomputer\\"
+    private static int ResultErrors(Device d) => System.Text.RegularExpressions.Regex.Matches(StandIns.ReadShared(Application.StartupPath + "\\log\\lowercomputer\\"
         + d.IndexNumber + "\\" + DateTime.Now.ToString("yyyMMdd") + "_Error.log"), "生成结果数据时出错|复位生成结果出错").Count;
 
     private static bool[] WiEndTimes(Device d, params int[] channels) => channels.Select(ch => new SQLiteEngine(WorkInfoDAO.WiFile(d), Device.SqlitePWD)

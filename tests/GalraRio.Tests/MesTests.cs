@@ -109,12 +109,10 @@ namespace GalraRio.Tests
             return FileHelp.LocalPath(CommWithMES.Log_MESLog_Directory + "\\" + func + "\\[" + DateTime.Now.ToString("yyyy-MM-dd") + "].log");
         }
 
-        /// <summary>Reads a log file leaving it open for writing: Log_Record_File drops a message whose file it cannot open.</summary>
         private static string[] ReadLog(string func)
         {
             if (!File.Exists(LogFile(func))) return new string[0];
-            using (StreamReader sr = new StreamReader(new FileStream(LogFile(func), FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
-                return sr.ReadToEnd().Split(new[] { Environment.NewLine }, StringSplitOptions.None);
+            return StandIns.ReadShared(LogFile(func)).Split(new[] { Environment.NewLine }, StringSplitOptions.None);
         }
 
         private static int LineCount(string func)

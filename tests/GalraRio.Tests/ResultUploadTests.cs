@@ -131,7 +131,7 @@ public class ResultUploadTests
             // 每个电芯的上传带着解析结果的参数(化成按老化解析:工步13的起止电压)
             string agEnd = double.Parse(rows.Last(r => r[3] == "13")[5]).ToString();
             string log = FileHelp.LocalPath(CommWithMES.Log_MESLog_Directory + "\\mipostICResult\\[" + DateTime.Now.ToString("yyyy-MM-dd") + "].log");
-            Assert.True(Until(() => File.Exists(log) && File.ReadAllText(log).Contains("\"sfc\":\"" + cells[23] + "\""), 10));
+            Assert.True(Until(() => StandIns.ReadShared(log).Contains("\"sfc\":\"" + cells[23] + "\""), 10));
             string post = File.ReadAllLines(log).Last(l => l.Contains("\"sfc\":\"" + cells[0] + "\""));
             Assert.Contains("{\"name\":\"AGSTEP\",\"value\":\"13\"", post);
             Assert.Contains("{\"name\":\"AGENDVOLTAGE\",\"value\":\"" + agEnd + "\"", post);

@@ -52,6 +52,14 @@ public static class StandIns
         }
     }
 
+    /// <summary>Reads a log file ("" when missing) leaving it open for writing: the log threads drop a message whose file they cannot open.</summary>
+    public static string ReadShared(string path)
+    {
+        if (!File.Exists(path)) return "";
+        using (StreamReader sr = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+            return sr.ReadToEnd();
+    }
+
     /// <summary>The repository folder (the tests run in tests/GalraRio.Tests/bin/Debug/net48).</summary>
     public static readonly string RepoDirectory = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../.."));
 

@@ -178,7 +178,7 @@ public class WcsTests
             Wcs.LockDevice(d.ResourceId, 3, "J16");
             Wcs.AldetorNoticeTakeOut(1, 1, 1, 1, "TP10101");
             string file = FileHelp.LocalPath(Remote.Log_WCSLog_Directory + "\\setLocationLock\\[" + DateTime.Now.ToString("yyyy-MM-dd") + "].log");
-            Assert.True(SpinWait.SpinUntil(() => File.Exists(file) && File.ReadAllText(file).Contains("库位[1-1-1]锁定状态=3"), 5000));
+            Assert.True(SpinWait.SpinUntil(() => StandIns.ReadShared(file).Contains("库位[1-1-1]锁定状态=3"), 5000));
             string remote = FileHelp.LocalPath(Application.StartupPath + "\\log\\remote\\" + DateTime.Now.ToString("yyyyMMdd") + ".log");
             Assert.Contains("[WCS]:出入库锁定[001-001-001]完成=>出入库锁定", File.ReadAllText(remote));
             string[] rows = null;
