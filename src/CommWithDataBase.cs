@@ -62,7 +62,7 @@ namespace GalraRio
 
         public static void Start()
         {
-            Thread mThread = new Thread(() => Thread_DataBaseConnect());
+            Thread mThread = new Thread(Thread_DataBaseConnect);
             mThread.IsBackground = true;
             mThread.Start();
 
