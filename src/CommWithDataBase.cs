@@ -157,7 +157,7 @@ namespace GalraRio
                     mBatCode = new string[mDevice.DeviceType.ChannelCount];
                     // Channels per tray; for example 32 channels over 2 trays gives 16, so tier 2
                     // channel 3 lands at index 1*16+2 = 18.
-                    int par1 = mDevice.DeviceType.ChannelCount / mDevice.DeviceType.TrayCount;
+                    int channelsPerTray = mDevice.DeviceType.ChannelCount / mDevice.DeviceType.TrayCount;
                     if (dataresult.Count >= 1)
                     {
                         mFlowName = dataresult[0]["processName"].ToString();     
@@ -166,33 +166,33 @@ namespace GalraRio
                         mTrayIDArr = new string[dataresult.Count];                      
                         mLoginTimeArr = new string[dataresult.Count];
                         mTrayType = new string[dataresult.Count];
-                        int par2 = 0;
+                        int trayIndex = 0;
                         for (int j = 0; j < dataresult.Count; j++)
                         {
-                            // A tier that does not parse leaves par2 at 0, which becomes index -1
+                            // A tier that does not parse leaves trayIndex at 0, which becomes index -1
                             // and throws into the outer catch.
-                            int.TryParse(dataresult[j]["tier"].ToString(), out par2);
-                            par2 = par2 - 1;                            
-                            mTrayIDArr[par2] = dataresult[j]["containerCode"].ToString();
-                            mTrayType[par2] = dataresult[j]["containerType"].ToString();
+                            int.TryParse(dataresult[j]["tier"].ToString(), out trayIndex);
+                            trayIndex = trayIndex - 1;                            
+                            mTrayIDArr[trayIndex] = dataresult[j]["containerCode"].ToString();
+                            mTrayType[trayIndex] = dataresult[j]["containerType"].ToString();
                             string mData1 = dataresult[j]["materials"].ToString();
                             JArray dataresult1 = JsonConvert.DeserializeObject<JArray>(mData1.Replace("\r\n", ""));
                             for (int k = 0; k < dataresult1.Count; k++)
                             {
                                 int channel = int.Parse(dataresult1[k]["channel"].ToString()) - 1;
-                                mBatCode[par2 * par1 + channel] = dataresult1[k]["skuCode"].ToString();
+                                mBatCode[trayIndex * channelsPerTray + channel] = dataresult1[k]["skuCode"].ToString();
                                 // The lot comes from the first material only while the caller
                                 // passed an empty string; a non-empty value passed in is kept.
                                 if (mLotNoString == "")
                                     mLotNoString = dataresult1[k]["skuCategory"].ToString();
                                 if (dataresult1[k]["isFake"].ToString().ToLower() == "false")
                                 {
-                                    mBatPara[par2 * par1 + channel] = 0;
+                                    mBatPara[trayIndex * channelsPerTray + channel] = 0;
                                     // Upsert by battery code into the main table and then the
                                     // backup table, so a battery seen again is moved to its new
                                     // tray and position.
-                                    sql.Add("if exists(select * from " + TableName + " where BatCode = '" + SqlText(mBatCode[par2 * par1 + channel]) + "') Update " + TableName + " set devicecode = '" + SqlText(mTrayIDArr[par2]) + "',devaddr = '" + mDevice.ListNumber + "',flowname = '" + SqlText(mFlowName) + "',LoginTime = '" + mLoginTime.ToString() + "',lotid = '" + SqlText(mLotNoString) + "',batterypos = " + (channel + 1).ToString() + " where BatCode = '" + SqlText(mBatCode[par2 * par1 + channel]) + "' else Insert into " + TableName + "(batcode,logintime,devicecode,devaddr,flowname,lotid,batterypos) values ('" + SqlText(mBatCode[par2 * par1 + channel]) + "','" + mLoginTime.ToString() + "','" + SqlText(mTrayIDArr[par2]) + "','" + mDevice.ListNumber + "','" + SqlText(mFlowName) + "','" + SqlText(mLotNoString) + "'," + (channel + 1).ToString() + ")");
-                                    sql.Add("if exists(select * from " + TableName_Backup + " where BatCode = '" + SqlText(mBatCode[par2 * par1 + channel]) + "') Update " + TableName_Backup + " set devicecode = '" + SqlText(mTrayIDArr[par2]) + "',devaddr = '" + mDevice.ListNumber + "',flowname = '" + SqlText(mFlowName) + "',LoginTime = '" + mLoginTime.ToString() + "',lotid = '" + SqlText(mLotNoString) + "',batterypos = " + (channel + 1).ToString() + " where BatCode = '" + SqlText(mBatCode[par2 * par1 + channel]) + "' else Insert into " + TableName_Backup + "(batcode,logintime,devicecode,devaddr,flowname,lotid,batterypos) values ('" + SqlText(mBatCode[par2 * par1 + channel]) + "','" + mLoginTime.ToString() + "','" + SqlText(mTrayIDArr[par2]) + "','" + mDevice.ListNumber + "','" + SqlText(mFlowName) + "','" + SqlText(mLotNoString) + "'," + (channel + 1).ToString() + ")");
+                                    sql.Add("if exists(select * from " + TableName + " where BatCode = '" + SqlText(mBatCode[trayIndex * channelsPerTray + channel]) + "') Update " + TableName + " set devicecode = '" + SqlText(mTrayIDArr[trayIndex]) + "',devaddr = '" + mDevice.ListNumber + "',flowname = '" + SqlText(mFlowName) + "',LoginTime = '" + mLoginTime.ToString() + "',lotid = '" + SqlText(mLotNoString) + "',batterypos = " + (channel + 1).ToString() + " where BatCode = '" + SqlText(mBatCode[trayIndex * channelsPerTray + channel]) + "' else Insert into " + TableName + "(batcode,logintime,devicecode,devaddr,flowname,lotid,batterypos) values ('" + SqlText(mBatCode[trayIndex * channelsPerTray + channel]) + "','" + mLoginTime.ToString() + "','" + SqlText(mTrayIDArr[trayIndex]) + "','" + mDevice.ListNumber + "','" + SqlText(mFlowName) + "','" + SqlText(mLotNoString) + "'," + (channel + 1).ToString() + ")");
+                                    sql.Add("if exists(select * from " + TableName_Backup + " where BatCode = '" + SqlText(mBatCode[trayIndex * channelsPerTray + channel]) + "') Update " + TableName_Backup + " set devicecode = '" + SqlText(mTrayIDArr[trayIndex]) + "',devaddr = '" + mDevice.ListNumber + "',flowname = '" + SqlText(mFlowName) + "',LoginTime = '" + mLoginTime.ToString() + "',lotid = '" + SqlText(mLotNoString) + "',batterypos = " + (channel + 1).ToString() + " where BatCode = '" + SqlText(mBatCode[trayIndex * channelsPerTray + channel]) + "' else Insert into " + TableName_Backup + "(batcode,logintime,devicecode,devaddr,flowname,lotid,batterypos) values ('" + SqlText(mBatCode[trayIndex * channelsPerTray + channel]) + "','" + mLoginTime.ToString() + "','" + SqlText(mTrayIDArr[trayIndex]) + "','" + mDevice.ListNumber + "','" + SqlText(mFlowName) + "','" + SqlText(mLotNoString) + "'," + (channel + 1).ToString() + ")");
                                 }
                             }
                         }                       
