@@ -145,8 +145,7 @@ namespace GalraRio
                // and logs nothing.
                if (mObj["statusCode"].ToString() == "0")
                 {                    
-                    string result = mObj["containers"].ToString();
-                    JArray dataresult = JsonConvert.DeserializeObject<JArray>(result.Replace("\r\n", ""));
+                    JArray containers = JsonConvert.DeserializeObject<JArray>(mObj["containers"].ToString().Replace("\r\n", ""));
                     // Every channel starts as 1 and is set to 0 only for a battery reported with
                     // isFake false, so empty or fake slots stay 1.
                     mBatPara = new byte[mDevice.DeviceType.ChannelCount];
@@ -158,34 +157,33 @@ namespace GalraRio
                     // Channels per tray; for example 32 channels over 2 trays gives 16, so tier 2
                     // channel 3 lands at index 1*16+2 = 18.
                     int channelsPerTray = mDevice.DeviceType.ChannelCount / mDevice.DeviceType.TrayCount;
-                    if (dataresult.Count >= 1)
+                    if (containers.Count >= 1)
                     {
-                        mFlowName = dataresult[0]["processName"].ToString();     
+                        mFlowName = containers[0]["processName"].ToString();     
                         // These arrays are sized by the reply count but indexed by tier minus 1,
                         // so tiers must run from 1 up to the number of containers.
-                        mTrayIDArr = new string[dataresult.Count];                      
-                        mLoginTimeArr = new string[dataresult.Count];
-                        mTrayType = new string[dataresult.Count];
+                        mTrayIDArr = new string[containers.Count];                      
+                        mLoginTimeArr = new string[containers.Count];
+                        mTrayType = new string[containers.Count];
                         int trayIndex = 0;
-                        for (int j = 0; j < dataresult.Count; j++)
+                        for (int j = 0; j < containers.Count; j++)
                         {
                             // A tier that does not parse leaves trayIndex at 0, which becomes index -1
                             // and throws into the outer catch.
-                            int.TryParse(dataresult[j]["tier"].ToString(), out trayIndex);
+                            int.TryParse(containers[j]["tier"].ToString(), out trayIndex);
                             trayIndex = trayIndex - 1;                            
-                            mTrayIDArr[trayIndex] = dataresult[j]["containerCode"].ToString();
-                            mTrayType[trayIndex] = dataresult[j]["containerType"].ToString();
-                            string mData1 = dataresult[j]["materials"].ToString();
-                            JArray dataresult1 = JsonConvert.DeserializeObject<JArray>(mData1.Replace("\r\n", ""));
-                            for (int k = 0; k < dataresult1.Count; k++)
+                            mTrayIDArr[trayIndex] = containers[j]["containerCode"].ToString();
+                            mTrayType[trayIndex] = containers[j]["containerType"].ToString();
+                            JArray materials = JsonConvert.DeserializeObject<JArray>(containers[j]["materials"].ToString().Replace("\r\n", ""));
+                            for (int k = 0; k < materials.Count; k++)
                             {
-                                int channel = int.Parse(dataresult1[k]["channel"].ToString()) - 1;
-                                mBatCode[trayIndex * channelsPerTray + channel] = dataresult1[k]["skuCode"].ToString();
+                                int channel = int.Parse(materials[k]["channel"].ToString()) - 1;
+                                mBatCode[trayIndex * channelsPerTray + channel] = materials[k]["skuCode"].ToString();
                                 // The lot comes from the first material only while the caller
                                 // passed an empty string; a non-empty value passed in is kept.
                                 if (mLotNoString == "")
-                                    mLotNoString = dataresult1[k]["skuCategory"].ToString();
-                                if (dataresult1[k]["isFake"].ToString().ToLower() == "false")
+                                    mLotNoString = materials[k]["skuCategory"].ToString();
+                                if (materials[k]["isFake"].ToString().ToLower() == "false")
                                 {
                                     mBatPara[trayIndex * channelsPerTray + channel] = 0;
                                     // Upsert by battery code into the main table and then the
