@@ -62,7 +62,7 @@ namespace GalraRio
 
         public static void Start()
         {
-            Thread mThread = new Thread(() => Thread_DataBaseConnect());
+            Thread mThread = new Thread(Thread_DataBaseConnect);
             mThread.IsBackground = true;
             mThread.Start();
 
@@ -145,8 +145,7 @@ namespace GalraRio
                // and logs nothing.
                if (mObj["statusCode"].ToString() == "0")
                 {                    
-                    string result = mObj["containers"].ToString();
-                    JArray dataresult = JsonConvert.DeserializeObject<JArray>(result.Replace("\r\n", ""));
+                    JArray containers = JsonConvert.DeserializeObject<JArray>(mObj["containers"].ToString().Replace("\r\n", ""));
                     // Every channel starts as 1 and is set to 0 only for a battery reported with
                     // isFake false, so empty or fake slots stay 1.
                     mBatPara = new byte[mDevice.DeviceType.ChannelCount];
@@ -157,42 +156,41 @@ namespace GalraRio
                     mBatCode = new string[mDevice.DeviceType.ChannelCount];
                     // Channels per tray; for example 32 channels over 2 trays gives 16, so tier 2
                     // channel 3 lands at index 1*16+2 = 18.
-                    int par1 = mDevice.DeviceType.ChannelCount / mDevice.DeviceType.TrayCount;
-                    if (dataresult.Count >= 1)
+                    int channelsPerTray = mDevice.DeviceType.ChannelCount / mDevice.DeviceType.TrayCount;
+                    if (containers.Count >= 1)
                     {
-                        mFlowName = dataresult[0]["processName"].ToString();     
+                        mFlowName = containers[0]["processName"].ToString();     
                         // These arrays are sized by the reply count but indexed by tier minus 1,
                         // so tiers must run from 1 up to the number of containers.
-                        mTrayIDArr = new string[dataresult.Count];                      
-                        mLoginTimeArr = new string[dataresult.Count];
-                        mTrayType = new string[dataresult.Count];
-                        int par2 = 0;
-                        for (int j = 0; j < dataresult.Count; j++)
+                        mTrayIDArr = new string[containers.Count];                      
+                        mLoginTimeArr = new string[containers.Count];
+                        mTrayType = new string[containers.Count];
+                        int trayIndex = 0;
+                        for (int j = 0; j < containers.Count; j++)
                         {
-                            // A tier that does not parse leaves par2 at 0, which becomes index -1
+                            // A tier that does not parse leaves trayIndex at 0, which becomes index -1
                             // and throws into the outer catch.
-                            int.TryParse(dataresult[j]["tier"].ToString(), out par2);
-                            par2 = par2 - 1;                            
-                            mTrayIDArr[par2] = dataresult[j]["containerCode"].ToString();
-                            mTrayType[par2] = dataresult[j]["containerType"].ToString();
-                            string mData1 = dataresult[j]["materials"].ToString();
-                            JArray dataresult1 = JsonConvert.DeserializeObject<JArray>(mData1.Replace("\r\n", ""));
-                            for (int k = 0; k < dataresult1.Count; k++)
+                            int.TryParse(containers[j]["tier"].ToString(), out trayIndex);
+                            trayIndex = trayIndex - 1;                            
+                            mTrayIDArr[trayIndex] = containers[j]["containerCode"].ToString();
+                            mTrayType[trayIndex] = containers[j]["containerType"].ToString();
+                            JArray materials = JsonConvert.DeserializeObject<JArray>(containers[j]["materials"].ToString().Replace("\r\n", ""));
+                            for (int k = 0; k < materials.Count; k++)
                             {
-                                int channel = int.Parse(dataresult1[k]["channel"].ToString()) - 1;
-                                mBatCode[par2 * par1 + channel] = dataresult1[k]["skuCode"].ToString();
+                                int channel = int.Parse(materials[k]["channel"].ToString()) - 1;
+                                mBatCode[trayIndex * channelsPerTray + channel] = materials[k]["skuCode"].ToString();
                                 // The lot comes from the first material only while the caller
                                 // passed an empty string; a non-empty value passed in is kept.
                                 if (mLotNoString == "")
-                                    mLotNoString = dataresult1[k]["skuCategory"].ToString();
-                                if (dataresult1[k]["isFake"].ToString().ToLower() == "false")
+                                    mLotNoString = materials[k]["skuCategory"].ToString();
+                                if (materials[k]["isFake"].ToString().ToLower() == "false")
                                 {
-                                    mBatPara[par2 * par1 + channel] = 0;
+                                    mBatPara[trayIndex * channelsPerTray + channel] = 0;
                                     // Upsert by battery code into the main table and then the
                                     // backup table, so a battery seen again is moved to its new
                                     // tray and position.
-                                    sql.Add("if exists(select * from " + TableName + " where BatCode = '" + SqlText(mBatCode[par2 * par1 + channel]) + "') Update " + TableName + " set devicecode = '" + SqlText(mTrayIDArr[par2]) + "',devaddr = '" + mDevice.ListNumber + "',flowname = '" + SqlText(mFlowName) + "',LoginTime = '" + mLoginTime.ToString() + "',lotid = '" + SqlText(mLotNoString) + "',batterypos = " + (channel + 1).ToString() + " where BatCode = '" + SqlText(mBatCode[par2 * par1 + channel]) + "' else Insert into " + TableName + "(batcode,logintime,devicecode,devaddr,flowname,lotid,batterypos) values ('" + SqlText(mBatCode[par2 * par1 + channel]) + "','" + mLoginTime.ToString() + "','" + SqlText(mTrayIDArr[par2]) + "','" + mDevice.ListNumber + "','" + SqlText(mFlowName) + "','" + SqlText(mLotNoString) + "'," + (channel + 1).ToString() + ")");
-                                    sql.Add("if exists(select * from " + TableName_Backup + " where BatCode = '" + SqlText(mBatCode[par2 * par1 + channel]) + "') Update " + TableName_Backup + " set devicecode = '" + SqlText(mTrayIDArr[par2]) + "',devaddr = '" + mDevice.ListNumber + "',flowname = '" + SqlText(mFlowName) + "',LoginTime = '" + mLoginTime.ToString() + "',lotid = '" + SqlText(mLotNoString) + "',batterypos = " + (channel + 1).ToString() + " where BatCode = '" + SqlText(mBatCode[par2 * par1 + channel]) + "' else Insert into " + TableName_Backup + "(batcode,logintime,devicecode,devaddr,flowname,lotid,batterypos) values ('" + SqlText(mBatCode[par2 * par1 + channel]) + "','" + mLoginTime.ToString() + "','" + SqlText(mTrayIDArr[par2]) + "','" + mDevice.ListNumber + "','" + SqlText(mFlowName) + "','" + SqlText(mLotNoString) + "'," + (channel + 1).ToString() + ")");
+                                    sql.Add("if exists(select * from " + TableName + " where BatCode = '" + SqlText(mBatCode[trayIndex * channelsPerTray + channel]) + "') Update " + TableName + " set devicecode = '" + SqlText(mTrayIDArr[trayIndex]) + "',devaddr = '" + mDevice.ListNumber + "',flowname = '" + SqlText(mFlowName) + "',LoginTime = '" + mLoginTime.ToString() + "',lotid = '" + SqlText(mLotNoString) + "',batterypos = " + (channel + 1).ToString() + " where BatCode = '" + SqlText(mBatCode[trayIndex * channelsPerTray + channel]) + "' else Insert into " + TableName + "(batcode,logintime,devicecode,devaddr,flowname,lotid,batterypos) values ('" + SqlText(mBatCode[trayIndex * channelsPerTray + channel]) + "','" + mLoginTime.ToString() + "','" + SqlText(mTrayIDArr[trayIndex]) + "','" + mDevice.ListNumber + "','" + SqlText(mFlowName) + "','" + SqlText(mLotNoString) + "'," + (channel + 1).ToString() + ")");
+                                    sql.Add("if exists(select * from " + TableName_Backup + " where BatCode = '" + SqlText(mBatCode[trayIndex * channelsPerTray + channel]) + "') Update " + TableName_Backup + " set devicecode = '" + SqlText(mTrayIDArr[trayIndex]) + "',devaddr = '" + mDevice.ListNumber + "',flowname = '" + SqlText(mFlowName) + "',LoginTime = '" + mLoginTime.ToString() + "',lotid = '" + SqlText(mLotNoString) + "',batterypos = " + (channel + 1).ToString() + " where BatCode = '" + SqlText(mBatCode[trayIndex * channelsPerTray + channel]) + "' else Insert into " + TableName_Backup + "(batcode,logintime,devicecode,devaddr,flowname,lotid,batterypos) values ('" + SqlText(mBatCode[trayIndex * channelsPerTray + channel]) + "','" + mLoginTime.ToString() + "','" + SqlText(mTrayIDArr[trayIndex]) + "','" + mDevice.ListNumber + "','" + SqlText(mFlowName) + "','" + SqlText(mLotNoString) + "'," + (channel + 1).ToString() + ")");
                                 }
                             }
                         }                       
