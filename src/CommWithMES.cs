@@ -405,7 +405,7 @@ namespace GalraRio
         }
         #endregion
         #region ProcessFilePath
-        public ResultMsg<string> MES_GetProcessFilePathByTrayId_HC(string site, string mode, string operationRevision, string resource, string traycode)
+        public ResultMsg<string> MES_GetProcessFilePathByTrayId_HC(string site, string processName, string operationRevision, string resource, string traycode)
         {
             ResultMsg<string> returnmsg = new ResultMsg<string>();
             List<string> writeMessages = new List<string>();
@@ -425,7 +425,7 @@ namespace GalraRio
             processFilePath.ProcessFilePathRequest = new CellTestIntegrationService.processFilePathRequest();
             processFilePath.ProcessFilePathRequest.site = site;
             processFilePath.ProcessFilePathRequest.processLot = traycode;
-            Model.MesProcess process = Remote.MesProcesses.FirstOrDefault(o => o.Name == mode);
+            Model.MesProcess process = Remote.MesProcesses.FirstOrDefault(o => o.Name == processName);
             if (process != null)
             {
                 processFilePath.ProcessFilePathRequest.operation = process.Operation;
@@ -434,7 +434,7 @@ namespace GalraRio
             else
             {
                 returnmsg.IsSuccess = false;
-                returnmsg.Message = "无法找到[" + mode + "]对应的MES工序参数,请查看配置文件是否正常！";
+                returnmsg.Message = "无法找到[" + processName + "]对应的MES工序参数,请查看配置文件是否正常！";
                 return returnmsg;
             }
             processFilePath.ProcessFilePathRequest.operationRevision = operationRevision;
@@ -491,7 +491,7 @@ namespace GalraRio
             return returnmsg;
         }
 
-        public ResultMsg<string[]> MES_GetProcessFilePathByTrayId_FR(string site, string mode, string operationRevision, string resource, string traycode)
+        public ResultMsg<string[]> MES_GetProcessFilePathByTrayId_FR(string site, string processName, string operationRevision, string resource, string traycode)
         {
             ResultMsg<string[]> returnmsg = new ResultMsg<string[]>();
             List<string> writeMessages = new List<string>();
@@ -511,7 +511,7 @@ namespace GalraRio
             ctiGetProcessFilePathAndStepByTrayId processFilePath = new ctiGetProcessFilePathAndStepByTrayId();
             processFilePath.GetProcessFilePathAndStepByTrayIdRequest = new getProcessFilePathAndStepByTrayIdRequest();
 
-            Model.MesProcess process = Remote.MesProcesses.FirstOrDefault(o => o.Name == mode);
+            Model.MesProcess process = Remote.MesProcesses.FirstOrDefault(o => o.Name == processName);
             if (process != null)
             {
                 processFilePath.GetProcessFilePathAndStepByTrayIdRequest.operation = process.Operation;
@@ -520,7 +520,7 @@ namespace GalraRio
             else
             {
                 returnmsg.IsSuccess = false;
-                returnmsg.Message = "无法找到[" + mode + "]对应的MES工序参数,请查看配置文件是否正常！";
+                returnmsg.Message = "无法找到[" + processName + "]对应的MES工序参数,请查看配置文件是否正常！";
                 return returnmsg;
             }
 
@@ -820,10 +820,10 @@ namespace GalraRio
         /// </summary>
         /// <param name="site"></param>
         /// <param name="sfclist"></param>
-        /// <param name="operation"></param>
+        /// <param name="processName"></param>
         /// <param name="operationrevision"></param>
         /// <param name="resourceoperation"></param>
-        public ResultMsg<string> MES_Start(string site, string[] sfclist, string operation, string operationrevision, string resourceoperation)
+        public ResultMsg<string> MES_Start(string site, string[] sfclist, string processName, string operationrevision, string resourceoperation)
         {
             ResultMsg<string> returnMessage = new ResultMsg<string>();
             List<string> writeMessages = new List<string>();
@@ -841,23 +841,23 @@ namespace GalraRio
             SfcStartService.start start = new SfcStartService.start();
             start.Site = site;
             List<SfcStartService.StartSfcRequest> ssr = new List<SfcStartService.StartSfcRequest>();
-            string bopref = "";
-            Model.MesProcess process = Remote.MesProcesses.FirstOrDefault(o => o.Name == operation);
+            string operation = "";
+            Model.MesProcess process = Remote.MesProcesses.FirstOrDefault(o => o.Name == processName);
             if (process != null)
             {
-                bopref = process.Operation;
+                operation = process.Operation;
             }
             else
             {
                 returnMessage.IsSuccess = false;
-                returnMessage.Message = "无法找到[" + operation + "]对应的MES工序参数,请查看配置文件是否正常！";
+                returnMessage.Message = "无法找到[" + processName + "]对应的MES工序参数,请查看配置文件是否正常！";
                 return returnMessage;
             }
             for (int i = 0; i < sfclist.Length; i++)
             {
                 if (!string.IsNullOrEmpty(sfclist[i]))
                 {
-                    SfcStartService.StartSfcRequest ddd = new SfcStartService.StartSfcRequest() { sfcRef = "SFCBO:" + site + ',' + sfclist[i], operationRef = "OperationBO:" + site + ',' + bopref + ',' + operationrevision, resourceRef = "ResourceBO:" + site + ',' + resourceoperation };
+                    SfcStartService.StartSfcRequest ddd = new SfcStartService.StartSfcRequest() { sfcRef = "SFCBO:" + site + ',' + sfclist[i], operationRef = "OperationBO:" + site + ',' + operation + ',' + operationrevision, resourceRef = "ResourceBO:" + site + ',' + resourceoperation };
                     ssr.Add(ddd);
                 }
             }
@@ -917,26 +917,26 @@ namespace GalraRio
         /// <summary>
         /// MES化成应答
         /// </summary>
-        /// <param name="operation"></param>
+        /// <param name="processName"></param>
         /// <param name="mesPara"></param>
         /// <param name="sfc"></param>
         /// <param name="channelIndex"></param>
         /// <param name="filepath"></param>
         /// <param name="resultDataCls"></param>
         /// <returns></returns>
-        public ResultMsg<string> MES_mipostICResult(string operation, MESPara mesPara, string sfc, int channelIndex, string filepath, ResultDataCls resultDataCls)
+        public ResultMsg<string> MES_mipostICResult(string processName, MESPara mesPara, string sfc, int channelIndex, string filepath, ResultDataCls resultDataCls)
         {
             ResultMsg<string> returnMessage = new ResultMsg<string>();
-            string opStr = "";
-            Model.MesProcess process = Remote.MesProcesses.FirstOrDefault(o => o.Name == operation);
+            string operation = "";
+            Model.MesProcess process = Remote.MesProcesses.FirstOrDefault(o => o.Name == processName);
             if (process != null)
             {
-                opStr = process.Operation;
+                operation = process.Operation;
             }
             else
             {
                 returnMessage.IsSuccess = false;
-                returnMessage.Message = "无法找到[" + operation + "]对应的MES工序参数,请查看配置文件是否正常！";
+                returnMessage.Message = "无法找到[" + processName + "]对应的MES工序参数,请查看配置文件是否正常！";
                 return returnMessage;
             }
 
@@ -1018,7 +1018,7 @@ namespace GalraRio
             mesSendClass.MiPostICResultExRequest.site = site;
             mesSendClass.MiPostICResultExRequest.resource = resource;
             mesSendClass.MiPostICResultExRequest.sfc = sfc;
-            mesSendClass.MiPostICResultExRequest.operation = opStr;
+            mesSendClass.MiPostICResultExRequest.operation = operation;
             mesSendClass.MiPostICResultExRequest.operationRevision = operationrevision;
             mesSendClass.MiPostICResultExRequest.user = user;
             mesSendClass.MiPostICResultExRequest.activityID = activityid;
