@@ -840,7 +840,7 @@ namespace GalraRio
             sfcStartServiceWSService.Timeout = mMESParas.TimeOut;
             SfcStartService.start start = new SfcStartService.start();
             start.Site = site;
-            List<SfcStartService.StartSfcRequest> ssr = new List<SfcStartService.StartSfcRequest>();
+            List<SfcStartService.StartSfcRequest> startRequests = new List<SfcStartService.StartSfcRequest>();
             string operation = "";
             Model.MesProcess process = Remote.MesProcesses.FirstOrDefault(o => o.Name == processName);
             if (process != null)
@@ -857,11 +857,11 @@ namespace GalraRio
             {
                 if (!string.IsNullOrEmpty(sfclist[i]))
                 {
-                    SfcStartService.StartSfcRequest ddd = new SfcStartService.StartSfcRequest() { sfcRef = "SFCBO:" + site + ',' + sfclist[i], operationRef = "OperationBO:" + site + ',' + operation + ',' + operationrevision, resourceRef = "ResourceBO:" + site + ',' + resourceoperation };
-                    ssr.Add(ddd);
+                    SfcStartService.StartSfcRequest request = new SfcStartService.StartSfcRequest() { sfcRef = "SFCBO:" + site + ',' + sfclist[i], operationRef = "OperationBO:" + site + ',' + operation + ',' + operationrevision, resourceRef = "ResourceBO:" + site + ',' + resourceoperation };
+                    startRequests.Add(request);
                 }
             }
-            start.Request = ssr.ToArray();
+            start.Request = startRequests.ToArray();
             string SendString = Newtonsoft.Json.JsonConvert.SerializeObject(start);
 
             DateTime StartTime = DateTime.Now;
