@@ -975,8 +975,7 @@ namespace GalraRio
             ICellTestDataInterface cellData = new CATL.MES.CellTest.CellTestData();
             string parseInfo = null;
             string fileType = null;
-            string ReceiveFilePath = filepath;
-            FileInfo tempFile = FileHelp.GetFileInfo(filepath);
+            FileInfo logFile = FileHelp.GetFileInfo(filepath);
             string CSVDirectory = SystemCls.MESCSVFilePath;
             DateTime date = DateTime.Now;
             FileHelp.DirectoryExist(CSVDirectory);
@@ -984,11 +983,11 @@ namespace GalraRio
             FileHelp.DirectoryExist(CSVDirectory);
             CSVDirectory = CSVDirectory + @"\" + resource + "_" + tierid;
             FileHelp.DirectoryExist(CSVDirectory);
-            string bakLogFile = CSVDirectory + @"\" + sfc + "_" + resource + "_" + tierid + "_" + channelIdx + "_" + date.ToString("yyyyMMdd_HHmmss") + tempFile.Extension;
+            string bakLogFile = CSVDirectory + @"\" + sfc + "_" + resource + "_" + tierid + "_" + channelIdx + "_" + date.ToString("yyyyMMdd_HHmmss") + logFile.Extension;
             object cellResult;
             if (LA_04_00_FlowPara.FlowParaCls.FlowType == LA_02_10_EnumCls.FlowTypeEnum.Ic)
             {
-                cellResult = cellData.ParseICLogFile(ReceiveFilePath, bakLogFile, ref parseInfo, ref fileType);
+                cellResult = cellData.ParseICLogFile(filepath, bakLogFile, ref parseInfo, ref fileType);
             }
             else
             {
@@ -996,11 +995,11 @@ namespace GalraRio
                 int processStep = int.Parse(stepString);
                 if (process.ParseMode == Model.MesParseMode.DG)
                 {
-                    cellResult = cellData.ParseDGLogFile(ReceiveFilePath, bakLogFile, processStep, ref parseInfo, ref fileType);
+                    cellResult = cellData.ParseDGLogFile(filepath, bakLogFile, processStep, ref parseInfo, ref fileType);
                 }
                 else
                 {
-                    cellResult = cellData.ParseAGLogFile(ReceiveFilePath, bakLogFile, processStep, ref parseInfo, ref fileType);
+                    cellResult = cellData.ParseAGLogFile(filepath, bakLogFile, processStep, ref parseInfo, ref fileType);
                 }
             }
 
