@@ -703,8 +703,6 @@ namespace GalraRio
             {
                 int code = returnmsg.@return.code;
                 string message = returnmsg.@return.message;
-                string time = returnmsg.@return.time;
-                string dsfc = returnmsg.@return.sfc;
                 if (returnmsg.@return.code == 0)
                 {
                     writeMessages.Add("[返回参数：]" + "miDGChargeMethodResponse" + " = " + ReceiveString);
@@ -1221,8 +1219,6 @@ namespace GalraRio
                 writeMessages.Add("[返回参数：]" + "ctiCompleteProcessLotForEachResponse" + "=" + ReceiveString);
                 int code = receiveResponse.@return.code;
                 string message = receiveResponse.@return.message;
-                completeSfcArrayData[] sfcArrayDataArray = receiveResponse.@return.sfcArray;
-
                 if (code == 0)
                 {
                     returnmsg.IsSuccess = true;
