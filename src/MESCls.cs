@@ -154,7 +154,7 @@ namespace GalraRio
                 mSQLiteEngine.CreateTable(Tb_MesInfo);
                 //插入预先存在的属性
 
-                String mszResult = mSQLiteEngine.ExecuteNoQuery("insert into " + mTb_MesInfo.TableName
+                mSQLiteEngine.ExecuteNoQuery("insert into " + mTb_MesInfo.TableName
                   + " (IsControl,HttpURL,TimeOut,UserName,UserPWD)"
                     + "values(0,'" + SqlText(HttpURL) + "'," + TimeOut + ",'" + SqlText(UserName) + "','" + SqlText(UserPWD) + "')");
 
