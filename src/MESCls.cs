@@ -224,32 +224,32 @@ namespace GalraRio
             {
                 mSQLiteEngine.CreateTable(mTb_MesInfo);
             }
-            string mStr = "Select * from " + mTb_MesInfo.TableName;
-            DataTable mDataTable = mSQLiteEngine.ExecuteDataTable(mStr);
-            int par = IsControl ? 1 : 0;
+            string sql = "Select * from " + mTb_MesInfo.TableName;
+            DataTable mDataTable = mSQLiteEngine.ExecuteDataTable(sql);
+            int controlValue = IsControl ? 1 : 0;
             // The data collection group is stored as JSON text in one column.
-            String s1 = JsonConvert.SerializeObject(mDCDataArray);
+            String dcDataJson = JsonConvert.SerializeObject(mDCDataArray);
             if (mDataTable == null || mDataTable.Rows.Count == 0)
             {
-                mStr = "Insert into " + mTb_MesInfo.TableName + " (IsControl,HttpURL,TimeOut,UserName,UserPWD,Site,ActivityID,User,ControlSystemID,Operation,OperationRevision,TrayMode,ProcessMode,ProcessSFCMode,DCGroup,DCGroupRevision,PCTag,DCDataArray,DeviceType,UploadEndDataFilePath,UploadStepResultDataFilePath,UploadSmokeAlarmPath)"
-                 + "values(" + par + ",'" + SqlText(HttpURL) + "'," + TimeOut + ",'" + SqlText(UserName) + "','" + SqlText(UserPWD) + "','" + SqlText(Site) + "','" + SqlText(ActivityID) + "','" + SqlText(User) + "','" + SqlText(ControlSystemID) + "','" + SqlText(Operation) + "','" + SqlText(OperationRevision) + "','" + SqlText(TrayMode) + "','" + SqlText(ProcessMode) + "','" + SqlText(ProcessSFCMode) + "','" + SqlText(DCGroup) + "','" + SqlText(DCGroupRevision) + "','" + SqlText(PCTag) + "','" + SqlText(s1) + "','" + SqlText(DeviceType) + "','" + SqlText(UploadEndDataFilePath) + "','" + SqlText(UploadStepResultDataFilePath) + "','" + SqlText(UploadSmokeAlarmPath) + "')";
+                sql = "Insert into " + mTb_MesInfo.TableName + " (IsControl,HttpURL,TimeOut,UserName,UserPWD,Site,ActivityID,User,ControlSystemID,Operation,OperationRevision,TrayMode,ProcessMode,ProcessSFCMode,DCGroup,DCGroupRevision,PCTag,DCDataArray,DeviceType,UploadEndDataFilePath,UploadStepResultDataFilePath,UploadSmokeAlarmPath)"
+                 + "values(" + controlValue + ",'" + SqlText(HttpURL) + "'," + TimeOut + ",'" + SqlText(UserName) + "','" + SqlText(UserPWD) + "','" + SqlText(Site) + "','" + SqlText(ActivityID) + "','" + SqlText(User) + "','" + SqlText(ControlSystemID) + "','" + SqlText(Operation) + "','" + SqlText(OperationRevision) + "','" + SqlText(TrayMode) + "','" + SqlText(ProcessMode) + "','" + SqlText(ProcessSFCMode) + "','" + SqlText(DCGroup) + "','" + SqlText(DCGroupRevision) + "','" + SqlText(PCTag) + "','" + SqlText(dcDataJson) + "','" + SqlText(DeviceType) + "','" + SqlText(UploadEndDataFilePath) + "','" + SqlText(UploadStepResultDataFilePath) + "','" + SqlText(UploadSmokeAlarmPath) + "')";
             }
             else
             {
                 // The update has no where clause, so it rewrites every row; the table is expected
                 // to hold one row.
-                mStr = "Update " + mTb_MesInfo.TableName + " set IsControl = " + par
+                sql = "Update " + mTb_MesInfo.TableName + " set IsControl = " + controlValue
                     + ",HttpURL = '" + SqlText(HttpURL) + "',TimeOut = " + TimeOut
                     + ",UserName = '" + SqlText(UserName) + "',UserPWD = '" + SqlText(UserPWD) + "',Site = '" + SqlText(Site)
                     + "',ActivityID = '" + SqlText(ActivityID) + "',User = '" + SqlText(User) + "',ControlSystemID = '" + SqlText(ControlSystemID)
                     + "',Operation = '" + SqlText(Operation) + "',OperationRevision = '" + SqlText(OperationRevision) + "',TrayMode = '" + SqlText(TrayMode)
                     + "',ProcessMode = '" + SqlText(ProcessMode) + "',ProcessSFCMode = '" + SqlText(ProcessSFCMode) + "',DCGroup = '" + SqlText(DCGroup) + "',DCGroupRevision = '" + SqlText(DCGroupRevision)
-                    + "',PCTag = '" + SqlText(PCTag) + "',DCDataArray = '" + SqlText(s1) + "',DeviceType = '" + SqlText(DeviceType) + "',UploadEndDataFilePath = '" + SqlText(UploadEndDataFilePath) + "',UploadStepResultDataFilePath = '" + SqlText(UploadStepResultDataFilePath) + "',UploadSmokeAlarmPath = '" + SqlText(UploadSmokeAlarmPath) + "'";
+                    + "',PCTag = '" + SqlText(PCTag) + "',DCDataArray = '" + SqlText(dcDataJson) + "',DeviceType = '" + SqlText(DeviceType) + "',UploadEndDataFilePath = '" + SqlText(UploadEndDataFilePath) + "',UploadStepResultDataFilePath = '" + SqlText(UploadStepResultDataFilePath) + "',UploadSmokeAlarmPath = '" + SqlText(UploadSmokeAlarmPath) + "'";
             }
-            String szresult = mSQLiteEngine.ExecuteNoQuery(mStr);
+            String result = mSQLiteEngine.ExecuteNoQuery(sql);
             // Success depends on the engine returning exactly "ok"; any other text counts as
             // failure.
-            if (szresult == "ok")
+            if (result == "ok")
                 return true;
             else
                 return false;
