@@ -226,7 +226,7 @@ namespace GalraRio
                                 int mProcessCode = 0;
                                 string mProcessName = string.Empty;
                                 string mProcessVersion = string.Empty;
-                                string[] trayCodes = null;
+                                string[] cellCodes = null;
                                 byte[] isEnableArr = null;
                                 string stateException = "";
                                 if (SystemCls.AllDevice[i].DeviceStates.DeviceState == DeviceStateEnum.离线)
@@ -274,7 +274,7 @@ namespace GalraRio
                                     mDevice.DeviceWCSRemoteState = stateException;
                                 }
                                 string mStrTemp = string.Empty;
-                                string mStrTemp2 = string.Empty;
+                                string channelAlarms = string.Empty;
                                 mResult = "";
                                 // Channel checks run only when no work is running, the device is
                                 // online, and the device is not waiting for removal.
@@ -291,8 +291,8 @@ namespace GalraRio
                                         if ((int)mDevice.Channels[j].ChannelState.Ch_WorkStepState.BatException[0] != 0 || mDevice.Channels[j].ChannelState.ChErr_Status != DeviceExceptionEnum.无故障)
                                         {
                                             errorChIndex[j] = 1;
-                                            var raiseStr = SystemCls.UI_Language == "en" ? ((Dictionary<int, object[]>)EnumCls.BatExceptionEnumDic)[raise][2].ToString() : ((Dictionary<int, object[]>)EnumCls.BatExceptionEnumDic)[raise][1].ToString();
-                                            mStrTemp2 += "通道[" + (j + 1) + "]报警：" + mDevice.Channels[j].ChannelState.ChannelException + ",";
+                                            var raiseStr = SystemCls.UI_Language == "en" ? EnumCls.BatExceptionEnumDic[raise][2].ToString() : EnumCls.BatExceptionEnumDic[raise][1].ToString();
+                                            channelAlarms += "通道[" + (j + 1) + "]报警：" + mDevice.Channels[j].ChannelState.ChannelException + ",";
                                         }
                                     }
 
@@ -329,7 +329,7 @@ namespace GalraRio
                                             if (t < SystemCls.BeforeRunBatTemp_Low || t > SystemCls.BeforeRunBatTemp_UP)
                                             {
                                                 errorChIndex[j] = 1;
-                                                mStrTemp2 += "通道[" + (j + 1) + "]温度：" + t + ",";
+                                                channelAlarms += "通道[" + (j + 1) + "]温度：" + t + ",";
                                             }
                                         }
                                         if (errorChIndex.Count(v => v != 0) > SystemCls.OutOfTempChCount)
@@ -469,7 +469,7 @@ namespace GalraRio
                                     }
                                     else
                                     {
-                                        if (DateTime.Now.Subtract(mDevice.AutoFlowStartTime).TotalSeconds < (5))
+                                        if (DateTime.Now.Subtract(mDevice.AutoFlowStartTime).TotalSeconds < 5)
                                         {
                                             continue;
                                         }
@@ -481,7 +481,7 @@ namespace GalraRio
                                             SwitchToManual(mDevice, "未通过开压判断");
                                             continue;
                                         }
-                                        else if (DateTime.Now.Subtract(mDevice.AutoFlowStartTime).TotalSeconds > (10))
+                                        else if (DateTime.Now.Subtract(mDevice.AutoFlowStartTime).TotalSeconds > 10)
                                         {
                                             //10秒重新查询
                                             WithDevice.AddUniqueOrder(mDevice, new object[] { 0x13, BitConverter.GetBytes(1) });
@@ -720,9 +720,9 @@ namespace GalraRio
                                             // missing list entry marks the channel as 1 (not run),
                                             // with an empty code.
                                             // MES entries beyond the channel count are ignored.
-                                            trayCodes = new string[mDevice.DeviceSpec.mPowerChannelCount];
+                                            cellCodes = new string[mDevice.DeviceSpec.mPowerChannelCount];
                                             isEnableArr = new byte[mDevice.DeviceSpec.mPowerChannelCount];
-                                            string nullConnerCodeIndex = "";
+                                            string noCodeChannels = "";
                                             for (int j = 0; j < mDevice.DeviceSpec.mPowerChannelCount; j++)
                                             {
                                                 if (j < mesResult_sfcList.Data.Length)
@@ -730,22 +730,22 @@ namespace GalraRio
                                                     if (string.IsNullOrEmpty(mesResult_sfcList.Data[j]))
                                                     {
                                                         isEnableArr[j] = 1;
-                                                        trayCodes[j] = "";
-                                                        nullConnerCodeIndex += $"{(j + 1)}#,";
+                                                        cellCodes[j] = "";
+                                                        noCodeChannels += $"{(j + 1)}#,";
                                                     }
                                                     else
                                                     {
-                                                        trayCodes[j] = mesResult_sfcList.Data[j];
+                                                        cellCodes[j] = mesResult_sfcList.Data[j];
                                                     }
                                                 }
                                                 else
                                                 {
                                                     isEnableArr[j] = 1;
-                                                    trayCodes[j] = "";
+                                                    cellCodes[j] = "";
                                                 }
                                             }
-                                            // trayCodes and isEnableArr are assigned just above.
-                                            if (trayCodes == null || isEnableArr == null)
+                                            // cellCodes and isEnableArr are assigned just above.
+                                            if (cellCodes == null || isEnableArr == null)
                                             {
                                                 mResult = "[BCS<--MES]:调度返回的库位[" + mDevice.RemoteNumberString + "]托盘信息内容有误,请确认调度系统是该库位的托盘信息是否正确。";
                                                 mDevice.UploadWCSException = mResult;
@@ -775,7 +775,7 @@ namespace GalraRio
                                                 // HR only. The scheduler's cell list must have the
                                                 // same length as the channel array before codes are
                                                 // compared position by position.
-                                                if (qeuryBatchCodes == null || qeuryBatchCodes.Length != trayCodes.Length)
+                                                if (qeuryBatchCodes == null || qeuryBatchCodes.Length != cellCodes.Length)
                                                 {
                                                     mResult = "MES返回电芯条码数量与调度返回电芯条码数量不一致，请确认信息";
                                                     Log_Record(mResult, true);
@@ -786,7 +786,7 @@ namespace GalraRio
                                                 List<int>difChannels = new List<int>();
                                                 for (int j = 0; j < qeuryBatchCodes.Length; j++)
                                                 {
-                                                    if (qeuryBatchCodes[j].Trim() != trayCodes[j].Trim())
+                                                    if (qeuryBatchCodes[j].Trim() != cellCodes[j].Trim())
                                                     {
                                                         difChannels.Add(j + 1);
                                                     }
@@ -798,9 +798,9 @@ namespace GalraRio
                                                     errDetails.AppendLine("MES返回电芯条码数量与调度返回电芯条码数量不一致，请确认信息"+ " 通道："+string.Join(",",difChannels));
                                                     errDetails.AppendLine("序号\t,MES条码\t,调度条码");
 
-                                                    for (int j = 0; j < trayCodes.Length; j++)
+                                                    for (int j = 0; j < cellCodes.Length; j++)
                                                     {
-                                                        errDetails.AppendLine((j + 1).ToString() + "\t,"+trayCodes[j] +"\t,"+ qeuryBatchCodes[j]);
+                                                        errDetails.AppendLine((j + 1).ToString() + "\t,"+cellCodes[j] +"\t,"+ qeuryBatchCodes[j]);
 
                                                     }
                                                     mResult = errDetails.ToString();
@@ -829,7 +829,7 @@ namespace GalraRio
                                             // The lot number is the day the tray was read.
                                             mDevice.WorkInfo.LotNo = DateTime.Now.ToString("yyyyMMdd");
                                             mDevice.WorkInfo.TrayCode = new string[1] { mStrTemp };
-                                            mDevice.WorkInfo.BatCode = trayCodes;
+                                            mDevice.WorkInfo.BatCode = cellCodes;
                                             mDevice.WorkInfo.BatPara = isEnableArr;
                                             mDevice.WorkInfo.ProcessName = mProcessName;
                                             mDevice.WorkInfo.LoginTime = new string[1] { DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") };
@@ -1153,17 +1153,17 @@ namespace GalraRio
                                                     // Entries beyond the channel count are ignored, and
                                                     // a shorter string leaves the remaining channels
                                                     // untouched.
-                                                    object ChannelState = engine.ExecuteScalar(CommandType.Text, "select batpara from " + Device.Tb_DeviceInfo.TableName + " where indexnumber=" + mDevice.IndexNumber);
-                                                    if (ChannelState != null && ChannelState.ToString() != "")
+                                                    object storedBatPara = engine.ExecuteScalar(CommandType.Text, "select batpara from " + Device.Tb_DeviceInfo.TableName + " where indexnumber=" + mDevice.IndexNumber);
+                                                    if (storedBatPara != null && storedBatPara.ToString() != "")
                                                     {
-                                                        string[] locabBanTemps = ChannelState.ToString().Split('|');
+                                                        string[] localBanValues = storedBatPara.ToString().Split('|');
                                                         for (int n = 0; n < mDevice.WorkInfo.BatPara.Length; n++)
                                                         {
-                                                            if (n >= locabBanTemps.Length)
+                                                            if (n >= localBanValues.Length)
                                                             {
                                                                 break;
                                                             }
-                                                            if (byte.Parse(locabBanTemps[n]) == 0)
+                                                            if (byte.Parse(localBanValues[n]) == 0)
                                                             {
                                                                 continue;
                                                             }
@@ -1187,8 +1187,8 @@ namespace GalraRio
                                                         // screen.
                                                         if (!NoTempCheckProcessNames.Contains(mDevice.WorkInfo.ProcessName))
                                                         {
-                                                            bool flag = CheckTempBeforeStart(mDevice, out List<int> errIndex);
-                                                            if (!flag)
+                                                            bool tempOk = CheckTempBeforeStart(mDevice, out List<int> errIndex);
+                                                            if (!tempOk)
                                                             {
                                                                 foreach (var idx in errIndex)
                                                                 {
@@ -1230,21 +1230,21 @@ namespace GalraRio
                                                             // 23, so BatPara must hold at least 24 entries.
                                                             // After the first hit the inner loop breaks, because
                                                             // the group is already fully banned.
-                                                            for (int partID = 12, i1 = 0; i1 < 2; i1++)
+                                                            for (int partSize = 12, part = 0; part < 2; part++)
                                                             {
-                                                                for (int j = 0; j < partID; j++)
+                                                                for (int j = 0; j < partSize; j++)
                                                                 {
-                                                                    int ch = i1 * partID + j;
+                                                                    int ch = part * partSize + j;
                                                                     if (mDevice.WorkInfo.BatPara[ch] != 1)
                                                                     {
                                                                         continue;
                                                                     }
-                                                                    for (int k = i1 * partID; k < i1 * partID + 12; k++)
+                                                                    for (int k = part * partSize; k < part * partSize + partSize; k++)
                                                                     {
                                                                         mDevice.WorkInfo.BatPara[k] = 1;
                                                                         toolBanData.AddCh(k + 1);
                                                                     }
-                                                                    mResult = string.Format(" 串联模式：电芯{0}被屏蔽，自动屏蔽电芯{1}-{2}", ch + 1, i1 * partID + 1, i1 * partID + 12);
+                                                                    mResult = string.Format(" 串联模式：电芯{0}被屏蔽，自动屏蔽电芯{1}-{2}", ch + 1, part * partSize + 1, part * partSize + partSize);
                                                                     mDevice.AutoFlowInfo = mResult;
                                                                     break;
                                                                 }
@@ -1378,7 +1378,7 @@ namespace GalraRio
                                                 mDevice.IsContiune = false;
                                                 mDevice.AutoFlowExecutedTimes++;
 
-                                                lock (mDevice.OrderList) ((List<object[]>)mDevice.OrderList).Add(new object[] { 0x19, null });
+                                                lock (mDevice.OrderList) mDevice.OrderList.Add(new object[] { 0x19, null });
                                             }
                                         }
                                         else
@@ -1515,9 +1515,9 @@ namespace GalraRio
                                             }
 
 
-                                            int isOpennetError = 0;
+                                            int mesStartFailCount = 0;
                                             string mStartFailChannels = "";
-                                            bool existBanCh = false;
+                                            bool existFaultCh = false;
 
                                             // A fault on any channel still enabled blocks the MES
                                             // start for the whole tray, and no channel is started.
@@ -1527,13 +1527,13 @@ namespace GalraRio
                                                 {
                                                     continue;
                                                 }
-                                                if (mDevice.Channels[k].ChannelState.ChErr_Status != DeviceExceptionEnum.无故障 || (uint)mDevice.Channels[k].ChannelState.Ch_WorkStepState.BatException[0] != 0)
+                                                if (mDevice.Channels[k].ChannelState.ChErr_Status != DeviceExceptionEnum.无故障 || mDevice.Channels[k].ChannelState.Ch_WorkStepState.BatException[0] != 0)
                                                 {
-                                                    existBanCh = true;
+                                                    existFaultCh = true;
                                                     break;
                                                 }
                                             }
-                                            if (existBanCh)
+                                            if (existFaultCh)
                                             {
                                                 mResult = "[BCS-->MES]:库位[" + mDevice.RemoteNumberString + "]待工作通道存在异常不能通知mes启动";
                                                 mDevice.UploadWCSException = mResult;
@@ -1567,7 +1567,7 @@ namespace GalraRio
                                                     mStartFailChannels += "[" + (m + 1) + "],";
                                                     mDevice.AutoFlowInfo = mResult;
                                                     Log_Record(mResult, false);
-                                                    isOpennetError++;
+                                                    mesStartFailCount++;
                                                 }
                                             }
                                             // A start counts as failed only when more channels
@@ -1575,7 +1575,7 @@ namespace GalraRio
                                             // record is written with StartNum equal to enabled
                                             // channels minus failed ones. For example, 20 enabled
                                             // and 1 failed gives 19.
-                                            if (isOpennetError != 0 && isOpennetError > SystemCls.MaxMesStartError)
+                                            if (mesStartFailCount != 0 && mesStartFailCount > SystemCls.MaxMesStartError)
                                             {
                                                 mResult = "[BCS-->MES]:库位[" + mDevice.RemoteNumberString + "]通知MES启动测试失败通道超限,启动失败通道: " + mStartFailChannels;
                                                 mDevice.UploadWCSException = mResult;
@@ -1591,7 +1591,7 @@ namespace GalraRio
                                                 //记录进出工序过账
                                                 var tio = new Record_TrayInOut()
                                                 {
-                                                    StartNum = mDevice.WorkInfo.BatPara.Count(o => o == 0) - isOpennetError,
+                                                    StartNum = mDevice.WorkInfo.BatPara.Count(o => o == 0) - mesStartFailCount,
                                                     WorkUid = mDevice.WorkInfo.WorkUid,
                                                     TrayCode = mDevice.WorkInfo.TrayCode[0],
                                                     ResourceNumber = mDevice.RemoteNumberString
@@ -1639,18 +1639,18 @@ namespace GalraRio
                                                 mStartArr[ch] = mDevice.WorkInfo.BatPara[n];
                                             }
 
-                                            lock (mDevice.OrderList) ((List<object[]>)mDevice.OrderList).Add(new object[] { 0x12, mStartArr });
-                                            string mConnerCodeIndex = string.Empty;
-                                            for (int i2 = 0; i2 < mStartArr.Length; i2++)
+                                            lock (mDevice.OrderList) mDevice.OrderList.Add(new object[] { 0x12, mStartArr });
+                                            string startedChannels = string.Empty;
+                                            for (int ch = 0; ch < mStartArr.Length; ch++)
                                             {
                                                 // The log lists the physical channel numbers whose
                                                 // flag is 0.
-                                                if (mStartArr[i2] == 0)
+                                                if (mStartArr[ch] == 0)
                                                 {
-                                                    mConnerCodeIndex = mConnerCodeIndex + (i2 + 1) + ",";
+                                                    startedChannels = startedChannels + (ch + 1) + ",";
                                                 }
                                             }
-                                            mResult = "[BCS]:库位[" + mDevice.RemoteNumberString + "]通知设备启动测试,通道:" + mConnerCodeIndex;
+                                            mResult = "[BCS]:库位[" + mDevice.RemoteNumberString + "]通知设备启动测试,通道:" + startedChannels;
                                             Log_Record(mResult, true);
                                             RENRIRA_UpdateStartMac(iA, iB, iC, 2);
                                             RENRIRA_UpdateFloorStatus(iA, iB, iC, 3, mDevice.RemoteNumberString);
@@ -1671,9 +1671,9 @@ namespace GalraRio
                                             if (mDevice.AutoFlowExecutedTimes == 0 && FlowParaCls.FlowType == FlowTypeEnum.HR
                                                 && mDevice.DeviceStates.IODisplayValue[12] == 1)
                                             {
-                                                byte[] bytesss = new byte[16];
-                                                bytesss[7] = 1;
-                                                lock (mDevice.OrderList) ((List<object[]>)mDevice.OrderList).Add(new object[] { 0xaa, bytesss });
+                                                byte[] bytes = new byte[16];
+                                                bytes[7] = 1;
+                                                lock (mDevice.OrderList) mDevice.OrderList.Add(new object[] { 0xaa, bytes });
                                             }
                                             if (!mDevice.AutoFlowThreadExecute)
                                             {
@@ -1686,9 +1686,9 @@ namespace GalraRio
                                                     {
                                                         CanUpload = true;
                                                         mDevice.AutoFlowThreadExecute = true;
-                                                        Thread myt = new Thread(() => MES_UploadData(mDevice));
-                                                        myt.IsBackground = true;
-                                                        myt.Start();
+                                                        Thread uploadThread = new Thread(() => MES_UploadData(mDevice));
+                                                        uploadThread.IsBackground = true;
+                                                        uploadThread.Start();
                                                     }
                                                 }
                                             }
@@ -1811,11 +1811,11 @@ namespace GalraRio
                                                 byte[] bytes = new byte[16];
                                                 //Bit 5 Dwn HeavyPress_CLel_On 气压抬起
                                                 bytes[5] = 1;
-                                                lock (mDevice.OrderList) ((List<object[]>)mDevice.OrderList).Add(new object[] { 0xaa, bytes });
+                                                lock (mDevice.OrderList) mDevice.OrderList.Add(new object[] { 0xaa, bytes });
                                                 // The same pressure-release word is queued twice,
                                                 // 400 ms apart.
                                                 Thread.Sleep(400);
-                                                lock (mDevice.OrderList) ((List<object[]>)mDevice.OrderList).Add(new object[] { 0xaa, bytes });
+                                                lock (mDevice.OrderList) mDevice.OrderList.Add(new object[] { 0xaa, bytes });
                                                 Thread.Sleep(1000);
                                             }
                                             else
@@ -1830,7 +1830,7 @@ namespace GalraRio
                                             //抬针床
                                             byte[] bytes = new byte[16];
                                             bytes[1] = 1;
-                                            lock (mDevice.OrderList) ((List<object[]>)mDevice.OrderList).Add(new object[] { 0xaa, bytes });
+                                            lock (mDevice.OrderList) mDevice.OrderList.Add(new object[] { 0xaa, bytes });
                                             mDevice.AutoFlowStep = AutoFlowStepEnum.针床已抬起待取出;
                                         }
                                     }
@@ -1870,9 +1870,9 @@ namespace GalraRio
                                             {
                                                 byte[] bytes = new byte[16];
                                                 bytes[5] = 1;
-                                                lock (mDevice.OrderList) ((List<object[]>)mDevice.OrderList).Add(new object[] { 0xaa, bytes });
+                                                lock (mDevice.OrderList) mDevice.OrderList.Add(new object[] { 0xaa, bytes });
                                                 Thread.Sleep(400);
-                                                lock (mDevice.OrderList) ((List<object[]>)mDevice.OrderList).Add(new object[] { 0xaa, bytes });
+                                                lock (mDevice.OrderList) mDevice.OrderList.Add(new object[] { 0xaa, bytes });
 
                                                 continue;
                                             }
@@ -1883,24 +1883,24 @@ namespace GalraRio
                                                 if (mDevice.DeviceStates.IODisplayValue[7] == 1 && mDevice.DeviceStates.IODisplayValue[12] == 0)
                                                 {
                                                     //压床已完全弹开
-                                                    byte[] bytesss = new byte[16];
-                                                    bytesss[6] = 1;
-                                                    lock (mDevice.OrderList) ((List<object[]>)mDevice.OrderList).Add(new object[] { 0xaa, bytesss });
-                                                    string co = "库位[" + mDevice.RemoteNumberString + "] 针床打开 & 泄压阀打开 满足条件=》打开排液阀";
-                                                    Log_Record(co, false);
-                                                    mDevice.AutoFlowInfo = co;
+                                                    byte[] bytes = new byte[16];
+                                                    bytes[6] = 1;
+                                                    lock (mDevice.OrderList) mDevice.OrderList.Add(new object[] { 0xaa, bytes });
+                                                    string msg = "库位[" + mDevice.RemoteNumberString + "] 针床打开 & 泄压阀打开 满足条件=》打开排液阀";
+                                                    Log_Record(msg, false);
+                                                    mDevice.AutoFlowInfo = msg;
                                                 }
                                             }
                                         }
                                         mStrTemp = string.Empty;
-                                        int pan = 0;
-                                        int state1 = 0;
+                                        int process = 0;
+                                        int getPutRequest = 0;
                                         ResultMsg<string> resultMsg = RENRIRA_GetListFormByID(false, iA, iB, iC,
-                                            out mStrTemp, out pan, out state1);
+                                            out mStrTemp, out process, out getPutRequest);
                                         // The scheduler state decides the outcome: 1 asks to take
                                         // the tray, 21 means it was taken, and 99 restarts this
                                         // location with the same tray.
-                                        if (state1 == 1)
+                                        if (getPutRequest == 1)
                                         {
                                             // HR with IO 7 at 0: the bed is opened first and the
                                             // step goes back to waiting for the bed, so the take
@@ -1917,14 +1917,14 @@ namespace GalraRio
                                                 if (mDevice.DeviceStates.IODisplayValue[18] == 0)
                                                 { 
                                                     bytes[5] = 1;
-                                                    lock (mDevice.OrderList) ((List<object[]>)mDevice.OrderList).Add(new object[] { 0xaa, bytes });
+                                                    lock (mDevice.OrderList) mDevice.OrderList.Add(new object[] { 0xaa, bytes });
                                                     Thread.Sleep(400);
-                                                    lock (mDevice.OrderList) ((List<object[]>)mDevice.OrderList).Add(new object[] { 0xaa, bytes });
+                                                    lock (mDevice.OrderList) mDevice.OrderList.Add(new object[] { 0xaa, bytes });
                                                     Thread.Sleep(1000);
                                                 }
                                                 bytes[5] = 0;
                                                 bytes[1] = 1;
-                                                lock (mDevice.OrderList) ((List<object[]>)mDevice.OrderList).Add(new object[] { 0xaa, bytes });
+                                                lock (mDevice.OrderList) mDevice.OrderList.Add(new object[] { 0xaa, bytes });
                                                 mDevice.AutoFlowStep = AutoFlowStepEnum.针床已抬起待取出;
                                                 continue;
                                             }
@@ -1935,14 +1935,14 @@ namespace GalraRio
                                             //取盘请求
                                             RENRIRA_UpdateGetPutAns(iA, iB, iC, 1, true);
                                         }
-                                        else if (state1 == 21)
+                                        else if (getPutRequest == 21)
                                         {
                                             mResult = "[BCS-->WCS]:设备[" + mDevice.RemoteNumberString + "] 调度系统取盘完成";
                                             Log_Record(mResult, true);
                                             mDevice.AutoFlowInfo = mResult;
                                             mDevice.AutoFlowStep = AutoFlowStepEnum.托盘取走完打开夹具;
                                         }
-                                        else if (state1 == 99)
+                                        else if (getPutRequest == 99)
                                         {
                                             mResult = "[BCS-->WCS]:设备[" + mDevice.RemoteNumberString + "] 调度系统已修改状态,要求原库位二次启动";
                                             Log_Record(mResult, true);
@@ -1954,13 +1954,13 @@ namespace GalraRio
                                                                             0x00,0x00,0x00,0x00,
                                                                             0x00,0x00,0x00,0x00,
                                                                             0x01,0x00,0x00,0x00 };
-                                            lock (mDevice.OrderList) ((List<object[]>)mDevice.OrderList).Add(new object[] { 0xaa, mStartArr });
+                                            lock (mDevice.OrderList) mDevice.OrderList.Add(new object[] { 0xaa, mStartArr });
                                             Thread.Sleep(1000);
                                             mDevice.LastTrayCode = mDevice.WorkInfo.TrayCode[0];
 
                                             object[] obj = new object[] { 0xA8, BitConverter.GetBytes(0) };
                                             //复位
-                                            lock (mDevice.OrderList) ((List<object[]>)mDevice.OrderList).Add(obj);
+                                            lock (mDevice.OrderList) mDevice.OrderList.Add(obj);
                                             mResult = "库位[" + mDevice.RemoteNumberString + "]下发复位设备指令";
                                             Log_Record(mResult, true);
                                             mDevice.AutoFlowInfo = mResult;
@@ -1988,10 +1988,10 @@ namespace GalraRio
                                             {
                                                 byte[] bytes = new byte[16];
                                                 bytes[7] = 1;
-                                                lock (mDevice.OrderList) ((List<object[]>)mDevice.OrderList).Add(new object[] { 0xaa, bytes });
-                                                string co = "库位[" + mDevice.RemoteNumberString + "]复位前下发关闭排液阀指令";
-                                                Log_Record(co, false);
-                                                mDevice.AutoFlowInfo = co;
+                                                lock (mDevice.OrderList) mDevice.OrderList.Add(new object[] { 0xaa, bytes });
+                                                string msg = "库位[" + mDevice.RemoteNumberString + "]复位前下发关闭排液阀指令";
+                                                Log_Record(msg, false);
+                                                mDevice.AutoFlowInfo = msg;
                                                 Thread.Sleep(2000);
                                             }
                                             if (mDevice.AutoFlowExecutedTimes++ < 12)
@@ -2002,7 +2002,7 @@ namespace GalraRio
                                                                             0x00,0x00,0x00,0x00,
                                                                             0x00,0x00,0x00,0x00,
                                                                             0x01,0x00,0x00,0x00 };
-                                        lock (mDevice.OrderList) ((List<object[]>)mDevice.OrderList).Add(new object[] { 0xaa, byteArr });
+                                        lock (mDevice.OrderList) mDevice.OrderList.Add(new object[] { 0xaa, byteArr });
                                         Thread.Sleep(1000);
                                         // Set before the reset so the idle step ignores this tray
                                         // code if the scheduler still lists it.
@@ -2010,7 +2010,7 @@ namespace GalraRio
 
                                         object[] mSendArr = new object[] { 0xA8, BitConverter.GetBytes(0) };
                                         //复位
-                                        lock (mDevice.OrderList) ((List<object[]>)mDevice.OrderList).Add(mSendArr);
+                                        lock (mDevice.OrderList) mDevice.OrderList.Add(mSendArr);
                                         mResult = "库位[" + mDevice.RemoteNumberString + "]下发复位设备指令";
                                         Log_Record(mResult, true);
                                         mDevice.AutoFlowInfo = mResult;
