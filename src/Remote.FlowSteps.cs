@@ -69,8 +69,8 @@ namespace GalraRio
             // are summed together. Otherwise each channel is its own group. The channel count is
             // expected to be a multiple of 12; a remainder would leave the extra channels indexing
             // past the sum array.
-            int seriesIndex = (LA_04_00_FlowPara.FlowParaCls.IsSeries ? 12 : 1);//电池串数 除数
-            float[] seriesSumVol = new float[device.Channels.Length / seriesIndex];
+            int seriesCount = (LA_04_00_FlowPara.FlowParaCls.IsSeries ? 12 : 1);//电池串数 除数
+            float[] seriesSumVol = new float[device.Channels.Length / seriesCount];
             for (int ch = 0; ch < device.Channels.Length; ch++)
             {
                 if (device.WorkInfo.BatPara[ch] == 1) continue;
@@ -84,7 +84,7 @@ namespace GalraRio
                 // A cell is added to its string's sum before the port and tab checks, but a
                 // failure in those checks breaks out of the loop, and the sum check below then
                 // does not run.
-                seriesSumVol[ch / seriesIndex] += batVol;
+                seriesSumVol[ch / seriesCount] += batVol;
 
                 float boardVol = device.Channels[ch].ChannelState.Ch_WorkStepState.Bat_RealtimeDatas[0].BoardPointVoltage;
                 if ((boardVol < SystemCls.BeforeRunPortVol_Low) || (boardVol > SystemCls.BeforeRunPortVol_UP))
@@ -113,11 +113,11 @@ namespace GalraRio
                 for (int x = 0; x < seriesSumVol.Length; x++)
                 {
                     // Whether a group is skipped, and which port voltage it is compared with, both
-                    // depend only on the group's first channel, x*seriesIndex. Example: group 1 in
+                    // depend only on the group's first channel, x*seriesCount. Example: group 1 in
                     // series mode uses channel 12's port voltage against the sum of channels 12 to
                     // 23.
-                    if (device.WorkInfo.BatPara[x * seriesIndex] == 1) continue;
-                    float boardVol = device.Channels[x * seriesIndex].ChannelState.Ch_WorkStepState.Bat_RealtimeDatas[0].BoardPointVoltage;
+                    if (device.WorkInfo.BatPara[x * seriesCount] == 1) continue;
+                    float boardVol = device.Channels[x * seriesCount].ChannelState.Ch_WorkStepState.Bat_RealtimeDatas[0].BoardPointVoltage;
                     // Port voltage minus the summed cell voltages must fall within the configured
                     // band. Example: a 40000 mV port reading against a 39950 mV sum gives a 50 mV
                     // difference.
@@ -144,7 +144,7 @@ namespace GalraRio
             if (preList == null || preList.Count < 1)
             {
                 //清空标识
-                PreUpdateFlag[index] = 0;
+                PreUpdateFlag[index] = PreUpdateEnum.None;
                 return;
             }
 
@@ -327,7 +327,7 @@ namespace GalraRio
                 // This always runs, even after an exception, so the device's pre-update flag is
                 // released and every entry leaves the Saved state. A failed batch is therefore not
                 // retried automatically.
-                PreUpdateFlag[index] = 0;
+                PreUpdateFlag[index] = PreUpdateEnum.None;
                 foreach (PreUpdate res in preList)
                 {
                     res.PreState = PreUpdateEnum.None;
@@ -589,22 +589,22 @@ namespace GalraRio
             mDevice.WorkInfo.Manual_Auto = 0;
             // The manual flag is written both to memory and to the device's .wi file. The WCS is
             // notified only while the heartbeat reports it online.
-            LA_02_00_DataAccessLib.SQLiteEngine sqlite = new LA_02_00_DataAccessLib.SQLiteEngine(Device.WorkInfoDirectory + "\\" + mDevice.RemoteNumberString.ToString() + ".wi",SystemCls.SqlitePWD);
+            LA_02_00_DataAccessLib.SQLiteEngine sqlite = new LA_02_00_DataAccessLib.SQLiteEngine(Device.WorkInfoDirectory + "\\" + mDevice.RemoteNumberString + ".wi",SystemCls.SqlitePWD);
             sqlite.ExecuteNoQuery("update workinfo set man_auto=0");
 
             SystemCls.LogRecords.Write_Operate("", mDevice.ListNumber, "", "切换手动模式", mDevice.ResourceId, mDevice.ResourceTier, "", "");
             if (WcsState)
             {
                 WCSCommunication.mCommWithWCS.RENRIRA_UpdateManualAuto(mDevice.ListNumber, 3, "切换手动模式");
-                // ListNumber is expected in the form floor-column-row. A part that does not parse
+                // ListNumber is expected in the form row-column-layer. A part that does not parse
                 // becomes 0, and fewer than three parts throws.
                 string[] strCarryArr = mDevice.ListNumber.Split('-');
-                int.TryParse(strCarryArr[0], out int floor);
+                int.TryParse(strCarryArr[0], out int row);
                 int.TryParse(strCarryArr[1], out int column);
-                int.TryParse(strCarryArr[2], out int row);
-                RENRIRA_UpdateGetPutAns(floor, column, row, 0, true);
-                RENRIRA_UpdateFloorStatus(floor, column, row, 7, mDevice.RemoteNumberString.ToString());
-                RENRIRA_UpdateMacAlarm(floor, column, row, Exception);
+                int.TryParse(strCarryArr[2], out int layer);
+                RENRIRA_UpdateGetPutAns(row, column, layer, 0, true);
+                RENRIRA_UpdateFloorStatus(row, column, layer, 7, mDevice.RemoteNumberString);
+                RENRIRA_UpdateMacAlarm(row, column, layer, Exception);
             }
         }
         #endregion ========内部方法============================
