@@ -81,9 +81,8 @@ namespace GalraRio
                 #endregion
                 #region 读曲线信息
                 string[] mFilePathArry = new string[mResultData.BatCount];
-                List<string> lltemp = new List<string>();
-                Dictionary<int, object[]> dicBatStopStatus = new Dictionary<int, object[]>();
-                dicBatStopStatus = EnumCls.BatStopCodeEnumDic;
+                List<string> csvLines = new List<string>();
+                Dictionary<int, object[]> dicBatStopStatus = EnumCls.BatStopCodeEnumDic;
                 #region 读数据文件
                 // [V2.2.9.12]根据BatCount读取对应数量chartdata表
                 List<string> tableNamesQuery = new List<string>();
@@ -137,10 +136,9 @@ namespace GalraRio
                         continue;
                     #endregion
 
-                    int index = i;
                     // A blank cell code is replaced by the 1-based position, so the file name and
                     // the CELLNO column are never empty.
-                    string mBattCodeForCSVFilePath = (string.IsNullOrWhiteSpace(mResultData.BatCode[index]) ? (index + 1).ToString() : mResultData.BatCode[index]);
+                    string mBattCodeForCSVFilePath = (string.IsNullOrWhiteSpace(mResultData.BatCode[i]) ? (i + 1).ToString() : mResultData.BatCode[i]);
 
                     // [V2.1.8.10]多加“电池码”
                     mDataFormatFilePathFileName = "\\" + mResultData.DeviceListNumber + "_" + mResultData.RemoteNumber + "_" + mResultData.TrayCodes[0]
@@ -155,10 +153,10 @@ namespace GalraRio
                     }
                     // backBool is true once at least one cell file has been built.
                     backBool = true; //重新生成CSV文件
-                    lltemp = new List<string>();
+                    csvLines = new List<string>();
                     tempString = // [V2.1.2]与电池上传文件一样
                         @"CELLNO,STATUS,CYCLICTIME,STEP,CURRENT,VOLTAGE,CAPACITY,ENERGY,STIME,DTIME,TEMP,VACUUM";
-                    lltemp.Add(tempString);
+                    csvLines.Add(tempString);
                     float tempRecordCapacity = 0, tempCapacity = 0;
                     string lastSectionNo = string.Empty;
                     string lastSectionStep = string.Empty;
@@ -232,12 +230,12 @@ namespace GalraRio
                         // [V2.1.9.5]
                         if (tempStrings[4] == "1") // 必须在continue之后，只保留片式模拟的一个电压=0且最后一个温度数据
                         {
-                            string lastLineString = lltemp[lltemp.Count - 1];
+                            string lastLineString = csvLines[csvLines.Count - 1];
                             string[] lastLineStrings = lastLineString.Split(',');
                             // The field count of the last line (not its text length) guards index 9.
                             if (lastLineStrings.Length > 9 && lastLineStrings[9]=="0")
                             {
-                                lltemp.RemoveAt(lltemp.Count - 1);//remove last one
+                                csvLines.RemoveAt(csvLines.Count - 1);//remove last one
                             }
                         }
 
@@ -368,10 +366,10 @@ namespace GalraRio
                             tempString += tempStrings[13]; // 容器温度
                         else
                             tempString += "-80"; // 默认容器温度
-                        lltemp.Add(tempString);
+                        csvLines.Add(tempString);
                     }
                     // 每个电池生成单独的CSV文件
-                    FileHelp.WriteCSV(mFilePathArry[i], lltemp.ToArray(), FileMode.Create);
+                    FileHelp.WriteCSV(mFilePathArry[i], csvLines.ToArray(), FileMode.Create);
                     #endregion
                 }
                 // The returned array has one slot per cell, with null for each skipped cell.
@@ -379,8 +377,8 @@ namespace GalraRio
             }
             catch (Exception ex)
             {
-                errInfo = ex.Message.ToString();
-                tempString = "生成CATL-MES上传数据CSV文件错误=>" + ex.Message.ToString();
+                errInfo = ex.Message;
+                tempString = "生成CATL-MES上传数据CSV文件错误=>" + ex.Message;
                 Log_Record(tempString + "|" + ex.StackTrace, false);
                 return null;
             }
@@ -498,18 +496,18 @@ namespace GalraRio
             string Message;
             try
             {
-                int machine, layer, location;
-                // ListNumber must have the form "machine-layer-location". Parts that are not
+                int row, column, layer;
+                // ListNumber must have the form "row-column-layer". Parts that are not
                 // numbers become 0, and fewer than three parts throws.
                 string[] listNumberSplit = tempDevice.ListNumber.Split('-');
-                int.TryParse(listNumberSplit[0], out machine);
-                int.TryParse(listNumberSplit[1], out layer);
-                int.TryParse(listNumberSplit[2], out location);
+                int.TryParse(listNumberSplit[0], out row);
+                int.TryParse(listNumberSplit[1], out column);
+                int.TryParse(listNumberSplit[2], out layer);
                 string TrayNo = tempDevice.WorkInfo.TrayCode[0];
                 Message = "[WCS]:向WCS发送出入库锁定[" + tempDevice.ListNumber + "]请求";
                 Log_Record(Message, true);
                 string LockReturnMessage;
-                SetLocationLock(machine, layer, location, lockflag, lockres, out LockReturnMessage);
+                SetLocationLock(row, column, layer, lockflag, lockres, out LockReturnMessage);
                 // A null reply throws before the null check below and ends in the catch block.
                 JObject jsonObject = JsonConvert.DeserializeObject<JObject>(LockReturnMessage.Replace("\r\n", ""));
                 if (jsonObject == null)
@@ -567,16 +565,16 @@ namespace GalraRio
             string Message;
             try
             {
-                int machine, layer, location;
+                int row, column, layer;
                 string[] listNumberSplit = tempDevice.ListNumber.Split('-');
-                int.TryParse(listNumberSplit[0], out machine);
-                int.TryParse(listNumberSplit[1], out layer);
-                int.TryParse(listNumberSplit[2], out location);
+                int.TryParse(listNumberSplit[0], out row);
+                int.TryParse(listNumberSplit[1], out column);
+                int.TryParse(listNumberSplit[2], out layer);
                 string TrayNo = tempDevice.WorkInfo.TrayCode[0];
                 Message = "[WCS]:向WCS发送库位[" + tempDevice.ListNumber + "]通知取盘[" + TrayNo + "]请求";
 
                 Log_Record(Message, true);
-                ResultMsg<string> result = NoticeTakeOut(machine, layer, location, 0, TrayNo);
+                ResultMsg<string> result = NoticeTakeOut(row, column, layer, 0, TrayNo);
                 // The tray-out flag is set only when the warehouse control system accepts the
                 // request.
                 if (result.IsSuccess)
@@ -602,14 +600,14 @@ namespace GalraRio
             string Message = string.Empty;
             // There is no try block here, so a malformed ListNumber throws to the caller.
             string[] tempListNumber = tempDevice.ListNumber.Split('-');
-            int iMachine;
-            int.TryParse(tempListNumber[0], out iMachine);
+            int row;
+            int.TryParse(tempListNumber[0], out row);
+            int column;
+            int.TryParse(tempListNumber[1], out column);
             int layer;
-            int.TryParse(tempListNumber[1], out layer);
-            int location;
-            int.TryParse(tempListNumber[2], out location);
+            int.TryParse(tempListNumber[2], out layer);
             WCSTrayInfo tempWCSTrayInfo = new WCSTrayInfo();
-            var result = WCSCommunication.mCommWithWCS.GetWCSTrayInfo(iMachine, layer, location, out tempWCSTrayInfo);
+            var result = WCSCommunication.mCommWithWCS.GetWCSTrayInfo(row, column, layer, out tempWCSTrayInfo);
             // The work info is overwritten only when the reply has a tray list. The return value
             // of GetWCSTrayInfo is not checked.
             if (tempWCSTrayInfo != null && tempWCSTrayInfo.mTrayIDArr != null)
@@ -645,15 +643,15 @@ namespace GalraRio
             string Message;
             try
             {
-                int machine, layer, location;
+                int row, column, layer;
                 string[] listNumberSplit = tempDevice.ListNumber.Split('-');
-                int.TryParse(listNumberSplit[0], out machine);
-                int.TryParse(listNumberSplit[1], out layer);
-                int.TryParse(listNumberSplit[2], out location);
+                int.TryParse(listNumberSplit[0], out row);
+                int.TryParse(listNumberSplit[1], out column);
+                int.TryParse(listNumberSplit[2], out layer);
                 Message = "[WCS]:向WCS发送库位[" + tempDevice.ListNumber + "]预约校准工装请求";
                 Log_Record(Message, true);
                 string ReturnMessage = string.Empty;
-                ApplyToolsByLocation(machine, layer, location, mAdjustToolType, out ReturnMessage);
+                ApplyToolsByLocation(row, column, layer, mAdjustToolType, out ReturnMessage);
                 JObject jsonObject = JsonConvert.DeserializeObject<JObject>(ReturnMessage.Replace("\r\n", ""));
                 if (jsonObject == null)
                 {
@@ -695,7 +693,7 @@ namespace GalraRio
                 }
             }
         }
-        private void Log_Record(string Message, bool flag)
+        private void Log_Record(string Message, bool showRealtime)
         {
             // Busy-wait flag shared by both log methods, so that only one writes at a time. The
             // check and the set are one atomic step.
@@ -705,9 +703,9 @@ namespace GalraRio
             }
             try
             {
-                if (flag)
+                if (showRealtime)
                 {
-                    // Only messages with flag set go to the realtime list. Every message goes to
+                    // Only showRealtime messages go to the realtime list. Every message goes to
                     // the daily remote log.
                     RealtimeInfoList.Add(Message + ";" + DateTime.Now.ToString());
                 }
@@ -748,17 +746,17 @@ namespace GalraRio
                 }
                 sEXEPath = Path.Combine(sEXEPath, DateTime.Now.ToString("yyyyMMdd") + ".log");
 
-                string Log1 = DateTime.Now.ToString("HH:mm:ss.fff") + "\t," + Log;
+                string logLine = DateTime.Now.ToString("HH:mm:ss.fff") + "\t," + Log;
                 // The header line is written only when the day's file is first created.
                 if (!File.Exists(sEXEPath))
                 {
-                    Log1 = "时间\t," + columnStr + Environment.NewLine +
-                           Log1;
+                    logLine = "时间\t," + columnStr + Environment.NewLine +
+                           logLine;
                 }
 
                 FileStream fs = new FileStream(sEXEPath, FileMode.Append);
                 StreamWriter sw = new StreamWriter(fs);
-                sw.WriteLine(Log1);
+                sw.WriteLine(logLine);
                 sw.Close();
                 fs.Close();
             }
