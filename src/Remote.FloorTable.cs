@@ -252,7 +252,7 @@ namespace GalraRio
                 }
             }
             ResultMsg<string> tmpResultMsg = new ResultMsg<string>();
-            List<string> Logs1 = new List<string>();
+            List<string> Logs = new List<string>();
             string InterfacePath = "/RenriraInterfaceForForm.asmx?op=";
             string InterfaceName = "UpdateFloorStatus";
             // The WCS id is row followed by column and layer padded to two digits. For example row
@@ -260,7 +260,7 @@ namespace GalraRio
             // shifts the id.
             string remoteNo = row.ToString() + column.ToString("00") + layer.ToString("00");
             DateTime commStart = DateTime.Now;
-            Logs1.Add("[开始时间：]" + commStart.ToString("yyyy-MM-dd HH:mm:ss.fff"));
+            Logs.Add("[开始时间：]" + commStart.ToString("yyyy-MM-dd HH:mm:ss.fff"));
             renriraFormService.MsgRsp rsp;
             try
             {
@@ -273,9 +273,9 @@ namespace GalraRio
             catch (Exception ex)
             {
                 string strResult = "[调用(" + InterfaceName + ")出错：" + ex.Message;
-                Logs1.Add(strResult);
+                Logs.Add(strResult);
                 tmpResultMsg.Message = strResult;
-                mFileLogMessageQueue.Enqueue(new WCSLogType { functionname = InterfaceName, message = Logs1.ToArray(), flag = true });
+                mFileLogMessageQueue.Enqueue(new WCSLogType { functionname = InterfaceName, message = Logs.ToArray(), flag = true });
                 return tmpResultMsg;
             }
             if (rsp != null)
@@ -287,15 +287,15 @@ namespace GalraRio
                 }
             }
             DateTime commEnd = DateTime.Now;
-            Logs1.Add("[结束时间：]" + commEnd.ToString("yyyy-MM-dd HH:mm:ss.fff"));
+            Logs.Add("[结束时间：]" + commEnd.ToString("yyyy-MM-dd HH:mm:ss.fff"));
 
             // Only affects the log text; the numeric status sent to the WCS is unchanged.
             string updateStatus = GetFloorStateDescription(status);
             string tmpLog = string.Format("[传入参数]=｛id={0},state={1}_{2}｝", remoteNo, status, updateStatus);
-            Logs1.Add(tmpLog);
+            Logs.Add(tmpLog);
             tmpLog = string.Format("[返回信息]=｛result={0},msg={1}｝", tmpResultMsg.IsSuccess, tmpResultMsg.Message);
-            Logs1.Add(tmpLog);
-            WCSLogType wcslog = new WCSLogType { functionname = InterfaceName, message = Logs1.ToArray(), flag = true };
+            Logs.Add(tmpLog);
+            WCSLogType wcslog = new WCSLogType { functionname = InterfaceName, message = Logs.ToArray(), flag = true };
             mFileLogMessageQueue.Enqueue(wcslog);
             return tmpResultMsg;
         }
@@ -646,13 +646,12 @@ namespace GalraRio
             ResultMsg<string> tmpResultMsg = new ResultMsg<string>();
             string InterfacePath = "/RenriraInterfaceForForm.asmx?op=";
             string InterfaceName = "UpdateSysLive";
-            string pcId = pcid;
             renriraFormService.MsgRsp rsp = null;
             try
             {
                 renriraFormService.RenriraInterfaceForForm webService = new renriraFormService.RenriraInterfaceForForm();
                 webService.Url = WCSParas.HttpURL + InterfacePath + InterfaceName;
-                rsp = webService.UpdateSysLive(pcId);
+                rsp = webService.UpdateSysLive(pcid);
             }
             catch (Exception ex)
             {

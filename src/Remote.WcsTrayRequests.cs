@@ -27,10 +27,8 @@ namespace GalraRio
             string mDeviceType = mDevice.DeviceType.Name;
             //根据库位信息类型，判断托盘信息及数量
             TraySpec mGroupDeviceSpec = SystemCls.AllDeviceSpecList.FirstOrDefault(obj => obj.mName == mDeviceType); 
-            List<string> mLog = new List<string>();
             try
             {
-                DateTime mParaDateTime = System.DateTime.Now;
                 // A non-zero statusCode returns without touching any ref output, so the caller
                 // sees the values it passed in.
                 if (mObj["statusCode"].ToString() == "0")

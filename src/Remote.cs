@@ -224,8 +224,8 @@ namespace GalraRio
                 // 32 would repeat earlier bits.
                 for (int i = 0; i < d.DeviceType.TotalBatCount; i++)
                 {
-                    var m =(mask & (1<<i))!=0;
-                    LogFactory.Controller.KafkaController.SendChannelLockChange(d, i+1, m);
+                    var locked =(mask & (1<<i))!=0;
+                    LogFactory.Controller.KafkaController.SendChannelLockChange(d, i+1, locked);
                 }
             }
             // Tick loop: sec starts at 1 and grows by one each pass, so each "sec % interval == 0"
@@ -253,8 +253,8 @@ namespace GalraRio
                         foreach (var device in SystemCls.AllDevice)
                         {
                             if (!device.Visible) continue;
-                            DateTime n = DateTime.Now.AddSeconds(0 - F_First_StateTime);
-                            int[] counts = LogFactory.Domain.trayInOutDAO.GetCountByTime(n, DateTime.Now,
+                            DateTime windowStart = DateTime.Now.AddSeconds(0 - F_First_StateTime);
+                            int[] counts = LogFactory.Domain.trayInOutDAO.GetCountByTime(windowStart, DateTime.Now,
                                 device.RemoteNumberString);
 
                             LogFactory.Controller.KafkaController.SendOutPut(device.RemoteNumberString, counts);
@@ -272,8 +272,8 @@ namespace GalraRio
                             // The PPM window has the same length as its own tick interval. Only
                             // counts[3] is sent. When the count array is null or shorter than
                             // four, 0 is sent instead of skipping the device.
-                            DateTime n = DateTime.Now.AddSeconds(0 - F_First_PPM_Time);
-                            int[] counts = LogFactory.Domain.trayInOutDAO.GetCountByTime(n, DateTime.Now,
+                            DateTime windowStart = DateTime.Now.AddSeconds(0 - F_First_PPM_Time);
+                            int[] counts = LogFactory.Domain.trayInOutDAO.GetCountByTime(windowStart, DateTime.Now,
                                 device.RemoteNumberString);
                             int ppm = 0;
                             if (counts != null && counts.Length >= 4)
@@ -306,16 +306,16 @@ namespace GalraRio
                             // message tagged with the first device.
                             while (LA_04_00_FlowPara.ParaCompareFun.UploadList.Count > 0)
                             {
-                                LA_04_00_FlowPara.ParaCompare i =
+                                LA_04_00_FlowPara.ParaCompare change =
                                     LA_04_00_FlowPara.ParaCompareFun.UploadList.Dequeue();
-                                if (i != null)
+                                if (change != null)
                                 {
                                     list.Add(new LogFactory.Controller.ParamKV()
                                     {
-                                        paramKey = i.paraName,
-                                        balance = i.afterValue,
-                                        lower = i.lowLimit,
-                                        upper = i.upLimit
+                                        paramKey = change.paraName,
+                                        balance = change.afterValue,
+                                        lower = change.lowLimit,
+                                        upper = change.upLimit
                                     });
                                 }
                             }
@@ -380,11 +380,11 @@ namespace GalraRio
                     // An empty queue continues straight to finally, so the writer polls every 50
                     // ms instead of spinning. At most one statement array is written per 50 ms.
                     if (mDBLogMessageQueue.IsEmpty) continue;
-                    if (mDBLogMessageQueue.TryDequeue(out string[] str))
+                    if (mDBLogMessageQueue.TryDequeue(out string[] sqls))
                     {
                         // Write failures are swallowed by the catch below, and the dequeued entry
                         // is not re-queued, so a failed insert is lost.
-                        mSQLiteEngine.ExecuteNoQuery(str,0);
+                        mSQLiteEngine.ExecuteNoQuery(sqls,0);
                     }
                  
                 }

@@ -97,12 +97,12 @@ namespace GalraRio
             if (!mSQLiteEngine.TableExist(mTb_WCSInfo.TableName))
             {
                 mSQLiteEngine.CreateTable(mTb_WCSInfo);
-                string str = mSQLiteEngine.ExecuteNoQuery("insert into " + mTb_WCSInfo.TableName + " (mConfig)values('" + sPara + "')");
+                mSQLiteEngine.ExecuteNoQuery("insert into " + mTb_WCSInfo.TableName + " (mConfig)values('" + sPara + "')");
             }
             DataTable mdt = mSQLiteEngine.ExecuteDataTable("select * from " + mTb_WCSInfo.TableName);
             if (mdt == null || mdt.Rows.Count <= 0)
             {
-                string str = mSQLiteEngine.ExecuteNoQuery("insert into " + mTb_WCSInfo.TableName + " (mConfig)values('" + sPara + "')");
+                mSQLiteEngine.ExecuteNoQuery("insert into " + mTb_WCSInfo.TableName + " (mConfig)values('" + sPara + "')");
                 mdt = mSQLiteEngine.ExecuteDataTable("select * from " + mTb_WCSInfo.TableName);
                 // If the row still cannot be read, the field defaults are kept.
                 if (mdt == null || mdt.Rows.Count <= 0) return;
