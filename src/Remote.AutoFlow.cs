@@ -56,15 +56,15 @@ namespace GalraRio
                     // ListNumber must read "a-b-c". Fewer parts throw and are caught below, and a
                     // part that does not parse becomes 0.
                     string[] mStrArr = mDevice.ListNumber.Split('-');
-                    int.TryParse(mStrArr[0], out int iA);
-                    int.TryParse(mStrArr[1], out int iB);
-                    int.TryParse(mStrArr[2], out int iC);
+                    int.TryParse(mStrArr[0], out int row);
+                    int.TryParse(mStrArr[1], out int column);
+                    int.TryParse(mStrArr[2], out int layer);
                     // Locations that are hidden or not in automatic mode are reported to the
                     // scheduler as manual, floor state 7, once at startup.
                     if (!(mDevice.Visible && mDevice.WorkInfo.Manual_Auto == 1))
                     {
                         WCSCommunication.mCommWithWCS.RENRIRA_UpdateManualAuto(mDevice.ListNumber, 3, "切换手动模式");
-                        RENRIRA_UpdateFloorStatus(iA, iB, iC, 7, mDevice.RemoteNumberString);
+                        RENRIRA_UpdateFloorStatus(row, column, layer, 7, mDevice.RemoteNumberString);
                     }
                 }
                 catch (Exception)
@@ -220,9 +220,9 @@ namespace GalraRio
                                 }
                                 string mResourceId = mDevice.ResourceId;
                                 string[] mStrArr = mDevice.ListNumber.Split('-');
-                                int.TryParse(mStrArr[0], out int iA);
-                                int.TryParse(mStrArr[1], out int iB);
-                                int.TryParse(mStrArr[2], out int iC);
+                                int.TryParse(mStrArr[0], out int row);
+                                int.TryParse(mStrArr[1], out int column);
+                                int.TryParse(mStrArr[2], out int layer);
                                 int mProcessCode = 0;
                                 string mProcessName = string.Empty;
                                 string mProcessVersion = string.Empty;
@@ -270,7 +270,7 @@ namespace GalraRio
                                 // from the door and IO checks start with a comma.
                                 if (mDevice.DeviceWCSRemoteState != stateException)
                                 {
-                                    RENRIRA_UpdateMacAlarm(iA, iB, iC, stateException);
+                                    RENRIRA_UpdateMacAlarm(row, column, layer, stateException);
                                     mDevice.DeviceWCSRemoteState = stateException;
                                 }
                                 string mStrTemp = string.Empty;
@@ -375,7 +375,7 @@ namespace GalraRio
                                     // is always sent.
                                     if (mDevice.DeviceRemoteState != "11")
                                     {
-                                        RENRIRA_UpdateNeedleBedSmoke(iA, iB, iC, 1);
+                                        RENRIRA_UpdateNeedleBedSmoke(row, column, layer, 1);
                                         mDevice.DeviceRemoteState = "11";
                                     }
                                 }
@@ -383,7 +383,7 @@ namespace GalraRio
                                 {
                                     if (mDevice.DeviceRemoteState == "11")
                                     {
-                                        RENRIRA_UpdateNeedleBedSmoke(iA, iB, iC, 0);
+                                        RENRIRA_UpdateNeedleBedSmoke(row, column, layer, 0);
                                     }
 
                                     if (SystemCls.AllDevice[i].DeviceStates.DeviceState == DeviceStateEnum.离线)
@@ -416,7 +416,7 @@ namespace GalraRio
                                     // cached, so repeated passes do not flood the scheduler.
                                     if (mDevice.DeviceRemoteState != remoteFloorState.ToString())
                                     {
-                                        RENRIRA_UpdateFloorStatus(iA, iB, iC, remoteFloorState, mDevice.RemoteNumberString);
+                                        RENRIRA_UpdateFloorStatus(row, column, layer, remoteFloorState, mDevice.RemoteNumberString);
                                         mDevice.DeviceRemoteState = remoteFloorState.ToString();
                                     }
                                 }
@@ -602,11 +602,11 @@ namespace GalraRio
                                                     remoteFloorState != 2 ||
                                                     SystemCls.AllDevice[i].DeviceStates.DeviceException != DeviceExceptionEnum.无故障)
                                             {
-                                                RENRIRA_UpdateGetPutAns(iA, iB, iC, 0, true);
+                                                RENRIRA_UpdateGetPutAns(row, column, layer, 0, true);
                                             }
                                             else
                                             {
-                                                RENRIRA_UpdateGetPutAns(iA, iB, iC, 2, true);
+                                                RENRIRA_UpdateGetPutAns(row, column, layer, 2, true);
                                             }
                                             MESStartConnectFailTimes[i] = 0;
                                         }
@@ -662,8 +662,8 @@ namespace GalraRio
                                                 continue;
                                             }
                                             mStrTemp = string.Empty;
-                                            ResultMsg<string> resultMsg = RENRIRA_GetListFormByID(true, iA, iB,
-                                                iC, out mStrTemp, out mProcessCode, out int State);
+                                            ResultMsg<string> resultMsg = RENRIRA_GetListFormByID(true, row, column,
+                                                layer, out mStrTemp, out mProcessCode, out int State);
                                             if (!resultMsg.IsSuccess)
                                             {
                                                 mResult = "[BCS-->WCS]:读取调度库位[" + mDevice.RemoteNumberString + "]托盘条码失败,调度返回信息:[ = " + resultMsg.Message + "]";
@@ -1652,8 +1652,8 @@ namespace GalraRio
                                             }
                                             mResult = "[BCS]:库位[" + mDevice.RemoteNumberString + "]通知设备启动测试,通道:" + startedChannels;
                                             Log_Record(mResult, true);
-                                            RENRIRA_UpdateStartMac(iA, iB, iC, 2);
-                                            RENRIRA_UpdateFloorStatus(iA, iB, iC, 3, mDevice.RemoteNumberString);
+                                            RENRIRA_UpdateStartMac(row, column, layer, 2);
+                                            RENRIRA_UpdateFloorStatus(row, column, layer, 3, mDevice.RemoteNumberString);
                                         }
                                         else
                                         {
@@ -1708,7 +1708,7 @@ namespace GalraRio
                                             mDevice.IsContiune = false;
                                             // Floor status 1 is sent to the scheduler. On failure
                                             // the step is retried on the next pass.
-                                            ResultMsg<string> resultMsg2 = RENRIRA_UpdateFloorStatus(iA, iB, iC, 1, mDevice.RemoteNumberString);
+                                            ResultMsg<string> resultMsg2 = RENRIRA_UpdateFloorStatus(row, column, layer, 1, mDevice.RemoteNumberString);
                                             if (!resultMsg2.IsSuccess)
                                             {
                                                 mResult = "[BCS-->WCS]:库位[" + mDevice.RemoteNumberString + "]通知调度测试完成失败,调度返回信息:[ = " + resultMsg2.Message + "]";
@@ -1723,7 +1723,7 @@ namespace GalraRio
                                                 Log_Record(mResult, true);
                                                 // The alarm text at the scheduler is cleared once
                                                 // completion is acknowledged.
-                                                RENRIRA_UpdateMacAlarm(iA, iB, iC, "");
+                                                RENRIRA_UpdateMacAlarm(row, column, layer, "");
                                                 mDevice.AutoFlowStep = AutoFlowStepEnum.取盘前通知绝缘复测;
                                             }
                                         }
@@ -1762,7 +1762,7 @@ namespace GalraRio
                                         }
                                         else
                                         {
-                                            ResultMsg<string> resultMsg2 = RENRIRA_UpdateLoadStatusForTray(iA, iB, iC, mothCode, 83);
+                                            ResultMsg<string> resultMsg2 = RENRIRA_UpdateLoadStatusForTray(row, column, layer, mothCode, 83);
                                             if (!resultMsg2.IsSuccess)
                                             {
                                                 mResult = "[BCS-->WCS]:库位[" + mDevice.RemoteNumberString + "]异常排出失败,调用更新托盘状态接口失败,请在调度操作人工取出,调度返回信息:[ = " + resultMsg2.Message + "]";
@@ -1771,7 +1771,7 @@ namespace GalraRio
                                             }
                                             else
                                             {
-                                                ResultMsg<string> result = RENRIRA_UpdateFormResult(iA, iB, iC, 1);
+                                                ResultMsg<string> result = RENRIRA_UpdateFormResult(row, column, layer, 1);
                                                 if (!result.IsSuccess)
                                                 {
                                                     mResult = "[BCS-->WCS]:库位[" + mDevice.RemoteNumberString + "]异常排出失败,调用更新库位结果状态接口失败,调度返回信息:[ = " + result.Message + "]";
@@ -1895,7 +1895,7 @@ namespace GalraRio
                                         mStrTemp = string.Empty;
                                         int process = 0;
                                         int getPutRequest = 0;
-                                        ResultMsg<string> resultMsg = RENRIRA_GetListFormByID(false, iA, iB, iC,
+                                        ResultMsg<string> resultMsg = RENRIRA_GetListFormByID(false, row, column, layer,
                                             out mStrTemp, out process, out getPutRequest);
                                         // The scheduler state decides the outcome: 1 asks to take
                                         // the tray, 21 means it was taken, and 99 restarts this
@@ -1933,7 +1933,7 @@ namespace GalraRio
                                             mDevice.AutoFlowInfo = mResult;
 
                                             //取盘请求
-                                            RENRIRA_UpdateGetPutAns(iA, iB, iC, 1, true);
+                                            RENRIRA_UpdateGetPutAns(row, column, layer, 1, true);
                                         }
                                         else if (getPutRequest == 21)
                                         {
