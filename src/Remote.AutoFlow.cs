@@ -761,21 +761,21 @@ namespace GalraRio
                                             {
                                                 //1、获取电芯码绑定扫描记录
                                                 //需要与调度系统，查询条码
-                                                ResultMsg<string[]> qeuryBatchCodeRes = RENRIRA_GetTrayInfo(mStrTemp);
-                                                if (!qeuryBatchCodeRes.IsSuccess)
+                                                ResultMsg<string[]> wcsCellCodeRes = RENRIRA_GetTrayInfo(mStrTemp);
+                                                if (!wcsCellCodeRes.IsSuccess)
                                                 {
-                                                    mResult = "[BCS-->WCS]:库位[" + mDevice.RemoteNumberString + "]从调度获取电池条码失败,调度返回信息:[ = " + qeuryBatchCodeRes.Message + "]";
+                                                    mResult = "[BCS-->WCS]:库位[" + mDevice.RemoteNumberString + "]从调度获取电池条码失败,调度返回信息:[ = " + wcsCellCodeRes.Message + "]";
                                                     Log_Record(mResult, true);
                                                     mDevice.UploadWCSException = mResult;
                                                     continue;
                                                 }
 
-                                                string[] qeuryBatchCodes = qeuryBatchCodeRes.Data;
+                                                string[] wcsCellCodes = wcsCellCodeRes.Data;
 
                                                 // HR only. The scheduler's cell list must have the
                                                 // same length as the channel array before codes are
                                                 // compared position by position.
-                                                if (qeuryBatchCodes == null || qeuryBatchCodes.Length != cellCodes.Length)
+                                                if (wcsCellCodes == null || wcsCellCodes.Length != cellCodes.Length)
                                                 {
                                                     mResult = "MES返回电芯条码数量与调度返回电芯条码数量不一致，请确认信息";
                                                     Log_Record(mResult, true);
@@ -784,9 +784,9 @@ namespace GalraRio
                                                 }
 
                                                 List<int>difChannels = new List<int>();
-                                                for (int j = 0; j < qeuryBatchCodes.Length; j++)
+                                                for (int j = 0; j < wcsCellCodes.Length; j++)
                                                 {
-                                                    if (qeuryBatchCodes[j].Trim() != cellCodes[j].Trim())
+                                                    if (wcsCellCodes[j].Trim() != cellCodes[j].Trim())
                                                     {
                                                         difChannels.Add(j + 1);
                                                     }
@@ -800,7 +800,7 @@ namespace GalraRio
 
                                                     for (int j = 0; j < cellCodes.Length; j++)
                                                     {
-                                                        errDetails.AppendLine((j + 1).ToString() + "\t,"+cellCodes[j] +"\t,"+ qeuryBatchCodes[j]);
+                                                        errDetails.AppendLine((j + 1).ToString() + "\t,"+cellCodes[j] +"\t,"+ wcsCellCodes[j]);
 
                                                     }
                                                     mResult = errDetails.ToString();

@@ -359,18 +359,18 @@ namespace GalraRio
                 versionModels[i].Version = versionModels[i].Version.Trim();
             }
             string flowTypeStr = LA_02_10_EnumCls.EnumCls.GetEnumDescription<LA_02_10_EnumCls.FlowTypeEnum>(LA_04_00_FlowPara.FlowParaCls.FlowType);
-            List<LA_05_00_PublicPara.Model.ProgramVersion> latAreaVersions = versionModels.FindAll((o) =>
+            List<LA_05_00_PublicPara.Model.ProgramVersion> lineAreaVersions = versionModels.FindAll((o) =>
             {
                 return (o.Line == SystemCls.Line && o.Area == SystemCls.Area && o.Process == flowTypeStr && o.IsValid);
             });
-            if (latAreaVersions == null || latAreaVersions.Count < 1)
+            if (lineAreaVersions == null || lineAreaVersions.Count < 1)
             {
                 msg = $"版本文件没有属于区域[{SystemCls.Area}],拉线[{SystemCls.Line}],工序[{flowTypeStr}] 的有效版本信息,请检查版本文件";
                 mDevice.UploadWCSException = msg;
                 return false;
             }
             #region 上位机检查
-            List<LA_05_00_PublicPara.Model.ProgramVersion> models = latAreaVersions.FindAll((o) => { return o.ProgramType == "UP-PROG"; });
+            List<LA_05_00_PublicPara.Model.ProgramVersion> models = lineAreaVersions.FindAll((o) => { return o.ProgramType == "UP-PROG"; });
             bool upState = (models != null && models.Exists((o) => { return o.Version == SystemCls.UpVersion; }));
             string mVersions = string.Join(",", models.Select((o) => { return o.Version; }));
             msg = $"上位机版本检查{upState}，当前版本:{SystemCls.UpVersion}|管控版本{mVersions}";
@@ -379,7 +379,7 @@ namespace GalraRio
 
             #region 中位机检查
             string midVersion = mDevice.Master_Version?.version;
-            models = latAreaVersions.FindAll((o) => { return o.ProgramType == "MI-PROG"; });
+            models = lineAreaVersions.FindAll((o) => { return o.ProgramType == "MI-PROG"; });
             bool midState = models != null && (models.Exists((o) => { return o.Version == midVersion; }));
             mVersions = string.Join(",", models.Select((o) => { return o.Version; }));
             msg = $"中位机版本检查{midState}，当前版本:{midVersion}|管控版本:{mVersions}";
@@ -388,7 +388,7 @@ namespace GalraRio
 
             #region PLC检查
             string plcVersion = mDevice.Master_Version?.PLC?.version;
-            models = latAreaVersions.FindAll((o) => { return o.ProgramType == "PLC-PROG"; });
+            models = lineAreaVersions.FindAll((o) => { return o.ProgramType == "PLC-PROG"; });
             bool plcState = models != null && models.Exists((o) => { return o.Version == plcVersion; });
             mVersions = string.Join(",", models.Select((o) => { return o.Version; }));
             msg = $"  PLC   版本检查{plcState}，当前版本:{plcVersion}|管控版本:{mVersions}";
@@ -397,7 +397,7 @@ namespace GalraRio
 
             #region 下位机检查
             List<Slave_VersionCls> lows = mDevice.Master_Version?.Slave_Version;
-            models = latAreaVersions.FindAll((o) => { return o.ProgramType == "LOW-PROG"; });
+            models = lineAreaVersions.FindAll((o) => { return o.ProgramType == "LOW-PROG"; });
             bool lowsState = true;
             // If the controller reported no lower-unit list, the check fails instead of passing
             // trivially.
