@@ -1749,12 +1749,12 @@ namespace GalraRio
                                         // The tray code comes from the running work if any,
                                         // otherwise from the last tray, otherwise from the
                                         // scheduler list.
-                                        string mothCode = mDevice.WorkInfo.ChartDataPath == null ? mDevice.LastTrayCode : mDevice.WorkInfo.TrayCode[0];
-                                        if (string.IsNullOrEmpty(mothCode) && WcsArr != null)
+                                        string trayCode = mDevice.WorkInfo.ChartDataPath == null ? mDevice.LastTrayCode : mDevice.WorkInfo.TrayCode[0];
+                                        if (string.IsNullOrEmpty(trayCode) && WcsArr != null)
                                         {
-                                            mothCode = WcsArr[i];
+                                            trayCode = WcsArr[i];
                                         }
-                                        if (string.IsNullOrEmpty(mothCode))
+                                        if (string.IsNullOrEmpty(trayCode))
                                         {
                                             mResult = "[BCS-->WCS]:库位[" + mDevice.RemoteNumberString + "]异常排出失败,无托盘条码信息,请刷新调度托盘信息或在调度操作人工取出!";
                                             Log_Record(mResult, true);
@@ -1762,7 +1762,7 @@ namespace GalraRio
                                         }
                                         else
                                         {
-                                            ResultMsg<string> resultMsg2 = RENRIRA_UpdateLoadStatusForTray(row, column, layer, mothCode, 83);
+                                            ResultMsg<string> resultMsg2 = RENRIRA_UpdateLoadStatusForTray(row, column, layer, trayCode, 83);
                                             if (!resultMsg2.IsSuccess)
                                             {
                                                 mResult = "[BCS-->WCS]:库位[" + mDevice.RemoteNumberString + "]异常排出失败,调用更新托盘状态接口失败,请在调度操作人工取出,调度返回信息:[ = " + resultMsg2.Message + "]";

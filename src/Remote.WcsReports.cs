@@ -474,7 +474,7 @@ namespace GalraRio
         }
         #endregion
 
-        #region MyRegion
+        #region 制程完成确认
 
         /// <summary>
         /// This is a public alias with the same arguments and result as
