@@ -879,10 +879,10 @@ namespace GalraRio
                                             mStrTemp = mDevice.WorkInfo.TrayCode[0];
                                             if (FlowParaCls.FlowType == FlowTypeEnum.HR)
                                             {
-                                                ResultMsg<string> resultMsg2 = MESCommunication.mCommWithMes.MES_GetProcessFilePathByTrayId_HC(mSite, mDevice.WorkInfo.ProcessName, mOperationRevision, mResourceId, mStrTemp);
-                                                if (!resultMsg2.IsSuccess)
+                                                ResultMsg<string> flowFileRes = MESCommunication.mCommWithMes.MES_GetProcessFilePathByTrayId_HC(mSite, mDevice.WorkInfo.ProcessName, mOperationRevision, mResourceId, mStrTemp);
+                                                if (!flowFileRes.IsSuccess)
                                                 {
-                                                    mResult = "[BCS-->MES]:库位[" + mDevice.RemoteNumberString + "]获取MES工艺流程失败,MES返回信息:[ = " + resultMsg2.Message + "]";
+                                                    mResult = "[BCS-->MES]:库位[" + mDevice.RemoteNumberString + "]获取MES工艺流程失败,MES返回信息:[ = " + flowFileRes.Message + "]";
                                                     Log_Record(mResult, true);
                                                     mDevice.UploadWCSException = mResult;
                                                     continue;
@@ -891,7 +891,7 @@ namespace GalraRio
                                                 {
                                                     // The MES reply is "path$version". The version part
                                                     // is checked only when present.
-                                                    string[] resArr = resultMsg2.Data.Split('$');
+                                                    string[] resArr = flowFileRes.Data.Split('$');
                                                     //版本检查
                                                     if (resArr.Length >= 2)
                                                     {
@@ -944,18 +944,18 @@ namespace GalraRio
                                             }
                                             else
                                             {
-                                                ResultMsg<string[]> resultMsg2 = MESCommunication.mCommWithMes.MES_GetProcessFilePathByTrayId_FR(mSite, mDevice.WorkInfo.ProcessName, mOperationRevision, mResourceId, mStrTemp);
+                                                ResultMsg<string[]> flowFileRes = MESCommunication.mCommWithMes.MES_GetProcessFilePathByTrayId_FR(mSite, mDevice.WorkInfo.ProcessName, mOperationRevision, mResourceId, mStrTemp);
 
-                                                if (!resultMsg2.IsSuccess)
+                                                if (!flowFileRes.IsSuccess)
                                                 {
-                                                    mResult = "[BCS-->MES]:库位[" + mDevice.RemoteNumberString + "]获取MES工艺流程失败,MES返回信息:[ = " + resultMsg2.Message + "]";
+                                                    mResult = "[BCS-->MES]:库位[" + mDevice.RemoteNumberString + "]获取MES工艺流程失败,MES返回信息:[ = " + flowFileRes.Message + "]";
                                                     Log_Record(mResult, true);
                                                     mDevice.UploadWCSException = mResult;
                                                     continue;
                                                 }
                                                 try
                                                 {
-                                                    string[] resArr = resultMsg2.Data[0].Split('$');
+                                                    string[] resArr = flowFileRes.Data[0].Split('$');
                                                     //版本检查
                                                     if (resArr.Length >= 2)
                                                     {
@@ -996,12 +996,12 @@ namespace GalraRio
                                                     // The FR reply carries the process step as its
                                                     // second element. It is kept on the work info and
                                                     // cached under "<ListNumber>_ProcessStep".
-                                                    if (int.TryParse(resultMsg2.Data[1], out int step))
+                                                    if (int.TryParse(flowFileRes.Data[1], out int step))
                                                     {
                                                         mDevice.WorkInfo.ProcessCode = step;
                                                     }
 
-                                                    LogFactory.DAO.CacheDic.AddOrUpdate(mDevice.ListNumber + "_ProcessStep", resultMsg2.Data[1]);
+                                                    LogFactory.DAO.CacheDic.AddOrUpdate(mDevice.ListNumber + "_ProcessStep", flowFileRes.Data[1]);
 
                                                     mDevice.AutoFlowStep = AutoFlowStepEnum.获取锁定通道;
                                                 }
@@ -1042,8 +1042,8 @@ namespace GalraRio
                                             // The ban list is cleared before it is rebuilt, so
                                             // retries of this step do not add duplicate entries.
                                             mChannelBanList[i].BanDatas.Clear();
-                                            ResultMsg<int[]> resultMsg3 = MESCommunication.mCommWithMes.MES_GetChannelStatus(mSite, mResourceId, mDevice.ResourceTier);
-                                            if (resultMsg3 == null)
+                                            ResultMsg<int[]> channelStatusRes = MESCommunication.mCommWithMes.MES_GetChannelStatus(mSite, mResourceId, mDevice.ResourceTier);
+                                            if (channelStatusRes == null)
                                             {
                                                 mResult = "[BCS-->MES]:库位[" + mDevice.RemoteNumberString + "]获取MES锁定通道返回失败[channelStatusResponse = null,MES返回锁定信息为空]";
                                                 Log_Record(mResult, true);
@@ -1052,9 +1052,9 @@ namespace GalraRio
                                             }
                                             else
                                             {
-                                                if (!resultMsg3.IsSuccess)
+                                                if (!channelStatusRes.IsSuccess)
                                                 {
-                                                    mResult = "[BCS-->MES]:库位[" + mDevice.RemoteNumberString + "]向MES获取锁定通道失败,MES返回信息:[ = " + resultMsg3.Message + "]";
+                                                    mResult = "[BCS-->MES]:库位[" + mDevice.RemoteNumberString + "]向MES获取锁定通道失败,MES返回信息:[ = " + channelStatusRes.Message + "]";
                                                     Log_Record(mResult, true);
                                                     mDevice.UploadWCSException = mResult;
                                                     continue;
@@ -1086,7 +1086,7 @@ namespace GalraRio
 
                                                     ChannelBanData mesBanDatas = new ChannelBanData() {Message = "MES锁定"};
 
-                                                    foreach (var sel in resultMsg3.Data)
+                                                    foreach (var sel in channelStatusRes.Data)
                                                     {
                                                         // MES channel numbers are 1-based. Numbers above the
                                                         // channel count are ignored.
@@ -1099,16 +1099,16 @@ namespace GalraRio
 
                                                     }
                                                     mResult = "[BCS-->MES]:库位[" + mDevice.RemoteNumberString + "]向MES获取锁定通道完成";
-                                                    if (resultMsg3.Data != null && resultMsg3.Data.Length > 0)
+                                                    if (channelStatusRes.Data != null && channelStatusRes.Data.Length > 0)
                                                     {
-                                                        mResult += ",锁定通道=>" + String.Join(",", resultMsg3.Data);
+                                                        mResult += ",锁定通道=>" + String.Join(",", channelStatusRes.Data);
                                                         mDevice.AutoFlowInfo = mResult;
                                                         // When MES locks at least MesPreLock_chCount
                                                         // channels, a maintenance order is raised. Exists
                                                         // stops a second order for the same location. The
                                                         // location is set to pre-lock and is switched to
                                                         // maintenance once it comes back to idle.
-                                                        if (SystemCls.MesPreLock && resultMsg3.Data.Length >= SystemCls.MesPreLock_chCount)
+                                                        if (SystemCls.MesPreLock && channelStatusRes.Data.Length >= SystemCls.MesPreLock_chCount)
                                                         {
                                                             mDevice.AutoFlowInfo = "MES有锁定通道触发库位预维护功能";
                                                             bool hasMaintain;
@@ -1708,10 +1708,10 @@ namespace GalraRio
                                             mDevice.IsContiune = false;
                                             // Floor status 1 is sent to the scheduler. On failure
                                             // the step is retried on the next pass.
-                                            ResultMsg<string> resultMsg2 = RENRIRA_UpdateFloorStatus(row, column, layer, 1, mDevice.RemoteNumberString);
-                                            if (!resultMsg2.IsSuccess)
+                                            ResultMsg<string> floorStatusRes = RENRIRA_UpdateFloorStatus(row, column, layer, 1, mDevice.RemoteNumberString);
+                                            if (!floorStatusRes.IsSuccess)
                                             {
-                                                mResult = "[BCS-->WCS]:库位[" + mDevice.RemoteNumberString + "]通知调度测试完成失败,调度返回信息:[ = " + resultMsg2.Message + "]";
+                                                mResult = "[BCS-->WCS]:库位[" + mDevice.RemoteNumberString + "]通知调度测试完成失败,调度返回信息:[ = " + floorStatusRes.Message + "]";
                                                 Log_Record(mResult, true);
                                                 mDevice.UploadWCSException = mResult;
                                                 continue;
@@ -1762,10 +1762,10 @@ namespace GalraRio
                                         }
                                         else
                                         {
-                                            ResultMsg<string> resultMsg2 = RENRIRA_UpdateLoadStatusForTray(row, column, layer, trayCode, 83);
-                                            if (!resultMsg2.IsSuccess)
+                                            ResultMsg<string> loadStatusRes = RENRIRA_UpdateLoadStatusForTray(row, column, layer, trayCode, 83);
+                                            if (!loadStatusRes.IsSuccess)
                                             {
-                                                mResult = "[BCS-->WCS]:库位[" + mDevice.RemoteNumberString + "]异常排出失败,调用更新托盘状态接口失败,请在调度操作人工取出,调度返回信息:[ = " + resultMsg2.Message + "]";
+                                                mResult = "[BCS-->WCS]:库位[" + mDevice.RemoteNumberString + "]异常排出失败,调用更新托盘状态接口失败,请在调度操作人工取出,调度返回信息:[ = " + loadStatusRes.Message + "]";
                                                 Log_Record(mResult, true);
                                                 mDevice.UploadWCSException = mResult;
                                             }
