@@ -56,15 +56,15 @@ namespace GalraRio
                     // ListNumber must read "a-b-c". Fewer parts throw and are caught below, and a
                     // part that does not parse becomes 0.
                     string[] mStrArr = mDevice.ListNumber.Split('-');
-                    int.TryParse(mStrArr[0], out int iA);
-                    int.TryParse(mStrArr[1], out int iB);
-                    int.TryParse(mStrArr[2], out int iC);
+                    int.TryParse(mStrArr[0], out int row);
+                    int.TryParse(mStrArr[1], out int column);
+                    int.TryParse(mStrArr[2], out int layer);
                     // Locations that are hidden or not in automatic mode are reported to the
                     // scheduler as manual, floor state 7, once at startup.
                     if (!(mDevice.Visible && mDevice.WorkInfo.Manual_Auto == 1))
                     {
                         WCSCommunication.mCommWithWCS.RENRIRA_UpdateManualAuto(mDevice.ListNumber, 3, "切换手动模式");
-                        RENRIRA_UpdateFloorStatus(iA, iB, iC, 7, mDevice.RemoteNumberString);
+                        RENRIRA_UpdateFloorStatus(row, column, layer, 7, mDevice.RemoteNumberString);
                     }
                 }
                 catch (Exception)
@@ -220,13 +220,13 @@ namespace GalraRio
                                 }
                                 string mResourceId = mDevice.ResourceId;
                                 string[] mStrArr = mDevice.ListNumber.Split('-');
-                                int.TryParse(mStrArr[0], out int iA);
-                                int.TryParse(mStrArr[1], out int iB);
-                                int.TryParse(mStrArr[2], out int iC);
+                                int.TryParse(mStrArr[0], out int row);
+                                int.TryParse(mStrArr[1], out int column);
+                                int.TryParse(mStrArr[2], out int layer);
                                 int mProcessCode = 0;
                                 string mProcessName = string.Empty;
                                 string mProcessVersion = string.Empty;
-                                string[] trayCodes = null;
+                                string[] cellCodes = null;
                                 byte[] isEnableArr = null;
                                 string stateException = "";
                                 if (SystemCls.AllDevice[i].DeviceStates.DeviceState == DeviceStateEnum.离线)
@@ -270,11 +270,11 @@ namespace GalraRio
                                 // from the door and IO checks start with a comma.
                                 if (mDevice.DeviceWCSRemoteState != stateException)
                                 {
-                                    RENRIRA_UpdateMacAlarm(iA, iB, iC, stateException);
+                                    RENRIRA_UpdateMacAlarm(row, column, layer, stateException);
                                     mDevice.DeviceWCSRemoteState = stateException;
                                 }
                                 string mStrTemp = string.Empty;
-                                string mStrTemp2 = string.Empty;
+                                string channelAlarms = string.Empty;
                                 mResult = "";
                                 // Channel checks run only when no work is running, the device is
                                 // online, and the device is not waiting for removal.
@@ -291,8 +291,8 @@ namespace GalraRio
                                         if ((int)mDevice.Channels[j].ChannelState.Ch_WorkStepState.BatException[0] != 0 || mDevice.Channels[j].ChannelState.ChErr_Status != DeviceExceptionEnum.无故障)
                                         {
                                             errorChIndex[j] = 1;
-                                            var raiseStr = SystemCls.UI_Language == "en" ? ((Dictionary<int, object[]>)EnumCls.BatExceptionEnumDic)[raise][2].ToString() : ((Dictionary<int, object[]>)EnumCls.BatExceptionEnumDic)[raise][1].ToString();
-                                            mStrTemp2 += "通道[" + (j + 1) + "]报警：" + mDevice.Channels[j].ChannelState.ChannelException + ",";
+                                            var raiseStr = SystemCls.UI_Language == "en" ? EnumCls.BatExceptionEnumDic[raise][2].ToString() : EnumCls.BatExceptionEnumDic[raise][1].ToString();
+                                            channelAlarms += "通道[" + (j + 1) + "]报警：" + mDevice.Channels[j].ChannelState.ChannelException + ",";
                                         }
                                     }
 
@@ -329,7 +329,7 @@ namespace GalraRio
                                             if (t < SystemCls.BeforeRunBatTemp_Low || t > SystemCls.BeforeRunBatTemp_UP)
                                             {
                                                 errorChIndex[j] = 1;
-                                                mStrTemp2 += "通道[" + (j + 1) + "]温度：" + t + ",";
+                                                channelAlarms += "通道[" + (j + 1) + "]温度：" + t + ",";
                                             }
                                         }
                                         if (errorChIndex.Count(v => v != 0) > SystemCls.OutOfTempChCount)
@@ -375,7 +375,7 @@ namespace GalraRio
                                     // is always sent.
                                     if (mDevice.DeviceRemoteState != "11")
                                     {
-                                        RENRIRA_UpdateNeedleBedSmoke(iA, iB, iC, 1);
+                                        RENRIRA_UpdateNeedleBedSmoke(row, column, layer, 1);
                                         mDevice.DeviceRemoteState = "11";
                                     }
                                 }
@@ -383,7 +383,7 @@ namespace GalraRio
                                 {
                                     if (mDevice.DeviceRemoteState == "11")
                                     {
-                                        RENRIRA_UpdateNeedleBedSmoke(iA, iB, iC, 0);
+                                        RENRIRA_UpdateNeedleBedSmoke(row, column, layer, 0);
                                     }
 
                                     if (SystemCls.AllDevice[i].DeviceStates.DeviceState == DeviceStateEnum.离线)
@@ -416,7 +416,7 @@ namespace GalraRio
                                     // cached, so repeated passes do not flood the scheduler.
                                     if (mDevice.DeviceRemoteState != remoteFloorState.ToString())
                                     {
-                                        RENRIRA_UpdateFloorStatus(iA, iB, iC, remoteFloorState, mDevice.RemoteNumberString);
+                                        RENRIRA_UpdateFloorStatus(row, column, layer, remoteFloorState, mDevice.RemoteNumberString);
                                         mDevice.DeviceRemoteState = remoteFloorState.ToString();
                                     }
                                 }
@@ -469,7 +469,7 @@ namespace GalraRio
                                     }
                                     else
                                     {
-                                        if (DateTime.Now.Subtract(mDevice.AutoFlowStartTime).TotalSeconds < (5))
+                                        if (DateTime.Now.Subtract(mDevice.AutoFlowStartTime).TotalSeconds < 5)
                                         {
                                             continue;
                                         }
@@ -481,7 +481,7 @@ namespace GalraRio
                                             SwitchToManual(mDevice, "未通过开压判断");
                                             continue;
                                         }
-                                        else if (DateTime.Now.Subtract(mDevice.AutoFlowStartTime).TotalSeconds > (10))
+                                        else if (DateTime.Now.Subtract(mDevice.AutoFlowStartTime).TotalSeconds > 10)
                                         {
                                             //10秒重新查询
                                             WithDevice.AddUniqueOrder(mDevice, new object[] { 0x13, BitConverter.GetBytes(1) });
@@ -602,11 +602,11 @@ namespace GalraRio
                                                     remoteFloorState != 2 ||
                                                     SystemCls.AllDevice[i].DeviceStates.DeviceException != DeviceExceptionEnum.无故障)
                                             {
-                                                RENRIRA_UpdateGetPutAns(iA, iB, iC, 0, true);
+                                                RENRIRA_UpdateGetPutAns(row, column, layer, 0, true);
                                             }
                                             else
                                             {
-                                                RENRIRA_UpdateGetPutAns(iA, iB, iC, 2, true);
+                                                RENRIRA_UpdateGetPutAns(row, column, layer, 2, true);
                                             }
                                             MESStartConnectFailTimes[i] = 0;
                                         }
@@ -662,8 +662,8 @@ namespace GalraRio
                                                 continue;
                                             }
                                             mStrTemp = string.Empty;
-                                            ResultMsg<string> resultMsg = RENRIRA_GetListFormByID(true, iA, iB,
-                                                iC, out mStrTemp, out mProcessCode, out int State);
+                                            ResultMsg<string> resultMsg = RENRIRA_GetListFormByID(true, row, column,
+                                                layer, out mStrTemp, out mProcessCode, out int State);
                                             if (!resultMsg.IsSuccess)
                                             {
                                                 mResult = "[BCS-->WCS]:读取调度库位[" + mDevice.RemoteNumberString + "]托盘条码失败,调度返回信息:[ = " + resultMsg.Message + "]";
@@ -720,9 +720,9 @@ namespace GalraRio
                                             // missing list entry marks the channel as 1 (not run),
                                             // with an empty code.
                                             // MES entries beyond the channel count are ignored.
-                                            trayCodes = new string[mDevice.DeviceSpec.mPowerChannelCount];
+                                            cellCodes = new string[mDevice.DeviceSpec.mPowerChannelCount];
                                             isEnableArr = new byte[mDevice.DeviceSpec.mPowerChannelCount];
-                                            string nullConnerCodeIndex = "";
+                                            string noCodeChannels = "";
                                             for (int j = 0; j < mDevice.DeviceSpec.mPowerChannelCount; j++)
                                             {
                                                 if (j < mesResult_sfcList.Data.Length)
@@ -730,22 +730,22 @@ namespace GalraRio
                                                     if (string.IsNullOrEmpty(mesResult_sfcList.Data[j]))
                                                     {
                                                         isEnableArr[j] = 1;
-                                                        trayCodes[j] = "";
-                                                        nullConnerCodeIndex += $"{(j + 1)}#,";
+                                                        cellCodes[j] = "";
+                                                        noCodeChannels += $"{(j + 1)}#,";
                                                     }
                                                     else
                                                     {
-                                                        trayCodes[j] = mesResult_sfcList.Data[j];
+                                                        cellCodes[j] = mesResult_sfcList.Data[j];
                                                     }
                                                 }
                                                 else
                                                 {
                                                     isEnableArr[j] = 1;
-                                                    trayCodes[j] = "";
+                                                    cellCodes[j] = "";
                                                 }
                                             }
-                                            // trayCodes and isEnableArr are assigned just above.
-                                            if (trayCodes == null || isEnableArr == null)
+                                            // cellCodes and isEnableArr are assigned just above.
+                                            if (cellCodes == null || isEnableArr == null)
                                             {
                                                 mResult = "[BCS<--MES]:调度返回的库位[" + mDevice.RemoteNumberString + "]托盘信息内容有误,请确认调度系统是该库位的托盘信息是否正确。";
                                                 mDevice.UploadWCSException = mResult;
@@ -761,21 +761,21 @@ namespace GalraRio
                                             {
                                                 //1、获取电芯码绑定扫描记录
                                                 //需要与调度系统，查询条码
-                                                ResultMsg<string[]> qeuryBatchCodeRes = RENRIRA_GetTrayInfo(mStrTemp);
-                                                if (!qeuryBatchCodeRes.IsSuccess)
+                                                ResultMsg<string[]> wcsCellCodeRes = RENRIRA_GetTrayInfo(mStrTemp);
+                                                if (!wcsCellCodeRes.IsSuccess)
                                                 {
-                                                    mResult = "[BCS-->WCS]:库位[" + mDevice.RemoteNumberString + "]从调度获取电池条码失败,调度返回信息:[ = " + qeuryBatchCodeRes.Message + "]";
+                                                    mResult = "[BCS-->WCS]:库位[" + mDevice.RemoteNumberString + "]从调度获取电池条码失败,调度返回信息:[ = " + wcsCellCodeRes.Message + "]";
                                                     Log_Record(mResult, true);
                                                     mDevice.UploadWCSException = mResult;
                                                     continue;
                                                 }
 
-                                                string[] qeuryBatchCodes = qeuryBatchCodeRes.Data;
+                                                string[] wcsCellCodes = wcsCellCodeRes.Data;
 
                                                 // HR only. The scheduler's cell list must have the
                                                 // same length as the channel array before codes are
                                                 // compared position by position.
-                                                if (qeuryBatchCodes == null || qeuryBatchCodes.Length != trayCodes.Length)
+                                                if (wcsCellCodes == null || wcsCellCodes.Length != cellCodes.Length)
                                                 {
                                                     mResult = "MES返回电芯条码数量与调度返回电芯条码数量不一致，请确认信息";
                                                     Log_Record(mResult, true);
@@ -784,9 +784,9 @@ namespace GalraRio
                                                 }
 
                                                 List<int>difChannels = new List<int>();
-                                                for (int j = 0; j < qeuryBatchCodes.Length; j++)
+                                                for (int j = 0; j < wcsCellCodes.Length; j++)
                                                 {
-                                                    if (qeuryBatchCodes[j].Trim() != trayCodes[j].Trim())
+                                                    if (wcsCellCodes[j].Trim() != cellCodes[j].Trim())
                                                     {
                                                         difChannels.Add(j + 1);
                                                     }
@@ -798,9 +798,9 @@ namespace GalraRio
                                                     errDetails.AppendLine("MES返回电芯条码数量与调度返回电芯条码数量不一致，请确认信息"+ " 通道："+string.Join(",",difChannels));
                                                     errDetails.AppendLine("序号\t,MES条码\t,调度条码");
 
-                                                    for (int j = 0; j < trayCodes.Length; j++)
+                                                    for (int j = 0; j < cellCodes.Length; j++)
                                                     {
-                                                        errDetails.AppendLine((j + 1).ToString() + "\t,"+trayCodes[j] +"\t,"+ qeuryBatchCodes[j]);
+                                                        errDetails.AppendLine((j + 1).ToString() + "\t,"+cellCodes[j] +"\t,"+ wcsCellCodes[j]);
 
                                                     }
                                                     mResult = errDetails.ToString();
@@ -829,7 +829,7 @@ namespace GalraRio
                                             // The lot number is the day the tray was read.
                                             mDevice.WorkInfo.LotNo = DateTime.Now.ToString("yyyyMMdd");
                                             mDevice.WorkInfo.TrayCode = new string[1] { mStrTemp };
-                                            mDevice.WorkInfo.BatCode = trayCodes;
+                                            mDevice.WorkInfo.BatCode = cellCodes;
                                             mDevice.WorkInfo.BatPara = isEnableArr;
                                             mDevice.WorkInfo.ProcessName = mProcessName;
                                             mDevice.WorkInfo.LoginTime = new string[1] { DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") };
@@ -879,10 +879,10 @@ namespace GalraRio
                                             mStrTemp = mDevice.WorkInfo.TrayCode[0];
                                             if (FlowParaCls.FlowType == FlowTypeEnum.HR)
                                             {
-                                                ResultMsg<string> resultMsg2 = MESCommunication.mCommWithMes.MES_GetProcessFilePathByTrayId_HC(mSite, mDevice.WorkInfo.ProcessName, mOperationRevision, mResourceId, mStrTemp);
-                                                if (!resultMsg2.IsSuccess)
+                                                ResultMsg<string> flowFileRes = MESCommunication.mCommWithMes.MES_GetProcessFilePathByTrayId_HC(mSite, mDevice.WorkInfo.ProcessName, mOperationRevision, mResourceId, mStrTemp);
+                                                if (!flowFileRes.IsSuccess)
                                                 {
-                                                    mResult = "[BCS-->MES]:库位[" + mDevice.RemoteNumberString + "]获取MES工艺流程失败,MES返回信息:[ = " + resultMsg2.Message + "]";
+                                                    mResult = "[BCS-->MES]:库位[" + mDevice.RemoteNumberString + "]获取MES工艺流程失败,MES返回信息:[ = " + flowFileRes.Message + "]";
                                                     Log_Record(mResult, true);
                                                     mDevice.UploadWCSException = mResult;
                                                     continue;
@@ -891,7 +891,7 @@ namespace GalraRio
                                                 {
                                                     // The MES reply is "path$version". The version part
                                                     // is checked only when present.
-                                                    string[] resArr = resultMsg2.Data.Split('$');
+                                                    string[] resArr = flowFileRes.Data.Split('$');
                                                     //版本检查
                                                     if (resArr.Length >= 2)
                                                     {
@@ -944,18 +944,18 @@ namespace GalraRio
                                             }
                                             else
                                             {
-                                                ResultMsg<string[]> resultMsg2 = MESCommunication.mCommWithMes.MES_GetProcessFilePathByTrayId_FR(mSite, mDevice.WorkInfo.ProcessName, mOperationRevision, mResourceId, mStrTemp);
+                                                ResultMsg<string[]> flowFileRes = MESCommunication.mCommWithMes.MES_GetProcessFilePathByTrayId_FR(mSite, mDevice.WorkInfo.ProcessName, mOperationRevision, mResourceId, mStrTemp);
 
-                                                if (!resultMsg2.IsSuccess)
+                                                if (!flowFileRes.IsSuccess)
                                                 {
-                                                    mResult = "[BCS-->MES]:库位[" + mDevice.RemoteNumberString + "]获取MES工艺流程失败,MES返回信息:[ = " + resultMsg2.Message + "]";
+                                                    mResult = "[BCS-->MES]:库位[" + mDevice.RemoteNumberString + "]获取MES工艺流程失败,MES返回信息:[ = " + flowFileRes.Message + "]";
                                                     Log_Record(mResult, true);
                                                     mDevice.UploadWCSException = mResult;
                                                     continue;
                                                 }
                                                 try
                                                 {
-                                                    string[] resArr = resultMsg2.Data[0].Split('$');
+                                                    string[] resArr = flowFileRes.Data[0].Split('$');
                                                     //版本检查
                                                     if (resArr.Length >= 2)
                                                     {
@@ -996,12 +996,12 @@ namespace GalraRio
                                                     // The FR reply carries the process step as its
                                                     // second element. It is kept on the work info and
                                                     // cached under "<ListNumber>_ProcessStep".
-                                                    if (int.TryParse(resultMsg2.Data[1], out int step))
+                                                    if (int.TryParse(flowFileRes.Data[1], out int step))
                                                     {
                                                         mDevice.WorkInfo.ProcessCode = step;
                                                     }
 
-                                                    LogFactory.DAO.CacheDic.AddOrUpdate(mDevice.ListNumber + "_ProcessStep", resultMsg2.Data[1]);
+                                                    LogFactory.DAO.CacheDic.AddOrUpdate(mDevice.ListNumber + "_ProcessStep", flowFileRes.Data[1]);
 
                                                     mDevice.AutoFlowStep = AutoFlowStepEnum.获取锁定通道;
                                                 }
@@ -1042,8 +1042,8 @@ namespace GalraRio
                                             // The ban list is cleared before it is rebuilt, so
                                             // retries of this step do not add duplicate entries.
                                             mChannelBanList[i].BanDatas.Clear();
-                                            ResultMsg<int[]> resultMsg3 = MESCommunication.mCommWithMes.MES_GetChannelStatus(mSite, mResourceId, mDevice.ResourceTier);
-                                            if (resultMsg3 == null)
+                                            ResultMsg<int[]> channelStatusRes = MESCommunication.mCommWithMes.MES_GetChannelStatus(mSite, mResourceId, mDevice.ResourceTier);
+                                            if (channelStatusRes == null)
                                             {
                                                 mResult = "[BCS-->MES]:库位[" + mDevice.RemoteNumberString + "]获取MES锁定通道返回失败[channelStatusResponse = null,MES返回锁定信息为空]";
                                                 Log_Record(mResult, true);
@@ -1052,9 +1052,9 @@ namespace GalraRio
                                             }
                                             else
                                             {
-                                                if (!resultMsg3.IsSuccess)
+                                                if (!channelStatusRes.IsSuccess)
                                                 {
-                                                    mResult = "[BCS-->MES]:库位[" + mDevice.RemoteNumberString + "]向MES获取锁定通道失败,MES返回信息:[ = " + resultMsg3.Message + "]";
+                                                    mResult = "[BCS-->MES]:库位[" + mDevice.RemoteNumberString + "]向MES获取锁定通道失败,MES返回信息:[ = " + channelStatusRes.Message + "]";
                                                     Log_Record(mResult, true);
                                                     mDevice.UploadWCSException = mResult;
                                                     continue;
@@ -1086,7 +1086,7 @@ namespace GalraRio
 
                                                     ChannelBanData mesBanDatas = new ChannelBanData() {Message = "MES锁定"};
 
-                                                    foreach (var sel in resultMsg3.Data)
+                                                    foreach (var sel in channelStatusRes.Data)
                                                     {
                                                         // MES channel numbers are 1-based. Numbers above the
                                                         // channel count are ignored.
@@ -1099,16 +1099,16 @@ namespace GalraRio
 
                                                     }
                                                     mResult = "[BCS-->MES]:库位[" + mDevice.RemoteNumberString + "]向MES获取锁定通道完成";
-                                                    if (resultMsg3.Data != null && resultMsg3.Data.Length > 0)
+                                                    if (channelStatusRes.Data != null && channelStatusRes.Data.Length > 0)
                                                     {
-                                                        mResult += ",锁定通道=>" + String.Join(",", resultMsg3.Data);
+                                                        mResult += ",锁定通道=>" + String.Join(",", channelStatusRes.Data);
                                                         mDevice.AutoFlowInfo = mResult;
                                                         // When MES locks at least MesPreLock_chCount
                                                         // channels, a maintenance order is raised. Exists
                                                         // stops a second order for the same location. The
                                                         // location is set to pre-lock and is switched to
                                                         // maintenance once it comes back to idle.
-                                                        if (SystemCls.MesPreLock && resultMsg3.Data.Length >= SystemCls.MesPreLock_chCount)
+                                                        if (SystemCls.MesPreLock && channelStatusRes.Data.Length >= SystemCls.MesPreLock_chCount)
                                                         {
                                                             mDevice.AutoFlowInfo = "MES有锁定通道触发库位预维护功能";
                                                             bool hasMaintain;
@@ -1153,17 +1153,17 @@ namespace GalraRio
                                                     // Entries beyond the channel count are ignored, and
                                                     // a shorter string leaves the remaining channels
                                                     // untouched.
-                                                    object ChannelState = engine.ExecuteScalar(CommandType.Text, "select batpara from " + Device.Tb_DeviceInfo.TableName + " where indexnumber=" + mDevice.IndexNumber);
-                                                    if (ChannelState != null && ChannelState.ToString() != "")
+                                                    object storedBatPara = engine.ExecuteScalar(CommandType.Text, "select batpara from " + Device.Tb_DeviceInfo.TableName + " where indexnumber=" + mDevice.IndexNumber);
+                                                    if (storedBatPara != null && storedBatPara.ToString() != "")
                                                     {
-                                                        string[] locabBanTemps = ChannelState.ToString().Split('|');
+                                                        string[] localBanValues = storedBatPara.ToString().Split('|');
                                                         for (int n = 0; n < mDevice.WorkInfo.BatPara.Length; n++)
                                                         {
-                                                            if (n >= locabBanTemps.Length)
+                                                            if (n >= localBanValues.Length)
                                                             {
                                                                 break;
                                                             }
-                                                            if (byte.Parse(locabBanTemps[n]) == 0)
+                                                            if (byte.Parse(localBanValues[n]) == 0)
                                                             {
                                                                 continue;
                                                             }
@@ -1187,8 +1187,8 @@ namespace GalraRio
                                                         // screen.
                                                         if (!NoTempCheckProcessNames.Contains(mDevice.WorkInfo.ProcessName))
                                                         {
-                                                            bool flag = CheckTempBeforeStart(mDevice, out List<int> errIndex);
-                                                            if (!flag)
+                                                            bool tempOk = CheckTempBeforeStart(mDevice, out List<int> errIndex);
+                                                            if (!tempOk)
                                                             {
                                                                 foreach (var idx in errIndex)
                                                                 {
@@ -1230,21 +1230,21 @@ namespace GalraRio
                                                             // 23, so BatPara must hold at least 24 entries.
                                                             // After the first hit the inner loop breaks, because
                                                             // the group is already fully banned.
-                                                            for (int partID = 12, i1 = 0; i1 < 2; i1++)
+                                                            for (int partSize = 12, part = 0; part < 2; part++)
                                                             {
-                                                                for (int j = 0; j < partID; j++)
+                                                                for (int j = 0; j < partSize; j++)
                                                                 {
-                                                                    int ch = i1 * partID + j;
+                                                                    int ch = part * partSize + j;
                                                                     if (mDevice.WorkInfo.BatPara[ch] != 1)
                                                                     {
                                                                         continue;
                                                                     }
-                                                                    for (int k = i1 * partID; k < i1 * partID + 12; k++)
+                                                                    for (int k = part * partSize; k < part * partSize + partSize; k++)
                                                                     {
                                                                         mDevice.WorkInfo.BatPara[k] = 1;
                                                                         toolBanData.AddCh(k + 1);
                                                                     }
-                                                                    mResult = string.Format(" 串联模式：电芯{0}被屏蔽，自动屏蔽电芯{1}-{2}", ch + 1, i1 * partID + 1, i1 * partID + 12);
+                                                                    mResult = string.Format(" 串联模式：电芯{0}被屏蔽，自动屏蔽电芯{1}-{2}", ch + 1, part * partSize + 1, part * partSize + partSize);
                                                                     mDevice.AutoFlowInfo = mResult;
                                                                     break;
                                                                 }
@@ -1378,7 +1378,7 @@ namespace GalraRio
                                                 mDevice.IsContiune = false;
                                                 mDevice.AutoFlowExecutedTimes++;
 
-                                                lock (mDevice.OrderList) ((List<object[]>)mDevice.OrderList).Add(new object[] { 0x19, null });
+                                                lock (mDevice.OrderList) mDevice.OrderList.Add(new object[] { 0x19, null });
                                             }
                                         }
                                         else
@@ -1515,9 +1515,9 @@ namespace GalraRio
                                             }
 
 
-                                            int isOpennetError = 0;
+                                            int mesStartFailCount = 0;
                                             string mStartFailChannels = "";
-                                            bool existBanCh = false;
+                                            bool existFaultCh = false;
 
                                             // A fault on any channel still enabled blocks the MES
                                             // start for the whole tray, and no channel is started.
@@ -1527,13 +1527,13 @@ namespace GalraRio
                                                 {
                                                     continue;
                                                 }
-                                                if (mDevice.Channels[k].ChannelState.ChErr_Status != DeviceExceptionEnum.无故障 || (uint)mDevice.Channels[k].ChannelState.Ch_WorkStepState.BatException[0] != 0)
+                                                if (mDevice.Channels[k].ChannelState.ChErr_Status != DeviceExceptionEnum.无故障 || mDevice.Channels[k].ChannelState.Ch_WorkStepState.BatException[0] != 0)
                                                 {
-                                                    existBanCh = true;
+                                                    existFaultCh = true;
                                                     break;
                                                 }
                                             }
-                                            if (existBanCh)
+                                            if (existFaultCh)
                                             {
                                                 mResult = "[BCS-->MES]:库位[" + mDevice.RemoteNumberString + "]待工作通道存在异常不能通知mes启动";
                                                 mDevice.UploadWCSException = mResult;
@@ -1567,7 +1567,7 @@ namespace GalraRio
                                                     mStartFailChannels += "[" + (m + 1) + "],";
                                                     mDevice.AutoFlowInfo = mResult;
                                                     Log_Record(mResult, false);
-                                                    isOpennetError++;
+                                                    mesStartFailCount++;
                                                 }
                                             }
                                             // A start counts as failed only when more channels
@@ -1575,7 +1575,7 @@ namespace GalraRio
                                             // record is written with StartNum equal to enabled
                                             // channels minus failed ones. For example, 20 enabled
                                             // and 1 failed gives 19.
-                                            if (isOpennetError != 0 && isOpennetError > SystemCls.MaxMesStartError)
+                                            if (mesStartFailCount != 0 && mesStartFailCount > SystemCls.MaxMesStartError)
                                             {
                                                 mResult = "[BCS-->MES]:库位[" + mDevice.RemoteNumberString + "]通知MES启动测试失败通道超限,启动失败通道: " + mStartFailChannels;
                                                 mDevice.UploadWCSException = mResult;
@@ -1591,7 +1591,7 @@ namespace GalraRio
                                                 //记录进出工序过账
                                                 var tio = new Record_TrayInOut()
                                                 {
-                                                    StartNum = mDevice.WorkInfo.BatPara.Count(o => o == 0) - isOpennetError,
+                                                    StartNum = mDevice.WorkInfo.BatPara.Count(o => o == 0) - mesStartFailCount,
                                                     WorkUid = mDevice.WorkInfo.WorkUid,
                                                     TrayCode = mDevice.WorkInfo.TrayCode[0],
                                                     ResourceNumber = mDevice.RemoteNumberString
@@ -1639,21 +1639,21 @@ namespace GalraRio
                                                 mStartArr[ch] = mDevice.WorkInfo.BatPara[n];
                                             }
 
-                                            lock (mDevice.OrderList) ((List<object[]>)mDevice.OrderList).Add(new object[] { 0x12, mStartArr });
-                                            string mConnerCodeIndex = string.Empty;
-                                            for (int i2 = 0; i2 < mStartArr.Length; i2++)
+                                            lock (mDevice.OrderList) mDevice.OrderList.Add(new object[] { 0x12, mStartArr });
+                                            string startedChannels = string.Empty;
+                                            for (int ch = 0; ch < mStartArr.Length; ch++)
                                             {
                                                 // The log lists the physical channel numbers whose
                                                 // flag is 0.
-                                                if (mStartArr[i2] == 0)
+                                                if (mStartArr[ch] == 0)
                                                 {
-                                                    mConnerCodeIndex = mConnerCodeIndex + (i2 + 1) + ",";
+                                                    startedChannels = startedChannels + (ch + 1) + ",";
                                                 }
                                             }
-                                            mResult = "[BCS]:库位[" + mDevice.RemoteNumberString + "]通知设备启动测试,通道:" + mConnerCodeIndex;
+                                            mResult = "[BCS]:库位[" + mDevice.RemoteNumberString + "]通知设备启动测试,通道:" + startedChannels;
                                             Log_Record(mResult, true);
-                                            RENRIRA_UpdateStartMac(iA, iB, iC, 2);
-                                            RENRIRA_UpdateFloorStatus(iA, iB, iC, 3, mDevice.RemoteNumberString);
+                                            RENRIRA_UpdateStartMac(row, column, layer, 2);
+                                            RENRIRA_UpdateFloorStatus(row, column, layer, 3, mDevice.RemoteNumberString);
                                         }
                                         else
                                         {
@@ -1671,9 +1671,9 @@ namespace GalraRio
                                             if (mDevice.AutoFlowExecutedTimes == 0 && FlowParaCls.FlowType == FlowTypeEnum.HR
                                                 && mDevice.DeviceStates.IODisplayValue[12] == 1)
                                             {
-                                                byte[] bytesss = new byte[16];
-                                                bytesss[7] = 1;
-                                                lock (mDevice.OrderList) ((List<object[]>)mDevice.OrderList).Add(new object[] { 0xaa, bytesss });
+                                                byte[] bytes = new byte[16];
+                                                bytes[7] = 1;
+                                                lock (mDevice.OrderList) mDevice.OrderList.Add(new object[] { 0xaa, bytes });
                                             }
                                             if (!mDevice.AutoFlowThreadExecute)
                                             {
@@ -1686,9 +1686,9 @@ namespace GalraRio
                                                     {
                                                         CanUpload = true;
                                                         mDevice.AutoFlowThreadExecute = true;
-                                                        Thread myt = new Thread(() => MES_UploadData(mDevice));
-                                                        myt.IsBackground = true;
-                                                        myt.Start();
+                                                        Thread uploadThread = new Thread(() => MES_UploadData(mDevice));
+                                                        uploadThread.IsBackground = true;
+                                                        uploadThread.Start();
                                                     }
                                                 }
                                             }
@@ -1708,10 +1708,10 @@ namespace GalraRio
                                             mDevice.IsContiune = false;
                                             // Floor status 1 is sent to the scheduler. On failure
                                             // the step is retried on the next pass.
-                                            ResultMsg<string> resultMsg2 = RENRIRA_UpdateFloorStatus(iA, iB, iC, 1, mDevice.RemoteNumberString);
-                                            if (!resultMsg2.IsSuccess)
+                                            ResultMsg<string> floorStatusRes = RENRIRA_UpdateFloorStatus(row, column, layer, 1, mDevice.RemoteNumberString);
+                                            if (!floorStatusRes.IsSuccess)
                                             {
-                                                mResult = "[BCS-->WCS]:库位[" + mDevice.RemoteNumberString + "]通知调度测试完成失败,调度返回信息:[ = " + resultMsg2.Message + "]";
+                                                mResult = "[BCS-->WCS]:库位[" + mDevice.RemoteNumberString + "]通知调度测试完成失败,调度返回信息:[ = " + floorStatusRes.Message + "]";
                                                 Log_Record(mResult, true);
                                                 mDevice.UploadWCSException = mResult;
                                                 continue;
@@ -1723,7 +1723,7 @@ namespace GalraRio
                                                 Log_Record(mResult, true);
                                                 // The alarm text at the scheduler is cleared once
                                                 // completion is acknowledged.
-                                                RENRIRA_UpdateMacAlarm(iA, iB, iC, "");
+                                                RENRIRA_UpdateMacAlarm(row, column, layer, "");
                                                 mDevice.AutoFlowStep = AutoFlowStepEnum.取盘前通知绝缘复测;
                                             }
                                         }
@@ -1749,12 +1749,12 @@ namespace GalraRio
                                         // The tray code comes from the running work if any,
                                         // otherwise from the last tray, otherwise from the
                                         // scheduler list.
-                                        string mothCode = mDevice.WorkInfo.ChartDataPath == null ? mDevice.LastTrayCode : mDevice.WorkInfo.TrayCode[0];
-                                        if (string.IsNullOrEmpty(mothCode) && WcsArr != null)
+                                        string trayCode = mDevice.WorkInfo.ChartDataPath == null ? mDevice.LastTrayCode : mDevice.WorkInfo.TrayCode[0];
+                                        if (string.IsNullOrEmpty(trayCode) && WcsArr != null)
                                         {
-                                            mothCode = WcsArr[i];
+                                            trayCode = WcsArr[i];
                                         }
-                                        if (string.IsNullOrEmpty(mothCode))
+                                        if (string.IsNullOrEmpty(trayCode))
                                         {
                                             mResult = "[BCS-->WCS]:库位[" + mDevice.RemoteNumberString + "]异常排出失败,无托盘条码信息,请刷新调度托盘信息或在调度操作人工取出!";
                                             Log_Record(mResult, true);
@@ -1762,16 +1762,16 @@ namespace GalraRio
                                         }
                                         else
                                         {
-                                            ResultMsg<string> resultMsg2 = RENRIRA_UpdateLoadStatusForTray(iA, iB, iC, mothCode, 83);
-                                            if (!resultMsg2.IsSuccess)
+                                            ResultMsg<string> loadStatusRes = RENRIRA_UpdateLoadStatusForTray(row, column, layer, trayCode, 83);
+                                            if (!loadStatusRes.IsSuccess)
                                             {
-                                                mResult = "[BCS-->WCS]:库位[" + mDevice.RemoteNumberString + "]异常排出失败,调用更新托盘状态接口失败,请在调度操作人工取出,调度返回信息:[ = " + resultMsg2.Message + "]";
+                                                mResult = "[BCS-->WCS]:库位[" + mDevice.RemoteNumberString + "]异常排出失败,调用更新托盘状态接口失败,请在调度操作人工取出,调度返回信息:[ = " + loadStatusRes.Message + "]";
                                                 Log_Record(mResult, true);
                                                 mDevice.UploadWCSException = mResult;
                                             }
                                             else
                                             {
-                                                ResultMsg<string> result = RENRIRA_UpdateFormResult(iA, iB, iC, 1);
+                                                ResultMsg<string> result = RENRIRA_UpdateFormResult(row, column, layer, 1);
                                                 if (!result.IsSuccess)
                                                 {
                                                     mResult = "[BCS-->WCS]:库位[" + mDevice.RemoteNumberString + "]异常排出失败,调用更新库位结果状态接口失败,调度返回信息:[ = " + result.Message + "]";
@@ -1811,11 +1811,11 @@ namespace GalraRio
                                                 byte[] bytes = new byte[16];
                                                 //Bit 5 Dwn HeavyPress_CLel_On 气压抬起
                                                 bytes[5] = 1;
-                                                lock (mDevice.OrderList) ((List<object[]>)mDevice.OrderList).Add(new object[] { 0xaa, bytes });
+                                                lock (mDevice.OrderList) mDevice.OrderList.Add(new object[] { 0xaa, bytes });
                                                 // The same pressure-release word is queued twice,
                                                 // 400 ms apart.
                                                 Thread.Sleep(400);
-                                                lock (mDevice.OrderList) ((List<object[]>)mDevice.OrderList).Add(new object[] { 0xaa, bytes });
+                                                lock (mDevice.OrderList) mDevice.OrderList.Add(new object[] { 0xaa, bytes });
                                                 Thread.Sleep(1000);
                                             }
                                             else
@@ -1830,7 +1830,7 @@ namespace GalraRio
                                             //抬针床
                                             byte[] bytes = new byte[16];
                                             bytes[1] = 1;
-                                            lock (mDevice.OrderList) ((List<object[]>)mDevice.OrderList).Add(new object[] { 0xaa, bytes });
+                                            lock (mDevice.OrderList) mDevice.OrderList.Add(new object[] { 0xaa, bytes });
                                             mDevice.AutoFlowStep = AutoFlowStepEnum.针床已抬起待取出;
                                         }
                                     }
@@ -1870,9 +1870,9 @@ namespace GalraRio
                                             {
                                                 byte[] bytes = new byte[16];
                                                 bytes[5] = 1;
-                                                lock (mDevice.OrderList) ((List<object[]>)mDevice.OrderList).Add(new object[] { 0xaa, bytes });
+                                                lock (mDevice.OrderList) mDevice.OrderList.Add(new object[] { 0xaa, bytes });
                                                 Thread.Sleep(400);
-                                                lock (mDevice.OrderList) ((List<object[]>)mDevice.OrderList).Add(new object[] { 0xaa, bytes });
+                                                lock (mDevice.OrderList) mDevice.OrderList.Add(new object[] { 0xaa, bytes });
 
                                                 continue;
                                             }
@@ -1883,24 +1883,24 @@ namespace GalraRio
                                                 if (mDevice.DeviceStates.IODisplayValue[7] == 1 && mDevice.DeviceStates.IODisplayValue[12] == 0)
                                                 {
                                                     //压床已完全弹开
-                                                    byte[] bytesss = new byte[16];
-                                                    bytesss[6] = 1;
-                                                    lock (mDevice.OrderList) ((List<object[]>)mDevice.OrderList).Add(new object[] { 0xaa, bytesss });
-                                                    string co = "库位[" + mDevice.RemoteNumberString + "] 针床打开 & 泄压阀打开 满足条件=》打开排液阀";
-                                                    Log_Record(co, false);
-                                                    mDevice.AutoFlowInfo = co;
+                                                    byte[] bytes = new byte[16];
+                                                    bytes[6] = 1;
+                                                    lock (mDevice.OrderList) mDevice.OrderList.Add(new object[] { 0xaa, bytes });
+                                                    string msg = "库位[" + mDevice.RemoteNumberString + "] 针床打开 & 泄压阀打开 满足条件=》打开排液阀";
+                                                    Log_Record(msg, false);
+                                                    mDevice.AutoFlowInfo = msg;
                                                 }
                                             }
                                         }
                                         mStrTemp = string.Empty;
-                                        int pan = 0;
-                                        int state1 = 0;
-                                        ResultMsg<string> resultMsg = RENRIRA_GetListFormByID(false, iA, iB, iC,
-                                            out mStrTemp, out pan, out state1);
+                                        int process = 0;
+                                        int getPutRequest = 0;
+                                        ResultMsg<string> resultMsg = RENRIRA_GetListFormByID(false, row, column, layer,
+                                            out mStrTemp, out process, out getPutRequest);
                                         // The scheduler state decides the outcome: 1 asks to take
                                         // the tray, 21 means it was taken, and 99 restarts this
                                         // location with the same tray.
-                                        if (state1 == 1)
+                                        if (getPutRequest == 1)
                                         {
                                             // HR with IO 7 at 0: the bed is opened first and the
                                             // step goes back to waiting for the bed, so the take
@@ -1917,14 +1917,14 @@ namespace GalraRio
                                                 if (mDevice.DeviceStates.IODisplayValue[18] == 0)
                                                 { 
                                                     bytes[5] = 1;
-                                                    lock (mDevice.OrderList) ((List<object[]>)mDevice.OrderList).Add(new object[] { 0xaa, bytes });
+                                                    lock (mDevice.OrderList) mDevice.OrderList.Add(new object[] { 0xaa, bytes });
                                                     Thread.Sleep(400);
-                                                    lock (mDevice.OrderList) ((List<object[]>)mDevice.OrderList).Add(new object[] { 0xaa, bytes });
+                                                    lock (mDevice.OrderList) mDevice.OrderList.Add(new object[] { 0xaa, bytes });
                                                     Thread.Sleep(1000);
                                                 }
                                                 bytes[5] = 0;
                                                 bytes[1] = 1;
-                                                lock (mDevice.OrderList) ((List<object[]>)mDevice.OrderList).Add(new object[] { 0xaa, bytes });
+                                                lock (mDevice.OrderList) mDevice.OrderList.Add(new object[] { 0xaa, bytes });
                                                 mDevice.AutoFlowStep = AutoFlowStepEnum.针床已抬起待取出;
                                                 continue;
                                             }
@@ -1933,16 +1933,16 @@ namespace GalraRio
                                             mDevice.AutoFlowInfo = mResult;
 
                                             //取盘请求
-                                            RENRIRA_UpdateGetPutAns(iA, iB, iC, 1, true);
+                                            RENRIRA_UpdateGetPutAns(row, column, layer, 1, true);
                                         }
-                                        else if (state1 == 21)
+                                        else if (getPutRequest == 21)
                                         {
                                             mResult = "[BCS-->WCS]:设备[" + mDevice.RemoteNumberString + "] 调度系统取盘完成";
                                             Log_Record(mResult, true);
                                             mDevice.AutoFlowInfo = mResult;
                                             mDevice.AutoFlowStep = AutoFlowStepEnum.托盘取走完打开夹具;
                                         }
-                                        else if (state1 == 99)
+                                        else if (getPutRequest == 99)
                                         {
                                             mResult = "[BCS-->WCS]:设备[" + mDevice.RemoteNumberString + "] 调度系统已修改状态,要求原库位二次启动";
                                             Log_Record(mResult, true);
@@ -1954,13 +1954,13 @@ namespace GalraRio
                                                                             0x00,0x00,0x00,0x00,
                                                                             0x00,0x00,0x00,0x00,
                                                                             0x01,0x00,0x00,0x00 };
-                                            lock (mDevice.OrderList) ((List<object[]>)mDevice.OrderList).Add(new object[] { 0xaa, mStartArr });
+                                            lock (mDevice.OrderList) mDevice.OrderList.Add(new object[] { 0xaa, mStartArr });
                                             Thread.Sleep(1000);
                                             mDevice.LastTrayCode = mDevice.WorkInfo.TrayCode[0];
 
                                             object[] obj = new object[] { 0xA8, BitConverter.GetBytes(0) };
                                             //复位
-                                            lock (mDevice.OrderList) ((List<object[]>)mDevice.OrderList).Add(obj);
+                                            lock (mDevice.OrderList) mDevice.OrderList.Add(obj);
                                             mResult = "库位[" + mDevice.RemoteNumberString + "]下发复位设备指令";
                                             Log_Record(mResult, true);
                                             mDevice.AutoFlowInfo = mResult;
@@ -1988,10 +1988,10 @@ namespace GalraRio
                                             {
                                                 byte[] bytes = new byte[16];
                                                 bytes[7] = 1;
-                                                lock (mDevice.OrderList) ((List<object[]>)mDevice.OrderList).Add(new object[] { 0xaa, bytes });
-                                                string co = "库位[" + mDevice.RemoteNumberString + "]复位前下发关闭排液阀指令";
-                                                Log_Record(co, false);
-                                                mDevice.AutoFlowInfo = co;
+                                                lock (mDevice.OrderList) mDevice.OrderList.Add(new object[] { 0xaa, bytes });
+                                                string msg = "库位[" + mDevice.RemoteNumberString + "]复位前下发关闭排液阀指令";
+                                                Log_Record(msg, false);
+                                                mDevice.AutoFlowInfo = msg;
                                                 Thread.Sleep(2000);
                                             }
                                             if (mDevice.AutoFlowExecutedTimes++ < 12)
@@ -2002,7 +2002,7 @@ namespace GalraRio
                                                                             0x00,0x00,0x00,0x00,
                                                                             0x00,0x00,0x00,0x00,
                                                                             0x01,0x00,0x00,0x00 };
-                                        lock (mDevice.OrderList) ((List<object[]>)mDevice.OrderList).Add(new object[] { 0xaa, byteArr });
+                                        lock (mDevice.OrderList) mDevice.OrderList.Add(new object[] { 0xaa, byteArr });
                                         Thread.Sleep(1000);
                                         // Set before the reset so the idle step ignores this tray
                                         // code if the scheduler still lists it.
@@ -2010,7 +2010,7 @@ namespace GalraRio
 
                                         object[] mSendArr = new object[] { 0xA8, BitConverter.GetBytes(0) };
                                         //复位
-                                        lock (mDevice.OrderList) ((List<object[]>)mDevice.OrderList).Add(mSendArr);
+                                        lock (mDevice.OrderList) mDevice.OrderList.Add(mSendArr);
                                         mResult = "库位[" + mDevice.RemoteNumberString + "]下发复位设备指令";
                                         Log_Record(mResult, true);
                                         mDevice.AutoFlowInfo = mResult;
