@@ -224,18 +224,18 @@ namespace GalraRio
 
         private void Thread_Send()
         {
-            int time1 = 0;
-            int time2 = 2;
-            int time3 = 10;
-            int time4 = 30;
-            int time5 = 200;
+            int offlineRefreshCount = 0;
+            int safeTriggerTicks = 2;
+            int statusTicks = 10;
+            int curveTicks = 30;
+            int timestampTicks = 200;
             while (true)
             {
                 try
                 {
                     if (mSocket != null && mSocket.Connected && mISConnectedSuccess)
                     {
-                        time1 = 1;
+                        offlineRefreshCount = 1;
                         try
                         {
                             //查询下位机版本信息
@@ -247,16 +247,16 @@ namespace GalraRio
                                 mDevice.SendSafeProtectParams(LA_04_00_FlowPara.SafeProtect.mSelectedWorkParamSetScheme, mDevice.mSafeTriggerScheme);
                             }
                             object[] obj = null;
-                            time3++;
-                            time4++;
-                            time2++;
+                            statusTicks++;
+                            curveTicks++;
+                            safeTriggerTicks++;
                             //发送时间戳
                             if (SystemCls.SendTimeStampEnabled)
                             {
                                 if (mIsNeedSendTimestamp)
                                 {
-                                    time5++;
-                                    if (time5 >= 200)
+                                    timestampTicks++;
+                                    if (timestampTicks >= 200)
                                     {
                                         List<byte> sendData = new List<byte>(8);
                                         DateTime timeStampBase = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));// 当地相对于1970的时间 ，1970 用起止时间
@@ -269,12 +269,12 @@ namespace GalraRio
                                         {
                                             this.mDevice.OrderList.Add(obj);
                                         }
-                                        time5 = 0;
+                                        timestampTicks = 0;
                                     }
                                 }
                             }
                             //sa2每5次一次
-                            if (time2 >= 5)
+                            if (safeTriggerTicks >= 5)
                             {
                                 obj = new object[] { 0x11, null };
                                 lock (this.mDevice.OrderList)
@@ -282,12 +282,12 @@ namespace GalraRio
                                 {
                                     this.mDevice.OrderList.Add(obj);
                                 }
-                                time2 = 0;
+                                safeTriggerTicks = 0;
                             }
                             //sa3每23次一次
-                            else if (time3 >= 23)
+                            else if (statusTicks >= 23)
                             {
-                                time3 = 0;
+                                statusTicks = 0;
                                 obj = new object[4];
                                 obj[0] = 0xA2;
                                 obj[1] = BitConverter.GetBytes((Int16)(mDevice.DeviceType.HaveChannelData == true ? 1 : 0));
@@ -301,7 +301,7 @@ namespace GalraRio
                             }
 
                             //sa6
-                            if (time4 >= 150)
+                            if (curveTicks >= 150)
                             {
                                 if (!mDevice.IsHandleReceiveData) //处理曲线数据线程中不发A6
                                 {
@@ -309,7 +309,7 @@ namespace GalraRio
                                     {
                                         if (receiveDelay < 0)
                                         {
-                                            time4 = 0;
+                                            curveTicks = 0;
                                             obj = new object[3];
                                             obj[0] = 0xA6;
                                             obj[1] = BitConverter.GetBytes((Int16)(mDevice.DeviceType.HaveChannelData == true ? 1 : 0));
@@ -468,13 +468,13 @@ namespace GalraRio
                             mQueryVersion = false;
                             mIsNeedSendTimestamp = true;
                             //连续发送5次用以刷新设备显示定时数据
-                            if (time1 < 5)
+                            if (offlineRefreshCount < 5)
                             {
                                 mDevice.InitDeviceRealtimeData();
-                                time1++;
+                                offlineRefreshCount++;
                             }
                             mDevice.DeviceStates.IOControlValue = new byte[mDevice.DeviceStates.IOControlValue.Length];
-                            if (time1 < 5)
+                            if (offlineRefreshCount < 5)
                                 DeviceStateChangeDoEvent(mDevice);
                             mSocket?.Close();
                             if (mDevice.ConnectType == "UDP")
