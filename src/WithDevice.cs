@@ -260,7 +260,6 @@ namespace GalraRio
                                     {
                                         List<byte> sendData = new List<byte>(8);
                                         DateTime timeStampBase = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));// 当地相对于1970的时间 ，1970 用起止时间
-                                        bool isHourChange = true;
                                         long timeSeconds = (long)(DateTime.Now - timeStampBase).TotalSeconds;
                                         sendData.AddRange(BitConverter.GetBytes(timeSeconds));
                                         obj = new object[] { 0x09, sendData.ToArray() };
@@ -290,11 +289,11 @@ namespace GalraRio
                                 statusTicks = 0;
                                 obj = new object[4];
                                 obj[0] = 0xA2;
-                                obj[1] = BitConverter.GetBytes((Int16)(mDevice.DeviceType.HaveChannelData == true ? 1 : 0));
+                                obj[1] = BitConverter.GetBytes((Int16)(mDevice.DeviceType.HaveChannelData ? 1 : 0));
                                 obj[2] = BitConverter.GetBytes((Int16)1);
                                 obj[3] = BitConverter.GetBytes(LA_05_00_PublicPara.DevParaCls.NowdataMask);
                                 lock (mDevice.OrderList)
-                                if (!mDevice.OrderList.Exists(new Predicate<object[]>(o => o != null && o.Length != 0 && Equals(o[0], obj[0]))))
+                                if (!mDevice.OrderList.Exists(o => o != null && o.Length != 0 && Equals(o[0], obj[0])))
                                 {
                                     mDevice.OrderList.Add(obj);
                                 }
@@ -312,10 +311,10 @@ namespace GalraRio
                                             curveTicks = 0;
                                             obj = new object[3];
                                             obj[0] = 0xA6;
-                                            obj[1] = BitConverter.GetBytes((Int16)(mDevice.DeviceType.HaveChannelData == true ? 1 : 0));
+                                            obj[1] = BitConverter.GetBytes((Int16)(mDevice.DeviceType.HaveChannelData ? 1 : 0));
                                             obj[2] = BitConverter.GetBytes((Int16)1);
                                             lock (mDevice.OrderList)
-                                            if (!mDevice.OrderList.Exists(new Predicate<object[]>(o => o != null && o.Length != 0 && Equals(o[0], obj[0]))))
+                                            if (!mDevice.OrderList.Exists(o => o != null && o.Length != 0 && Equals(o[0], obj[0])))
                                             {
                                                 mDevice.OrderList.Add(obj);
                                                 if (SystemCls.Debug.LogSendA6)
@@ -488,7 +487,7 @@ namespace GalraRio
                             mSocket.Connect(mDevice.IP, mDevice.Port);
                             object[] temp = new object[4];
                             temp[0] = 0xA2;
-                            temp[1] = BitConverter.GetBytes((Int16)(mDevice.DeviceType.HaveChannelData == true ? 1 : 0));
+                            temp[1] = BitConverter.GetBytes((Int16)(mDevice.DeviceType.HaveChannelData ? 1 : 0));
                             temp[2] = BitConverter.GetBytes((Int16)1);
                             temp[3] = BitConverter.GetBytes(LA_05_00_PublicPara.DevParaCls.NowdataMask);
                             byte[] SendByte = CompleteSendBytes(temp);
@@ -625,7 +624,7 @@ namespace GalraRio
                             }
                             bt = new byte[lengthOfData + 17];
                             Array.Copy(dataByte3, 0, bt, 0, lengthOfData + 17);
-                            if (BCCCheck(bt) == false)
+                            if (!BCCCheck(bt))
                             {
                                 Log_Record("[BCC_error]" + "<FunctionCode:" + functioncode + ">", mDevice.IndexNumber, true);
                                 continue;
@@ -3223,7 +3222,7 @@ namespace GalraRio
                 if (dt.Columns.Contains("havechanneldata"))
                 {
                     if (dt.Rows[0]["havechanneldata"] != null)
-                        ResultData.HaveChannelData = dt.Rows[0]["havechanneldata"].ToString() == "1" ? true : false;
+                        ResultData.HaveChannelData = dt.Rows[0]["havechanneldata"].ToString() == "1";
                 }
                 int.TryParse(dt.Rows[0]["channelindexindevice"].ToString(), out ResultData.ChannelIndexInDevice);
                 DateTime starttime = DateTime.Parse(ResultData.StartTime);
@@ -3306,7 +3305,7 @@ namespace GalraRio
                 }
 
                 tesoutsql.Add(outstring);
-                int okngnumber = ResultData.HaveChannelData == true ? ResultData.BatCount + 1 : ResultData.BatCount;
+                int okngnumber = ResultData.HaveChannelData ? ResultData.BatCount + 1 : ResultData.BatCount;
                 string tempsql = "";
                 List<string> ns = new List<string>();
                 for (int i = 0; i < okngnumber; i++)//ok
@@ -3715,7 +3714,7 @@ namespace GalraRio
 
                     tesoutsql.Add(response[j]);
                 }
-                if (ManReset == false)
+                if (!ManReset)
                 {
                     SystemCls.NGRecords.WriteTable(ResultData.DeviceListNumber, ResultData.NGCode, ResultData.ISNG, ResultData.BatPara);
                     int ok = 0, ng = 0;
