@@ -1378,9 +1378,9 @@ namespace GalraRio
                                         {
                                             mDevice.DeviceStates.DeviceWorkStepState.StepNo = dataContent[i];
                                             i++;
-                                            mDevice.DeviceStates.DeviceWorkStepState.CyclyNo = (Int16)(BitConverter.ToInt16(dataContent, i));
+                                            mDevice.DeviceStates.DeviceWorkStepState.CyclyNo = BitConverter.ToInt16(dataContent, i);
                                             i += 2;
-                                            mDevice.DeviceStates.DeviceWorkStepState.WorkStepState = (WorkStepStateEnum)(int)dataContent[i];
+                                            mDevice.DeviceStates.DeviceWorkStepState.WorkStepState = (WorkStepStateEnum)dataContent[i];
                                             i++;
 
                                             i += 16;
@@ -1452,11 +1452,11 @@ namespace GalraRio
                                                         channelState.ChErr_Status = errorCode;
                                                     }
                                                     pos++;
-                                                    channelState.Ch_WorkStepState.CyclyNo = (Int16)BitConverter.ToInt16(dataContent, pos);
+                                                    channelState.Ch_WorkStepState.CyclyNo = BitConverter.ToInt16(dataContent, pos);
                                                     pos += 2;
                                                     channelState.Ch_WorkStepState.StepNo = dataContent[pos];
                                                     pos++;
-                                                    channelState.Ch_WorkStepState.WorkStepState = (WorkStepStateEnum)(int)dataContent[pos];
+                                                    channelState.Ch_WorkStepState.WorkStepState = (WorkStepStateEnum)dataContent[pos];
                                                     if (channelState.Ch_WorkStepState.WorkStepState == WorkStepStateEnum.None || channelState.Ch_WorkStepState.WorkStepState == WorkStepStateEnum.AntiNone)
                                                     {
                                                         channelWorkInfo.Working = false;
@@ -1836,7 +1836,7 @@ namespace GalraRio
                                                 {
                                                     for (int j = 0; j < 16; j++)
                                                     {
-                                                        if ((tempNum & ((int)1 << j)) != 0)
+                                                        if ((tempNum & (1 << j)) != 0)
                                                         {
                                                             pLCAlarm += SystemCls.PlcAlarmArr[j + 32] + "|";
                                                         }
@@ -1866,7 +1866,7 @@ namespace GalraRio
                                                 {
                                                     for (int j = 0; j < 32; j++)
                                                     {
-                                                        if ((temNum & ((int)1 << j)) != 0)
+                                                        if ((temNum & (1 << j)) != 0)
                                                         {
                                                             pLCAlarm += SystemCls.PlcAlarmArr[j] + "|";
                                                         }
@@ -2585,9 +2585,9 @@ namespace GalraRio
                 mCurbytepos += sizeof(Int32);
                 tepT = BitConverter.ToInt32(dataByte, mCurbytepos) * 0.1f;
                 mCurbytepos += sizeof(Int32);
-                tep工步时间 = (float)BitConverter.ToInt16(dataByte, mCurbytepos) * 0.1f;
+                tep工步时间 = BitConverter.ToInt16(dataByte, mCurbytepos) * 0.1f;
                 mCurbytepos += sizeof(Int16);
-                tepAph = (float)BitConverter.ToUInt32(dataByte, mCurbytepos) * 0.1f;
+                tepAph = BitConverter.ToUInt32(dataByte, mCurbytepos) * 0.1f;
                 mCurbytepos += sizeof(UInt32);
                 tepTime = BitConverter.ToInt64(dataByte, mCurbytepos);
                 mCurbytepos += sizeof(Int64);
@@ -2754,7 +2754,7 @@ namespace GalraRio
                 NewChartPoint = NewChartPoint + 功率.ToString("0.0") + "|";
                 mCurbytepos += sizeof(Int16);
 
-                Hz = (float)BitConverter.ToUInt32(dataByte, mCurbytepos) * 0.1f;
+                Hz = BitConverter.ToUInt32(dataByte, mCurbytepos) * 0.1f;
                 NewChartPoint = NewChartPoint + Hz.ToString("0.0") + "|";
                 mCurbytepos += sizeof(UInt32);
                 累计值 = 电压 * 温度 / 1000;
@@ -2959,7 +2959,7 @@ namespace GalraRio
                 SendBytes[SendOrderHeadBytes.Length + 11] = BitConverter.GetBytes(Content.Length)[3];
                 Array.Copy(Content, 0, SendBytes, SendOrderHeadBytes.Length + 6 + 2 + 4, Content.Length);
             }
-            byte t = (byte)0;
+            byte t = 0;
             foreach (byte b in SendBytes)
             {
                 t ^= b;
@@ -3141,7 +3141,7 @@ namespace GalraRio
             int[] value = new int[src.Length / 4];
             for (int i = 0; i < src.Length / 4; i++)
             {
-                int v = (int)((src[offset] & 0xFF)
+                int v = ((src[offset] & 0xFF)
                         | ((src[offset + 1] & 0xFF) << 8)
                         | ((src[offset + 2] & 0xFF) << 16)
                         | ((src[offset + 3] & 0xFF) << 24));
@@ -3511,7 +3511,7 @@ namespace GalraRio
                                                 ResultData.StepResultData[j, allstepcount].ConsVTime = (float.Parse(ResultData.StepResultData[j, allstepcount].EndTime) - float.Parse(ResultData.StepResultData[j, allstepcount].ConsCTime)).ToString();
                                                 ResultData.StepResultData[j, allstepcount].ConsVCap = (float.Parse(ResultData.StepResultData[j, allstepcount].EndC) - float.Parse(ResultData.StepResultData[j, allstepcount].ConsCCap)).ToString("0.0");
                                             }
-                                            if (EnumCls.BatStopCodeEnumDic.ContainsKey((int)tepT1TestConditionEx2))
+                                            if (EnumCls.BatStopCodeEnumDic.ContainsKey(tepT1TestConditionEx2))
                                             {
                                                 if (EnumCls.BatStopCodeEnumDic[tepT1TestConditionEx2][3].ToString() != "1")
                                                 {
@@ -3519,25 +3519,25 @@ namespace GalraRio
                                                     {
                                                         if (ResultData.StepResultData[j, allstepcount].T1Limit)
                                                         {
-                                                            ResultData.StepResultData[j, allstepcount].EndCode = EnumCls.BatStopCodeEnumDic[(int)181][0].ToString();
+                                                            ResultData.StepResultData[j, allstepcount].EndCode = EnumCls.BatStopCodeEnumDic[181][0].ToString();
                                                         }
                                                         else if (ResultData.StepResultData[j, allstepcount].T2Limit)
                                                         {
-                                                            ResultData.StepResultData[j, allstepcount].EndCode = EnumCls.BatStopCodeEnumDic[(int)182][0].ToString();
+                                                            ResultData.StepResultData[j, allstepcount].EndCode = EnumCls.BatStopCodeEnumDic[182][0].ToString();
                                                         }
                                                         else
                                                         {
-                                                            ResultData.StepResultData[j, allstepcount].EndCode = EnumCls.BatStopCodeEnumDic[(int)183][0].ToString();
+                                                            ResultData.StepResultData[j, allstepcount].EndCode = EnumCls.BatStopCodeEnumDic[183][0].ToString();
                                                         }
                                                     }
                                                     else
                                                     {
-                                                        ResultData.StepResultData[j, allstepcount].EndCode = EnumCls.BatStopCodeEnumDic[(int)tepT1TestConditionEx2][0].ToString();
+                                                        ResultData.StepResultData[j, allstepcount].EndCode = EnumCls.BatStopCodeEnumDic[tepT1TestConditionEx2][0].ToString();
                                                     }
                                                 }
                                                 else
                                                 {
-                                                    ResultData.StepResultData[j, allstepcount].EndCode = EnumCls.BatStopCodeEnumDic[(int)tepT1TestConditionEx2][0].ToString();
+                                                    ResultData.StepResultData[j, allstepcount].EndCode = EnumCls.BatStopCodeEnumDic[tepT1TestConditionEx2][0].ToString();
                                                 }
                                             }
                                             else
@@ -3698,7 +3698,7 @@ namespace GalraRio
                     {
                         ResultData.DeltaV2[j] = (tmpt2Vol - tmpt3Vol).ToString("0.0");
                     }
-                    if (EnumCls.BatStopCodeEnumDic.ContainsKey((int)(T1TestConditionEx[j])))
+                    if (EnumCls.BatStopCodeEnumDic.ContainsKey(T1TestConditionEx[j]))
                     {
                         if (EnumCls.BatStopCodeEnumDic[T1TestConditionEx[j]][3].ToString() == "1")
                         {
