@@ -945,7 +945,7 @@ namespace GalraRio
                                                 curbytepos += sizeof(Int16);
                                                 pointNo = BitConverter.ToInt32(dataContent, curbytepos);
                                                 chartPoint += pointNo.ToString();
-                                                if (string.IsNullOrEmpty(mDevice.LastBoardTempChartPoint[k]) ? true : int.Parse(mDevice.LastBoardTempChartPoint[k].Split('|')[mDevice.LastBoardTempChartPoint[k].Split('|').Length - 1]) < pointNo)
+                                                if (string.IsNullOrEmpty(mDevice.LastBoardTempChartPoint[k]) || int.Parse(mDevice.LastBoardTempChartPoint[k].Split('|')[mDevice.LastBoardTempChartPoint[k].Split('|').Length - 1]) < pointNo)
                                                 {
                                                     mDevice.LastBoardTempChartPoint[k] = chartPoint;
                                                     boardSql[k].Add("insert into boardtemperaturedata" + (k + 1) + " values('" + chartPoint + "')");
@@ -987,7 +987,7 @@ namespace GalraRio
                                                 curbytepos += sizeof(Int16);
                                                 pointNo = BitConverter.ToInt32(dataContent, curbytepos);
                                                 chartPoint += pointNo.ToString();
-                                                if (string.IsNullOrEmpty(mDevice.LastEnvTempChartPoint[k]) ? true : int.Parse(mDevice.LastEnvTempChartPoint[k].Split('|')[mDevice.LastEnvTempChartPoint[k].Split('|').Length - 1]) < pointNo)
+                                                if (string.IsNullOrEmpty(mDevice.LastEnvTempChartPoint[k]) || int.Parse(mDevice.LastEnvTempChartPoint[k].Split('|')[mDevice.LastEnvTempChartPoint[k].Split('|').Length - 1]) < pointNo)
                                                 {
                                                     mDevice.LastEnvTempChartPoint[k] = chartPoint;
                                                     envSql[k].Add("insert into environmenttemperaturedata" + (k + 1) + " values('" + chartPoint + "')");
@@ -2191,7 +2191,7 @@ namespace GalraRio
         /// <param name="mdataByte"></param>
         public void Thread_HandleReceiveCurveData(byte[] mdataByte)
         {
-            short errcode_temp = 0;
+            short pointCount = 0;
             try
             {
                 //接收数据
@@ -2200,7 +2200,7 @@ namespace GalraRio
                 bool[] isChannelWriteSuccess = new bool[mDevice.Channels.Length];
 
                 int[] datastartindex;  //每个数据的起始位置
-                int h = 0;
+                int pos = 0;
                 string tempstring = "";
                 int i = 0;
                 short curseq = BitConverter.ToInt16(dataByte, i);
@@ -2223,7 +2223,7 @@ namespace GalraRio
                     oneChdatasize = 56;
                 short[] datalen = new short[mDevice.DeviceType.TotalBatCount];
                 datastartindex = new int[mDevice.DeviceType.TotalBatCount];
-                errcode_temp = 0;
+                pointCount = 0;
                 if (dataByte.Length < (i + mDevice.DeviceType.TotalBatCount * 2))
                 {
                     return;
@@ -2231,8 +2231,8 @@ namespace GalraRio
                 for (int chindex = 0; chindex < mDevice.DeviceType.TotalBatCount; chindex++)
                 {
                     datalen[chindex] = BitConverter.ToInt16(dataByte, i + 2 * chindex);
-                    datastartindex[chindex] = errcode_temp * oneChdatasize;
-                    errcode_temp += datalen[chindex];
+                    datastartindex[chindex] = pointCount * oneChdatasize;
+                    pointCount += datalen[chindex];
                 }
                 i += mDevice.DeviceType.TotalBatCount * 2;
 
@@ -2246,11 +2246,10 @@ namespace GalraRio
                     lastPoints[chindex] = mDevice.Channels[chindex].LastChartPoint[0];
                     //支持数据数量和电池数量不一致
                     int indexInDeviceRes = mDevice.DeviceSpec.mSetCellMappingIndex[chindex];
-                    bool isF = false;
-                    h = i + datastartindex[indexInDeviceRes - 1];
+                    pos = i + datastartindex[indexInDeviceRes - 1];
                     for (int j = 0; j < datalen[indexInDeviceRes - 1]; j++)
                     {
-                        int curbytepos = h + j * oneChdatasize;
+                        int curbytepos = pos + j * oneChdatasize;
                         //解析数据
                         bool isNEWPOINT2 = false;
                         string stepResult = AnalyticalCurve(dataByte, curbytepos, ref tempstring, mDevice.Channels[chindex].LastChartPoint[0], mDevice.Channels[chindex].WorkInfo.StartTime, out isNEWPOINT2);
@@ -2261,7 +2260,6 @@ namespace GalraRio
                         if (!string.IsNullOrEmpty(tempstring))
                         {
                             mDevice.Channels[chindex].LastChartPoint[0] = tempstring;
-                            isF = true;
                             if (mDevice.WorkInfo.ChartDataPath != null)
                             {
                                 if (mDevice.WorkInfo.ChartDataPath == mDevice.Channels[chindex].WorkInfo.ChartDataPath)
@@ -2329,79 +2327,79 @@ namespace GalraRio
                     }
                 }
                 //工步温度
-                i += errcode_temp * oneChdatasize;
+                i += pointCount * oneChdatasize;
                 datalen = new short[32];
                 datastartindex = new int[32];
                 oneChdatasize = 16;
-                errcode_temp = 0;
+                pointCount = 0;
                 for (int chindex = 0; chindex < 32; chindex++)
                 {
                     datalen[chindex] = BitConverter.ToInt16(dataByte, i + 2 * chindex);
-                    datastartindex[chindex] = errcode_temp * oneChdatasize;
-                    errcode_temp = (Int16)(errcode_temp + datalen[chindex]);
+                    datastartindex[chindex] = pointCount * oneChdatasize;
+                    pointCount += datalen[chindex];
                 }
                 i += 64;
                 List<string> Board_sql = new List<string>();
-                h = i;
+                pos = i;
                 for (int ii = 0; ii < 32; ii++)
                 {
                     if (!(ii < mDevice.DeviceType.BoardTemperatureCount))
                         break;
-                    h = i + datastartindex[ii];
+                    pos = i + datastartindex[ii];
                     for (int j = 0; j < datalen[ii]; j++)
                     {
-                        int curbytepos = h + j * oneChdatasize;
-                        int errorm = 0;
+                        int curbytepos = pos + j * oneChdatasize;
+                        int pointNo = 0;
                         tempstring = BitConverter.ToInt64(dataByte, curbytepos).ToString() + "|";
                         curbytepos += sizeof(Int64);
                         curbytepos += sizeof(Int16); //工步序号 暂时没用
                         tempstring = tempstring + ((float)(BitConverter.ToInt16(dataByte, curbytepos) * 0.1)).ToString("0.0") + "|";
                         curbytepos += sizeof(Int16);
 
-                        errorm = BitConverter.ToInt32(dataByte, curbytepos);
-                        tempstring += errorm.ToString();
+                        pointNo = BitConverter.ToInt32(dataByte, curbytepos);
+                        tempstring += pointNo.ToString();
                         curbytepos += sizeof(Int32);
-                        if (string.IsNullOrEmpty(mDevice.LastBoardTempChartPoint[ii]) ? true : int.Parse(mDevice.LastBoardTempChartPoint[ii].Split('|')[mDevice.LastBoardTempChartPoint[ii].Split('|').Length - 1]) < errorm)
+                        if (string.IsNullOrEmpty(mDevice.LastBoardTempChartPoint[ii]) || int.Parse(mDevice.LastBoardTempChartPoint[ii].Split('|')[mDevice.LastBoardTempChartPoint[ii].Split('|').Length - 1]) < pointNo)
                         {
                             mDevice.LastBoardTempChartPoint[ii] = tempstring;
                             Board_sql.Add("insert into boardtemperaturedata" + (ii + 1) + " values('" + tempstring + "')");
                         }
                     }
                 }
-                i += errcode_temp * oneChdatasize;
+                i += pointCount * oneChdatasize;
                 List<string> Environment_sql = new List<string>();
                 oneChdatasize = 16;
-                errcode_temp = 0;
+                pointCount = 0;
                 for (int chindex = 0; chindex < 32; chindex++)
                 {
                     datalen[chindex] = BitConverter.ToInt16(dataByte, i + 2 * chindex);
-                    datastartindex[chindex] = errcode_temp * oneChdatasize;
-                    errcode_temp = (Int16)(errcode_temp + datalen[chindex]);
+                    datastartindex[chindex] = pointCount * oneChdatasize;
+                    pointCount += datalen[chindex];
                 }
                 i += 64;
-                h = i;
+                pos = i;
                 for (int ii = 0; ii < 32; ii++)
                 {
                     if (!(ii < mDevice.DeviceType.EnvironmentTemperatureCount))
                     {
                         break;
                     }
-                    h = i + datastartindex[ii];
+                    pos = i + datastartindex[ii];
                     for (int j = 0; j < datalen[ii]; j++)
                     {
-                        int curbytepos = h + j * oneChdatasize;
+                        int curbytepos = pos + j * oneChdatasize;
                         //点位不为0
-                        int errorm = 0;
+                        int pointNo = 0;
                         tempstring = BitConverter.ToInt64(dataByte, curbytepos).ToString() + "|";
                         curbytepos += sizeof(Int64);
                         curbytepos += sizeof(Int16); //工步序号 暂时没用
                         tempstring = tempstring + ((float)(BitConverter.ToInt16(dataByte, curbytepos) * 0.1)).ToString("0.0") + "|";
                         curbytepos += sizeof(Int16);
 
-                        errorm = BitConverter.ToInt32(dataByte, curbytepos);
-                        tempstring += errorm.ToString();
+                        pointNo = BitConverter.ToInt32(dataByte, curbytepos);
+                        tempstring += pointNo.ToString();
                         curbytepos += sizeof(Int32);
-                        if (string.IsNullOrEmpty(mDevice.LastEnvTempChartPoint[ii]) ? true : int.Parse(mDevice.LastEnvTempChartPoint[ii].Split('|')[mDevice.LastEnvTempChartPoint[ii].Split('|').Length - 1]) < errorm)
+                        if (string.IsNullOrEmpty(mDevice.LastEnvTempChartPoint[ii]) || int.Parse(mDevice.LastEnvTempChartPoint[ii].Split('|')[mDevice.LastEnvTempChartPoint[ii].Split('|').Length - 1]) < pointNo)
                         {
                             mDevice.LastEnvTempChartPoint[ii] = tempstring;
 
@@ -2409,7 +2407,7 @@ namespace GalraRio
                         }
                     }
                 }
-                i += errcode_temp * oneChdatasize;
+                i += pointCount * oneChdatasize;
 
                 bool isBoardWrite = false;
                 bool isEnvWrite = false;
