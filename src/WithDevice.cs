@@ -548,89 +548,86 @@ namespace GalraRio
                         mISConnectedSuccess = true;
                         byte[] dataByte = new byte[length];
                         Array.Copy(bt, dataByte, length);
-                        byte[] dataByte2;
+                        byte[] unparsed;
                         if (dataSection.Count > 0)
                         {
                             dataSection.AddRange(dataByte);
-                            dataByte2 = dataSection.ToArray();
+                            unparsed = dataSection.ToArray();
                         }
                         else
                         {
-                            dataByte2 = dataByte;
+                            unparsed = dataByte;
                         }
                         if (mDebugPrint)
                         {
                             Log_Record("[receive]" + "<length><" + dataByte.Length.ToString("D8") + ">" + ByteToString16(dataByte), mDeviceindex, false);
                         }
                         //恢复数据中分析到的前后两条指令数据
-                        bool isHavaaAfterOrder = false;
+                        bool hasNextFrame = false;
                         do
                         {
-                            isHavaaAfterOrder = false;
+                            hasNextFrame = false;
                             //沾包,拆包处理
-                            if (dataByte2.Length < 16)
+                            if (unparsed.Length < 16)
                             {
                                 //帧头不全,继续新一次接收
-                                dataSection = dataByte2.ToList();
+                                dataSection = unparsed.ToList();
                                 continue;
                             }
                             for (int i = 0; i < ReceiveOrderHeadBytes.Length; i++)
                             {
-                                if (ReceiveOrderHeadBytes[i] != dataByte2[i])
+                                if (ReceiveOrderHeadBytes[i] != unparsed[i])
                                 {
                                     throw new Exception("<headerror>");
                                 }
                             }
                             bt = new byte[4];
-                            Array.Copy(dataByte2, 12, bt, 0, 4);
+                            Array.Copy(unparsed, 12, bt, 0, 4);
                             int lengthOfData = BitConverter.ToInt32(bt, 0);
-                            if (dataByte2.Length < (lengthOfData + 17))
+                            if (unparsed.Length < (lengthOfData + 17))
                             {
                                 //继续新一次接收
-                                dataSection = dataByte2.ToList();
+                                dataSection = unparsed.ToList();
                                 continue;
                             }
                             //组合成符合处理函数的格式
-                            byte[] dataByte3 = new byte[1];
-                            if (dataByte2.Length == (lengthOfData + 17))
+                            byte[] frame;
+                            if (unparsed.Length == (lengthOfData + 17))
                             {
-                                dataByte3 = new byte[dataByte2.Length];
-                                dataByte3 = dataByte2;
-                                isHavaaAfterOrder = false;
+                                frame = unparsed;
                                 dataSection.Clear();
                             }
                             else
                             {
-                                isHavaaAfterOrder = true;
-                                dataByte3 = new byte[lengthOfData + 17];
-                                Array.Copy(dataByte2, dataByte3, lengthOfData + 17);
+                                hasNextFrame = true;
+                                frame = new byte[lengthOfData + 17];
+                                Array.Copy(unparsed, frame, lengthOfData + 17);
                                 dataSection.Clear();
-                                byte[] dataByte4 = new byte[dataByte2.Length - lengthOfData - 17];
-                                Array.Copy(dataByte2, lengthOfData + 17, dataByte4, 0, dataByte2.Length - lengthOfData - 17);
-                                dataByte2 = new byte[dataByte4.Length];
-                                dataByte2 = dataByte4;
+                                byte[] rest = new byte[unparsed.Length - lengthOfData - 17];
+                                Array.Copy(unparsed, lengthOfData + 17, rest, 0, unparsed.Length - lengthOfData - 17);
+                                unparsed = rest;
                             }
                             bt = new byte[2];
-                            Array.Copy(dataByte3, 10, bt, 0, 2);
+                            Array.Copy(frame, 10, bt, 0, 2);
                             functioncode = BitConverter.ToInt16(bt, 0);
                             if (lengthOfData == 1)
                             {
                                 bt = new byte[1];
-                                bt[0] = dataByte3[16];
+                                bt[0] = frame[16];
                                 if (bt[0] == 0xa5) //0xa5操作失败
                                 {
                                     throw new Exception("<operatefailure>");
                                 }
                             }
                             bt = new byte[lengthOfData + 17];
-                            Array.Copy(dataByte3, 0, bt, 0, lengthOfData + 17);
+                            Array.Copy(frame, 0, bt, 0, lengthOfData + 17);
                             if (!BCCCheck(bt))
                             {
                                 Log_Record("[BCC_error]" + "<FunctionCode:" + functioncode + ">", mDevice.IndexNumber, true);
                                 continue;
                             }
                             byte[] dataContent = new byte[lengthOfData];
-                            Array.Copy(dataByte3, 16, dataContent, 0, lengthOfData);
+                            Array.Copy(frame, 16, dataContent, 0, lengthOfData);
                             string userName = UserManageCls.GetLoginUserName();
                             string trayCode = string.Empty;
                             if (mDevice.WorkInfo != null && mDevice.WorkInfo.TrayCode != null)
@@ -1093,7 +1090,7 @@ namespace GalraRio
                                     break;
                                 case 0x20://0x20
                                     mDevice.ReceiveFrockData.OrderStr = "0x20";
-                                    mDevice.ReceiveFrockData.DataBytes = dataByte3;
+                                    mDevice.ReceiveFrockData.DataBytes = frame;
                                     break;
                                 case 0x3A://0x3a
                                     SystemCls.LogRecords.Write_Operate(userName, this.mDevice.ListNumber, "", "修改设备PLC IP和层号", this.mDevice.RemoteNumberString);
@@ -1195,7 +1192,7 @@ namespace GalraRio
                                         if (SystemCls.Debug.UpMidCompare)
                                         {
                                             byte[] serverStartTime = new byte[8];
-                                            Array.Copy(dataByte3, 4, serverStartTime, 2, 6);
+                                            Array.Copy(frame, 4, serverStartTime, 2, 6);
                                             serverStartTime = serverStartTime.Reverse().ToArray();
                                             long midTime = BitConverter.ToInt64(serverStartTime, 0);
                                             DateTime pcTime = DateTime.Now;
@@ -2111,7 +2108,7 @@ namespace GalraRio
                                     mDevice.ReceiveFrockData.DataBytes = dataContent;
                                     break;
                                 case 0xCF:
-                                    if (dataByte3[16] != 0)
+                                    if (frame[16] != 0)
                                     {
                                         SystemCls.RealtimeInfoList.Add("设备(" + mDevice.ListNumber + ")温度校准失败;" + DateTime.Now.ToString());
                                         SystemCls.LogRecords.Write_Operate(userName, this.mDevice.ListNumber, "", "温度校准失败", this.mDevice.RemoteNumberString, "");
@@ -2160,11 +2157,11 @@ namespace GalraRio
                                     break;
                                 case 0xf7:
                                     mDevice.ReceiveFrockData.OrderStr = "0xf7";
-                                    mDevice.ReceiveFrockData.DataBytes = dataByte3;
+                                    mDevice.ReceiveFrockData.DataBytes = frame;
                                     break;
 
                             }
-                        } while (isHavaaAfterOrder);
+                        } while (hasNextFrame);
                     }
                 }
                 catch (Exception ex)
