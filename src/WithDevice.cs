@@ -1468,24 +1468,24 @@ namespace GalraRio
                                                         mIsNeedSendTimestamp = true;
                                                     }
                                                     pos += 2;
-                                                    UInt32 ti = BitConverter.ToUInt32(dataContent, pos);
-                                                    channelState.Ch_WorkStepState.Worktime_MS = (short)(ti % 1000);
-                                                    channelState.Ch_WorkStepState.Worktime_S = (int)(ti / 1000);
+                                                    UInt32 stepWorkTime = BitConverter.ToUInt32(dataContent, pos);
+                                                    channelState.Ch_WorkStepState.Worktime_MS = (short)(stepWorkTime % 1000);
+                                                    channelState.Ch_WorkStepState.Worktime_S = (int)(stepWorkTime / 1000);
                                                     pos += 4;
                                                     channelState.ChannelException = (BatExceptionEnum)dataContent[pos];
                                                     pos++;
                                                     //electic
-                                                    BatExceptionEnum tepR = (BatExceptionEnum)dataContent[pos + j];
-                                                    if (channelWorkInfo.HaveException[1] == 0 && dataContent[pos + j] != 0 && channelState.Ch_WorkStepState.BatException[0] != tepR)
+                                                    BatExceptionEnum batException = (BatExceptionEnum)dataContent[pos + j];
+                                                    if (channelWorkInfo.HaveException[1] == 0 && dataContent[pos + j] != 0 && channelState.Ch_WorkStepState.BatException[0] != batException)
                                                     {
                                                         channelWorkInfo.HaveException[1] = 1;
                                                         channelIndexs.Add(ch);
                                                         exCHIndex.Add(j + ch * 12);
-                                                        string strMessage = SystemCls.UI_Language == "en" ? EnumCls.BatExceptionEnglish(tepR) : EnumCls.BatExceptionChinese(tepR);
+                                                        string strMessage = SystemCls.UI_Language == "en" ? EnumCls.BatExceptionEnglish(batException) : EnumCls.BatExceptionChinese(batException);
                                                         exceptionMessage.Add(strMessage);
                                                         if ((this.autoResetMask & (1 << ch)) == 0)
                                                         {
-                                                            if (SystemCls.exAutoHandleCls.channelEx.CheckSingleBatEx(tepR))
+                                                            if (SystemCls.exAutoHandleCls.channelEx.CheckSingleBatEx(batException))
                                                             {
                                                                 isChStateExcepthion = true;
                                                                 this.mDevice.AutoFlowInfo = string.Format(" 通道[{0:D2}]  自动复位 <== [ {1} ] ", ch + 1, strMessage);
@@ -1514,8 +1514,8 @@ namespace GalraRio
                                         }
                                         i += Channelcount * oneChWorkLen;
                                         //backadio
-                                        string[] s = mDevice.DeviceType.IO.Split(new char[1] { '}' });
-                                        mask = int.Parse(s[0].Split(new char[1] { '|' })[0]);
+                                        string[] ioSpec = mDevice.DeviceType.IO.Split(new char[1] { '}' });
+                                        mask = int.Parse(ioSpec[0].Split(new char[1] { '|' })[0]);
                                         if (mask > 32) mask = 32;
                                         for (int index = 0; index < mask; index++)
                                         {
@@ -1826,21 +1826,21 @@ namespace GalraRio
                                         bool haveAlarm = false;
                                         if (i + 2 <= dataContent.Length)
                                         {
-                                            short tempNum = BitConverter.ToInt16(dataContent, i);
-                                            if (tempNum != this.plcAlarm_last_short)
+                                            short plcAlarmShort = BitConverter.ToInt16(dataContent, i);
+                                            if (plcAlarmShort != this.plcAlarm_last_short)
                                             {
-                                                if (tempNum != 0)
+                                                if (plcAlarmShort != 0)
                                                 {
                                                     for (int j = 0; j < 16; j++)
                                                     {
-                                                        if ((tempNum & (1 << j)) != 0)
+                                                        if ((plcAlarmShort & (1 << j)) != 0)
                                                         {
                                                             pLCAlarm += SystemCls.PlcAlarmArr[j + 32] + "|";
                                                         }
                                                     }
                                                 }
                                                 haveAlarm = true;
-                                                this.plcAlarm_last_short = tempNum;
+                                                this.plcAlarm_last_short = plcAlarmShort;
                                             }
                                             i += 2;
                                         }
@@ -1856,21 +1856,21 @@ namespace GalraRio
 
                                         if (i + 4 <= dataContent.Length)
                                         {
-                                            int temNum = BitConverter.ToInt32(dataContent, i);
-                                            if (temNum != this.plcAlarm_last_int)
+                                            int plcAlarmInt = BitConverter.ToInt32(dataContent, i);
+                                            if (plcAlarmInt != this.plcAlarm_last_int)
                                             {
-                                                if (temNum != 0)
+                                                if (plcAlarmInt != 0)
                                                 {
                                                     for (int j = 0; j < 32; j++)
                                                     {
-                                                        if ((temNum & (1 << j)) != 0)
+                                                        if ((plcAlarmInt & (1 << j)) != 0)
                                                         {
                                                             pLCAlarm += SystemCls.PlcAlarmArr[j] + "|";
                                                         }
                                                     }
                                                 }
                                                 haveAlarm = true;
-                                                this.plcAlarm_last_int = temNum;
+                                                this.plcAlarm_last_int = plcAlarmInt;
                                             }
                                         }
                                         if (haveAlarm)
@@ -2018,13 +2018,13 @@ namespace GalraRio
                                 case 0xB2://查询下位机固件版本
                                     try
                                     {
-                                        string s = Encoding.ASCII.GetString(dataContent);
+                                        string json = Encoding.ASCII.GetString(dataContent);
                                         //↓清除异常字符,以免影响json解析
-                                        s = s.Replace('\0', ' ');
-                                        s = s.Replace('\t', ' ');
-                                        s = s.Replace('\n', ' ');
-                                        s = s.Replace('\r', ' ');
-                                        mDevice.Master_Version = Newtonsoft.Json.JsonConvert.DeserializeObject<Master_VersionCls>(s);
+                                        json = json.Replace('\0', ' ');
+                                        json = json.Replace('\t', ' ');
+                                        json = json.Replace('\n', ' ');
+                                        json = json.Replace('\r', ' ');
+                                        mDevice.Master_Version = Newtonsoft.Json.JsonConvert.DeserializeObject<Master_VersionCls>(json);
                                         if (mDevice.Master_Version != null)
                                         {
                                             mDevice.Master_Version.version = mDevice.Master_Version.version.Trim();
@@ -2612,8 +2612,8 @@ namespace GalraRio
                 if (!string.IsNullOrWhiteSpace(LastChartPoint))
                 {
                     string[] split = LastChartPoint.Split(new char[] { '|' });
-                    int aa = int.Parse(split[split.Length - 1]);
-                    if (point > aa + 14400)
+                    int lastPoint = int.Parse(split[split.Length - 1]);
+                    if (point > lastPoint + 14400)
                     {
                         byte[] tepByte = new byte[mCurbytepos - startIndex];
                         Array.Copy(dataByte, startIndex, tepByte, 0, mCurbytepos - startIndex);
@@ -2622,7 +2622,7 @@ namespace GalraRio
                         NewChartPoint = string.Empty;
                         return string.Empty;
                     }
-                    if (aa < point)
+                    if (lastPoint < point)
                     {
                         if (byte.Parse(split[0]) != tepStepNo)//换了步
                         {
@@ -2827,17 +2827,17 @@ namespace GalraRio
                 //获取的数据
 
                 mDebugDataModel.Alldata = new int[TotalTypes][];
-                for (int idex1 = 0; idex1 < TotalPoints; idex1++)
+                for (int pointIndex = 0; pointIndex < TotalPoints; pointIndex++)
                 {
                     temp = "";
-                    for (int idex2 = 0; idex2 < TotalTypes; idex2++)
+                    for (int typeIndex = 0; typeIndex < TotalTypes; typeIndex++)
                     {
-                        if (mDebugDataModel.Alldata[idex2] == null)
+                        if (mDebugDataModel.Alldata[typeIndex] == null)
                         {
-                            mDebugDataModel.Alldata[idex2] = new int[TotalPoints];
+                            mDebugDataModel.Alldata[typeIndex] = new int[TotalPoints];
                         }
                         int value = BitConverter.ToInt32(dataByte, i);
-                        mDebugDataModel.Alldata[idex2][idex1] = value;
+                        mDebugDataModel.Alldata[typeIndex][pointIndex] = value;
                         temp = temp + value + "|";
                         i += 4;
                     }
@@ -3247,7 +3247,7 @@ namespace GalraRio
                 }
 
 
-                List<string> tesoutsql = new List<string>();
+                List<string> csvRows = new List<string>();
 
 
                 outstring = "序号,电池编号,等级名,设备编号,托盘编号,工作时间,NG信息,";//ok+ng+flowlength
@@ -3299,15 +3299,15 @@ namespace GalraRio
                     }
                 }
 
-                tesoutsql.Add(outstring);
+                csvRows.Add(outstring);
                 int okngnumber = ResultData.HaveChannelData ? ResultData.BatCount + 1 : ResultData.BatCount;
-                string tempsql = "";
-                List<string> ns = new List<string>();
+                string featureRow = "";
+                List<string> featureQueries = new List<string>();
                 for (int i = 0; i < okngnumber; i++)//ok
                 {
-                    ns.Add("select datainfo from featuredata" + (i + 1) + " order by rowid");
+                    featureQueries.Add("select datainfo from featuredata" + (i + 1) + " order by rowid");
                 }
-                DataTable[] featureTables = sqlitehelper.ExecuteDataTable(ns.ToArray());
+                DataTable[] featureTables = sqlitehelper.ExecuteDataTable(featureQueries.ToArray());
                 string[] response = new string[okngnumber];
                 ResultData.NGCode = new string[okngnumber];
                 ResultData.ISNG = new bool[okngnumber];
@@ -3332,8 +3332,8 @@ namespace GalraRio
                         response[j] = (j + 1) + "," + ResultData.BatCode[j] + ",";
                     if (ResultData.TrayCodes.Length > 1)
                     {
-                        int number2 = ResultData.BatCount / ResultData.TrayCodes.Length;
-                        int group = j / number2;
+                        int batsPerTray = ResultData.BatCount / ResultData.TrayCodes.Length;
+                        int group = j / batsPerTray;
                         response[j] += ",[" + ResultData.DeviceListNumber + "]," + ResultData.TrayCodes[group] + "\t," + ResultData.StartTime + "\t,";
                     }
                     else
@@ -3366,9 +3366,9 @@ namespace GalraRio
                     {
 
                         //              步骤排序 
-                        tempsql = featureTables[j].Rows[k][0].ToString();
+                        featureRow = featureTables[j].Rows[k][0].ToString();
 
-                        string[] str = tempsql.Split(new char[] { '|' });
+                        string[] str = featureRow.Split(new char[] { '|' });
                         if (firststep > int.Parse(str[0]))
                         {
                             continue;
@@ -3707,18 +3707,18 @@ namespace GalraRio
 
                     response[j] = response[j] + ResultData.NGCode[j] + "," + loopstepstr;
 
-                    tesoutsql.Add(response[j]);
+                    csvRows.Add(response[j]);
                 }
                 if (!ManReset)
                 {
                     SystemCls.NGRecords.WriteTable(ResultData.DeviceListNumber, ResultData.NGCode, ResultData.ISNG, ResultData.BatPara);
                     int ok = 0, ng = 0;
-                    for (int xx = 0; xx < ResultData.BatPara.Length; xx++)
+                    for (int bat = 0; bat < ResultData.BatPara.Length; bat++)
                     {
-                        if (ResultData.BatPara[xx] != "1")
+                        if (ResultData.BatPara[bat] != "1")
                         {
                             ok++;
-                            if (ResultData.ISNG[xx])
+                            if (ResultData.ISNG[bat])
                             {
                                 ng++;
                             }
@@ -3932,7 +3932,7 @@ namespace GalraRio
             {
                 firstsql[i] = new List<string>();
             }
-            string tmp = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff");
+            string nowTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff");
             for (int chindex = 0; chindex < mDevice.DeviceType.ChannelCount; chindex++)
             {
 
@@ -3943,7 +3943,7 @@ namespace GalraRio
                 long 工步工作点 = mSimulatePointIndex * 1000;
                 int 搁置点 = mSimulatePointIndex;
 
-                tempstring = 电压.ToString("0.0") + "|" + 电流.ToString("0.0") + "|" + 气压.ToString("0.0") + "|" + 流程步骤类型.ToString() + "|" + 工步工作点.ToString() + "|" + tmp + "|" + 搁置点.ToString();
+                tempstring = 电压.ToString("0.0") + "|" + 电流.ToString("0.0") + "|" + 气压.ToString("0.0") + "|" + 流程步骤类型.ToString() + "|" + 工步工作点.ToString() + "|" + nowTime + "|" + 搁置点.ToString();
                 firstsql[chindex].Add("insert into chartdata" + (chindex + 1).ToString() + " values('" + tempstring + "')");
             }
             List<string>[] TempBoardField2sql = new List<string>[32];
@@ -3960,7 +3960,7 @@ namespace GalraRio
                 }
                 tempstring = (mSimulatePointIndex * 1000).ToString() + "|";
                 tempstring = tempstring + ((float)(24 + index * 0.1)).ToString("0.0") + "|";
-                tempstring = tempstring + tmp + "|";
+                tempstring = tempstring + nowTime + "|";
                 tempstring += mSimulatePointIndex.ToString();
                 TempBoardField2sql[index].Add("insert into boardtemperaturedata" + (index + 1) + " values('" + tempstring + "')");
             }
@@ -3978,7 +3978,7 @@ namespace GalraRio
                 }
                 tempstring = (mSimulatePointIndex * 1000).ToString() + "|";
                 tempstring = tempstring + ((float)(24 + index * 0.1)).ToString("0.0") + "|";
-                tempstring = tempstring + tmp + "|";
+                tempstring = tempstring + nowTime + "|";
                 tempstring += mSimulatePointIndex.ToString();
                 TempField2sql[index].Add("insert into environmenttemperaturedata" + (index + 1) + " values('" + tempstring + "')");
             }
@@ -3987,7 +3987,7 @@ namespace GalraRio
             {
                 tempstring = (mSimulatePointIndex * 1000).ToString() + "|";
                 tempstring = tempstring + 1.5f.ToString("0.0") + "|";
-                tempstring = tempstring + tmp + "|";
+                tempstring = tempstring + nowTime + "|";
                 tempstring += mSimulatePointIndex.ToString();
                 AIRField_sql.Add("insert into airpressuredata values('" + tempstring + "')");
             }
