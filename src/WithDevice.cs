@@ -364,7 +364,7 @@ namespace GalraRio
                                     writeDiskErrorCount = 0;
                                     pcMidDiffCount = 0;
                                 }
-                                if (Convert.ToInt32(obj[0]) == 0xa8) //自动复位
+                                if (orderFlag == 0xa8) //自动复位
                                 {
                                     mDevice.DebugData.IsAutoRead = false;
                                     if (mDevice.IsOnlyResetDevice)
@@ -2185,14 +2185,13 @@ namespace GalraRio
         /// <summary>
         /// 线程接收：溢出数据
         /// </summary>
-        /// <param name="mdataByte"></param>
-        public void Thread_HandleReceiveCurveData(byte[] mdataByte)
+        /// <param name="dataByte"></param>
+        public void Thread_HandleReceiveCurveData(byte[] dataByte)
         {
             short pointCount = 0;
             try
             {
                 //接收数据
-                byte[] dataByte = mdataByte;
                 bool isNEWPOINT = false;
                 bool[] isChannelWriteSuccess = new bool[mDevice.Channels.Length];
 
@@ -2791,13 +2790,12 @@ namespace GalraRio
         /// <summary>
         /// 处理Debug数据
         /// </summary>
-        /// <param name="mdataByte"></param>
-        public void Thread_HandleReceiveDebugData(byte[] mdataByte)
+        /// <param name="dataByte"></param>
+        public void Thread_HandleReceiveDebugData(byte[] dataByte)
         {
             try
             {
                 DebugDataModel mDebugDataModel = new DebugDataModel();
-                byte[] dataByte = mdataByte;
                 int i = 0;
                 int Target = BitConverter.ToInt32(dataByte, i);
                 string BoardLocationInfo = Target == 0 ? "MainBorad" : "ByPass";
@@ -3087,8 +3085,7 @@ namespace GalraRio
             {
                 return "";
             }
-            string temp = BitConverter.ToString(mbyte, 0).Replace("-", ",");
-            return temp;
+            return BitConverter.ToString(mbyte, 0).Replace("-", ",");
         }
 
         /// <summary>
