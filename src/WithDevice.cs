@@ -224,18 +224,18 @@ namespace GalraRio
 
         private void Thread_Send()
         {
-            int time1 = 0;
-            int time2 = 2;
-            int time3 = 10;
-            int time4 = 30;
-            int time5 = 200;
+            int offlineRefreshCount = 0;
+            int safeTriggerTicks = 2;
+            int statusTicks = 10;
+            int curveTicks = 30;
+            int timestampTicks = 200;
             while (true)
             {
                 try
                 {
                     if (mSocket != null && mSocket.Connected && mISConnectedSuccess)
                     {
-                        time1 = 1;
+                        offlineRefreshCount = 1;
                         try
                         {
                             //查询下位机版本信息
@@ -247,20 +247,19 @@ namespace GalraRio
                                 mDevice.SendSafeProtectParams(LA_04_00_FlowPara.SafeProtect.mSelectedWorkParamSetScheme, mDevice.mSafeTriggerScheme);
                             }
                             object[] obj = null;
-                            time3++;
-                            time4++;
-                            time2++;
+                            statusTicks++;
+                            curveTicks++;
+                            safeTriggerTicks++;
                             //发送时间戳
                             if (SystemCls.SendTimeStampEnabled)
                             {
                                 if (mIsNeedSendTimestamp)
                                 {
-                                    time5++;
-                                    if (time5 >= 200)
+                                    timestampTicks++;
+                                    if (timestampTicks >= 200)
                                     {
                                         List<byte> sendData = new List<byte>(8);
                                         DateTime timeStampBase = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));// 当地相对于1970的时间 ，1970 用起止时间
-                                        bool isHourChange = true;
                                         long timeSeconds = (long)(DateTime.Now - timeStampBase).TotalSeconds;
                                         sendData.AddRange(BitConverter.GetBytes(timeSeconds));
                                         obj = new object[] { 0x09, sendData.ToArray() };
@@ -269,12 +268,12 @@ namespace GalraRio
                                         {
                                             this.mDevice.OrderList.Add(obj);
                                         }
-                                        time5 = 0;
+                                        timestampTicks = 0;
                                     }
                                 }
                             }
                             //sa2每5次一次
-                            if (time2 >= 5)
+                            if (safeTriggerTicks >= 5)
                             {
                                 obj = new object[] { 0x11, null };
                                 lock (this.mDevice.OrderList)
@@ -282,26 +281,26 @@ namespace GalraRio
                                 {
                                     this.mDevice.OrderList.Add(obj);
                                 }
-                                time2 = 0;
+                                safeTriggerTicks = 0;
                             }
                             //sa3每23次一次
-                            else if (time3 >= 23)
+                            else if (statusTicks >= 23)
                             {
-                                time3 = 0;
+                                statusTicks = 0;
                                 obj = new object[4];
                                 obj[0] = 0xA2;
-                                obj[1] = BitConverter.GetBytes((Int16)(mDevice.DeviceType.HaveChannelData == true ? 1 : 0));
+                                obj[1] = BitConverter.GetBytes((Int16)(mDevice.DeviceType.HaveChannelData ? 1 : 0));
                                 obj[2] = BitConverter.GetBytes((Int16)1);
                                 obj[3] = BitConverter.GetBytes(LA_05_00_PublicPara.DevParaCls.NowdataMask);
                                 lock (mDevice.OrderList)
-                                if (!mDevice.OrderList.Exists(new Predicate<object[]>(o => o != null && o.Length != 0 && Equals(o[0], obj[0]))))
+                                if (!mDevice.OrderList.Exists(o => o != null && o.Length != 0 && Equals(o[0], obj[0])))
                                 {
                                     mDevice.OrderList.Add(obj);
                                 }
                             }
 
                             //sa6
-                            if (time4 >= 150)
+                            if (curveTicks >= 150)
                             {
                                 if (!mDevice.IsHandleReceiveData) //处理曲线数据线程中不发A6
                                 {
@@ -309,13 +308,13 @@ namespace GalraRio
                                     {
                                         if (receiveDelay < 0)
                                         {
-                                            time4 = 0;
+                                            curveTicks = 0;
                                             obj = new object[3];
                                             obj[0] = 0xA6;
-                                            obj[1] = BitConverter.GetBytes((Int16)(mDevice.DeviceType.HaveChannelData == true ? 1 : 0));
+                                            obj[1] = BitConverter.GetBytes((Int16)(mDevice.DeviceType.HaveChannelData ? 1 : 0));
                                             obj[2] = BitConverter.GetBytes((Int16)1);
                                             lock (mDevice.OrderList)
-                                            if (!mDevice.OrderList.Exists(new Predicate<object[]>(o => o != null && o.Length != 0 && Equals(o[0], obj[0]))))
+                                            if (!mDevice.OrderList.Exists(o => o != null && o.Length != 0 && Equals(o[0], obj[0])))
                                             {
                                                 mDevice.OrderList.Add(obj);
                                                 if (SystemCls.Debug.LogSendA6)
@@ -365,7 +364,7 @@ namespace GalraRio
                                     writeDiskErrorCount = 0;
                                     pcMidDiffCount = 0;
                                 }
-                                if (Convert.ToInt32(obj[0]) == 0xa8) //自动复位
+                                if (orderFlag == 0xa8) //自动复位
                                 {
                                     mDevice.DebugData.IsAutoRead = false;
                                     if (mDevice.IsOnlyResetDevice)
@@ -468,13 +467,13 @@ namespace GalraRio
                             mQueryVersion = false;
                             mIsNeedSendTimestamp = true;
                             //连续发送5次用以刷新设备显示定时数据
-                            if (time1 < 5)
+                            if (offlineRefreshCount < 5)
                             {
                                 mDevice.InitDeviceRealtimeData();
-                                time1++;
+                                offlineRefreshCount++;
                             }
                             mDevice.DeviceStates.IOControlValue = new byte[mDevice.DeviceStates.IOControlValue.Length];
-                            if (time1 < 5)
+                            if (offlineRefreshCount < 5)
                                 DeviceStateChangeDoEvent(mDevice);
                             mSocket?.Close();
                             if (mDevice.ConnectType == "UDP")
@@ -488,7 +487,7 @@ namespace GalraRio
                             mSocket.Connect(mDevice.IP, mDevice.Port);
                             object[] temp = new object[4];
                             temp[0] = 0xA2;
-                            temp[1] = BitConverter.GetBytes((Int16)(mDevice.DeviceType.HaveChannelData == true ? 1 : 0));
+                            temp[1] = BitConverter.GetBytes((Int16)(mDevice.DeviceType.HaveChannelData ? 1 : 0));
                             temp[2] = BitConverter.GetBytes((Int16)1);
                             temp[3] = BitConverter.GetBytes(LA_05_00_PublicPara.DevParaCls.NowdataMask);
                             byte[] SendByte = CompleteSendBytes(temp);
@@ -549,89 +548,86 @@ namespace GalraRio
                         mISConnectedSuccess = true;
                         byte[] dataByte = new byte[length];
                         Array.Copy(bt, dataByte, length);
-                        byte[] dataByte2;
+                        byte[] unparsed;
                         if (dataSection.Count > 0)
                         {
                             dataSection.AddRange(dataByte);
-                            dataByte2 = dataSection.ToArray();
+                            unparsed = dataSection.ToArray();
                         }
                         else
                         {
-                            dataByte2 = dataByte;
+                            unparsed = dataByte;
                         }
                         if (mDebugPrint)
                         {
                             Log_Record("[receive]" + "<length><" + dataByte.Length.ToString("D8") + ">" + ByteToString16(dataByte), mDeviceindex, false);
                         }
                         //恢复数据中分析到的前后两条指令数据
-                        bool isHavaaAfterOrder = false;
+                        bool hasNextFrame = false;
                         do
                         {
-                            isHavaaAfterOrder = false;
+                            hasNextFrame = false;
                             //沾包,拆包处理
-                            if (dataByte2.Length < 16)
+                            if (unparsed.Length < 16)
                             {
                                 //帧头不全,继续新一次接收
-                                dataSection = dataByte2.ToList();
+                                dataSection = unparsed.ToList();
                                 continue;
                             }
                             for (int i = 0; i < ReceiveOrderHeadBytes.Length; i++)
                             {
-                                if (ReceiveOrderHeadBytes[i] != dataByte2[i])
+                                if (ReceiveOrderHeadBytes[i] != unparsed[i])
                                 {
                                     throw new Exception("<headerror>");
                                 }
                             }
                             bt = new byte[4];
-                            Array.Copy(dataByte2, 12, bt, 0, 4);
+                            Array.Copy(unparsed, 12, bt, 0, 4);
                             int lengthOfData = BitConverter.ToInt32(bt, 0);
-                            if (dataByte2.Length < (lengthOfData + 17))
+                            if (unparsed.Length < (lengthOfData + 17))
                             {
                                 //继续新一次接收
-                                dataSection = dataByte2.ToList();
+                                dataSection = unparsed.ToList();
                                 continue;
                             }
                             //组合成符合处理函数的格式
-                            byte[] dataByte3 = new byte[1];
-                            if (dataByte2.Length == (lengthOfData + 17))
+                            byte[] frame;
+                            if (unparsed.Length == (lengthOfData + 17))
                             {
-                                dataByte3 = new byte[dataByte2.Length];
-                                dataByte3 = dataByte2;
-                                isHavaaAfterOrder = false;
+                                frame = unparsed;
                                 dataSection.Clear();
                             }
                             else
                             {
-                                isHavaaAfterOrder = true;
-                                dataByte3 = new byte[lengthOfData + 17];
-                                Array.Copy(dataByte2, dataByte3, lengthOfData + 17);
+                                hasNextFrame = true;
+                                frame = new byte[lengthOfData + 17];
+                                Array.Copy(unparsed, frame, lengthOfData + 17);
                                 dataSection.Clear();
-                                byte[] dataByte4 = new byte[dataByte2.Length - lengthOfData - 17];
-                                Array.Copy(dataByte2, lengthOfData + 17, dataByte4, 0, dataByte2.Length - lengthOfData - 17);
-                                dataByte2 = new byte[dataByte4.Length];
-                                dataByte2 = dataByte4;
+                                byte[] rest = new byte[unparsed.Length - lengthOfData - 17];
+                                Array.Copy(unparsed, lengthOfData + 17, rest, 0, unparsed.Length - lengthOfData - 17);
+                                unparsed = rest;
                             }
                             bt = new byte[2];
-                            Array.Copy(dataByte3, 10, bt, 0, 2);
+                            Array.Copy(frame, 10, bt, 0, 2);
                             functioncode = BitConverter.ToInt16(bt, 0);
                             if (lengthOfData == 1)
                             {
                                 bt = new byte[1];
-                                bt[0] = dataByte3[16];
+                                bt[0] = frame[16];
                                 if (bt[0] == 0xa5) //0xa5操作失败
                                 {
                                     throw new Exception("<operatefailure>");
                                 }
                             }
                             bt = new byte[lengthOfData + 17];
-                            Array.Copy(dataByte3, 0, bt, 0, lengthOfData + 17);
-                            if (BCCCheck(bt) == false)
+                            Array.Copy(frame, 0, bt, 0, lengthOfData + 17);
+                            if (!BCCCheck(bt))
                             {
                                 Log_Record("[BCC_error]" + "<FunctionCode:" + functioncode + ">", mDevice.IndexNumber, true);
                                 continue;
                             }
                             byte[] dataContent = new byte[lengthOfData];
-                            Array.Copy(dataByte3, 16, dataContent, 0, lengthOfData);
+                            Array.Copy(frame, 16, dataContent, 0, lengthOfData);
                             string userName = UserManageCls.GetLoginUserName();
                             string trayCode = string.Empty;
                             if (mDevice.WorkInfo != null && mDevice.WorkInfo.TrayCode != null)
@@ -946,7 +942,7 @@ namespace GalraRio
                                                 curbytepos += sizeof(Int16);
                                                 pointNo = BitConverter.ToInt32(dataContent, curbytepos);
                                                 chartPoint += pointNo.ToString();
-                                                if (string.IsNullOrEmpty(mDevice.LastBoardTempChartPoint[k]) ? true : int.Parse(mDevice.LastBoardTempChartPoint[k].Split('|')[mDevice.LastBoardTempChartPoint[k].Split('|').Length - 1]) < pointNo)
+                                                if (string.IsNullOrEmpty(mDevice.LastBoardTempChartPoint[k]) || int.Parse(mDevice.LastBoardTempChartPoint[k].Split('|')[mDevice.LastBoardTempChartPoint[k].Split('|').Length - 1]) < pointNo)
                                                 {
                                                     mDevice.LastBoardTempChartPoint[k] = chartPoint;
                                                     boardSql[k].Add("insert into boardtemperaturedata" + (k + 1) + " values('" + chartPoint + "')");
@@ -988,7 +984,7 @@ namespace GalraRio
                                                 curbytepos += sizeof(Int16);
                                                 pointNo = BitConverter.ToInt32(dataContent, curbytepos);
                                                 chartPoint += pointNo.ToString();
-                                                if (string.IsNullOrEmpty(mDevice.LastEnvTempChartPoint[k]) ? true : int.Parse(mDevice.LastEnvTempChartPoint[k].Split('|')[mDevice.LastEnvTempChartPoint[k].Split('|').Length - 1]) < pointNo)
+                                                if (string.IsNullOrEmpty(mDevice.LastEnvTempChartPoint[k]) || int.Parse(mDevice.LastEnvTempChartPoint[k].Split('|')[mDevice.LastEnvTempChartPoint[k].Split('|').Length - 1]) < pointNo)
                                                 {
                                                     mDevice.LastEnvTempChartPoint[k] = chartPoint;
                                                     envSql[k].Add("insert into environmenttemperaturedata" + (k + 1) + " values('" + chartPoint + "')");
@@ -1094,7 +1090,7 @@ namespace GalraRio
                                     break;
                                 case 0x20://0x20
                                     mDevice.ReceiveFrockData.OrderStr = "0x20";
-                                    mDevice.ReceiveFrockData.DataBytes = dataByte3;
+                                    mDevice.ReceiveFrockData.DataBytes = frame;
                                     break;
                                 case 0x3A://0x3a
                                     SystemCls.LogRecords.Write_Operate(userName, this.mDevice.ListNumber, "", "修改设备PLC IP和层号", this.mDevice.RemoteNumberString);
@@ -1196,7 +1192,7 @@ namespace GalraRio
                                         if (SystemCls.Debug.UpMidCompare)
                                         {
                                             byte[] serverStartTime = new byte[8];
-                                            Array.Copy(dataByte3, 4, serverStartTime, 2, 6);
+                                            Array.Copy(frame, 4, serverStartTime, 2, 6);
                                             serverStartTime = serverStartTime.Reverse().ToArray();
                                             long midTime = BitConverter.ToInt64(serverStartTime, 0);
                                             DateTime pcTime = DateTime.Now;
@@ -1379,9 +1375,9 @@ namespace GalraRio
                                         {
                                             mDevice.DeviceStates.DeviceWorkStepState.StepNo = dataContent[i];
                                             i++;
-                                            mDevice.DeviceStates.DeviceWorkStepState.CyclyNo = (Int16)(BitConverter.ToInt16(dataContent, i));
+                                            mDevice.DeviceStates.DeviceWorkStepState.CyclyNo = BitConverter.ToInt16(dataContent, i);
                                             i += 2;
-                                            mDevice.DeviceStates.DeviceWorkStepState.WorkStepState = (WorkStepStateEnum)(int)dataContent[i];
+                                            mDevice.DeviceStates.DeviceWorkStepState.WorkStepState = (WorkStepStateEnum)dataContent[i];
                                             i++;
 
                                             i += 16;
@@ -1453,11 +1449,11 @@ namespace GalraRio
                                                         channelState.ChErr_Status = errorCode;
                                                     }
                                                     pos++;
-                                                    channelState.Ch_WorkStepState.CyclyNo = (Int16)BitConverter.ToInt16(dataContent, pos);
+                                                    channelState.Ch_WorkStepState.CyclyNo = BitConverter.ToInt16(dataContent, pos);
                                                     pos += 2;
                                                     channelState.Ch_WorkStepState.StepNo = dataContent[pos];
                                                     pos++;
-                                                    channelState.Ch_WorkStepState.WorkStepState = (WorkStepStateEnum)(int)dataContent[pos];
+                                                    channelState.Ch_WorkStepState.WorkStepState = (WorkStepStateEnum)dataContent[pos];
                                                     if (channelState.Ch_WorkStepState.WorkStepState == WorkStepStateEnum.None || channelState.Ch_WorkStepState.WorkStepState == WorkStepStateEnum.AntiNone)
                                                     {
                                                         channelWorkInfo.Working = false;
@@ -1472,24 +1468,24 @@ namespace GalraRio
                                                         mIsNeedSendTimestamp = true;
                                                     }
                                                     pos += 2;
-                                                    UInt32 ti = BitConverter.ToUInt32(dataContent, pos);
-                                                    channelState.Ch_WorkStepState.Worktime_MS = (short)(ti % 1000);
-                                                    channelState.Ch_WorkStepState.Worktime_S = (int)(ti / 1000);
+                                                    UInt32 stepWorkTime = BitConverter.ToUInt32(dataContent, pos);
+                                                    channelState.Ch_WorkStepState.Worktime_MS = (short)(stepWorkTime % 1000);
+                                                    channelState.Ch_WorkStepState.Worktime_S = (int)(stepWorkTime / 1000);
                                                     pos += 4;
                                                     channelState.ChannelException = (BatExceptionEnum)dataContent[pos];
                                                     pos++;
                                                     //electic
-                                                    BatExceptionEnum tepR = (BatExceptionEnum)dataContent[pos + j];
-                                                    if (channelWorkInfo.HaveException[1] == 0 && dataContent[pos + j] != 0 && channelState.Ch_WorkStepState.BatException[0] != tepR)
+                                                    BatExceptionEnum batException = (BatExceptionEnum)dataContent[pos + j];
+                                                    if (channelWorkInfo.HaveException[1] == 0 && dataContent[pos + j] != 0 && channelState.Ch_WorkStepState.BatException[0] != batException)
                                                     {
                                                         channelWorkInfo.HaveException[1] = 1;
                                                         channelIndexs.Add(ch);
                                                         exCHIndex.Add(j + ch * 12);
-                                                        string strMessage = SystemCls.UI_Language == "en" ? EnumCls.BatExceptionEnglish(tepR) : EnumCls.BatExceptionChinese(tepR);
+                                                        string strMessage = SystemCls.UI_Language == "en" ? EnumCls.BatExceptionEnglish(batException) : EnumCls.BatExceptionChinese(batException);
                                                         exceptionMessage.Add(strMessage);
                                                         if ((this.autoResetMask & (1 << ch)) == 0)
                                                         {
-                                                            if (SystemCls.exAutoHandleCls.channelEx.CheckSingleBatEx(tepR))
+                                                            if (SystemCls.exAutoHandleCls.channelEx.CheckSingleBatEx(batException))
                                                             {
                                                                 isChStateExcepthion = true;
                                                                 this.mDevice.AutoFlowInfo = string.Format(" 通道[{0:D2}]  自动复位 <== [ {1} ] ", ch + 1, strMessage);
@@ -1518,8 +1514,8 @@ namespace GalraRio
                                         }
                                         i += Channelcount * oneChWorkLen;
                                         //backadio
-                                        string[] s = mDevice.DeviceType.IO.Split(new char[1] { '}' });
-                                        mask = int.Parse(s[0].Split(new char[1] { '|' })[0]);
+                                        string[] ioSpec = mDevice.DeviceType.IO.Split(new char[1] { '}' });
+                                        mask = int.Parse(ioSpec[0].Split(new char[1] { '|' })[0]);
                                         if (mask > 32) mask = 32;
                                         for (int index = 0; index < mask; index++)
                                         {
@@ -1830,21 +1826,21 @@ namespace GalraRio
                                         bool haveAlarm = false;
                                         if (i + 2 <= dataContent.Length)
                                         {
-                                            short tempNum = BitConverter.ToInt16(dataContent, i);
-                                            if (tempNum != this.plcAlarm_last_short)
+                                            short plcAlarmShort = BitConverter.ToInt16(dataContent, i);
+                                            if (plcAlarmShort != this.plcAlarm_last_short)
                                             {
-                                                if (tempNum != 0)
+                                                if (plcAlarmShort != 0)
                                                 {
                                                     for (int j = 0; j < 16; j++)
                                                     {
-                                                        if ((tempNum & ((int)1 << j)) != 0)
+                                                        if ((plcAlarmShort & (1 << j)) != 0)
                                                         {
                                                             pLCAlarm += SystemCls.PlcAlarmArr[j + 32] + "|";
                                                         }
                                                     }
                                                 }
                                                 haveAlarm = true;
-                                                this.plcAlarm_last_short = tempNum;
+                                                this.plcAlarm_last_short = plcAlarmShort;
                                             }
                                             i += 2;
                                         }
@@ -1860,21 +1856,21 @@ namespace GalraRio
 
                                         if (i + 4 <= dataContent.Length)
                                         {
-                                            int temNum = BitConverter.ToInt32(dataContent, i);
-                                            if (temNum != this.plcAlarm_last_int)
+                                            int plcAlarmInt = BitConverter.ToInt32(dataContent, i);
+                                            if (plcAlarmInt != this.plcAlarm_last_int)
                                             {
-                                                if (temNum != 0)
+                                                if (plcAlarmInt != 0)
                                                 {
                                                     for (int j = 0; j < 32; j++)
                                                     {
-                                                        if ((temNum & ((int)1 << j)) != 0)
+                                                        if ((plcAlarmInt & (1 << j)) != 0)
                                                         {
                                                             pLCAlarm += SystemCls.PlcAlarmArr[j] + "|";
                                                         }
                                                     }
                                                 }
                                                 haveAlarm = true;
-                                                this.plcAlarm_last_int = temNum;
+                                                this.plcAlarm_last_int = plcAlarmInt;
                                             }
                                         }
                                         if (haveAlarm)
@@ -2022,13 +2018,13 @@ namespace GalraRio
                                 case 0xB2://查询下位机固件版本
                                     try
                                     {
-                                        string s = Encoding.ASCII.GetString(dataContent);
+                                        string json = Encoding.ASCII.GetString(dataContent);
                                         //↓清除异常字符,以免影响json解析
-                                        s = s.Replace('\0', ' ');
-                                        s = s.Replace('\t', ' ');
-                                        s = s.Replace('\n', ' ');
-                                        s = s.Replace('\r', ' ');
-                                        mDevice.Master_Version = Newtonsoft.Json.JsonConvert.DeserializeObject<Master_VersionCls>(s);
+                                        json = json.Replace('\0', ' ');
+                                        json = json.Replace('\t', ' ');
+                                        json = json.Replace('\n', ' ');
+                                        json = json.Replace('\r', ' ');
+                                        mDevice.Master_Version = Newtonsoft.Json.JsonConvert.DeserializeObject<Master_VersionCls>(json);
                                         if (mDevice.Master_Version != null)
                                         {
                                             mDevice.Master_Version.version = mDevice.Master_Version.version.Trim();
@@ -2112,7 +2108,7 @@ namespace GalraRio
                                     mDevice.ReceiveFrockData.DataBytes = dataContent;
                                     break;
                                 case 0xCF:
-                                    if (dataByte3[16] != 0)
+                                    if (frame[16] != 0)
                                     {
                                         SystemCls.RealtimeInfoList.Add("设备(" + mDevice.ListNumber + ")温度校准失败;" + DateTime.Now.ToString());
                                         SystemCls.LogRecords.Write_Operate(userName, this.mDevice.ListNumber, "", "温度校准失败", this.mDevice.RemoteNumberString, "");
@@ -2161,11 +2157,11 @@ namespace GalraRio
                                     break;
                                 case 0xf7:
                                     mDevice.ReceiveFrockData.OrderStr = "0xf7";
-                                    mDevice.ReceiveFrockData.DataBytes = dataByte3;
+                                    mDevice.ReceiveFrockData.DataBytes = frame;
                                     break;
 
                             }
-                        } while (isHavaaAfterOrder);
+                        } while (hasNextFrame);
                     }
                 }
                 catch (Exception ex)
@@ -2189,19 +2185,18 @@ namespace GalraRio
         /// <summary>
         /// 线程接收：溢出数据
         /// </summary>
-        /// <param name="mdataByte"></param>
-        public void Thread_HandleReceiveCurveData(byte[] mdataByte)
+        /// <param name="dataByte"></param>
+        public void Thread_HandleReceiveCurveData(byte[] dataByte)
         {
-            short errcode_temp = 0;
+            short pointCount = 0;
             try
             {
                 //接收数据
-                byte[] dataByte = mdataByte;
                 bool isNEWPOINT = false;
                 bool[] isChannelWriteSuccess = new bool[mDevice.Channels.Length];
 
                 int[] datastartindex;  //每个数据的起始位置
-                int h = 0;
+                int pos = 0;
                 string tempstring = "";
                 int i = 0;
                 short curseq = BitConverter.ToInt16(dataByte, i);
@@ -2224,7 +2219,7 @@ namespace GalraRio
                     oneChdatasize = 56;
                 short[] datalen = new short[mDevice.DeviceType.TotalBatCount];
                 datastartindex = new int[mDevice.DeviceType.TotalBatCount];
-                errcode_temp = 0;
+                pointCount = 0;
                 if (dataByte.Length < (i + mDevice.DeviceType.TotalBatCount * 2))
                 {
                     return;
@@ -2232,8 +2227,8 @@ namespace GalraRio
                 for (int chindex = 0; chindex < mDevice.DeviceType.TotalBatCount; chindex++)
                 {
                     datalen[chindex] = BitConverter.ToInt16(dataByte, i + 2 * chindex);
-                    datastartindex[chindex] = errcode_temp * oneChdatasize;
-                    errcode_temp += datalen[chindex];
+                    datastartindex[chindex] = pointCount * oneChdatasize;
+                    pointCount += datalen[chindex];
                 }
                 i += mDevice.DeviceType.TotalBatCount * 2;
 
@@ -2247,11 +2242,10 @@ namespace GalraRio
                     lastPoints[chindex] = mDevice.Channels[chindex].LastChartPoint[0];
                     //支持数据数量和电池数量不一致
                     int indexInDeviceRes = mDevice.DeviceSpec.mSetCellMappingIndex[chindex];
-                    bool isF = false;
-                    h = i + datastartindex[indexInDeviceRes - 1];
+                    pos = i + datastartindex[indexInDeviceRes - 1];
                     for (int j = 0; j < datalen[indexInDeviceRes - 1]; j++)
                     {
-                        int curbytepos = h + j * oneChdatasize;
+                        int curbytepos = pos + j * oneChdatasize;
                         //解析数据
                         bool isNEWPOINT2 = false;
                         string stepResult = AnalyticalCurve(dataByte, curbytepos, ref tempstring, mDevice.Channels[chindex].LastChartPoint[0], mDevice.Channels[chindex].WorkInfo.StartTime, out isNEWPOINT2);
@@ -2262,7 +2256,6 @@ namespace GalraRio
                         if (!string.IsNullOrEmpty(tempstring))
                         {
                             mDevice.Channels[chindex].LastChartPoint[0] = tempstring;
-                            isF = true;
                             if (mDevice.WorkInfo.ChartDataPath != null)
                             {
                                 if (mDevice.WorkInfo.ChartDataPath == mDevice.Channels[chindex].WorkInfo.ChartDataPath)
@@ -2330,79 +2323,79 @@ namespace GalraRio
                     }
                 }
                 //工步温度
-                i += errcode_temp * oneChdatasize;
+                i += pointCount * oneChdatasize;
                 datalen = new short[32];
                 datastartindex = new int[32];
                 oneChdatasize = 16;
-                errcode_temp = 0;
+                pointCount = 0;
                 for (int chindex = 0; chindex < 32; chindex++)
                 {
                     datalen[chindex] = BitConverter.ToInt16(dataByte, i + 2 * chindex);
-                    datastartindex[chindex] = errcode_temp * oneChdatasize;
-                    errcode_temp = (Int16)(errcode_temp + datalen[chindex]);
+                    datastartindex[chindex] = pointCount * oneChdatasize;
+                    pointCount += datalen[chindex];
                 }
                 i += 64;
                 List<string> Board_sql = new List<string>();
-                h = i;
+                pos = i;
                 for (int ii = 0; ii < 32; ii++)
                 {
                     if (!(ii < mDevice.DeviceType.BoardTemperatureCount))
                         break;
-                    h = i + datastartindex[ii];
+                    pos = i + datastartindex[ii];
                     for (int j = 0; j < datalen[ii]; j++)
                     {
-                        int curbytepos = h + j * oneChdatasize;
-                        int errorm = 0;
+                        int curbytepos = pos + j * oneChdatasize;
+                        int pointNo = 0;
                         tempstring = BitConverter.ToInt64(dataByte, curbytepos).ToString() + "|";
                         curbytepos += sizeof(Int64);
                         curbytepos += sizeof(Int16); //工步序号 暂时没用
                         tempstring = tempstring + ((float)(BitConverter.ToInt16(dataByte, curbytepos) * 0.1)).ToString("0.0") + "|";
                         curbytepos += sizeof(Int16);
 
-                        errorm = BitConverter.ToInt32(dataByte, curbytepos);
-                        tempstring += errorm.ToString();
+                        pointNo = BitConverter.ToInt32(dataByte, curbytepos);
+                        tempstring += pointNo.ToString();
                         curbytepos += sizeof(Int32);
-                        if (string.IsNullOrEmpty(mDevice.LastBoardTempChartPoint[ii]) ? true : int.Parse(mDevice.LastBoardTempChartPoint[ii].Split('|')[mDevice.LastBoardTempChartPoint[ii].Split('|').Length - 1]) < errorm)
+                        if (string.IsNullOrEmpty(mDevice.LastBoardTempChartPoint[ii]) || int.Parse(mDevice.LastBoardTempChartPoint[ii].Split('|')[mDevice.LastBoardTempChartPoint[ii].Split('|').Length - 1]) < pointNo)
                         {
                             mDevice.LastBoardTempChartPoint[ii] = tempstring;
                             Board_sql.Add("insert into boardtemperaturedata" + (ii + 1) + " values('" + tempstring + "')");
                         }
                     }
                 }
-                i += errcode_temp * oneChdatasize;
+                i += pointCount * oneChdatasize;
                 List<string> Environment_sql = new List<string>();
                 oneChdatasize = 16;
-                errcode_temp = 0;
+                pointCount = 0;
                 for (int chindex = 0; chindex < 32; chindex++)
                 {
                     datalen[chindex] = BitConverter.ToInt16(dataByte, i + 2 * chindex);
-                    datastartindex[chindex] = errcode_temp * oneChdatasize;
-                    errcode_temp = (Int16)(errcode_temp + datalen[chindex]);
+                    datastartindex[chindex] = pointCount * oneChdatasize;
+                    pointCount += datalen[chindex];
                 }
                 i += 64;
-                h = i;
+                pos = i;
                 for (int ii = 0; ii < 32; ii++)
                 {
                     if (!(ii < mDevice.DeviceType.EnvironmentTemperatureCount))
                     {
                         break;
                     }
-                    h = i + datastartindex[ii];
+                    pos = i + datastartindex[ii];
                     for (int j = 0; j < datalen[ii]; j++)
                     {
-                        int curbytepos = h + j * oneChdatasize;
+                        int curbytepos = pos + j * oneChdatasize;
                         //点位不为0
-                        int errorm = 0;
+                        int pointNo = 0;
                         tempstring = BitConverter.ToInt64(dataByte, curbytepos).ToString() + "|";
                         curbytepos += sizeof(Int64);
                         curbytepos += sizeof(Int16); //工步序号 暂时没用
                         tempstring = tempstring + ((float)(BitConverter.ToInt16(dataByte, curbytepos) * 0.1)).ToString("0.0") + "|";
                         curbytepos += sizeof(Int16);
 
-                        errorm = BitConverter.ToInt32(dataByte, curbytepos);
-                        tempstring += errorm.ToString();
+                        pointNo = BitConverter.ToInt32(dataByte, curbytepos);
+                        tempstring += pointNo.ToString();
                         curbytepos += sizeof(Int32);
-                        if (string.IsNullOrEmpty(mDevice.LastEnvTempChartPoint[ii]) ? true : int.Parse(mDevice.LastEnvTempChartPoint[ii].Split('|')[mDevice.LastEnvTempChartPoint[ii].Split('|').Length - 1]) < errorm)
+                        if (string.IsNullOrEmpty(mDevice.LastEnvTempChartPoint[ii]) || int.Parse(mDevice.LastEnvTempChartPoint[ii].Split('|')[mDevice.LastEnvTempChartPoint[ii].Split('|').Length - 1]) < pointNo)
                         {
                             mDevice.LastEnvTempChartPoint[ii] = tempstring;
 
@@ -2410,7 +2403,7 @@ namespace GalraRio
                         }
                     }
                 }
-                i += errcode_temp * oneChdatasize;
+                i += pointCount * oneChdatasize;
 
                 bool isBoardWrite = false;
                 bool isEnvWrite = false;
@@ -2586,9 +2579,9 @@ namespace GalraRio
                 mCurbytepos += sizeof(Int32);
                 tepT = BitConverter.ToInt32(dataByte, mCurbytepos) * 0.1f;
                 mCurbytepos += sizeof(Int32);
-                tep工步时间 = (float)BitConverter.ToInt16(dataByte, mCurbytepos) * 0.1f;
+                tep工步时间 = BitConverter.ToInt16(dataByte, mCurbytepos) * 0.1f;
                 mCurbytepos += sizeof(Int16);
-                tepAph = (float)BitConverter.ToUInt32(dataByte, mCurbytepos) * 0.1f;
+                tepAph = BitConverter.ToUInt32(dataByte, mCurbytepos) * 0.1f;
                 mCurbytepos += sizeof(UInt32);
                 tepTime = BitConverter.ToInt64(dataByte, mCurbytepos);
                 mCurbytepos += sizeof(Int64);
@@ -2618,8 +2611,8 @@ namespace GalraRio
                 if (!string.IsNullOrWhiteSpace(LastChartPoint))
                 {
                     string[] split = LastChartPoint.Split(new char[] { '|' });
-                    int aa = int.Parse(split[split.Length - 1]);
-                    if (point > aa + 14400)
+                    int lastPoint = int.Parse(split[split.Length - 1]);
+                    if (point > lastPoint + 14400)
                     {
                         byte[] tepByte = new byte[mCurbytepos - startIndex];
                         Array.Copy(dataByte, startIndex, tepByte, 0, mCurbytepos - startIndex);
@@ -2628,7 +2621,7 @@ namespace GalraRio
                         NewChartPoint = string.Empty;
                         return string.Empty;
                     }
-                    if (aa < point)
+                    if (lastPoint < point)
                     {
                         if (byte.Parse(split[0]) != tepStepNo)//换了步
                         {
@@ -2755,7 +2748,7 @@ namespace GalraRio
                 NewChartPoint = NewChartPoint + 功率.ToString("0.0") + "|";
                 mCurbytepos += sizeof(Int16);
 
-                Hz = (float)BitConverter.ToUInt32(dataByte, mCurbytepos) * 0.1f;
+                Hz = BitConverter.ToUInt32(dataByte, mCurbytepos) * 0.1f;
                 NewChartPoint = NewChartPoint + Hz.ToString("0.0") + "|";
                 mCurbytepos += sizeof(UInt32);
                 累计值 = 电压 * 温度 / 1000;
@@ -2797,13 +2790,12 @@ namespace GalraRio
         /// <summary>
         /// 处理Debug数据
         /// </summary>
-        /// <param name="mdataByte"></param>
-        public void Thread_HandleReceiveDebugData(byte[] mdataByte)
+        /// <param name="dataByte"></param>
+        public void Thread_HandleReceiveDebugData(byte[] dataByte)
         {
             try
             {
                 DebugDataModel mDebugDataModel = new DebugDataModel();
-                byte[] dataByte = mdataByte;
                 int i = 0;
                 int Target = BitConverter.ToInt32(dataByte, i);
                 string BoardLocationInfo = Target == 0 ? "MainBorad" : "ByPass";
@@ -2833,17 +2825,17 @@ namespace GalraRio
                 //获取的数据
 
                 mDebugDataModel.Alldata = new int[TotalTypes][];
-                for (int idex1 = 0; idex1 < TotalPoints; idex1++)
+                for (int pointIndex = 0; pointIndex < TotalPoints; pointIndex++)
                 {
                     temp = "";
-                    for (int idex2 = 0; idex2 < TotalTypes; idex2++)
+                    for (int typeIndex = 0; typeIndex < TotalTypes; typeIndex++)
                     {
-                        if (mDebugDataModel.Alldata[idex2] == null)
+                        if (mDebugDataModel.Alldata[typeIndex] == null)
                         {
-                            mDebugDataModel.Alldata[idex2] = new int[TotalPoints];
+                            mDebugDataModel.Alldata[typeIndex] = new int[TotalPoints];
                         }
                         int value = BitConverter.ToInt32(dataByte, i);
-                        mDebugDataModel.Alldata[idex2][idex1] = value;
+                        mDebugDataModel.Alldata[typeIndex][pointIndex] = value;
                         temp = temp + value + "|";
                         i += 4;
                     }
@@ -2960,7 +2952,7 @@ namespace GalraRio
                 SendBytes[SendOrderHeadBytes.Length + 11] = BitConverter.GetBytes(Content.Length)[3];
                 Array.Copy(Content, 0, SendBytes, SendOrderHeadBytes.Length + 6 + 2 + 4, Content.Length);
             }
-            byte t = (byte)0;
+            byte t = 0;
             foreach (byte b in SendBytes)
             {
                 t ^= b;
@@ -3093,8 +3085,7 @@ namespace GalraRio
             {
                 return "";
             }
-            string temp = BitConverter.ToString(mbyte, 0).Replace("-", ",");
-            return temp;
+            return BitConverter.ToString(mbyte, 0).Replace("-", ",");
         }
 
         /// <summary>
@@ -3142,7 +3133,7 @@ namespace GalraRio
             int[] value = new int[src.Length / 4];
             for (int i = 0; i < src.Length / 4; i++)
             {
-                int v = (int)((src[offset] & 0xFF)
+                int v = ((src[offset] & 0xFF)
                         | ((src[offset + 1] & 0xFF) << 8)
                         | ((src[offset + 2] & 0xFF) << 16)
                         | ((src[offset + 3] & 0xFF) << 24));
@@ -3223,7 +3214,7 @@ namespace GalraRio
                 if (dt.Columns.Contains("havechanneldata"))
                 {
                     if (dt.Rows[0]["havechanneldata"] != null)
-                        ResultData.HaveChannelData = dt.Rows[0]["havechanneldata"].ToString() == "1" ? true : false;
+                        ResultData.HaveChannelData = dt.Rows[0]["havechanneldata"].ToString() == "1";
                 }
                 int.TryParse(dt.Rows[0]["channelindexindevice"].ToString(), out ResultData.ChannelIndexInDevice);
                 DateTime starttime = DateTime.Parse(ResultData.StartTime);
@@ -3253,7 +3244,7 @@ namespace GalraRio
                 }
 
 
-                List<string> tesoutsql = new List<string>();
+                List<string> csvRows = new List<string>();
 
 
                 outstring = "序号,电池编号,等级名,设备编号,托盘编号,工作时间,NG信息,";//ok+ng+flowlength
@@ -3305,15 +3296,15 @@ namespace GalraRio
                     }
                 }
 
-                tesoutsql.Add(outstring);
-                int okngnumber = ResultData.HaveChannelData == true ? ResultData.BatCount + 1 : ResultData.BatCount;
-                string tempsql = "";
-                List<string> ns = new List<string>();
+                csvRows.Add(outstring);
+                int okngnumber = ResultData.HaveChannelData ? ResultData.BatCount + 1 : ResultData.BatCount;
+                string featureRow = "";
+                List<string> featureQueries = new List<string>();
                 for (int i = 0; i < okngnumber; i++)//ok
                 {
-                    ns.Add("select datainfo from featuredata" + (i + 1) + " order by rowid");
+                    featureQueries.Add("select datainfo from featuredata" + (i + 1) + " order by rowid");
                 }
-                DataTable[] featureTables = sqlitehelper.ExecuteDataTable(ns.ToArray());
+                DataTable[] featureTables = sqlitehelper.ExecuteDataTable(featureQueries.ToArray());
                 string[] response = new string[okngnumber];
                 ResultData.NGCode = new string[okngnumber];
                 ResultData.ISNG = new bool[okngnumber];
@@ -3338,8 +3329,8 @@ namespace GalraRio
                         response[j] = (j + 1) + "," + ResultData.BatCode[j] + ",";
                     if (ResultData.TrayCodes.Length > 1)
                     {
-                        int number2 = ResultData.BatCount / ResultData.TrayCodes.Length;
-                        int group = j / number2;
+                        int batsPerTray = ResultData.BatCount / ResultData.TrayCodes.Length;
+                        int group = j / batsPerTray;
                         response[j] += ",[" + ResultData.DeviceListNumber + "]," + ResultData.TrayCodes[group] + "\t," + ResultData.StartTime + "\t,";
                     }
                     else
@@ -3372,9 +3363,9 @@ namespace GalraRio
                     {
 
                         //              步骤排序 
-                        tempsql = featureTables[j].Rows[k][0].ToString();
+                        featureRow = featureTables[j].Rows[k][0].ToString();
 
-                        string[] str = tempsql.Split(new char[] { '|' });
+                        string[] str = featureRow.Split(new char[] { '|' });
                         if (firststep > int.Parse(str[0]))
                         {
                             continue;
@@ -3512,7 +3503,7 @@ namespace GalraRio
                                                 ResultData.StepResultData[j, allstepcount].ConsVTime = (float.Parse(ResultData.StepResultData[j, allstepcount].EndTime) - float.Parse(ResultData.StepResultData[j, allstepcount].ConsCTime)).ToString();
                                                 ResultData.StepResultData[j, allstepcount].ConsVCap = (float.Parse(ResultData.StepResultData[j, allstepcount].EndC) - float.Parse(ResultData.StepResultData[j, allstepcount].ConsCCap)).ToString("0.0");
                                             }
-                                            if (EnumCls.BatStopCodeEnumDic.ContainsKey((int)tepT1TestConditionEx2))
+                                            if (EnumCls.BatStopCodeEnumDic.ContainsKey(tepT1TestConditionEx2))
                                             {
                                                 if (EnumCls.BatStopCodeEnumDic[tepT1TestConditionEx2][3].ToString() != "1")
                                                 {
@@ -3520,25 +3511,25 @@ namespace GalraRio
                                                     {
                                                         if (ResultData.StepResultData[j, allstepcount].T1Limit)
                                                         {
-                                                            ResultData.StepResultData[j, allstepcount].EndCode = EnumCls.BatStopCodeEnumDic[(int)181][0].ToString();
+                                                            ResultData.StepResultData[j, allstepcount].EndCode = EnumCls.BatStopCodeEnumDic[181][0].ToString();
                                                         }
                                                         else if (ResultData.StepResultData[j, allstepcount].T2Limit)
                                                         {
-                                                            ResultData.StepResultData[j, allstepcount].EndCode = EnumCls.BatStopCodeEnumDic[(int)182][0].ToString();
+                                                            ResultData.StepResultData[j, allstepcount].EndCode = EnumCls.BatStopCodeEnumDic[182][0].ToString();
                                                         }
                                                         else
                                                         {
-                                                            ResultData.StepResultData[j, allstepcount].EndCode = EnumCls.BatStopCodeEnumDic[(int)183][0].ToString();
+                                                            ResultData.StepResultData[j, allstepcount].EndCode = EnumCls.BatStopCodeEnumDic[183][0].ToString();
                                                         }
                                                     }
                                                     else
                                                     {
-                                                        ResultData.StepResultData[j, allstepcount].EndCode = EnumCls.BatStopCodeEnumDic[(int)tepT1TestConditionEx2][0].ToString();
+                                                        ResultData.StepResultData[j, allstepcount].EndCode = EnumCls.BatStopCodeEnumDic[tepT1TestConditionEx2][0].ToString();
                                                     }
                                                 }
                                                 else
                                                 {
-                                                    ResultData.StepResultData[j, allstepcount].EndCode = EnumCls.BatStopCodeEnumDic[(int)tepT1TestConditionEx2][0].ToString();
+                                                    ResultData.StepResultData[j, allstepcount].EndCode = EnumCls.BatStopCodeEnumDic[tepT1TestConditionEx2][0].ToString();
                                                 }
                                             }
                                             else
@@ -3699,7 +3690,7 @@ namespace GalraRio
                     {
                         ResultData.DeltaV2[j] = (tmpt2Vol - tmpt3Vol).ToString("0.0");
                     }
-                    if (EnumCls.BatStopCodeEnumDic.ContainsKey((int)(T1TestConditionEx[j])))
+                    if (EnumCls.BatStopCodeEnumDic.ContainsKey(T1TestConditionEx[j]))
                     {
                         if (EnumCls.BatStopCodeEnumDic[T1TestConditionEx[j]][3].ToString() == "1")
                         {
@@ -3713,18 +3704,18 @@ namespace GalraRio
 
                     response[j] = response[j] + ResultData.NGCode[j] + "," + loopstepstr;
 
-                    tesoutsql.Add(response[j]);
+                    csvRows.Add(response[j]);
                 }
-                if (ManReset == false)
+                if (!ManReset)
                 {
                     SystemCls.NGRecords.WriteTable(ResultData.DeviceListNumber, ResultData.NGCode, ResultData.ISNG, ResultData.BatPara);
                     int ok = 0, ng = 0;
-                    for (int xx = 0; xx < ResultData.BatPara.Length; xx++)
+                    for (int bat = 0; bat < ResultData.BatPara.Length; bat++)
                     {
-                        if (ResultData.BatPara[xx] != "1")
+                        if (ResultData.BatPara[bat] != "1")
                         {
                             ok++;
-                            if (ResultData.ISNG[xx])
+                            if (ResultData.ISNG[bat])
                             {
                                 ng++;
                             }
@@ -3938,7 +3929,7 @@ namespace GalraRio
             {
                 firstsql[i] = new List<string>();
             }
-            string tmp = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff");
+            string nowTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff");
             for (int chindex = 0; chindex < mDevice.DeviceType.ChannelCount; chindex++)
             {
 
@@ -3949,7 +3940,7 @@ namespace GalraRio
                 long 工步工作点 = mSimulatePointIndex * 1000;
                 int 搁置点 = mSimulatePointIndex;
 
-                tempstring = 电压.ToString("0.0") + "|" + 电流.ToString("0.0") + "|" + 气压.ToString("0.0") + "|" + 流程步骤类型.ToString() + "|" + 工步工作点.ToString() + "|" + tmp + "|" + 搁置点.ToString();
+                tempstring = 电压.ToString("0.0") + "|" + 电流.ToString("0.0") + "|" + 气压.ToString("0.0") + "|" + 流程步骤类型.ToString() + "|" + 工步工作点.ToString() + "|" + nowTime + "|" + 搁置点.ToString();
                 firstsql[chindex].Add("insert into chartdata" + (chindex + 1).ToString() + " values('" + tempstring + "')");
             }
             List<string>[] TempBoardField2sql = new List<string>[32];
@@ -3966,7 +3957,7 @@ namespace GalraRio
                 }
                 tempstring = (mSimulatePointIndex * 1000).ToString() + "|";
                 tempstring = tempstring + ((float)(24 + index * 0.1)).ToString("0.0") + "|";
-                tempstring = tempstring + tmp + "|";
+                tempstring = tempstring + nowTime + "|";
                 tempstring += mSimulatePointIndex.ToString();
                 TempBoardField2sql[index].Add("insert into boardtemperaturedata" + (index + 1) + " values('" + tempstring + "')");
             }
@@ -3984,7 +3975,7 @@ namespace GalraRio
                 }
                 tempstring = (mSimulatePointIndex * 1000).ToString() + "|";
                 tempstring = tempstring + ((float)(24 + index * 0.1)).ToString("0.0") + "|";
-                tempstring = tempstring + tmp + "|";
+                tempstring = tempstring + nowTime + "|";
                 tempstring += mSimulatePointIndex.ToString();
                 TempField2sql[index].Add("insert into environmenttemperaturedata" + (index + 1) + " values('" + tempstring + "')");
             }
@@ -3993,7 +3984,7 @@ namespace GalraRio
             {
                 tempstring = (mSimulatePointIndex * 1000).ToString() + "|";
                 tempstring = tempstring + 1.5f.ToString("0.0") + "|";
-                tempstring = tempstring + tmp + "|";
+                tempstring = tempstring + nowTime + "|";
                 tempstring += mSimulatePointIndex.ToString();
                 AIRField_sql.Add("insert into airpressuredata values('" + tempstring + "')");
             }
