@@ -1547,7 +1547,7 @@ namespace GalraRio
                                             }
                                         }
                                         //实时数据
-                                        int ii2 = i;
+                                        int blockStart = i;
                                         for (int j = 0; j < 32; j++)
                                         {
                                             if (((1 << j) > LA_05_00_PublicPara.DevParaCls.NowdataMask))
@@ -1558,122 +1558,122 @@ namespace GalraRio
 
                                                 case 0x01: //电压
                                                     {
-                                                        int tempii2 = ii2 + (Channelcount * 4); //bat2
+                                                        int batPos = blockStart + (Channelcount * 4); //bat2
                                                         for (int ch = 0; ch < Channelcount; ch++)
                                                         {
                                                             for (int bat = 0; bat < batPerChannel; bat++)
                                                             {
                                                                 int index = ch * batPerChannel + bat;
                                                                 index = mDevice.DeviceSpec.mSetCellMappingIndex[index] - 1;
-                                                                i = ii2 + index * 4;
+                                                                i = blockStart + index * 4;
                                                                 mDevice.Channels[index].ChannelState.CH_RealtimeData.Voltage = BitConverter.ToInt32(dataContent, i) * SystemCls.VoltageRate;
-                                                                mDevice.Channels[index].ChannelState.Ch_WorkStepState.Bat_RealtimeDatas[0].Voltage = BitConverter.ToInt32(dataContent, tempii2) * SystemCls.VoltageRate;
-                                                                tempii2 += 4;
+                                                                mDevice.Channels[index].ChannelState.Ch_WorkStepState.Bat_RealtimeDatas[0].Voltage = BitConverter.ToInt32(dataContent, batPos) * SystemCls.VoltageRate;
+                                                                batPos += 4;
                                                             }
                                                         }
-                                                        ii2 += Channelcount * 4;
-                                                        ii2 += Channelcount * batPerChannel * 4;
+                                                        blockStart += Channelcount * 4;
+                                                        blockStart += Channelcount * batPerChannel * 4;
                                                     }
                                                     break;
 
                                                 case 0x02: //电流
                                                     {
-                                                        int tempii2 = ii2 + (Channelcount * 4); //bat2
+                                                        int batPos = blockStart + (Channelcount * 4); //bat2
                                                         for (int ch = 0; ch < Channelcount; ch++)
                                                         {
                                                             for (int bat = 0; bat < batPerChannel; bat++)
                                                             {
                                                                 int index = ch * batPerChannel + bat;
                                                                 index = mDevice.DeviceSpec.mSetCellMappingIndex[index] - 1;
-                                                                i = ii2 + index * 4;
+                                                                i = blockStart + index * 4;
                                                                 mDevice.Channels[index].ChannelState.CH_RealtimeData.Current = (float)(BitConverter.ToInt32(dataContent, i) * 0.1);
-                                                                mDevice.Channels[index].ChannelState.Ch_WorkStepState.Bat_RealtimeDatas[0].Current = (float)(BitConverter.ToInt32(dataContent, tempii2) * 0.1);
-                                                                tempii2 += 4;
+                                                                mDevice.Channels[index].ChannelState.Ch_WorkStepState.Bat_RealtimeDatas[0].Current = (float)(BitConverter.ToInt32(dataContent, batPos) * 0.1);
+                                                                batPos += 4;
                                                             }
                                                         }
-                                                        ii2 += Channelcount * 4;
-                                                        ii2 += Channelcount * batPerChannel * 4;
+                                                        blockStart += Channelcount * 4;
+                                                        blockStart += Channelcount * batPerChannel * 4;
                                                     }
                                                     break;
                                                 case 0x20: //容量
                                                     {
-                                                        int tempii2 = ii2 + (Channelcount * 4); //bat2
+                                                        int batPos = blockStart + (Channelcount * 4); //bat2
                                                         for (int ch = 0; ch < Channelcount; ch++)
                                                         {
                                                             for (int bat = 0; bat < batPerChannel; bat++)
                                                             {
                                                                 int index = ch * batPerChannel + bat;
                                                                 index = mDevice.DeviceSpec.mSetCellMappingIndex[index] - 1;
-                                                                i = ii2 + index * 4;
+                                                                i = blockStart + index * 4;
                                                                 mDevice.Channels[index].ChannelState.CH_RealtimeData.Capacity = (float)(BitConverter.ToInt32(dataContent, i) * 0.1);
-                                                                mDevice.Channels[index].ChannelState.Ch_WorkStepState.Bat_RealtimeDatas[0].Capacity = (float)(BitConverter.ToInt32(dataContent, tempii2) * 0.1);
-                                                                tempii2 += 4;
+                                                                mDevice.Channels[index].ChannelState.Ch_WorkStepState.Bat_RealtimeDatas[0].Capacity = (float)(BitConverter.ToInt32(dataContent, batPos) * 0.1);
+                                                                batPos += 4;
                                                             }
                                                         }
-                                                        ii2 += Channelcount * 4;
-                                                        ii2 += Channelcount * batPerChannel * 4;
+                                                        blockStart += Channelcount * 4;
+                                                        blockStart += Channelcount * batPerChannel * 4;
                                                     }
                                                     break;
                                                 case 0x40: //向上位机发送的是功率
                                                     {
-                                                        int tempii2 = ii2 + (Channelcount * 4); //bat2
+                                                        int batPos = blockStart + (Channelcount * 4); //bat2
                                                         for (int ch = 0; ch < Channelcount; ch++)
                                                         {
                                                             for (int bat = 0; bat < batPerChannel; bat++)
                                                             {
                                                                 int index = ch * batPerChannel + bat;
                                                                 index = mDevice.DeviceSpec.mSetCellMappingIndex[index] - 1;
-                                                                i = ii2 + index * 4;
+                                                                i = blockStart + index * 4;
                                                                 mDevice.Channels[index].ChannelState.CH_RealtimeData.Power = (float)(BitConverter.ToInt32(dataContent, i) * 0.1);
-                                                                mDevice.Channels[index].ChannelState.Ch_WorkStepState.Bat_RealtimeDatas[0].Power = (float)(BitConverter.ToInt32(dataContent, tempii2) * 0.1);
-                                                                tempii2 += 4;
+                                                                mDevice.Channels[index].ChannelState.Ch_WorkStepState.Bat_RealtimeDatas[0].Power = (float)(BitConverter.ToInt32(dataContent, batPos) * 0.1);
+                                                                batPos += 4;
                                                             }
                                                         }
-                                                        ii2 += Channelcount * 4;
-                                                        ii2 += Channelcount * batPerChannel * 4;
+                                                        blockStart += Channelcount * 4;
+                                                        blockStart += Channelcount * batPerChannel * 4;
                                                     }
                                                     break;
                                                 case 0x80:// 能量
                                                     {
-                                                        int tempii2 = ii2 + (Channelcount * 4); //bat2
+                                                        int batPos = blockStart + (Channelcount * 4); //bat2
                                                         for (int ch = 0; ch < Channelcount; ch++)
                                                         {
                                                             for (int bat = 0; bat < batPerChannel; bat++)
                                                             {
                                                                 int index = ch * batPerChannel + bat;
                                                                 index = mDevice.DeviceSpec.mSetCellMappingIndex[index] - 1;
-                                                                i = ii2 + index * 4;
+                                                                i = blockStart + index * 4;
                                                                 mDevice.Channels[index].ChannelState.CH_RealtimeData.Energy = (float)(BitConverter.ToInt32(dataContent, i) * 0.1);
-                                                                mDevice.Channels[index].ChannelState.Ch_WorkStepState.Bat_RealtimeDatas[0].Energy = (float)(BitConverter.ToInt32(dataContent, tempii2) * 0.1);
-                                                                tempii2 += 4;
+                                                                mDevice.Channels[index].ChannelState.Ch_WorkStepState.Bat_RealtimeDatas[0].Energy = (float)(BitConverter.ToInt32(dataContent, batPos) * 0.1);
+                                                                batPos += 4;
                                                             }
                                                         }
-                                                        ii2 += Channelcount * 4;
-                                                        ii2 += Channelcount * batPerChannel * 4;
+                                                        blockStart += Channelcount * 4;
+                                                        blockStart += Channelcount * batPerChannel * 4;
                                                     }
                                                     break;
                                                 case 0x100://分压
                                                     {
-                                                        int tempii2 = ii2 + (Channelcount * 4); //bat2
+                                                        int batPos = blockStart + (Channelcount * 4); //bat2
                                                         for (int ch = 0; ch < Channelcount; ch++)
                                                         {
                                                             for (int bat = 0; bat < batPerChannel; bat++)
                                                             {
                                                                 int index = ch * batPerChannel + bat;
                                                                 index = mDevice.DeviceSpec.mSetCellMappingIndex[index] - 1;
-                                                                i = ii2 + index * 4;
+                                                                i = blockStart + index * 4;
                                                                 mDevice.Channels[index].ChannelState.CH_RealtimeData.SubVoltage = (float)(BitConverter.ToInt32(dataContent, i) * 0.1);
-                                                                mDevice.Channels[index].ChannelState.Ch_WorkStepState.Bat_RealtimeDatas[0].SubVoltage = (float)(BitConverter.ToInt32(dataContent, tempii2) * 0.1);
-                                                                tempii2 += 4;
+                                                                mDevice.Channels[index].ChannelState.Ch_WorkStepState.Bat_RealtimeDatas[0].SubVoltage = (float)(BitConverter.ToInt32(dataContent, batPos) * 0.1);
+                                                                batPos += 4;
                                                             }
                                                         }
-                                                        ii2 += Channelcount * 4;
-                                                        ii2 += Channelcount * batPerChannel * 4;
+                                                        blockStart += Channelcount * 4;
+                                                        blockStart += Channelcount * batPerChannel * 4;
                                                     }
                                                     break;
                                                 case 0x200://电池温度
                                                     {
-                                                        i = ii2;
+                                                        i = blockStart;
                                                         for (int ch = 0; ch < Channelcount; ch++)
                                                         {
                                                             for (int bat = 0; bat < batPerChannel; bat++)
@@ -1684,89 +1684,89 @@ namespace GalraRio
                                                                 i = i + 2;
                                                             }
                                                         }
-                                                        ii2 += Channelcount * batPerChannel * 2;
+                                                        blockStart += Channelcount * batPerChannel * 2;
                                                     }
                                                     break;
                                                 case 0x8000://导通电压
                                                     {
-                                                        int tempii2 = ii2 + (Channelcount * 4); //bat2
+                                                        int batPos = blockStart + (Channelcount * 4); //bat2
                                                         for (int ch = 0; ch < Channelcount; ch++)
                                                         {
                                                             for (int bat = 0; bat < batPerChannel; bat++)
                                                             {
                                                                 int index = ch * batPerChannel + bat;
                                                                 index = mDevice.DeviceSpec.mSetCellMappingIndex[index] - 1;
-                                                                i = ii2 + index * 4;
+                                                                i = blockStart + index * 4;
                                                                 mDevice.Channels[index].ChannelState.CH_RealtimeData.LineVoltage = (float)(BitConverter.ToInt32(dataContent, i) * 0.1);
-                                                                mDevice.Channels[index].ChannelState.Ch_WorkStepState.Bat_RealtimeDatas[0].LineVoltage = (float)(BitConverter.ToInt32(dataContent, tempii2) * 0.1);
-                                                                tempii2 += 4;
+                                                                mDevice.Channels[index].ChannelState.Ch_WorkStepState.Bat_RealtimeDatas[0].LineVoltage = (float)(BitConverter.ToInt32(dataContent, batPos) * 0.1);
+                                                                batPos += 4;
                                                             }
                                                         }
-                                                        ii2 += Channelcount * 4;
-                                                        ii2 += Channelcount * batPerChannel * 4;
+                                                        blockStart += Channelcount * 4;
+                                                        blockStart += Channelcount * batPerChannel * 4;
                                                     }
                                                     break;
                                                 case 0x10000://电路电压
                                                     {
-                                                        int tempii2 = ii2 + (Channelcount * 4); //bat2
+                                                        int batPos = blockStart + (Channelcount * 4); //bat2
                                                         for (int ch = 0; ch < Channelcount; ch++)
                                                         {
                                                             for (int bat = 0; bat < batPerChannel; bat++)
                                                             {
                                                                 int index = ch * batPerChannel + bat;
                                                                 index = mDevice.DeviceSpec.mSetCellMappingIndex[index] - 1;
-                                                                i = ii2 + index * 4;
+                                                                i = blockStart + index * 4;
                                                                 mDevice.Channels[index].ChannelState.CH_RealtimeData.CircuitVoltage = (float)(BitConverter.ToInt32(dataContent, i) * 0.1);
 
-                                                                mDevice.Channels[index].ChannelState.Ch_WorkStepState.Bat_RealtimeDatas[0].CircuitVoltage = (float)(BitConverter.ToInt32(dataContent, tempii2) * 0.1);
-                                                                tempii2 += 4;
+                                                                mDevice.Channels[index].ChannelState.Ch_WorkStepState.Bat_RealtimeDatas[0].CircuitVoltage = (float)(BitConverter.ToInt32(dataContent, batPos) * 0.1);
+                                                                batPos += 4;
                                                             }
                                                         }
-                                                        ii2 += Channelcount * 4;
-                                                        ii2 += Channelcount * batPerChannel * 4;
+                                                        blockStart += Channelcount * 4;
+                                                        blockStart += Channelcount * batPerChannel * 4;
                                                     }
                                                     break;
                                                 case 0x20000://电路电流
                                                     {
-                                                        int tempii2 = ii2 + (Channelcount * 4); //bat2
+                                                        int batPos = blockStart + (Channelcount * 4); //bat2
                                                         for (int ch = 0; ch < Channelcount; ch++)
                                                         {
                                                             for (int bat = 0; bat < batPerChannel; bat++)
                                                             {
                                                                 int index = ch * batPerChannel + bat;
                                                                 index = mDevice.DeviceSpec.mSetCellMappingIndex[index] - 1;
-                                                                i = ii2 + index * 4;
+                                                                i = blockStart + index * 4;
                                                                 mDevice.Channels[index].ChannelState.CH_RealtimeData.CircuitRes = (float)(BitConverter.ToInt32(dataContent, i) * 0.1);
-                                                                mDevice.Channels[index].ChannelState.Ch_WorkStepState.Bat_RealtimeDatas[0].CircuitRes = (float)(BitConverter.ToInt32(dataContent, tempii2) * 0.1);
-                                                                tempii2 += 4;
+                                                                mDevice.Channels[index].ChannelState.Ch_WorkStepState.Bat_RealtimeDatas[0].CircuitRes = (float)(BitConverter.ToInt32(dataContent, batPos) * 0.1);
+                                                                batPos += 4;
                                                             }
                                                         }
-                                                        ii2 += Channelcount * 4;
-                                                        ii2 += Channelcount * batPerChannel * 4;
+                                                        blockStart += Channelcount * 4;
+                                                        blockStart += Channelcount * batPerChannel * 4;
                                                     }
                                                     break;
                                                 case 0x40000://气压
                                                     {
-                                                        int tempii2 = ii2 + (Channelcount * 4); //bat2
+                                                        int batPos = blockStart + (Channelcount * 4); //bat2
                                                         for (int ch = 0; ch < Channelcount; ch++)
                                                         {
                                                             for (int bat = 0; bat < batPerChannel; bat++)
                                                             {
                                                                 int index = ch * batPerChannel + bat;
                                                                 index = mDevice.DeviceSpec.mSetCellMappingIndex[index] - 1;
-                                                                i = ii2 + index * 4;
+                                                                i = blockStart + index * 4;
                                                                 mDevice.Channels[index].ChannelState.CH_RealtimeData.AirPressure = (float)(BitConverter.ToInt32(dataContent, i) * 0.1);
-                                                                mDevice.Channels[index].ChannelState.Ch_WorkStepState.Bat_RealtimeDatas[0].AirPressure = (float)(BitConverter.ToInt32(dataContent, tempii2) * 0.1);
-                                                                tempii2 += 4;
+                                                                mDevice.Channels[index].ChannelState.Ch_WorkStepState.Bat_RealtimeDatas[0].AirPressure = (float)(BitConverter.ToInt32(dataContent, batPos) * 0.1);
+                                                                batPos += 4;
                                                             }
                                                         }
-                                                        ii2 += Channelcount * 4;
-                                                        ii2 += Channelcount * batPerChannel * 4;
+                                                        blockStart += Channelcount * 4;
+                                                        blockStart += Channelcount * batPerChannel * 4;
                                                     }
                                                     break;
                                                 case 0x100000://内阻
                                                     {
-                                                        i = ii2;
+                                                        i = blockStart;
                                                         for (int ch = 0; ch < Channelcount; ch++)
                                                         {
                                                             for (int bat = 0; bat < batPerChannel; bat++)
@@ -1777,12 +1777,12 @@ namespace GalraRio
                                                                 i += 4;
                                                             }
                                                         }
-                                                        ii2 += Channelcount * batPerChannel * 4;
+                                                        blockStart += Channelcount * batPerChannel * 4;
                                                     }
                                                     break;
                                                 case 0x200000://板点电压
                                                     {
-                                                        i = ii2;
+                                                        i = blockStart;
                                                         for (int ch = 0; ch < Channelcount; ch++)
                                                         {
                                                             for (int bat = 0; bat < batPerChannel; bat++)
@@ -1793,12 +1793,12 @@ namespace GalraRio
                                                                 i += 4;
                                                             }
                                                         }
-                                                        ii2 += Channelcount * batPerChannel * 4;
+                                                        blockStart += Channelcount * batPerChannel * 4;
                                                     }
                                                     break;
                                                 case 0x400000://母线电压
                                                     {
-                                                        i = ii2;
+                                                        i = blockStart;
                                                         for (int ch = 0; ch < Channelcount; ch++)
                                                         {
                                                             for (int bat = 0; bat < batPerChannel; bat++)
@@ -1809,13 +1809,13 @@ namespace GalraRio
                                                                 i += 4;
                                                             }
                                                         }
-                                                        ii2 += Channelcount * batPerChannel * 4;
+                                                        blockStart += Channelcount * batPerChannel * 4;
                                                     }
                                                     break;
                                             }
 
                                         }
-                                        i = ii2;
+                                        i = blockStart;
                                         if (i + 2 <= dataContent.Length)
                                         {
                                             mDevice.DeviceStates.PLCStatus = BitConverter.ToInt16(dataContent, i);
