@@ -24,7 +24,7 @@ public class AutoFlowTests
 
     /// <summary>调度楼层表:按库位号读托盘、读电芯、更新库位状态/手自动/托盘状态/测试结果,运行中的程序对WCS替身调用</summary>
     [Fact]
-    public void J12_FloorTableCalls_ReadAndUpdateTheWcsFloorTable()
+    public void FloorTableCalls_ReadAndUpdateTheWcsFloorTable()
     {
         StandIns.StartProgram();
         Device slot = SystemCls.AllDevice[1];
@@ -42,9 +42,9 @@ public class AutoFlowTests
             Assert.Equal("1", slot.DeviceRemoteState);
             Wcs.UpdateFloorState(slot, 2);
             Assert.Equal(2, row.FloorStatus);
-            Wcs.RENRIRA_UpdateManualAuto(slot.ListNumber, 3, "J12");
+            Wcs.RENRIRA_UpdateManualAuto(slot.ListNumber, 3, "manual");
             Assert.Equal(3, row.ManualAuto);
-            Wcs.RENRIRA_UpdateManualAuto(slot.ListNumber, 0, "J12");
+            Wcs.RENRIRA_UpdateManualAuto(slot.ListNumber, 0, "manual");
             Assert.True(Wcs.RENRIRA_UpdateLoadStatusForTray(1, 1, 2, "T0043", 83).IsSuccess);
             object[] args = { false, 1, 1, 2, null, 0, 0 };
             typeof(Remote).GetMethod("RENRIRA_GetListFormByID", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Wcs, args);
@@ -66,11 +66,11 @@ public class AutoFlowTests
 
     /// <summary>启动前检查与启动:库位2放入托盘,按实时电压/温度检查,启动工作把流程交给库位(压床压合测堵),开路检查模板工作写入曲线文件</summary>
     [Fact]
-    public void J19_ChecksAndStartWork_OnTheSlotsLiveValues()
+    public void ChecksAndStartWork_OnTheSlotsLiveValues()
     {
         StandIns.StartProgram();
         Device d = SystemCls.AllDevice[1];
-        string dir = Path.Combine(Path.GetTempPath(), "J19_" + Guid.NewGuid().ToString("N"));
+        string dir = Path.Combine(Path.GetTempPath(), "StartWork_" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(dir);
         CabinetStandIn.PutTray(19002, true);
         try
@@ -85,8 +85,8 @@ public class AutoFlowTests
             d.WorkInfo.BatCode = Enumerable.Range(1, 24).Select(i => "T0044-" + i.ToString("00")).ToArray();
             d.WorkInfo.LoginTime = new[] { DateTime.Now.ToString() };
             d.WorkInfo.ProcessName = "化成";
-            d.WorkInfo.LotNo = "J19";
-            d.WorkInfo.FlowInfo = FlowParaCls.StringToFlowinfo("{\"FlowName\":\"J19\",\"Section2_Steppara\":{\"StepNum\":1,\"StepInfo\":[{\"StepType\":2,\"WorkTime_Minute\":1,\"Current\":1000,\"VoltageUpperLimit\":4200}]}}");
+            d.WorkInfo.LotNo = "LOT-START";
+            d.WorkInfo.FlowInfo = FlowParaCls.StringToFlowinfo("{\"FlowName\":\"START\",\"Section2_Steppara\":{\"StepNum\":1,\"StepInfo\":[{\"StepType\":2,\"WorkTime_Minute\":1,\"Current\":1000,\"VoltageUpperLimit\":4200}]}}");
             d.WorkInfo.ChartDataPath = Path.Combine(dir, "work.cht");
             Assert.True(Remote.StartWork(d));
             Assert.True(d.Channels.All(c => c.WorkInfo.Working && c.WorkInfo.ChartDataPath == d.WorkInfo.ChartDataPath));
@@ -112,12 +112,12 @@ public class AutoFlowTests
     /// IAP方式0x01发送中位机程序并复位,版本时间变化即完成;下位机(板1、3)0x01发送后替身刷写并上报新版本,等到即结束(远在超时之前);再按版本管控文件检查
     /// </summary>
     [Fact]
-    public void J6_PreUpdateAndVersionCheck_OnASlot()
+    public void PreUpdateAndVersionCheck_OnASlot()
     {
         StandIns.StartProgram();
         Device d = SystemCls.AllDevice[1];
         Assert.True(SpinWait.SpinUntil(() => !string.IsNullOrEmpty(d.Master_Version?.time), 20000));
-        string oldTime = d.Master_Version.time, file = Path.Combine(Path.GetTempPath(), "J6_" + Guid.NewGuid().ToString("N") + ".bin"), low = file + ".low";
+        string oldTime = d.Master_Version.time, file = Path.Combine(Path.GetTempPath(), "PreUpdate_" + Guid.NewGuid().ToString("N") + ".bin"), low = file + ".low";
         File.WriteAllText(file, d.Master_Version.version + "\n" + Guid.NewGuid());
         File.WriteAllText(low, "L2.0.0\n" + Guid.NewGuid());
         PreUpdate(d, new PreUpdate { Resource = d.RemoteNumberString, IsMid = true, Path = file, UpdateMode = PreUpdateModeEnum.TFTP, PreState = PreUpdateEnum.Saved });
@@ -162,7 +162,7 @@ public class AutoFlowTests
     /// </summary>
     private static void RunProgram(int[] ports, int[] floors, Action<string> prepare, Action<string, List<string>> run, params string[] sqls)
     {
-        string dir = Path.Combine(Path.GetTempPath(), "J13_" + Guid.NewGuid().ToString("N")), mesDir = Path.Combine(dir, "MesProcess");
+        string dir = Path.Combine(Path.GetTempPath(), "AutoFlow_" + Guid.NewGuid().ToString("N")), mesDir = Path.Combine(dir, "MesProcess");
         string oldMesDir = MesStandIn.ProcessDirectory;
         Directory.CreateDirectory(mesDir);
         Directory.CreateDirectory(Path.Combine(dir, "Setting"));
@@ -173,7 +173,7 @@ public class AutoFlowTests
         set.CreateTable(Device.Tb_DeviceInfo);
         set.CreateTable(SystemCls.Tb_SystemPara);
         foreach (string sql in sqls) Assert.Equal("ok", set.ExecuteNoQuery(sql));
-        File.WriteAllText(Path.Combine(mesDir, "FORMATION.json"), "{\"FlowName\":\"J13\",\"Section2_Steppara\":{\"StepNum\":1,\"StepInfo\":[{\"StepType\":2,\"WorkTime_Minute\":1,\"Current\":5000,\"VoltageUpperLimit\":3400}]}}");
+        File.WriteAllText(Path.Combine(mesDir, "FORMATION.json"), "{\"FlowName\":\"FORMATION\",\"Section2_Steppara\":{\"StepNum\":1,\"StepInfo\":[{\"StepType\":2,\"WorkTime_Minute\":1,\"Current\":5000,\"VoltageUpperLimit\":3400}]}}");
         File.WriteAllText(Path.Combine(mesDir, "Version.json"), "[" + string.Join(",", new[] { "UP-PROG:1.0.0", "MI-PROG:V1.0.0", "PLC-PROG:P1.0.0", "LOW-PROG:L1.0.0" }
             .Select(v => "{\"Line\":\"1\",\"Area\":\"1\",\"Process\":\"HR\",\"ProgramType\":\"" + v.Split(':')[0] + "\",\"Version\":\"" + v.Split(':')[1] + "\",\"IsValid\":true}")) + "]");
         MesStandIn.ProcessDirectory = mesDir;
@@ -209,7 +209,7 @@ public class AutoFlowTests
     /// 调度取走托盘后复位;复位后的开路检查出错(模板文件没了),库位转手动。心跳使调度看到本机在线
     /// </summary>
     [Fact]
-    public void J13_TrayInSlot_GoesThroughTheWholeAutomaticFlow()
+    public void TrayInSlot_GoesThroughTheWholeAutomaticFlow()
     {
         StandIns.Start();
         const int port = 19005, floor = 10202;
@@ -260,14 +260,14 @@ public class AutoFlowTests
     /// 屏蔽按库位自己的类型HC24(通道2照样启动)
     /// </summary>
     [Fact]
-    public void J13_TrayInfo_ProcessNotInTable_FewerMesCells_OwnTypeSpec()
+    public void TrayInfo_ProcessNotInTable_FewerMesCells_OwnTypeSpec()
     {
         StandIns.Start();
         string[] cells = Enumerable.Range(1, 24).Select(i => i < 24 ? "T0045-" + i.ToString("00") : null).ToArray();
         MesStandIn.PutTray("T0045", cells);
         WcsStandIn.PutTray(1, 2, 2, 1, "T0045", "LOT45", "20", "化成", cells);
         WcsStandIn.SetFloor(10201, "T0046", 21, 0);
-        // 中位机替身端口19006、19007:替身上启动的测试在本例结束后还在运行,不用J13的19005
+        // 中位机替身端口19006、19007:替身上启动的测试在本例结束后还在运行,不用整个自动流程那例的19005
         foreach (int port in new[] { 19006, 19007 })
         {
             CabinetStandIn.StartSlot(port);

@@ -19,8 +19,8 @@ using Xunit;
 using static StandIns;
 
 /// <summary>
-/// 库位的其他命令(库位3,端口19003):IO、测漏、开路检查、网络、温度校准、工装、中位机日志、分包、安全触发(J5);
-/// 版本与固件(J6);Debug数据和历史流程(J7)。命令放入库位的OrderList,由程序启动建立的设备连接发出
+/// 库位的其他命令(库位3,端口19003):IO、测漏、开路检查、网络、温度校准、工装、中位机日志、分包、安全触发;
+/// 版本与固件;Debug数据和历史流程。命令放入库位的OrderList,由程序启动建立的设备连接发出
 /// </summary>
 public class CabinetOrderTests : IDisposable
 {
@@ -96,13 +96,13 @@ public class CabinetOrderTests : IDisposable
     #endregion
 
     [Fact]
-    public void J5_SlotHardwareOrdersReachTheCabinetAndTheirRepliesLand()
+    public void SlotHardwareOrdersReachTheCabinetAndTheirRepliesLand()
     {
         string[] tray = mDev.WorkInfo.TrayCode;
         float board1 = mDev.DeviceStates.BoardTemperatureValue[0];
         string slave2 = mDev.Master_Version.Slave_Version[1].version;
         CabinetStandIn.PutTray(Port, true);
-        mDev.WorkInfo.TrayCode = new[] { "J5-T1" };
+        mDev.WorkInfo.TrayCode = new[] { "IO-T1" };
         try
         {
             // 0xAA压床压合,IO读回(6压床压合,12进气阀)
@@ -116,7 +116,7 @@ public class CabinetOrderTests : IDisposable
             Assert.True(Until(() => mDev.AutoFlowStep == AutoFlowStepEnum.Start_Confirm, 10));
             Assert.Equal(0, mDev.LeakrateNGFlag);
             Assert.Equal(0.2f, mDev.LeakrateVacuumValue);
-            DataTable leak = new SQLiteEngine(Application.StartupPath + "\\Log\\LogFactory.db").ExecuteDataTable("select * from Leakrate where TrayCode='J5-T1' order by Id desc");
+            DataTable leak = new SQLiteEngine(Application.StartupPath + "\\Log\\LogFactory.db").ExecuteDataTable("select * from Leakrate where TrayCode='IO-T1' order by Id desc");
             Assert.Equal("3-1", leak.Rows[0]["ResourceNumber"]);
             Assert.Equal("测漏成功", leak.Rows[0]["Message"]);
             // 0x13开路检查:执行后查询,状态到Remote.OpenCheckState
@@ -169,7 +169,7 @@ public class CabinetOrderTests : IDisposable
     }
 
     [Fact]
-    public void J6_VersionsReadAndFirmwareFileSentWithCrc()
+    public void VersionsReadAndFirmwareFileSentWithCrc()
     {
         Assert.Equal(4, mDev.Master_Version.Slave_Version.Count);
         Assert.StartsWith("V", mDev.Master_Version.version);
@@ -247,7 +247,7 @@ public class CabinetOrderTests : IDisposable
     }
 
     [Fact]
-    public void J7_DebugDataWrittenAndHandedOn_HistoryFlowSavedAndRestored()
+    public void DebugDataWrittenAndHandedOn_HistoryFlowSavedAndRestored()
     {
         DebugDataModel debug = null;
         byte[] snapshot = null;
@@ -274,33 +274,33 @@ public class CabinetOrderTests : IDisposable
         {
             WorkInfoCls w = mDev.WorkInfo;
             w.Manual_Auto = 0;
-            w.TrayCode = new[] { "J7-T1" };
-            w.BatCode = Enumerable.Range(1, 24).Select(i => "J7-C" + i).ToArray();
+            w.TrayCode = new[] { "HF-T1" };
+            w.BatCode = Enumerable.Range(1, 24).Select(i => "HF-C" + i).ToArray();
             w.BatPara = new byte[24];
             w.LoginTime = new[] { DateTime.Now.ToString() };
-            w.ProcessName = "化成"; w.LotNo = "J7"; w.FlowName = "F7";
+            w.ProcessName = "化成"; w.LotNo = "LOT-HF"; w.FlowName = "HF";
             w.FlowInfo = new FlowParaCls.FlowInfoCls { FlowName = "F7", Section2_Steppara = new StepParaCls { StepNum = 1, StepInfo = new[] { new StepInfoCls { StepType = StepTypeEnum.暂停, WorkTime_Minute = 10 } } } };
-            w.ChartDataPath = mRoot + "\\J7.cht";
+            w.ChartDataPath = mRoot + "\\history.cht";
             Assert.True(Remote.StartWork(mDev));
             Assert.True(Until(() => mDev.DeviceStates.DeviceState == DeviceStateEnum.Device_Rest, 40));
             Send(0x03, Ints(0));
             Assert.True(Until(() => Said("对设备(" + mDev.ListNumber + ") [1#]通道进行保存历史流程操作成功") > 0 && mDev.Channels[0].WorkInfo.ChartDataPath == null, 10));
             SQLiteEngine history = new SQLiteEngine(Device.HistoryDirectory + "\\historyflow.wi", SystemCls.SqlitePWD);
-            DataRow h = history.ExecuteDataTable("select * from historyflow where traycode='1|J7-T1' order by number desc").Rows[0];
-            Assert.Equal("J7-C1", h["batcode"]);
+            DataRow h = history.ExecuteDataTable("select * from historyflow where traycode='1|HF-T1' order by number desc").Rows[0];
+            Assert.Equal("HF-C1", h["batcode"]);
             Assert.Equal(1L, h["mindex"]);
             string[] info = h["lowercomputerinfo"].ToString().Split('|');
             Assert.Equal(6, info.Length);
 
             SystemCls.RecoverHistoryFlow.ChannelIndex = 1;
             SystemCls.RecoverHistoryFlow.number = Convert.ToInt32(h["number"]);
-            mDev.Channels[0].WorkInfo.TrayCode = new[] { "J7-T1" };
+            mDev.Channels[0].WorkInfo.TrayCode = new[] { "HF-T1" };
             mDev.Channels[0].WorkInfo.ChartDataPath = w.ChartDataPath;
             Send(0x04, Ints(0).Concat(info.Select(byte.Parse)).ToArray());
             Assert.True(Until(() => SystemCls.RecoverHistoryFlow.ChannelIndex == -1, 10));
             h = history.ExecuteDataTable("select * from historyflow where number=" + h["number"]).Rows[0];
             Assert.Equal(mDev.ListNumber + "|1#", h["recoverdevicelistnumber"] + "|" + h["recoverchannelnumber"]);
-            Assert.Equal("1|J7-T1", new SQLiteEngine(w.ChartDataPath).ExecuteScalar("select traycode from workinfo"));
+            Assert.Equal("1|HF-T1", new SQLiteEngine(w.ChartDataPath).ExecuteScalar("select traycode from workinfo"));
             Assert.True(Until(() => mDev.Channels[0].ChannelState.ChRun_Status == ChannelStateEnum.ChannelCh_Run, 10));
         }
         finally { mDev.WorkInfo.Manual_Auto = manual; }

@@ -18,15 +18,15 @@ using Xunit;
 using static StandIns;
 
 /// <summary>
-/// 设备连接(J2)、曲线记录(J3)、库位测试运行(J4):第4库位(端口19004),用后复位、取走托盘
+/// 设备连接、曲线记录、库位测试运行:第4库位(端口19004),用后复位、取走托盘
 /// </summary>
 public class CabinetTests
 {
     private const int Port = 19004;
 
-    #region J2 J3 J4
+    #region 连接、曲线、测试运行
     [Fact]
-    public void J2_EverySlotConnectsUpdatesAndReconnects()
+    public void EverySlotConnectsUpdatesAndReconnects()
     {
         StandIns.StartProgram();
         Device[] slots = SystemCls.AllDevice.Where(o => o.Visible).ToArray();
@@ -55,7 +55,7 @@ public class CabinetTests
     }
 
     [Fact]
-    public void J3_CurvePointsLandInTheChartDatabaseAndIdleCurvesInTheIdleFile()
+    public void CurvePointsLandInTheChartDatabaseAndIdleCurvesInTheIdleFile()
     {
         Device d = Ready();
         int manualAuto = d.WorkInfo.Manual_Auto;
@@ -64,7 +64,7 @@ public class CabinetTests
         int idleBefore = idleRows("chartdata1"), boardBefore = idleRows("boardtemperaturedata1");
         try
         {
-            Assert.True(StartFlow(d, "J3", 0, Step(StepTypeEnum.恒流充电, 2000, 0, 4200, 0), Step(StepTypeEnum.工步结束, 0, 0, 0, 0)));
+            Assert.True(StartFlow(d, "CURVE", 0, Step(StepTypeEnum.恒流充电, 2000, 0, 4200, 0), Step(StepTypeEnum.工步结束, 0, 0, 0, 0)));
             SQLiteEngine db = new SQLiteEngine(d.WorkInfo.ChartDataPath);
             Assert.True(Until(() => Count(db, "chartdata1") >= 2 && Count(db, "featuredata24") >= 1 && Count(db, "boardtemperaturedata4") >= 1
                 && Count(db, "environmenttemperaturedata2") >= 1, 60));
@@ -76,13 +76,13 @@ public class CabinetTests
     }
 
     [Fact]
-    public void J4_AFlowRunsPausesContinuesSwitchesStepAndResetWritesEndTimesAndStepResults()
+    public void AFlowRunsPausesContinuesSwitchesStepAndResetWritesEndTimesAndStepResults()
     {
         Device d = Ready();
         int manualAuto = d.WorkInfo.Manual_Auto;
         try
         {
-            Assert.True(StartFlow(d, "J4", 0, Step(StepTypeEnum.恒流充电, 2000, 0, 4200, 0), Step(StepTypeEnum.恒流放电, 1000, 0, 0, 2500), Step(StepTypeEnum.工步结束, 0, 0, 0, 0)));
+            Assert.True(StartFlow(d, "RUN", 0, Step(StepTypeEnum.恒流充电, 2000, 0, 4200, 0), Step(StepTypeEnum.恒流放电, 1000, 0, 0, 2500), Step(StepTypeEnum.工步结束, 0, 0, 0, 0)));
             string chart = d.WorkInfo.ChartDataPath, uid = d.WorkInfo.WorkUid;
             Assert.True(Until(() => d.DeviceStates.DeviceState == DeviceStateEnum.Device_Charge && d.Channels[23].ChannelState.ChRun_Status == ChannelStateEnum.ChannelCh_Run, 40));
             d.OrderList.Add(new object[] { 0xA9, BitConverter.GetBytes(0) });
@@ -103,7 +103,7 @@ public class CabinetTests
             Assert.NotEqual("", db.ExecuteScalar("select ifnull(endtime,'') from workinfo").ToString());
             Assert.Equal("13", db.ExecuteScalar("select datainfo from featuredata1 order by rowid desc limit 1").ToString().Split('|')[2]);
             Assert.Equal(errors, ResultErrors(d));
-            Assert.True(FileHelp.DirectoryExist(Device.ResultDataDirectory + "\\J4\\LOT4\\" + d.ListNumber + "\\T0004"));
+            Assert.True(FileHelp.DirectoryExist(Device.ResultDataDirectory + "\\RUN\\LOT4\\" + d.ListNumber + "\\T0004"));
             DataTable log = new SQLiteEngine(Application.StartupPath + "\\Log\\LogFactory.db").ExecuteDataTable("select EndTime from WorkInfoLog where WorkUid=@u and Channel=0", new SqliteParameter("@u", uid));
             Assert.NotEqual("", log.Rows[0][0].ToString());
         }

@@ -14,7 +14,7 @@ public class DataAccessTests
     }
 
     [Fact]
-    public void J8_WcsAndMesSettingsAreSeededSavedAndReadBack()
+    public void WcsAndMesSettingsAreSeededSavedAndReadBack()
     {
         if (File.Exists(WCSPara.Setting_System_File)) File.Delete(WCSPara.Setting_System_File);
         WCSPara wcs = new WCSPara();

@@ -50,21 +50,21 @@ public class DataBaseTests
     }
 
     [Fact]
-    public void J18_ProbeKeepsConnectedAndTrayReplySavesCellsAndReadsBackLoginTime()
+    public void ProbeKeepsConnectedAndTrayReplySavesCellsAndReadsBackLoginTime()
     {
         if (SystemCls.AllDevice.Length == 0) SystemCls.Init();
         CommWithDataBase.Init();
         Assert.True(SpinWait.SpinUntil(() => CommWithDataBase.Connected, 20000));
 
         Device slot = SystemCls.AllDevice[0];
-        Update("{statusCode:0,containers:[" + Tray(1, "J18-T1", Cell(3, "J18-C3", false)) + "]}", slot);
+        Update("{statusCode:0,containers:[" + Tray(1, "SQL-T1", Cell(3, "SQL-C3", false)) + "]}", slot);
         Assert.Equal("化成", mFlow);
         Assert.Equal("LOT-A", mLot);
-        Assert.Equal("J18-T1", mTrays[0]);
-        Assert.Equal("J18-C3", mCodes[2]);
+        Assert.Equal("SQL-T1", mTrays[0]);
+        Assert.Equal("SQL-C3", mCodes[2]);
         Assert.True(DateTime.TryParse(mLogin[0], out DateTime login) && (DateTime.Now - login).TotalMinutes < 5);
-        Assert.Equal(3, Convert.ToInt32(Scalar("select batterypos from BatInfoN_BackUp where BatCode = 'J18-C3'")));
-        Assert.Equal(slot.ListNumber, Scalar("select devaddr from BatInfoN where BatCode = 'J18-C3'"));
+        Assert.Equal(3, Convert.ToInt32(Scalar("select batterypos from BatInfoN_BackUp where BatCode = 'SQL-C3'")));
+        Assert.Equal(slot.ListNumber, Scalar("select devaddr from BatInfoN where BatCode = 'SQL-C3'"));
 
         SQLServerEngine engine = CommWithDataBase.DataBasePara.SQLServerEngine;
         CommWithDataBase.DataBasePara.SQLServerEngine = new SQLServerEngine("127.0.0.1,1", "x", "x", "x");

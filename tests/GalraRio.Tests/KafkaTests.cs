@@ -16,12 +16,12 @@ using Newtonsoft.Json.Linq;
 using Xunit;
 
 /// <summary>
-/// 状态上传Kafka(J17)：Remote.Thread_State_S经KafkaController发往Kafka替身
+/// 状态上传Kafka：Remote.Thread_State_S经KafkaController发往Kafka替身
 /// </summary>
 public class KafkaTests
 {
     [Fact]
-    public void J17_StartStateLocksThenStatePpmAndParamsReachTheBroker()
+    public void StartStateLocksThenStatePpmAndParamsReachTheBroker()
     {
         StandIns.Start();
         string dir = Path.Combine(Path.GetTempPath(), "galrario-j17-" + Guid.NewGuid().ToString("N").Substring(0, 8));
@@ -108,12 +108,12 @@ public class KafkaTests
         Assert.All(slots.Skip(1).SelectMany(s => of("PPM", s)), o => Assert.Equal(0, (int)o["ppm"]));
         Assert.Contains(all, m => m.Item1 == "PARAM" && (string)m.Item2["resourceId"] == "1" && m.Item2["params"] is JObject);
         // A charging slot is testing, though its location state stays idle during a run
-        Device charging = new Device { ResourceId = "J17", LocationState = LocationStateEnum.Idle };
+        Device charging = new Device { ResourceId = "KFK", LocationState = LocationStateEnum.Idle };
         charging.DeviceStates.DeviceState = DeviceStateEnum.Device_Charge;
         LogFactory.Controller.KafkaController.SendLocationStateChange(charging, false);
         Func<JObject> sent = () =>
         {
-            lock (KafkaStandIn.Received) return KafkaStandIn.Received.Select(m => JObject.Parse(m[1])).FirstOrDefault(o => (string)o["resourceId"] == "J17");
+            lock (KafkaStandIn.Received) return KafkaStandIn.Received.Select(m => JObject.Parse(m[1])).FirstOrDefault(o => (string)o["resourceId"] == "KFK");
         };
         Assert.True(SpinWait.SpinUntil(() => sent() != null, 10000));
         Assert.Equal(38, (int)sent()["stateCode"]);
@@ -122,7 +122,7 @@ public class KafkaTests
     [Fact]
     public void ParaCompare_QueuesOnlyNewOrChangedValues()
     {
-        string name = "J17." + Guid.NewGuid().ToString("N").Substring(0, 8) + ".";
+        string name = "Kafka." + Guid.NewGuid().ToString("N").Substring(0, 8) + ".";
         ParaCompareFun.Compare(name + "Voltage", "4200", "2500", "4250");
         ParaCompareFun.Compare(name + "Voltage", "4200", "2500", "4250");
         ParaCompareFun.Compare(name + "Current", "1000", "", "");

@@ -89,7 +89,7 @@ namespace GalraRio.Tests
             Assert.Contains("5", info);
         }
 
-        #region MES calls (J15, J16)
+        #region MES calls
         private const string Proc = "化成复测", Op = "FORMATION_RETEST";
 
         private static CommWithMES Mes()
@@ -139,7 +139,7 @@ namespace GalraRio.Tests
         }
 
         [Fact]
-        public void J15_EveryMesCall_AnswersWithTheStandInsData()
+        public void EveryMesCall_AnswersWithTheStandInsData()
         {
             CommWithMES mes = Mes();
             string site = mes.MESParas.Site, tray = "T0085", bad = "X0085", unknown = "1_托盘[X0085]在MES中不存在";
@@ -188,7 +188,7 @@ namespace GalraRio.Tests
         }
 
         [Fact]
-        public void J16_MesCalls_LandInTheirLogFilesAndLogTable()
+        public void MesCalls_LandInTheirLogFilesAndLogTable()
         {
             CommWithMES mes = Mes();
             string site = mes.MESParas.Site;

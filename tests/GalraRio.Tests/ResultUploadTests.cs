@@ -16,7 +16,7 @@ using Xunit;
 using static StandIns;
 
 /// <summary>
-/// 向MES上传结果(J14):Remote.MES_UploadData由曲线文件生成每个电池的CSV(GetCATL_MESDataFlie),解析后逐个上传,
+/// 向MES上传结果:Remote.MES_UploadData由曲线文件生成每个电池的CSV(GetCATL_MESDataFlie),解析后逐个上传,
 /// 更新托盘进出记录和报表计数;库位2(端口19002)
 /// </summary>
 public class ResultUploadTests
@@ -45,7 +45,7 @@ public class ResultUploadTests
         db.CreateTable(Device.Tb_WorkInfo_Chart);
         db.ExecuteNoQuery(Enumerable.Range(1, rows.Length).Select(i => "create table chartdata" + i + " (datainfo TEXT)").ToArray());
         string cells = rows.Length + "|" + string.Join(":", Enumerable.Range(1, rows.Length).Select(i => tray + "-" + i.ToString("00")));
-        Assert.Equal("ok", db.ExecuteNoQuery("insert into workinfo values('009-009-009','9-1',@t,@b,@p,'2024-01-02 10:00:00',null,'分容',@fn,@f,'LOT-J14R','',0,1,0,'')",
+        Assert.Equal("ok", db.ExecuteNoQuery("insert into workinfo values('009-009-009','9-1',@t,@b,@p,'2024-01-02 10:00:00',null,'分容',@fn,@f,'LOT-UPR','',0,1,0,'')",
             new SqliteParameter("@t", "1|" + tray), new SqliteParameter("@b", cells), new SqliteParameter("@p", string.Join("|", rows.Select(r => "0"))),
             new SqliteParameter("@fn", flow.FlowName), new SqliteParameter("@f", FlowParaCls.FlowinfoToString(flow))));
         for (int i = 0; i < rows.Length; i++)
@@ -77,12 +77,12 @@ public class ResultUploadTests
     #endregion
 
     [Fact]
-    public void J14_RunOnSlot2_UploadBuildsCsvPerCell_PostsEach_AndCounts()
+    public void RunOnSlot2_UploadBuildsCsvPerCell_PostsEach_AndCounts()
     {
         List<WithDevice> links = StandIns.StartProgram();
         Device dev = SystemCls.AllDevice.Single(d => d.Visible && d.Port == Port);
         Assert.True(Until(() => dev.IsSocketConnected && dev.DeviceStates.DeviceState == DeviceStateEnum.空闲, 30));
-        string tray = "T0062", lot = "LOT-J14-" + Guid.NewGuid().ToString("N").Substring(0, 6);
+        string tray = "T0062", lot = "LOT-UP-" + Guid.NewGuid().ToString("N").Substring(0, 6);
         string[] cells = Enumerable.Range(1, 24).Select(i => tray + "-" + i.ToString("00")).ToArray();
         int[] report = ReportCount(lot);
         CabinetStandIn.PutTray(Port, true);

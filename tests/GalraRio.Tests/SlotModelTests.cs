@@ -55,7 +55,7 @@ public class SlotModelTests : IDisposable
     }
 
     [Fact]
-    public void J1_InitSeedsDefaultSlotListIntoEmptyFolderAndReadsChangesBack()
+    public void InitSeedsDefaultSlotListIntoEmptyFolderAndReadsChangesBack()
     {
         SystemCls.Init();
         Assert.Equal(new[] { "001-001-001", "001-001-002", "001-002-001", "001-002-002" }, SystemCls.AllDevice.Select(o => o.ListNumber));
@@ -79,7 +79,7 @@ public class SlotModelTests : IDisposable
     }
 
     [Fact]
-    public void J19_StartWorkWritesWiAndChartDatabaseAndQueuesFlowDownload()
+    public void StartWorkWritesWiAndChartDatabaseAndQueuesFlowDownload()
     {
         Device d = StartedSlot();
         DataTable wi = Db(Device.WorkInfoDirectory + "\\2-1.wi").ExecuteDataTable("select * from workinfo order by controltype, mindex");
@@ -120,7 +120,7 @@ public class SlotModelTests : IDisposable
     }
 
     [Fact]
-    public void J4_EndTimeGoesToOneChannelThenToTheSlotAndOpenChannels()
+    public void EndTimeGoesToOneChannelThenToTheSlotAndOpenChannels()
     {
         Device d = StartedSlot();
         string wi = Device.WorkInfoDirectory + "\\2-1.wi";

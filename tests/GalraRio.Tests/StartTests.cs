@@ -10,7 +10,7 @@ using Xunit;
 public class StartTests
 {
     [Fact]
-    public void J1_StartCreatesTheLinksFromTheSettings()
+    public void StartCreatesTheLinksFromTheSettings()
     {
         var links = StandIns.StartProgram();
         Assert.Equal(SystemCls.AllDevice.Count(d => d.Visible), links.Count);

@@ -13,7 +13,7 @@ using Newtonsoft.Json.Linq;
 using Xunit;
 
 /// <summary>
-/// WCS的JSON请求(J9托盘信息、J10通知取盘、J11其他请求、J16 WCS日志)及楼层表查询托盘(J12),经启动建立的Remote对WCS替身;只用库位1、2(001-001-001、001-001-002)
+/// WCS的JSON请求(托盘信息、通知取盘、其他请求、WCS日志)及楼层表查询托盘,经启动建立的Remote对WCS替身;只用库位1、2(001-001-001、001-001-002)
 /// </summary>
 public class WcsTests
 {
@@ -39,7 +39,7 @@ public class WcsTests
     }
 
     [Fact]
-    public void J9_AskTrayInfo_BindsTheTrayTheWcsHolds_UnknownLocationStaysUnbound()
+    public void AskTrayInfo_BindsTheTrayTheWcsHolds_UnknownLocationStaysUnbound()
     {
         Device d = Slot(1), d2 = Slot(2);
         Reseat(1);
@@ -70,7 +70,7 @@ public class WcsTests
     }
 
     [Fact]
-    public void J9_AskTrayInfo_ATrayOnTier2Only_IsBoundAsTheSlotsTray()
+    public void AskTrayInfo_ATrayOnTier2Only_IsBoundAsTheSlotsTray()
     {
         Device d = Slot(1);
         KeepWorkInfo(d, () =>
@@ -87,7 +87,7 @@ public class WcsTests
     }
 
     [Fact]
-    public void J12_FloorTableTrayInfo_OfAnUnknownTray_IsAFailedResult()
+    public void FloorTableTrayInfo_OfAnUnknownTray_IsAFailedResult()
     {
         ResultMsg<string[]> r = Wcs.RENRIRA_GetTrayInfo("NOPE");
         Assert.False(r.IsSuccess);
@@ -96,7 +96,7 @@ public class WcsTests
     }
 
     [Fact]
-    public void J10_TrayOut_NoticesTheWcs_AndSetsTheFlagWhenAccepted()
+    public void TrayOut_NoticesTheWcs_AndSetsTheFlagWhenAccepted()
     {
         Device d = Slot(2);
         KeepWorkInfo(d, () =>
@@ -115,7 +115,7 @@ public class WcsTests
     }
 
     [Fact]
-    public void J11_OtherRequests_AreSentAndTheirAnswersHandled()
+    public void OtherRequests_AreSentAndTheirAnswersHandled()
     {
         Remote wcs = Wcs;
         Device d2 = Slot(2);
@@ -169,13 +169,13 @@ public class WcsTests
     }
 
     [Fact]
-    public void J16_AnExchange_IsLoggedToItsFunctionFile_TheRemoteLog_AndTheLogTable()
+    public void AnExchange_IsLoggedToItsFunctionFile_TheRemoteLog_AndTheLogTable()
     {
         Device d = Slot(1);
         string start = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff");
         try
         {
-            Wcs.LockDevice(d.ResourceId, 3, "J16");
+            Wcs.LockDevice(d.ResourceId, 3, "lock test");
             Wcs.AldetorNoticeTakeOut(1, 1, 1, 1, "TP10101");
             string file = FileHelp.LocalPath(Remote.Log_WCSLog_Directory + "\\setLocationLock\\[" + DateTime.Now.ToString("yyyy-MM-dd") + "].log");
             Assert.True(SpinWait.SpinUntil(() => StandIns.ReadShared(file).Contains("库位[1-1-1]锁定状态=3"), 5000));
@@ -184,7 +184,7 @@ public class WcsTests
             string[] rows = null;
             Assert.True(SpinWait.SpinUntil(() => (rows = Remote.SQLiteEngine.ExecuteDataTable("select cast(logtype as text),cast(location as text),message from " + Remote.Tb_WCSLogInfo.TableName + " where time >= @t and (logtype like 'setLocationLock%' or logtype = 'noticeTakeOut_Receive')", new SqliteParameter("@t", start))
                 ?.Rows.Cast<System.Data.DataRow>().Select(r => r[0] + "|" + r[1] + "|" + r[2]).ToArray())?.Length >= 3, 5000));
-            Assert.Contains(rows, r => r.StartsWith("setLocationLock_Send|001-001-001|") && r.Contains("\"reason\": \"J16\""));
+            Assert.Contains(rows, r => r.StartsWith("setLocationLock_Send|001-001-001|") && r.Contains("\"reason\": \"lock test\""));
             Assert.Contains(rows, r => r.StartsWith("setLocationLock_Receive|001-001-001|") && r.Contains("锁定状态=3"));
             Assert.Contains(rows, r => r.StartsWith("noticeTakeOut_Receive|001-001-001|") && r.Contains("statusMessage"));
         }
