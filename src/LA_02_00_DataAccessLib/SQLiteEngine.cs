@@ -158,7 +158,7 @@ namespace LA_02_00_DataAccessLib
         /// </summary>
         public string ExecuteNoQuery(string sql, params SqliteParameter[] ps)
         {
-            return ExecuteNoQuery(new string[] { sql }, (object)ps);
+            return ExecuteNoQuery(new string[] { sql }, ps);
         }
 
         /// <summary>

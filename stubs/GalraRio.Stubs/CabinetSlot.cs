@@ -628,9 +628,9 @@ namespace GalraRio.Stubs
             {
                 JObject o = JObject.Parse(Encoding.UTF8.GetString(p, json, p.Length - json));
                 JArray steps = o["Section2_Steppara"]?["StepInfo"] as JArray ?? new JArray();
-                int num = (int?)o["Section2_Steppara"]?["StepNum"] ?? 0;
-                if (num <= 0 || num > steps.Count) num = steps.Count;
-                flow = steps.Take(num).Select(t => new Step
+                int stepCount = (int?)o["Section2_Steppara"]?["StepNum"] ?? 0;
+                if (stepCount <= 0 || stepCount > steps.Count) stepCount = steps.Count;
+                flow = steps.Take(stepCount).Select(t => new Step
                 {
                     Type = (byte)(int)t["StepType"], Minutes = (int)t["WorkTime_Minute"], Current = (int)t["Current"], Voltage = (int)t["Voltage"],
                     CutOff = (int)t["CutOffCurrent"], Upper = (int)t["VoltageUpperLimit"], Lower = (int)t["VoltageLowerLimit"]
@@ -778,9 +778,9 @@ namespace GalraRio.Stubs
         private byte[] LeakRate()
         {
             double leak = 0.2 + 0.1 * (mIndex % 3) + (mDrainClosed ? 0 : 1.5);
-            short flag = (short)(!mTray ? -1 : !mPressed || mPressure > -50 ? 2 : leak > 1.0 ? 1 : 0);
-            List<byte> b = new List<byte>(BitConverter.GetBytes(flag == 0 || flag == 1 ? (int)Math.Round(leak * 10) : 0));
-            b.AddRange(BitConverter.GetBytes(flag));
+            short result = (short)(!mTray ? -1 : !mPressed || mPressure > -50 ? 2 : leak > 1.0 ? 1 : 0);
+            List<byte> b = new List<byte>(BitConverter.GetBytes(result == 0 || result == 1 ? (int)Math.Round(leak * 10) : 0));
+            b.AddRange(BitConverter.GetBytes(result));
             return b.ToArray();
         }
 

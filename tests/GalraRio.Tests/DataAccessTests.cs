@@ -25,7 +25,7 @@ public class DataAccessTests
         Assert.Equal("http://mes-server.example:50000/", mes.HttpURL);
 
         WCSPara copy = wcs.DeepClone();
-        copy.HttpURL = "http://127.0.0.1:18080/fts_app/restful/api/v3/";
+        copy.HttpURL = StandIns.WcsUrl;
         copy.IsControl = true;
         Assert.False(wcs.IsControl);
         Assert.True(copy.SavePara());

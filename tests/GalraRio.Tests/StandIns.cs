@@ -63,6 +63,6 @@ public static class StandIns
     /// <summary>The repository folder (the tests run in tests/GalraRio.Tests/bin/Debug/net48).</summary>
     public static readonly string RepoDirectory = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../.."));
 
-    public const string WcsUrl = "http://127.0.0.1:18080/fts_app/restful/api/v3/";
-    public const string MesUrl = "http://127.0.0.1:18081/";
+    public const string WcsUrl = WcsStandIn.Prefix;
+    public const string MesUrl = MesStandIn.Prefix;
 }
