@@ -663,7 +663,7 @@ namespace GalraRio.Stubs
         private byte[] StartWork(byte[] p)
         {
             if (mFlow == null || !mTray || !mPressed || (mState != S_Pressed && mState != S_TrayRun)) return Fail;
-            int n = 0;
+            int started = 0;
             for (int i = 0; i < ChannelCount; i++)
             {
                 Cell c = mCells[i];
@@ -672,14 +672,14 @@ namespace GalraRio.Stubs
                 c.StepNo = 0; c.Cycle = 1; c.Work = on ? mFlow[0].Type : (byte)0;
                 c.StepSec = c.LastSample = c.Cap = c.Energy = 0; c.Cv = mFlow[0].Type == T_CVCharge; c.Loops.Clear();
                 c.Curve.Clear();
-                if (on) { n++; AddPoint(c, 8); }
+                if (on) { started++; AddPoint(c, 8); }
             }
-            if (n == 0) return Fail;
+            if (started == 0) return Fail;
             mWorkSec = mStartedSec = 0;
             mBoardCurve[0].Clear(); mBoardCurve[1].Clear();
             DropIdle();
             mState = S_Started;
-            Log("启动测试,通道数" + n);
+            Log("启动测试,通道数" + started);
             return Ok;
         }
 

@@ -227,9 +227,9 @@ namespace GalraRio.Stubs
 
         private static byte Bcc(byte[] bytes, int count)
         {
-            byte t = 0;
-            for (int i = 0; i < count; i++) t ^= bytes[i];
-            return (byte)~t;
+            byte bcc = 0;
+            for (int i = 0; i < count; i++) bcc ^= bytes[i];
+            return (byte)~bcc;
         }
 
         /// <summary>

@@ -381,9 +381,9 @@ public class CabinetTests
         f.AddRange(BitConverter.GetBytes((short)code));
         f.AddRange(BitConverter.GetBytes(payload.Length));
         f.AddRange(payload);
-        byte t = 0;
-        foreach (byte x in f) t ^= x;
-        f.Add((byte)(badBcc ? t : ~t));
+        byte bcc = 0;
+        foreach (byte x in f) bcc ^= x;
+        f.Add((byte)(badBcc ? bcc : ~bcc));
         return f.ToArray();
     }
 
