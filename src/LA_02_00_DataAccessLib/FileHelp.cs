@@ -88,8 +88,8 @@ namespace LA_02_00_DataAccessLib
                 if (line.StartsWith("[") && line.EndsWith("]")) current = line.Substring(1, line.Length - 2).Trim();
                 else if (current == section && line.Contains("="))
                 {
-                    int i = line.IndexOf('=');
-                    if (line.Substring(0, i).Trim() == key) return line.Substring(i + 1).Trim();
+                    int eq = line.IndexOf('=');
+                    if (line.Substring(0, eq).Trim() == key) return line.Substring(eq + 1).Trim();
                 }
             }
             return "";

@@ -66,10 +66,10 @@ namespace LA_04_00_FlowPara
         /// <summary>
         /// 由字符串还原流程;空字符串得到无工步的流程
         /// </summary>
-        public static FlowInfoCls StringToFlowinfo(string str)
+        public static FlowInfoCls StringToFlowinfo(string json)
         {
-            if (string.IsNullOrWhiteSpace(str)) return new FlowInfoCls();
-            FlowInfoCls flowInfo = JsonConvert.DeserializeObject<FlowInfoCls>(str);
+            if (string.IsNullOrWhiteSpace(json)) return new FlowInfoCls();
+            FlowInfoCls flowInfo = JsonConvert.DeserializeObject<FlowInfoCls>(json);
             if (flowInfo.Section2_Steppara == null) flowInfo.Section2_Steppara = new StepParaCls();
             return flowInfo;
         }

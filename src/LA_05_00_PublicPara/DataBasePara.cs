@@ -35,13 +35,13 @@ namespace LA_05_00_PublicPara
         /// </summary>
         public void InitPara()
         {
-            SQLiteEngine mSQLiteEngine = new SQLiteEngine(SystemCls.Setting_DataBase_File, SystemCls.SqlitePWD);
-            if (!mSQLiteEngine.TableExist(mTb_DataBaseInfo.TableName))
-                mSQLiteEngine.CreateTable(mTb_DataBaseInfo);
-            DataTable mdt = mSQLiteEngine.ExecuteDataTable("select * from " + mTb_DataBaseInfo.TableName);
-            if (mdt != null && mdt.Rows.Count > 0)
+            SQLiteEngine db = new SQLiteEngine(SystemCls.Setting_DataBase_File, SystemCls.SqlitePWD);
+            if (!db.TableExist(mTb_DataBaseInfo.TableName))
+                db.CreateTable(mTb_DataBaseInfo);
+            DataTable dt = db.ExecuteDataTable("select * from " + mTb_DataBaseInfo.TableName);
+            if (dt != null && dt.Rows.Count > 0)
             {
-                DataRow row = mdt.Rows[0];
+                DataRow row = dt.Rows[0];
                 SqlMode = Convert.ToInt32(row["SqlMode"]);
                 Server = row["Server"].ToString();
                 DataBase = row["DataBase"].ToString();
@@ -50,7 +50,7 @@ namespace LA_05_00_PublicPara
             }
             else
             {
-                mSQLiteEngine.ExecuteNoQuery("insert into " + mTb_DataBaseInfo.TableName + " (SqlMode,Server,DataBase,UserID,Password) values (@SqlMode,@Server,@DataBase,@UserID,@Password)",
+                db.ExecuteNoQuery("insert into " + mTb_DataBaseInfo.TableName + " (SqlMode,Server,DataBase,UserID,Password) values (@SqlMode,@Server,@DataBase,@UserID,@Password)",
                     new SqliteParameter("@SqlMode", SqlMode), new SqliteParameter("@Server", Server), new SqliteParameter("@DataBase", DataBase),
                     new SqliteParameter("@UserID", UserID), new SqliteParameter("@Password", Password));
             }

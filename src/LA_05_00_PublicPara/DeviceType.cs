@@ -37,10 +37,10 @@ namespace LA_05_00_PublicPara
             mCellEnable = Parse(cellEnable, totalCount, i => 1);
         }
 
-        private static int[] Parse(string s, int count, Func<int, int> def)
+        private static int[] Parse(string text, int count, Func<int, int> defaultValue)
         {
-            string[] parts = (s ?? "").Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
-            return Enumerable.Range(0, count).Select(i => i < parts.Length && int.TryParse(parts[i], out int v) ? v : def(i)).ToArray();
+            string[] parts = (text ?? "").Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
+            return Enumerable.Range(0, count).Select(i => i < parts.Length && int.TryParse(parts[i], out int v) ? v : defaultValue(i)).ToArray();
         }
     }
 }
