@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
@@ -17,7 +18,7 @@ public class SlotModelTests : IDisposable
     private readonly string mRoot = Path.Combine(Path.GetTempPath(), "slotmodel_" + Guid.NewGuid().ToString("N"));
     private readonly string[] mSaved = { SystemCls.SettingDirectory, SystemCls.Setting_Device_File, Device.WorkInfoDirectory, Device.HistoryDirectory };
     private readonly Device[] mSavedDevices = SystemCls.AllDevice;
-    private readonly System.Collections.Generic.List<TraySpec> mSavedSpecs = SystemCls.AllDeviceSpecList;
+    private readonly List<TraySpec> mSavedSpecs = SystemCls.AllDeviceSpecList;
 
     public SlotModelTests()
     {
