@@ -262,16 +262,16 @@ public class CabinetTests
         Rule((d, c, seen) =>
         {
             lock (d.OrderList) d.OrderList.AddRange(Enumerable.Range(0, 100000).Select(k => new object[] { 0x17, null }));
-            int n = 0;
-            for (DateTime end = DateTime.Now.AddSeconds(3); DateTime.Now < end; n++, Thread.SpinWait(100))
-                lock (d.OrderList) d.OrderList.Add(new object[] { 0x1C, BitConverter.GetBytes(n) });
+            int added = 0;
+            for (DateTime end = DateTime.Now.AddSeconds(3); DateTime.Now < end; added++, Thread.SpinWait(100))
+                lock (d.OrderList) d.OrderList.Add(new object[] { 0x1C, BitConverter.GetBytes(added) });
             int[] got;
             lock (d.OrderList)
             {
                 got = d.OrderList.Where(o => o != null && Equals(o[0], 0x1C)).Select(o => BitConverter.ToInt32((byte[])o[1], 0)).ToArray();
                 d.OrderList.Clear();
             }
-            Assert.Equal(Enumerable.Range(0, n), got);
+            Assert.Equal(Enumerable.Range(0, added), got);
         });
     }
     #endregion

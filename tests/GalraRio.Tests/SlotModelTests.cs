@@ -127,10 +127,10 @@ public class SlotModelTests : IDisposable
         string wi = Device.WorkInfoDirectory + "\\2-1.wi";
         WorkInfoDAO.WriteEndTime(d, "2024-01-01 10:00:00", 3);
         WorkInfoDAO.WriteEndTime(d, "2024-01-01 11:00:00");
-        DataTable t = Db(wi).ExecuteDataTable("select controltype, mindex, endtime from workinfo order by controltype, mindex");
-        Assert.Equal("2024-01-01 11:00:00", t.Rows[0]["endtime"]);
-        Assert.Equal("2024-01-01 10:00:00", t.Rows[3]["endtime"]);
-        Assert.All(t.Rows.Cast<DataRow>().Where(r => Convert.ToInt32(r["mindex"]) != 3), r => Assert.Equal("2024-01-01 11:00:00", r["endtime"]));
+        DataTable endTimes = Db(wi).ExecuteDataTable("select controltype, mindex, endtime from workinfo order by controltype, mindex");
+        Assert.Equal("2024-01-01 11:00:00", endTimes.Rows[0]["endtime"]);
+        Assert.Equal("2024-01-01 10:00:00", endTimes.Rows[3]["endtime"]);
+        Assert.All(endTimes.Rows.Cast<DataRow>().Where(r => Convert.ToInt32(r["mindex"]) != 3), r => Assert.Equal("2024-01-01 11:00:00", r["endtime"]));
 
         d.ClearDeviceInfo(4);
         Assert.Equal("", Db(wi).ExecuteScalar("select lotno from workinfo where controltype=1 and mindex=4"));
