@@ -628,9 +628,9 @@ namespace GalraRio.Stubs
             {
                 JObject o = JObject.Parse(Encoding.UTF8.GetString(p, json, p.Length - json));
                 JArray steps = o["Section2_Steppara"]?["StepInfo"] as JArray ?? new JArray();
-                int num = (int?)o["Section2_Steppara"]?["StepNum"] ?? 0;
-                if (num <= 0 || num > steps.Count) num = steps.Count;
-                flow = steps.Take(num).Select(t => new Step
+                int stepCount = (int?)o["Section2_Steppara"]?["StepNum"] ?? 0;
+                if (stepCount <= 0 || stepCount > steps.Count) stepCount = steps.Count;
+                flow = steps.Take(stepCount).Select(t => new Step
                 {
                     Type = (byte)(int)t["StepType"], Minutes = (int)t["WorkTime_Minute"], Current = (int)t["Current"], Voltage = (int)t["Voltage"],
                     CutOff = (int)t["CutOffCurrent"], Upper = (int)t["VoltageUpperLimit"], Lower = (int)t["VoltageLowerLimit"]
@@ -663,7 +663,7 @@ namespace GalraRio.Stubs
         private byte[] StartWork(byte[] p)
         {
             if (mFlow == null || !mTray || !mPressed || (mState != S_Pressed && mState != S_TrayRun)) return Fail;
-            int n = 0;
+            int started = 0;
             for (int i = 0; i < ChannelCount; i++)
             {
                 Cell c = mCells[i];
@@ -672,14 +672,14 @@ namespace GalraRio.Stubs
                 c.StepNo = 0; c.Cycle = 1; c.Work = on ? mFlow[0].Type : (byte)0;
                 c.StepSec = c.LastSample = c.Cap = c.Energy = 0; c.Cv = mFlow[0].Type == T_CVCharge; c.Loops.Clear();
                 c.Curve.Clear();
-                if (on) { n++; AddPoint(c, 8); }
+                if (on) { started++; AddPoint(c, 8); }
             }
-            if (n == 0) return Fail;
+            if (started == 0) return Fail;
             mWorkSec = mStartedSec = 0;
             mBoardCurve[0].Clear(); mBoardCurve[1].Clear();
             DropIdle();
             mState = S_Started;
-            Log("启动测试,通道数" + n);
+            Log("启动测试,通道数" + started);
             return Ok;
         }
 
@@ -778,9 +778,9 @@ namespace GalraRio.Stubs
         private byte[] LeakRate()
         {
             double leak = 0.2 + 0.1 * (mIndex % 3) + (mDrainClosed ? 0 : 1.5);
-            short flag = (short)(!mTray ? -1 : !mPressed || mPressure > -50 ? 2 : leak > 1.0 ? 1 : 0);
-            List<byte> b = new List<byte>(BitConverter.GetBytes(flag == 0 || flag == 1 ? (int)Math.Round(leak * 10) : 0));
-            b.AddRange(BitConverter.GetBytes(flag));
+            short result = (short)(!mTray ? -1 : !mPressed || mPressure > -50 ? 2 : leak > 1.0 ? 1 : 0);
+            List<byte> b = new List<byte>(BitConverter.GetBytes(result == 0 || result == 1 ? (int)Math.Round(leak * 10) : 0));
+            b.AddRange(BitConverter.GetBytes(result));
             return b.ToArray();
         }
 

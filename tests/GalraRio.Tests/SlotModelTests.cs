@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
@@ -17,7 +18,7 @@ public class SlotModelTests : IDisposable
     private readonly string mRoot = Path.Combine(Path.GetTempPath(), "slotmodel_" + Guid.NewGuid().ToString("N"));
     private readonly string[] mSaved = { SystemCls.SettingDirectory, SystemCls.Setting_Device_File, Device.WorkInfoDirectory, Device.HistoryDirectory };
     private readonly Device[] mSavedDevices = SystemCls.AllDevice;
-    private readonly System.Collections.Generic.List<TraySpec> mSavedSpecs = SystemCls.AllDeviceSpecList;
+    private readonly List<TraySpec> mSavedSpecs = SystemCls.AllDeviceSpecList;
 
     public SlotModelTests()
     {
@@ -55,7 +56,7 @@ public class SlotModelTests : IDisposable
     }
 
     [Fact]
-    public void J1_InitSeedsDefaultSlotListIntoEmptyFolderAndReadsChangesBack()
+    public void InitSeedsDefaultSlotListIntoEmptyFolderAndReadsChangesBack()
     {
         SystemCls.Init();
         Assert.Equal(new[] { "001-001-001", "001-001-002", "001-002-001", "001-002-002" }, SystemCls.AllDevice.Select(o => o.ListNumber));
@@ -79,7 +80,7 @@ public class SlotModelTests : IDisposable
     }
 
     [Fact]
-    public void J19_StartWorkWritesWiAndChartDatabaseAndQueuesFlowDownload()
+    public void StartWorkWritesWiAndChartDatabaseAndQueuesFlowDownload()
     {
         Device d = StartedSlot();
         DataTable wi = Db(Device.WorkInfoDirectory + "\\2-1.wi").ExecuteDataTable("select * from workinfo order by controltype, mindex");
@@ -120,16 +121,16 @@ public class SlotModelTests : IDisposable
     }
 
     [Fact]
-    public void J4_EndTimeGoesToOneChannelThenToTheSlotAndOpenChannels()
+    public void EndTimeGoesToOneChannelThenToTheSlotAndOpenChannels()
     {
         Device d = StartedSlot();
         string wi = Device.WorkInfoDirectory + "\\2-1.wi";
         WorkInfoDAO.WriteEndTime(d, "2024-01-01 10:00:00", 3);
         WorkInfoDAO.WriteEndTime(d, "2024-01-01 11:00:00");
-        DataTable t = Db(wi).ExecuteDataTable("select controltype, mindex, endtime from workinfo order by controltype, mindex");
-        Assert.Equal("2024-01-01 11:00:00", t.Rows[0]["endtime"]);
-        Assert.Equal("2024-01-01 10:00:00", t.Rows[3]["endtime"]);
-        Assert.All(t.Rows.Cast<DataRow>().Where(r => Convert.ToInt32(r["mindex"]) != 3), r => Assert.Equal("2024-01-01 11:00:00", r["endtime"]));
+        DataTable endTimes = Db(wi).ExecuteDataTable("select controltype, mindex, endtime from workinfo order by controltype, mindex");
+        Assert.Equal("2024-01-01 11:00:00", endTimes.Rows[0]["endtime"]);
+        Assert.Equal("2024-01-01 10:00:00", endTimes.Rows[3]["endtime"]);
+        Assert.All(endTimes.Rows.Cast<DataRow>().Where(r => Convert.ToInt32(r["mindex"]) != 3), r => Assert.Equal("2024-01-01 11:00:00", r["endtime"]));
 
         d.ClearDeviceInfo(4);
         Assert.Equal("", Db(wi).ExecuteScalar("select lotno from workinfo where controltype=1 and mindex=4"));
