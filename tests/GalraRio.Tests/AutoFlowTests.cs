@@ -178,10 +178,7 @@ public class AutoFlowTests
             .Select(v => "{\"Line\":\"1\",\"Area\":\"1\",\"Process\":\"HR\",\"ProgramType\":\"" + v.Split(':')[0] + "\",\"Version\":\"" + v.Split(':')[1] + "\",\"IsValid\":true}")) + "]");
         MesStandIn.ProcessDirectory = mesDir;
         List<string> output = new List<string>();
-        Process child = Process.Start(new ProcessStartInfo("mono", "GalraRio.exe WCSPara.HttpURL=" + StandIns.WcsUrl + " WCSPara.IsControl=True MESPara.HttpURL=" + StandIns.MesUrl)
-        { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true, EnvironmentVariables = { ["MONO_IOMAP"] = "all" } });
-        child.OutputDataReceived += (s, e) => { if (e.Data != null) lock (output) output.Add(e.Data); };
-        child.BeginOutputReadLine();
+        Process child = StandIns.StartProgram(dir, output);
         try
         {
             run(dir, output);

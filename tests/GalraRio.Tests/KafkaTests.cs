@@ -24,7 +24,7 @@ public class KafkaTests
     public void StartStateLocksThenStatePpmAndParamsReachTheBroker()
     {
         StandIns.Start();
-        string dir = Path.Combine(Path.GetTempPath(), "galrario-j17-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+        string dir = Path.Combine(Path.GetTempPath(), "galrario-kafka-" + Guid.NewGuid().ToString("N").Substring(0, 8));
         Directory.CreateDirectory(Path.Combine(dir, "Log"));
         foreach (string f in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory).Where(f => !Path.GetFileName(f).StartsWith("xunit") && !Path.GetFileName(f).StartsWith("GalraRio.Tests")))
             File.Copy(f, Path.Combine(dir, Path.GetFileName(f)));
@@ -62,14 +62,7 @@ public class KafkaTests
         Domain.trayInOutDAO.Update(tray);
 
         DateTime start = DateTime.Now;
-        ProcessStartInfo psi = new ProcessStartInfo("mono", "GalraRio.exe WCSPara.HttpURL=" + StandIns.WcsUrl + " WCSPara.IsControl=True MESPara.HttpURL=" + StandIns.MesUrl)
-        { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
-        psi.EnvironmentVariables["MONO_IOMAP"] = "all";
-        Process child = Process.Start(psi);
-        child.OutputDataReceived += (s, e) => { };
-        child.ErrorDataReceived += (s, e) => { };
-        child.BeginOutputReadLine();
-        child.BeginErrorReadLine();
+        Process child = StandIns.StartProgram(dir, new List<string>());
         Func<List<Tuple<string, JObject>>> got = () =>
         {
             lock (KafkaStandIn.Received)

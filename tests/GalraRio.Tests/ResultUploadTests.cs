@@ -40,7 +40,7 @@ public class ResultUploadTests
     /// <summary>按程序曲线文件的表结构建立一个曲线文件(每个电池一个chartdata表)</summary>
     private static string Chart(string tray, FlowParaCls.FlowInfoCls flow, params string[][] rows)
     {
-        string path = Path.Combine(Path.GetTempPath(), "j14_" + Guid.NewGuid().ToString("N") + ".cht");
+        string path = Path.Combine(Path.GetTempPath(), "ResultUpload_" + Guid.NewGuid().ToString("N") + ".cht");
         SQLiteEngine db = new SQLiteEngine(path, SystemCls.SqlitePWD);
         db.CreateTable(Device.Tb_WorkInfo_Chart);
         db.ExecuteNoQuery(Enumerable.Range(1, rows.Length).Select(i => "create table chartdata" + i + " (datainfo TEXT)").ToArray());

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using GalraRio;
@@ -50,6 +51,18 @@ public static class StandIns
                 Links = GalraRio.Program.Start(new[] { "WCSPara.HttpURL=" + WcsUrl, "WCSPara.IsControl=False", "MESPara.HttpURL=" + MesUrl });
             return Links;
         }
+    }
+
+    /// <summary>Starts the real program (mono GalraRio.exe, WCS control on, links at the stand-ins) in dir; its output lines go to output.</summary>
+    public static Process StartProgram(string dir, List<string> output)
+    {
+        Process child = Process.Start(new ProcessStartInfo("mono", "GalraRio.exe WCSPara.HttpURL=" + WcsUrl + " WCSPara.IsControl=True MESPara.HttpURL=" + MesUrl)
+        { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true, EnvironmentVariables = { ["MONO_IOMAP"] = "all" } });
+        child.OutputDataReceived += (s, e) => { if (e.Data != null) lock (output) output.Add(e.Data); };
+        child.ErrorDataReceived += (s, e) => { };
+        child.BeginOutputReadLine();
+        child.BeginErrorReadLine();
+        return child;
     }
 
     /// <summary>Reads a log file ("" when missing) leaving it open for writing: the log threads drop a message whose file they cannot open.</summary>
